@@ -1,0 +1,120 @@
+namespace Sitecore.UpgradeFramework.Diff.Installer
+{
+  using global::Sitecore.Install.Files;
+  using global::Sitecore.Install.Framework;
+  using global::Sitecore.Install.Items;
+  using global::Sitecore.Install.Security;
+  using global::Sitecore.Install.Utils;
+  using global::Sitecore.Install.Zip;
+
+  using global::Sitecore.UpgradeFramework.Diff.Commands;
+  using global::Sitecore.UpgradeFramework.Diff.Configuration;
+  using global::Sitecore.UpgradeFramework.Diff.Installer.Files;
+  using global::Sitecore.UpgradeFramework.Diff.Installer.Items;
+  using global::Sitecore.UpgradeFramework.Diff.Installer.Utils;
+  using global::Sitecore.UpgradeFramework.Diff.Interfaces;
+  using global::Sitecore.UpgradeFramework.Diff.Utils;
+
+  using System.Collections;
+  using System.Collections.Generic;
+  using System.IO;
+
+  public class DiffInstaller : global::Sitecore.Install.Installer
+  {
+    readonly UpgradeAction action;
+
+    static DiffInstaller()
+    {
+      CommandUtils.Initialize();
+    }
+
+    public DiffInstaller(UpgradeAction action)
+    {
+      this.action = action;
+      CommandUtils.Initialize();
+    }
+
+    public List<ContingencyEntry> InstallPackage(string path, InstallMode mode)
+    {
+      bool hasPostAction;
+      string historyPath;
+
+      return this.InstallPackage(path, mode, new List<ContingencyEntry>(), out hasPostAction, out historyPath);
+    }
+
+    public List<ContingencyEntry> InstallPackage(string path, InstallMode mode, out bool hasPostAction, out string historyPath)
+    {
+      return this.InstallPackage(path, mode, new List<ContingencyEntry>(), out hasPostAction, out historyPath);
+    }
+
+    public List<ContingencyEntry> InstallPackage(string path, InstallMode mode, IList<ContingencyEntry> entries, out bool hasPostAction, out string historyPath)
+    {
+      var context = this.CreateInstallationContext(Path.GetFileNameWithoutExtension(path), mode, entries);
+      historyPath = string.Empty;
+
+      var reader = new PackageReader(path);
+
+      if (this.action == UpgradeAction.Upgrade)
+      {
+        BaseInstaller.InstallationLog.Info("Installing package: " + path);
+        BaseInstaller.InstallationLog.Info("Installation Mode: " + mode.ToString());
+      }
+
+      var sink = this.DoCreateInstallerSink(context);
+      var sorter = new EntrySorter(reader);
+      sorter.Initialize(context);
+      sorter.Populate(sink);
+
+      sink.Flush();
+      sink.Finish();
+
+      if (this.action == UpgradeAction.Upgrade)
+      {
+        try
+        {
+          this.RegisterPackage(context);
+        }
+        catch
+        {
+        }
+      }
+
+      foreach (IProcessor<IProcessingContext> postAction in context.PostActions)
+      {
+        postAction.Process(context, context);
+      }
+
+      var installerContext = CommandInstallerContext.GetContext(context);
+      hasPostAction = installerContext.HasPostAction;
+      historyPath = installerContext.HistoryRoot;
+
+      return installerContext.GetContingencyEntries();
+    }
+
+    public IProcessingContext CreateInstallationContext(string packageName, InstallMode mode, IList<ContingencyEntry> entries)
+    {
+      var context = global::Sitecore.Install.Installer.CreateInstallationContext();
+      CommandInstallerContext.Setup(context, packageName, this.action, mode, entries);
+      return context;
+    }
+
+    protected virtual ISink<PackageEntry> DoCreateInstallerSink(IProcessingContext context)
+    {
+      var sinkDispatcher = global::Sitecore.Install.Installer.CreateInstallerSink(context) as SinkDispatcher;
+      if (sinkDispatcher != null)
+      {
+        sinkDispatcher.Initialize(context);
+        foreach (ICommand command in Factory.Instance.GetSupportedCommands().Values)
+        {
+          var sink = SinkItemFactory.GetInstallerSink(command.CommandPrefix, this.action, context);
+          if (sink != null)
+          {
+            sinkDispatcher.AddSink(command.CommandPrefix, sink);
+          }
+        }
+      }
+
+      return sinkDispatcher;
+    }
+  }
+}

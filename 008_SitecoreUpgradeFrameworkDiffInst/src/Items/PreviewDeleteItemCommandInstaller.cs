@@ -1,0 +1,46 @@
+namespace Sitecore.UpgradeFramework.Diff.Installer.Items
+{
+  using Sitecore.Globalization;
+  using Sitecore.Sites;
+  using Sitecore.Diagnostics;
+  using Sitecore.UpgradeFramework.Diff.Installer.Utils;
+  using Sitecore.UpgradeFramework.Diff.Commands;
+  using Sitecore.Collections;
+  using Security.Accounts;
+  using AccessRight = Security.AccessControl.AccessRight;
+  using Templates = Data.Templates;
+  using Data;
+  using Data.Items;
+  using Security.AccessControl;
+
+  public class PreviewDeleteItemCommandInstaller : DeleteItemCommandInstaller
+  {
+    public override void Flush()
+    {
+      AssertInit();
+    }
+
+    protected override void Log(LogLevel level, string text)
+    {
+    }
+
+    protected override void DeleteItem(Item item, string commandKey, CommandInstallerContext context)
+    {
+      if (HasChildren(item, context))
+      {
+        var children = GetChildren(item, context);
+
+        foreach (Item child in children)
+        {
+          string newCommandKey = commandKey + "_" + child.ID;
+          DoDeleteItem(newCommandKey, child, CollisionBehavior.Overwrite, context);
+        }
+      }
+
+      if (!HasChildren(item, context))
+      {
+        context.DeleteItem(new ItemDefinition(item.ID, item.Name, item.TemplateID, item.MasterID), item.Database);
+      }
+    }
+  }
+}

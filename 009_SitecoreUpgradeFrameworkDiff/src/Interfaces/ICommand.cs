@@ -1,0 +1,19 @@
+using System.Collections.Generic;
+using Sitecore.UpgradeFramework.Diff.Configuration;
+using Sitecore.UpgradeFramework.Diff.Constants;
+
+namespace Sitecore.UpgradeFramework.Diff.Interfaces
+{
+  public interface ICommand : ICommandOperations, ISerializable
+  {
+    string CommandPrefix { get; }
+    string Description { get; }
+    string EntityID { get; }
+    string EntityPath { get; }
+    string Parent { get; }
+    IList<ICommand> GenerateUpdateCommand(ICommand command);
+    void ApplyFilter(ICommandFilter filter);
+    bool IsEmpty { get; }
+    CollisionBehavior CollisionBehavior { get; set; }
+  }
+}

@@ -1,0 +1,9 @@
+namespace Sitecore.UpgradeFramework.Diff.Interfaces
+{
+  public interface ICommandFilter
+  {
+    ICommand FilterCommand(ICommand command);
+
+    ICommandFilter Clone();
+  }
+}

@@ -1,0 +1,7 @@
+namespace Sitecore.UpgradeFramework.Diff.Interfaces
+{
+  public interface IDataIterator
+  {
+    IDataItem Next();
+  }
+}

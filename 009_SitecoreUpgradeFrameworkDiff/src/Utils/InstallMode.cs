@@ -1,0 +1,8 @@
+namespace Sitecore.UpgradeFramework.Diff.Utils
+{
+  public enum InstallMode
+  {
+    Install,
+    Update
+  }
+}

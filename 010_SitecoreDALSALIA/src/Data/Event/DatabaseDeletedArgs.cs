@@ -1,0 +1,10 @@
+namespace Sitecore.DALSALIA.Data.Event
+{
+    public class DatabaseDeletedArgs : DatabaseCreatedArgs
+    {
+        public DatabaseDeletedArgs(string connectionString, string scriptOutput)
+            : base(connectionString, scriptOutput)
+        {
+        }
+    }
+}

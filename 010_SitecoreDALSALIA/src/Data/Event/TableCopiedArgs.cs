@@ -1,0 +1,9 @@
+namespace Sitecore.DALSALIA.Data.Event
+{
+    public class TableCopiedArgs : TableCopyingArgs
+    {
+        public TableCopiedArgs(IDbTable table) : base(table)
+        {
+        }
+    }
+}

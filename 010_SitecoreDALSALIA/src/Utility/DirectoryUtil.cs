@@ -1,0 +1,24 @@
+using System;
+using System.IO;
+
+namespace Sitecore.DALSALIA.Utility
+{
+  public class DirectoryUtil
+  {
+    public static string GetTemporaryFolder()
+    {
+      var temporaryFile = Path.GetTempFileName();
+      if (File.Exists(temporaryFile))
+      {
+        File.Delete(temporaryFile);
+      }
+      var path = temporaryFile.Replace('.', ' ');
+      if (!Directory.Exists(path))
+      {
+        Directory.CreateDirectory(path);
+      }
+
+      return path;
+    }
+  }
+}

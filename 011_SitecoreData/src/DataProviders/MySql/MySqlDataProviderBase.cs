@@ -1,0 +1,922 @@
+using System;
+using System.Collections;
+using System.Data;
+using System.Text;
+using Sitecore.Collections;
+using Sitecore.Data;
+using Sitecore.Data.DataProviders;
+using Sitecore.Data.DataProviders.MySql.Procedures;
+using Sitecore.Data.Items;
+using Sitecore.Data.Sql;
+using Sitecore.Data.Templates;
+using Sitecore.Diagnostics;
+using Sitecore.Globalization;
+using Sitecore.Workflows;
+using MySql.Data.MySqlClient;
+
+namespace Sitecore.Data.DataProviders.MySql
+{
+  public abstract class MySqlDataProviderBase : DataProvider
+  {
+    // Methods
+    public MySqlDataProviderBase(string connection)
+    {
+      Error.AssertString(connection, "connection", true);
+      this.connectionString = connection;
+      this.commandManager = new CommandManager(connection, this.CreateProcedureAdapter());
+      this.helper = new DataProviderHelper(this);
+    }
+
+    public override bool AddToPublishQueue(ID itemID, string action, System.DateTime date, CallContext context)
+    {
+      MySqlTransactionScope scope = new MySqlTransactionScope(connectionString);
+      try
+      {
+        this.CommandManager.Execute("sc_AddToPublishQueue", new object[] { "ItemID", itemID, "Language", "", "Version", 0, "Date", date, "Action", action });
+
+        scope.Commit();
+      }
+      finally
+      {
+        (scope as IDisposable).Dispose();
+      }
+
+      return true;
+    }
+
+    public override int AddVersion(ItemDefinition item, VersionUri baseVersion, CallContext context)
+    {
+      int num = 0;
+      MySqlTransactionScope scope = new MySqlTransactionScope(connectionString);
+      try
+      {
+        ArrayList values = this.CommandManager.GetValues("sc_AddVersion", new object[] { "ItemID", item.ID, "Language", baseVersion.Language, "Version", baseVersion.Version, "NewRev", "", "Created", System.DateTime.Now, "NewVersion", num });
+        if (values.Count >= 1)
+        {
+          scope.Commit();
+          return MainUtil.GetInt(values[0], -1);
+        }
+      }
+      finally
+      {
+        if (scope != null)
+        {
+          (scope as IDisposable).Dispose();
+        }
+      }
+
+      return -1;
+    }
+
+    public override bool ChangeTemplate(ItemDefinition item, TemplateChangeList changeList, CallContext context)
+    {
+      SqlBatch batch = new SqlBatch(false);
+      batch.AddParameter("ItemID", item.ID);
+      foreach (TemplateChangeList.TemplateChange change in changeList.Changes)
+      {
+        switch (change.Action)
+        {
+          case TemplateChangeAction.ChangeFieldID:
+            this.AddFieldSql(change, item.ID, batch);
+            continue;
+
+          case TemplateChangeAction.DeleteField:
+            this.RemoveFieldSql(change, item.ID, batch);
+            continue;
+        }
+      }
+      this.ChangeTemplateSql(item.ID, changeList.Target.ID, batch);
+
+      MySqlTransactionScope scope = new MySqlTransactionScope(this.connectionString);
+      try
+      {
+        this.CommandManager.ExecuteNonQuery(batch);
+
+        scope.Commit();
+      }
+      finally
+      {
+        (scope as IDisposable).Dispose();
+      }
+      return true;
+    }
+
+    public override bool CleanupPublishQueue(System.DateTime to, CallContext context)
+    {
+      MySqlTransactionScope scope = new MySqlTransactionScope(this.connectionString);
+      try
+      {
+        this.CommandManager.Execute("sc_CleanupPublishQueue", new object[] { "Date", to });
+
+        scope.Commit();
+      }
+      finally
+      {
+        (scope as IDisposable).Dispose();
+      }
+
+      return true;
+    }
+
+    public override bool CopyItem(ItemDefinition source, ItemDefinition destination, string copyName, ID copyID, CallContext context)
+    {
+      MySqlTransactionScope scope = new MySqlTransactionScope(this.connectionString);
+      try
+      {
+        this.CommandManager.Execute("sc_CopyItem", new object[] { "ItemID", source.ID, "ParentID", destination.ID, "CopyName", copyName, "CopyID", copyID, "Created", System.DateTime.Now });
+
+        scope.Commit();
+      }
+      finally
+      {
+                (scope as IDisposable).Dispose();
+      }
+
+      return true;
+    }
+
+    public override bool CreateItem(ID itemID, string itemName, ID templateID, ItemDefinition parent, CallContext context)
+    {
+      MySqlTransactionScope scope = new MySqlTransactionScope(this.connectionString);
+      try
+      {
+        CommandManager commandManager = this.CommandManager;
+        string procedure = "sc_CreateItem";
+        object[] pAIRs = new object[14];
+        pAIRs[0] = "ItemID";
+        pAIRs[1] = itemID;
+        pAIRs[2] = "ItemName";
+        pAIRs[3] = itemName;
+        pAIRs[4] = "TemplateID";
+        pAIRs[5] = templateID;
+        pAIRs[6] = "MasterID";
+        pAIRs[7] = ID.Null;
+        pAIRs[8] = "ParentID";
+        pAIRs[9] = parent.ID;
+        pAIRs[10] = "Created";
+        pAIRs[11] = System.DateTime.Now;
+        pAIRs[12] = "Updated";
+        pAIRs[13] = System.DateTime.Now;
+        commandManager.Execute(procedure, pAIRs);
+
+        scope.Commit();
+      }
+      finally
+      {
+        if (scope != null)
+        {
+          (scope as IDisposable).Dispose();
+        }
+      }
+
+      return true;
+    }
+
+    protected abstract ProcedureAdapter CreateProcedureAdapter();
+    public override bool DeleteItem(ItemDefinition item, CallContext context)
+    {
+      MySqlTransactionScope scope = new MySqlTransactionScope(this.connectionString);
+      try
+      {
+        this.CommandManager.Execute("sc_DeleteItem", new object[] { "ItemID", item.ID });
+
+        scope.Commit();
+        return true;
+      }
+      finally
+      {
+        if (scope != null)
+        {
+          (scope as IDisposable).Dispose();
+        }
+      }
+    }
+
+    public override Sitecore.Data.ID GetParentID(ItemDefinition item, CallContext context)
+    {
+      ArrayList values = this.CommandManager.GetValues("sc_GetParentID", new object[] { "ItemID", item.ID });
+      if (values.Count >= 1)
+      {
+        return (Sitecore.Data.ID.Parse(values[0]));
+      }
+
+      return null;
+    }
+    public override string GetProperty(string name, CallContext context)
+    {
+      ArrayList values = this.CommandManager.GetValues("sc_GetProperty", new object[] { "Key", name });
+      if (values.Count >= 1)
+      {
+        return values[0].ToString();
+      }
+      else
+      {
+        return null;
+      }
+    }
+    public override bool SetProperty(string name, string value, CallContext context)
+    {
+      ArrayList values = this.CommandManager.GetValues("sc_SetProperty", new object[] { "Key", name, "Value", value });
+      if (values.Count >= 1)
+      {
+        if (Convert.ToInt32(values[0]) == 0)
+        {
+          MySqlTransactionScope scope = new MySqlTransactionScope(this.connectionString);
+          try
+          {
+            this.CommandManager.Execute("sc_InsertProperty", new object[] { "Key", name, "Value", value });
+            scope.Commit();
+          }
+          finally
+          {
+            (scope as IDisposable).Dispose();
+          }
+        }
+      }
+      return true;
+    }
+    public abstract override bool RemoveProperty(string name, bool isPrefix, CallContext context);
+
+    public override FieldList GetItemFields(ItemDefinition item, VersionUri versionUri, CallContext context)
+    {
+      ArrayList values = this.CommandManager.GetValues("sc_GetItemFields", new object[] { "ItemID", item.ID });
+      int num = 4;
+      if (values.Count >= num)
+      {
+        Template template = this.Helper.GetTemplate(item.TemplateID, context);
+        FieldList list = new FieldList();
+        for (int i = 0; i < (values.Count - (num - 1)); i += num)
+        {
+          ID id = ID.Parse(values[i]);
+          string str = values[i + 1].ToString();
+          Language language = Language.Parse(values[i + 2]);
+          Sitecore.Data.Version version = Sitecore.Data.Version.Parse(values[i + 3]);
+          if (this.Helper.IncludeField(id, language, version, template, versionUri))
+          {
+              list.Add(id, str);
+          }
+        }
+        return list;
+      }
+      return null;
+    }
+
+    public override Sitecore.Data.ItemDefinition GetItemDefinition(Sitecore.Data.ID itemID, CallContext context)
+    {
+      ArrayList values = this.CommandManager.GetValues("sc_GetItemDefinition", new object[] { "ItemID", itemID });
+      if (values.Count >= 3)
+      {
+        string name = values[0].ToString();
+        ID templateID = Sitecore.Data.ID.Parse(values[1]);
+        ID masterID = Sitecore.Data.ID.Parse(values[2]);
+        return new Sitecore.Data.ItemDefinition(itemID, name, templateID, masterID);
+      }
+
+      return null;
+    }
+    public override Sitecore.Collections.VersionUriList GetItemVersions(ItemDefinition item, CallContext context)
+    {
+      ArrayList values = this.CommandManager.GetValues("sc_GetItemVersions", new object[] { "ItemID", item.ID });
+      if (values.Count > 0)
+      {
+        VersionUriList list = new VersionUriList();
+        for (int i = 0; i < (values.Count - 1); i += 2)
+        {
+          Language language = Language.Parse(values[i]);
+          Sitecore.Data.Version version = Sitecore.Data.Version.Parse(values[i + 1]);
+          list.Add(language, version);
+        }
+        return list;
+      }
+
+      return null;
+    }
+
+    public override Sitecore.Data.Templates.TemplateCollection GetTemplates(CallContext context)
+    {
+      TemplateCollection result = new TemplateCollection();
+      System.Collections.Hashtable templates = new System.Collections.Hashtable();
+      System.Collections.Hashtable templateSections = new System.Collections.Hashtable();
+      System.Collections.Hashtable templateFields = new System.Collections.Hashtable();
+      this.GetTemplateItems(templates, result);
+      this.GetTemplateSectionItems(templates, templateSections);
+      this.SetTemplateSectionFields(templateSections);
+      this.GetTemplateFieldItems(templateSections, templateFields);
+      this.SetTemplateFieldFields(templateFields);
+      System.Collections.ArrayList list = new System.Collections.ArrayList();
+      foreach (Template.Builder builder in templates.Values)
+      {
+        list.Add(builder.Template);
+      }
+      result.Reset(list.ToArray(typeof(Template)) as Template[]);
+      return result;
+    }
+    internal void GetTemplateItems(System.Collections.Hashtable templates, TemplateCollection templateCollection)
+    {
+      ArrayList values = this.CommandManager.GetValues("sc_GetItemsByTemplateID", new object[] { "TemplateID", Sitecore.TemplateIDs.Template });
+      int num = 3;
+      for (int i = 0; i < (values.Count - (num - 1)); i += num)
+      {
+        Sitecore.Data.ID id = Sitecore.Data.ID.Parse(values[i]);
+        string name = values[i + 1].ToString();
+        ID id2 = Sitecore.Data.ID.Parse(values[i + 2]);
+        Template.Builder builder = new Template.Builder(name, id, templateCollection);
+        templates[id] = builder;
+        if (id2 != Sitecore.ItemIDs.TemplateRoot)
+        {
+          this.SetTemplateFullName(builder);
+        }
+      }
+      this.SetTemplateSectionBaseIDs(templates);
+    }
+    internal void GetTemplateSectionItems(System.Collections.Hashtable templates, System.Collections.Hashtable templateSections)
+    {
+      ArrayList values = this.CommandManager.GetValues("sc_GetItemsByTemplateID", new object[] { "TemplateID", Sitecore.TemplateIDs.TemplateSection });
+      int num = 3;
+      for (int i = 0; i < (values.Count - (num - 1)); i += num)
+      {
+        Sitecore.Data.ID id = Sitecore.Data.ID.Parse(values[i]);
+        string name = values[i + 1].ToString();
+        Sitecore.Data.ID key = Sitecore.Data.ID.Parse(values[i + 2]);
+        Template.Builder builder = templates[key] as Template.Builder;
+        if ((builder != null))
+        {
+          TemplateSection.Builder sectionBuilder = builder.AddSection(name, id);
+          templateSections[id] = sectionBuilder;
+        }
+      }
+    }
+
+    internal void GetTemplateFieldItems(System.Collections.Hashtable templateSections, System.Collections.Hashtable templateFields)
+    {
+      ArrayList values = this.CommandManager.GetValues("sc_GetItemsByTemplateID", new object[] { "TemplateID", Sitecore.TemplateIDs.TemplateField });
+      int num = 3;
+      for (int i = 0; i < (values.Count - (num - 1)); i += num)
+      {
+        Sitecore.Data.ID id = Sitecore.Data.ID.Parse(values[i]);
+        string name = values[i + 1].ToString();
+        Sitecore.Data.ID key = Sitecore.Data.ID.Parse(values[i + 2]);
+        TemplateSection.Builder builder2 = templateSections[key] as TemplateSection.Builder;
+        if (builder2 != null)
+        {
+          TemplateField.Builder builder = builder2.AddField(name, id);
+          templateFields[id] = builder;
+        }
+      }
+    }
+    internal void SetTemplateSectionFields(System.Collections.Hashtable templateSections)
+    {
+      ArrayList values = this.CommandManager.GetValues("sc_GetItemsFieldValue", new object[] { "TemplateID", Sitecore.TemplateIDs.TemplateSection });
+      int num = 4;
+      for (int i = 0; i < (values.Count - (num - 1)); i += num)
+      {
+        Sitecore.Data.ID id = Sitecore.Data.ID.Parse(values[i]);
+        Sitecore.Data.ID id2 = Sitecore.Data.ID.Parse(values[i + 1]);
+        string str2 = values[i + 3].ToString();
+        TemplateSection.Builder builder = templateSections[id] as TemplateSection.Builder;
+        if (builder != null)
+        {
+          if (id2 == Sitecore.TemplateSectionFieldIDs.Control)
+          {
+            builder.SetControl(str2);
+          }
+          else if (id2 == Sitecore.TemplateSectionFieldIDs.HideFields)
+          {
+            builder.SetHideFields(str2 == "1");
+          }
+          else if (id2 == Sitecore.TemplateSectionFieldIDs.HiddenByDefault)
+          {
+            builder.SetHiddenByDefault(str2 == "1");
+          }
+          else if (id2 == Sitecore.FieldIDs.Icon)
+          {
+            builder.SetIcon(str2);
+          }
+          else if (id2 == Sitecore.FieldIDs.Sortorder)
+          {
+            builder.SetSortorder(Sitecore.MainUtil.GetInt(str2, 0));
+          }
+        }
+      }
+    }
+    internal void SetTemplateFieldFields(System.Collections.Hashtable templateFields)
+    {
+      ArrayList values = this.CommandManager.GetValues("sc_GetItemsFieldValue", new object[] { "TemplateID", Sitecore.TemplateIDs.TemplateField });
+      int num = 4;
+      for (int i = 0; i < (values.Count - (num - 1)); i += num)
+      {
+        Sitecore.Data.ID id = Sitecore.Data.ID.Parse(values[i]);
+        Sitecore.Data.ID id2 = Sitecore.Data.ID.Parse(values[i + 1]);
+        Language language = Language.Parse(values[i + 2]);
+        string str2 = values[i + 3].ToString();
+        TemplateField.Builder builder = templateFields[id] as TemplateField.Builder;
+        if (builder != null)
+        {
+          if (id2 == Sitecore.TemplateFieldIDs.Type)
+          {
+            builder.SetType(str2);
+          }
+          else if (id2 == Sitecore.FieldIDs.Sortorder)
+          {
+            builder.SetSortorder(Sitecore.MainUtil.GetInt(str2, 0));
+          }
+          else if (id2 == Sitecore.TemplateFieldIDs.Source)
+          {
+            builder.SetSource(str2);
+          }
+          else if (id2 == Sitecore.FieldIDs.Style)
+          {
+            builder.SetStyle(str2);
+          }
+          else if (id2 == Sitecore.TemplateFieldIDs.Title)
+          {
+            builder.SetTitle(str2, language);
+          }
+          else if (id2 == Sitecore.TemplateFieldIDs.ToolTip)
+          {
+            builder.SetToolTip(str2, language);
+          }
+          else if (id2 == Sitecore.TemplateFieldIDs.Description)
+          {
+            builder.SetDescription(str2, language);
+          }
+          else if (id2 == Sitecore.TemplateFieldIDs.HelpLink)
+          {
+            builder.SetHelpLink(str2);
+          }
+          else if (id2 == Sitecore.TemplateFieldIDs.Shared)
+          {
+            builder.SetShared(str2 == "1");
+          }
+          else if (id2 == Sitecore.TemplateFieldIDs.Unversioned)
+          {
+            builder.SetUnversioned(str2 == "1");
+          }
+          else if (id2 == Sitecore.FieldIDs.Icon)
+          {
+            builder.SetIcon(str2);
+          }
+          else if (id2 == Sitecore.TemplateFieldIDs.DefaultValue)
+          {
+            builder.SetDefaultValue(str2);
+          }
+          else if (id2 == Sitecore.TemplateFieldIDs.ResetBlank)
+          {
+            builder.SetResetBlank(str2 == "1");
+          }
+        }
+      }
+    }
+    internal void SetTemplateSectionBaseIDs(System.Collections.Hashtable templates)
+    {
+      ArrayList values = this.CommandManager.GetValues("sc_GetItemsFieldValue", new object[] { "FieldID", Sitecore.FieldIDs.BaseTemplate });
+      int num = 2;
+      for (int i = 0; i < (values.Count - (num - 1)); i += num)
+      {
+        Sitecore.Data.ID id = Sitecore.Data.ID.Parse(values[i]);
+        string value = values[i + 1].ToString();
+        if (value.Length > 0)
+        {
+          Template.Builder builder = templates[id] as Template.Builder;
+          if (builder != null)
+          {
+            builder.SetBaseIDs(value);
+          }
+        }
+      }
+    }
+    internal void SetTemplateFullName(Template.Builder builder)
+    {
+      string fullName = this.GetFullName(builder.Template.ID);
+      builder.SetFullName(fullName);
+    }
+    internal string GetFullName(Sitecore.Data.ID itemID)
+    {
+      string name = string.Empty;
+      Sitecore.Data.ID nullID = Sitecore.Data.ID.Null;
+      ArrayList values = this.CommandManager.GetValues("sc_GetItemNameParentID", new object[] { "ItemID", itemID });
+      if (values.Count >= 2)
+      {
+        name = values[0].ToString();
+        nullID = Sitecore.Data.ID.Parse(values[1]);
+      }
+      if (!nullID.IsNull && (nullID != Sitecore.ItemIDs.TemplateRoot))
+      {
+        return (this.GetFullName(nullID) + '/' + name);
+      }
+      return name;
+    }
+
+    public override bool MoveItem(ItemDefinition item, ItemDefinition destination, CallContext context)
+    {
+
+      MySqlTransactionScope scope = new MySqlTransactionScope(this.connectionString);
+      try
+      {
+        this.CommandManager.Execute("sc_MoveItem", new object[] { "ItemID", item.ID, "ParentID", destination.ID, "Updated", System.DateTime.Now });
+        scope.Commit();
+      }
+      finally
+      {
+                (scope as IDisposable).Dispose();
+
+      }
+
+      return true;
+    }
+    public override bool RemoveVersion(ItemDefinition item, VersionUri version, CallContext context)
+    {
+      ArrayList unversionedFields = this.GetSharedFields(item, version, context);
+      ArrayList versionedFields = this.GetUnversionedFields(item, version, context);
+      this.CommandManager.Execute("sc_RemoveVersion", new object[] { "ItemID", item.ID, "Language", version.Language, "Version", version.Version, "Updated", System.DateTime.Now });
+      this.FlushCachedFields(item, unversionedFields, null);
+      this.FlushCachedFields(item, versionedFields, version.Language);
+      return true;
+    }
+    internal ArrayList GetSharedFields(ItemDefinition item, VersionUri version, CallContext context)
+    {
+      return this.GetCachableFields(item, version, context, true, false);
+    }
+    internal ArrayList GetUnversionedFields(ItemDefinition item, VersionUri version, CallContext context)
+    {
+      return this.GetCachableFields(item, version, context, false, true);
+    }
+    internal ArrayList GetCachableFields(ItemDefinition item, VersionUri version, CallContext context, bool sharedFields, bool unversionedFields)
+    {
+      Template template = this.Helper.GetTemplate(item.TemplateID, context);
+      if (template != null)
+      {
+        ArrayList list = new ArrayList();
+        foreach (TemplateField field in template.GetFields(true))
+        {
+          if ((sharedFields && field.IsShared) || (unversionedFields && field.IsUnversioned))
+          {
+            ArrayList values = this.CommandManager.GetValues("sc_GetCachableFields", new object[] { "ItemID", item.ID, "Language", version.Language, "Version", version.Version, "FieldID", field.ID, "IsShared", sharedFields ? 1 : 0 });
+            if ((values != null) && (values.Count > 0))
+            {
+              list.AddRange(values);
+            }
+          }
+        }
+        return list;
+      }
+      return null;
+    }
+    internal void FlushCachedFields(ItemDefinition item, ArrayList fields, Language language)
+    {
+      if ((fields != null) && (fields.Count > 0))
+      {
+        VersionUri uri = (language != (Language)null) ? this.FirstVersion(item, language) : this.GetLatestVersion(item);
+        if (uri != null)
+        {
+          MySqlTransactionScope scope = new MySqlTransactionScope(this.connectionString);
+          try
+          {
+            for (int i = 0; i < (fields.Count - 2); i += 3)
+            {
+              ID itemID = ID.Parse(fields[i]);
+              string data = Sitecore.StringUtil.GetString(fields[i + 1]);
+              System.DateTime updated = (System.DateTime)fields[i + 2];
+              this.WriteField(item, uri.Language, uri.Version, itemID, data, updated);
+            }
+            scope.Commit();
+          }
+          finally
+          {
+                        (scope as IDisposable).Dispose();
+
+          }
+        }
+      }
+    }
+    internal VersionUri GetLatestVersion(ItemDefinition item)
+    {
+      ArrayList values = this.CommandManager.GetValues("sc_GetLatestVersion", new object[] { "ItemID", item.ID, "Language", "en" });
+      if ((values != null) && (values.Count > 0))
+      {
+        Language language = Language.Parse(values[0]);
+        Sitecore.Data.Version version = Sitecore.Data.Version.Parse(values[1]);
+        return new VersionUri(language, version);
+      }
+      return null;
+    }
+    internal VersionUri FirstVersion(ItemDefinition item, Language language)
+    {
+      ArrayList values = this.CommandManager.GetValues("sc_GetLatestVersion", new object[] { "ItemID", item.ID, "Language", language.ToString() });
+      if ((values != null) && (values.Count > 0))
+      {
+        Sitecore.Data.Version version = Sitecore.Data.Version.Parse(values[1]);
+        return new VersionUri(language, version);
+      }
+      return null;
+    }
+    protected object SyncRoot
+    {
+      get
+      {
+        return this._syncRoot;
+      }
+    }
+    public CommandManager CommandManager
+    {
+      get
+      {
+        return this.commandManager;
+      }
+    }
+    public DataProviderHelper Helper
+    {
+      get
+      {
+        return this.helper;
+      }
+    }
+    protected abstract void UpdateItemFields(ItemDefinition item, ItemChanges changes);
+    public override bool SaveItem(ItemDefinition item, ItemChanges changes, CallContext context)
+    {
+      this.UpdateItemDefinition(item, changes);
+      this.UpdateItemFields(item, changes);
+      return true;
+    }
+
+    protected void UpdateItemDefinition(ItemDefinition item, ItemChanges changes)
+    {
+      if (changes.HasPropertiesChanged)
+      {
+        string name = Sitecore.StringUtil.GetString(changes.GetPropertyValue("name"), item.Name);
+        ID iD = Sitecore.MainUtil.GetObject(changes.GetPropertyValue("template"), item.TemplateID) as ID;
+        ID id2 = Sitecore.MainUtil.GetObject(changes.GetPropertyValue("master"), item.MasterID) as ID;
+        MySqlTransactionScope scope = new MySqlTransactionScope(this.connectionString);
+        try
+        {
+          this.CommandManager.Execute("sc_UpdateItemDefinition", new object[] { "ItemID", item.ID, "ItemName", name, "TemplateID", iD, "MasterID", id2, "Updated", System.DateTime.Now });
+          scope.Commit();
+        }
+        finally
+        {
+                    (scope as IDisposable).Dispose();
+
+        }
+      }
+    }
+    protected abstract void WriteField(ItemDefinition item, Language language, Sitecore.Data.Version version, Sitecore.Data.ID fieldID, string value, System.DateTime updated);
+    internal void AddFieldSql(TemplateChangeList.TemplateChange change, Sitecore.Data.ID itemID, SqlBatch batch)
+    {
+      if (change.SourceField.ID != change.TargetField.ID)
+      {
+        string parameterName = batch.AddParameter("ItemID", itemID, true);
+        string str2 = batch.AddParameter("SourceID", change.SourceField.ID, false);
+        string str3 = batch.AddParameter("TargetID", change.TargetField.ID, false);
+        string text1 = "UPDATE [Data] SET [FieldId] = " + str3 + " WHERE [FieldId] = " + str2 + " AND [ItemId] = (SELECT [ItemId] FROM [Item] WHERE [TemplateId] in (SELECT [ItemId] FROM [Item] WHERE [ParentId] = " + parameterName + ")) ";
+        batch.AddSql(text1);
+      }
+    }
+
+    internal void ChangeTemplateSql(Sitecore.Data.ID itemID, Sitecore.Data.ID templateID, SqlBatch batch)
+    {
+      string parameterName = batch.AddParameter("ItemID", itemID, true);
+      string str2 = batch.AddParameter("TemplateID", templateID, false);
+      string text1 = "UPDATE [Item] SET [TemplateId] = " + str2 + " WHERE [ParentId] = " + parameterName;
+      batch.AddSql(text1);
+    }
+    internal void RemoveFieldSql(TemplateChangeList.TemplateChange change, Sitecore.Data.ID itemID, SqlBatch batch)
+    {
+      string parameterName = batch.AddParameter("ItemID", itemID, true);
+      string str2 = batch.AddParameter("SourceID", change.SourceField.ID, false);
+      string text1 = "DELETE FROM [Data] WHERE [FieldId] = " + str2 + " AND [ItemId] = (SELECT [ItemId] FROM [Item] WHERE [TemplateId] in (SELECT [ItemId] FROM [Item] WHERE [ParentId] = " + parameterName + " )) ";
+      batch.AddSql(text1);
+    }
+    public override Sitecore.Collections.IDList GetPublishQueue(System.DateTime from, System.DateTime to, CallContext context)
+    {
+      ArrayList values = this.CommandManager.GetValues("sc_GetPublishQueue", new object[] { "FromDate", from, "ToDate", to });
+      if (values.Count > 0)
+      {
+        IDList list = new IDList();
+        for (int i = 0; i < values.Count; i++)
+        {
+          list.Add(Sitecore.Data.ID.Parse(values[i]));
+        }
+        return list;
+      }
+      return null;
+    }
+    public override Sitecore.Data.DataUri[] GetItemsInWorkflowState(WorkflowInfo info, CallContext context)
+    {
+      ArrayList values = this.CommandManager.GetValues("sc_GetItemsInWorkflowState", new object[] { "FieldId", Sitecore.FieldIDs.WorkflowState, "FieldValue", info.StateID });
+      int num = 3;
+      if (values.Count >= num)
+      {
+        Sitecore.Data.DataUri[] uriArray = new DataUri[values.Count / num];
+        for (int i = 0; i < (values.Count - (num - 1)); i += num)
+        {
+          Sitecore.Data.ID id = Sitecore.Data.ID.Parse(values[i]);
+          Language language = Sitecore.Globalization.Language.Parse(values[i + 1]);
+          Sitecore.Data.Version version = Sitecore.Data.Version.Parse(values[i + 2]);
+          uriArray[i / num] = new Sitecore.Data.DataUri(id, language, version);
+        }
+        return uriArray;
+      }
+      return null;
+    }
+    public override Sitecore.Collections.IDList GetChildIDs(ItemDefinition item, CallContext context)
+    {
+      ArrayList values = this.CommandManager.GetValues("sc_GetChildIDs", new object[] { "ParentID", item.ID });
+      if (values.Count > 0)
+      {
+        IDList list = new IDList();
+        for (int i = 0; i < values.Count; i++)
+        {
+          list.Add(Sitecore.Data.ID.Parse(values[i]));
+        }
+        return list;
+      }
+      return null;
+    }
+
+    public override Sitecore.Data.ID ResolvePath(string itemPath, CallContext context)
+    {
+      IDList list = this.ResolveFullPath(itemPath);
+      if ((list != null) && (list.Count > 0))
+      {
+        return list[0];
+      }
+      return null;
+    }
+
+    internal IDList ResolveFullPath(string itemPath)
+    {
+      if (Sitecore.Data.ID.IsID(itemPath))
+      {
+        Sitecore.Data.ID[] iDs = new Sitecore.Data.ID[] { Sitecore.Data.ID.Parse(itemPath) };
+        return IDList.Build(iDs);
+      }
+      string query = this.MakePathQuery(itemPath);
+      if (query.Length > 0)
+      {
+        IDbCommand command = this.CommandManager.CreateCommand(query, CommandType.Text);
+        string[] segments = MainUtil.Split(itemPath, '/');
+        for (int j = 0; j < segments.Length; j++)
+        {
+          if (segments[j] != "" && !Sitecore.Data.ID.IsID(segments[j]))
+          {
+            IDbDataParameter parameter = command.CreateParameter();
+            parameter.ParameterName = PathNameParameter(j);
+            parameter.Value = segments[j];
+            command.Parameters.Add(parameter);
+          }
+        }
+        command.Connection.Open();
+        try
+        {
+          IDataReader reader = command.ExecuteReader();
+          try
+          {
+            if (reader.Read())
+            {
+              IDList list2 = new IDList();
+              do
+              {
+                list2.Add(Sitecore.Data.ID.Parse(reader.GetGuid(0)));
+              }
+              while (reader.Read());
+              return list2;
+            }
+          }
+          finally
+          {
+            reader.Close();
+          }
+        }
+        finally
+        {
+          command.Connection.Close();
+        }
+      }
+      return null;
+    }
+
+      internal string MakePathQuery(string path)
+      {
+          StringBuilder builder = new StringBuilder();
+          string[] strArray = MainUtil.Split(path, '/');
+          if (strArray.Length > 0)
+          {
+              builder.Append("SELECT ");
+              builder.Append(string.Concat("[Item".ToString(), strArray.Length, "].[ItemId] AS ID0\r\nFROM "));
+              int index = 0;
+              while (index < strArray.Length)
+              {
+                  builder.Append(string.Concat("[Item"+"", (index + 1), "], "));
+                  index++;
+              }
+              builder.Remove(builder.Length - 2, 2);
+              builder.Append("\r\nWHERE ");
+              string str = "" + Helper.FormatID(ItemIDs.Null) + "";
+              for (int j = 0; j < strArray.Length; j++)
+              {
+                  string str2 = string.Concat("", (j + 1), ".");
+                  builder.Append((str2 + "[ParentId] = " + str + "") + "\r\nAND ");
+                  if (strArray[j] != "")
+                  {
+                      string str3 = "ItemName";
+                      if (Sitecore.Data.ID.IsID(strArray[j]))
+                      {
+                          str3 = "ItemId";
+                      }
+                      StringBuilder builder2 = builder;
+                      string[] textArray2 = new string[5];
+                      textArray2[0] = str2;
+                      textArray2[1] = str3;
+                      textArray2[2] = " = " + "" + "";
+                      textArray2[3] = (str3 == "ItemId") ? Helper.FormatID(strArray[j]) : PathNameParameter(j);
+                      textArray2[4] = "" + "\r\nAND ";
+                      builder2.Append(string.Concat(textArray2));
+                  }
+                  str = str2 + "[ItemId]";
+              }
+              builder.Remove(builder.Length - 5, 5);
+              return builder.ToString();
+          }
+          return "";
+      }
+
+      private static string PathNameParameter(int index)
+      {
+          return "?ItemName" + (index + 1);
+      }
+      public override Sitecore.Data.ID SelectSingleID(string query, CallContext context)
+    {
+      IDList list = this.QuickStartXPathResolve(query);
+      if ((list == null) || (list.Count == 0))
+      {
+        list = this.GenericXPathResolve(query);
+      }
+      if ((list != null) && (list.Count > 0))
+      {
+        return list[0];
+      }
+      return null;
+    }
+
+    public override Sitecore.Collections.IDList SelectIDs(string query, CallContext context)
+    {
+      IDList list = this.QuickStartXPathResolve(query);
+      if ((list == null) || (list.Count == 0))
+      {
+        list = this.GenericXPathResolve(query);
+      }
+      return list;
+    }
+
+    internal IDList GenericXPathResolve(string xpaq)
+    {
+      bool flag = true;
+      flag = flag && xpaq.IndexOf("//") < 0;
+      flag = flag && xpaq.IndexOf('[') < 0;
+      flag = flag && xpaq.IndexOf('@') < 0;
+      if (flag)
+      {
+        return this.ResolveFullPath(xpaq);
+      }
+      return null;
+    }
+    internal IDList QuickStartXPathResolve(string xpaq)
+    {
+      bool flag = true;
+      flag = flag && xpaq.IndexOf("//") == 0;
+      flag = flag && xpaq.IndexOf('[') < 0;
+      flag = flag && xpaq.IndexOf('@') < 0;
+      flag = flag && xpaq.LastIndexOf('/') == 1;
+      if (flag)
+      {
+        string itemPath = xpaq.Substring(2);
+        return this.QuickXPathResolveItem(itemPath);
+      }
+      return null;
+    }
+    internal IDList QuickXPathResolveItem(string itemPath)
+    {
+      if (Sitecore.Data.ID.IsID(itemPath))
+      {
+        Sitecore.Data.ID[] iDs = new Sitecore.Data.ID[] { Sitecore.Data.ID.Parse(itemPath) };
+        return IDList.Build(iDs);
+      }
+      ArrayList values = this.CommandManager.GetValues("sc_SelectIdByName", new object[] { "ItemName", itemPath });
+      if (values.Count > 0)
+      {
+        IDList list = new IDList();
+        for (int i = 0; i < values.Count; i++)
+        {
+          list.Add(Sitecore.Data.ID.Parse(values[i]));
+        }
+        return list;
+      }
+
+      return null;
+    }
+    internal CommandManager commandManager;
+    protected string connectionString;
+    internal DataProviderHelper helper;
+    internal object _syncRoot = new object();
+  }
+}

@@ -1,0 +1,10 @@
+namespace Sitecore.V6DBConversion
+{
+  public enum DatabaseStatus
+  {
+    NotConverted,
+    Converted,
+    NotSupported,
+    NotValid
+  }
+}

@@ -1,0 +1,8 @@
+namespace Sitecore.V6DBConversion.Merging
+{
+  public enum MergeMode
+  {
+    ID,
+    Item
+  }
+}

@@ -1,0 +1,39 @@
+using System.Collections.Generic;
+using Sitecore.Configuration;
+using Sitecore.Data.DataProviders;
+using Sitecore.Install.Files;
+using Sitecore.StringExtensions;
+using Sitecore.Update.Installer;
+using Sitecore.Update.Utils;
+using Sitecore.Install;
+using Sitecore.Update.Metadata;
+
+namespace Sitecore.V6DBConversion.Processors
+{
+  public class PostActionsProcessor : UpgradePackageBase
+  {
+    private readonly string historyFilePath;
+
+    public PostActionsProcessor(IOutput output, string databaseName, string historyFilePath)
+      : base(output, databaseName)
+    {
+      this.historyFilePath = historyFilePath;
+    }
+
+    protected override void InternalProcess()
+    {
+      var metadata = Update.UpdateHelper.LoadMetadata(PackagePath);
+      if (metadata == null || string.IsNullOrEmpty(metadata.PostStep))
+      {
+        return;
+      }
+      Utils.Out("<h2>Installing post actions to '{0}' database</h2>".FormatWith(databaseName));
+      var entires = new List<ContingencyEntry>();
+      DiffInstaller.ExecutePostInstallationInstructions(PackagePath, this.historyFilePath, Update.Utils.InstallMode.Install, metadata, null, ref entires);
+      
+      output.Info("Update package post actions have been installed successfully", 3);
+
+      PrintMessages(entires);
+    }
+  }
+}

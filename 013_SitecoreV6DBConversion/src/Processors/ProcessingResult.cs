@@ -1,0 +1,9 @@
+namespace Sitecore.V6DBConversion.Processors
+{
+  public enum ProcessingResult
+  {
+    Failed,
+    Successed,
+    Skipped
+  }
+}

@@ -1,0 +1,53 @@
+namespace Sitecore.V6DBConversion.Processors
+{
+  using System.Collections.Generic;
+  using Sitecore.Configuration;
+  using Sitecore.StringExtensions;
+  using Sitecore.Update;
+  using Sitecore.Update.Installer;
+  using Sitecore.Update.Installer.Exceptions;
+  using Sitecore.Update.Utils;
+  using Sitecore.V6DBConversion.Helpers;
+
+  public class UpgradePackageProcessor : UpgradePackageBase
+  {
+    public string HistoryFilePath { get; private set; }
+
+    public string LogFilePath { get; private set; }
+
+    public UpgradePackageProcessor(IOutput output, string databaseName) : base(output, databaseName)
+    {
+    }
+
+    protected override void InternalProcess()
+    {
+      RebuildLinkDatabase();
+
+      bool allFilesProcessed;
+      string fullHistoryFileName;
+
+      List<ContingencyEntry> contingencyList = DiffInstaller.InstallPackage(PackagePath, InstallMode.Install, null, out allFilesProcessed, out fullHistoryFileName);
+
+      HistoryFilePath = GetPathToLogFileHelper.LocalLogFilePath(UpdateHelper.GetInstallationHistoryLogPath(fullHistoryFileName));
+      LogFilePath = GetPathToLogFileHelper.LocalLogFilePath(UpdateHelper.GetInstallationLogFilePath(fullHistoryFileName));
+
+      this.output.Info("Update package has been installed successfully", 3);
+
+      RebuildLinkDatabase();
+
+      this.PrintMessages(contingencyList);
+
+      contingencyList.Clear();
+    }
+
+    private void RebuildLinkDatabase()
+    {
+      var database = Factory.GetDatabase(this.databaseName);
+      var linkDatabase = Sitecore.Globals.LinkDatabase;
+
+      this.output.Info("Rebuilding link database: {0}...".FormatWith(database.Name));
+      linkDatabase.Rebuild(database);
+    }
+
+  }
+}
