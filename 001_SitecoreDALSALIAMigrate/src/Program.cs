@@ -30,7 +30,7 @@ namespace Sitecore.DALSALIA.Migrate
       Console.WriteLine("   <source provider:connection string>\t Defines the source for the migration tool.");
       Console.WriteLine("                                      \t source provider - type of the source data provider,");
       Console.WriteLine("                                      \t connection string - sets the connection string to an existed database");
-      Console.WriteLine("   <target provider:connection string>\t Defines the source for the migration tool.");
+      Console.WriteLine("   <target provider:connection string>\t Defines the target for the migration tool.");
       Console.WriteLine("                                      \t target provider - type of the target data provider,");
       Console.WriteLine("                                      \t connection string - sets the connection string to the database that will");
       Console.WriteLine("                                      \t be created. If the database exists it will be deleted.");

@@ -22,6 +22,11 @@ namespace Sitecore.DALSALIA.Data
     /// <summary>
     /// Mysql database connection type
     /// </summary>
-    MYSQL
+    MYSQL,
+
+    /// <summary>
+    /// SQLite database connection type
+    /// </summary>
+    SQLITE
   }
 }

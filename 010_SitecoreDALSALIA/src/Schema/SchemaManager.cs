@@ -19,7 +19,7 @@ namespace Sitecore.DALSALIA.Schema
     {
       return ExistsAndIsNotEmpty(provider, false);
     }
-    public static bool ExistsAndIsNotEmpty(IDbProvider provider, bool throwException)
+    public static bool ExistsAndIsNotEmpty(this IDbProvider provider, bool throwException)
     {
       try
       {
@@ -48,7 +48,7 @@ namespace Sitecore.DALSALIA.Schema
       return provider.RunInConnection(connection => ContainsTable(connection, name));
     }
 
-    public static bool ContainsTable(IDbConnection connection, string name)
+    public static bool ContainsTable(this IDbConnection connection, string name)
     {
       Assert.ArgumentNotNull(connection, "connection");
 
@@ -113,7 +113,7 @@ namespace Sitecore.DALSALIA.Schema
       return provider.RunInConnection(connection => GetTables(connection));
     }
 
-    public static IEnumerable<Table> GetTables(IDbConnection connection)
+    public static IEnumerable<Table> GetTables(this IDbConnection connection)
     {
       Assert.ArgumentNotNull(connection, "connection");
       DataRowCollection rows = GetSchemaWithRestrictions(connection, "Tables", null);
@@ -134,12 +134,20 @@ CampaignsOverview
       var result = new List<Table>();
       foreach (DataRow row in rows)
       {
-          if (analyticsTableList.IndexOf("\n" + row["TABLE_NAME"] + "\n", 0, StringComparison.InvariantCultureIgnoreCase) < 0)
+          if (analyticsTableList.IndexOf("\n" + row["TABLE_NAME"] + "\n", 0, StringComparison.InvariantCultureIgnoreCase) < 0 && IsBaseTable(row))
           {
               result.Add(new Table(row));
           }
       }
       return result;
+    }
+
+    private static bool IsBaseTable(DataRow row)
+    {
+      var name = row["TABLE_NAME"].ToString();
+      var type = row.Table.Columns.Contains("TABLE_TYPE") ? row["TABLE_TYPE"].ToString() : "table";
+      return !name.StartsWith("sqlite_", StringComparison.OrdinalIgnoreCase) &&
+             (type.Equals("table", StringComparison.OrdinalIgnoreCase) || type.Equals("BASE TABLE", StringComparison.OrdinalIgnoreCase));
     }
 
     public static IEnumerable<string> GetDatabases(IDbProvider provider)

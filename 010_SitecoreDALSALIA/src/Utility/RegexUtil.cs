@@ -3,7 +3,7 @@ using System.Text.RegularExpressions;
 
 namespace Sitecore.DALSALIA.Utility
 {
-  public class RegexUtil
+  public static class RegexUtil
   {
     public static readonly string BreakLineRegex = "\r\n";
     public static readonly string BreakLines = BreakLineRegex + BreakLineRegex + BreakLineRegex + "|" +
@@ -12,7 +12,7 @@ namespace Sitecore.DALSALIA.Utility
     public static readonly string ExecMarker = "\t[exec]\t";
     public static readonly string ExecBreakLine = BreakLineRegex + ExecMarker;
 
-    public static string FormatExecOutput(string message)
+    public static string FormatExecOutput(this string message)
     {
       string result;
       if (message.StartsWith(BreakLineRegex))

@@ -4,11 +4,10 @@ namespace Sitecore.DALSALIA.Data.Oracle
     using System.Collections.Generic;
     using System.Data;
 
-    internal class OracleSessionManager
+    internal static class OracleSessionManager
     {
-        public string UserName { get; private set; }
 
-        public static IEnumerable<OracleUserSession> GetSesions(IDbConnection connection, string username)
+        public static IEnumerable<OracleUserSession> GetSesions(this IDbConnection connection, string username)
         {
             try
             {
@@ -48,7 +47,7 @@ namespace Sitecore.DALSALIA.Data.Oracle
             Kill(connection, GetSesions(connection, username));
         }
 
-        public static void Kill(IDbConnection connection, IEnumerable<OracleUserSession> users)
+        public static void Kill(this IDbConnection connection, IEnumerable<OracleUserSession> users)
         {
             foreach (var user in users)
             {

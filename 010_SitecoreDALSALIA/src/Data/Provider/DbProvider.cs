@@ -38,6 +38,7 @@ namespace Sitecore.DALSALIA.Data.Provider
                     return databaseType;
                 }
 
+                Assert.IsTrue(this.IsExist, "The database does not exist: " + this.ConnectionString);
                 var database = DatabaseTypeInternal;
                 Assert.IsFalse(database == DatabaseType.Unknown, "Unknown database type");
                 return database;
@@ -101,6 +102,11 @@ namespace Sitecore.DALSALIA.Data.Provider
         }
 
         public abstract DataSource DataSourceType { get; }
+
+        public virtual bool IsExist
+        {
+            get { return true; }
+        }
 
         #endregion //IsNotEmpty
 

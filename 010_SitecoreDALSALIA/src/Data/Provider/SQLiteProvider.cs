@@ -25,7 +25,7 @@ namespace Sitecore.DALSALIA.Data.Provider
         public override bool IsForeignKeyException(SystemException exception)
         {
             var exc = exception as SQLiteException;
-            return exc != null && exc.ErrorCode == SQLiteErrorCode.Constraint;
+            return exc != null && exc.ResultCode == SQLiteErrorCode.Constraint;
         }
 
         public override IDbConnection CreateConnection()

@@ -17,6 +17,10 @@ namespace Sitecore.DALSALIA.Data.Provider.Attributes
     /// <summary>
     /// OMS - Archive database
     /// </summary>
-    OMS = 0x4
+    OMS = 0x4,
+    /// <summary>
+    /// Every database type
+    /// </summary>
+    All = CMS | Security | OMS
   }
 }

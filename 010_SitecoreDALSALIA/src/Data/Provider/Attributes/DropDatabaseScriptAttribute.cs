@@ -1,14 +1,16 @@
-namespace Sitecore.DALSALIA.Data.Provider.Attributes
-{
-    public class DropDatabaseScriptAttribute : DatabaseScriptAttributeBase
-    {
-        #region Constructors and Destructors
+namespace Sitecore.DALSALIA.Data.Provider.Attributes {
+    using System;
 
-        public DropDatabaseScriptAttribute(string script, params string[] tags)
-            : base(script, tags)
-        {
+    [AttributeUsage(AttributeTargets.Class | AttributeTargets.Interface, AllowMultiple=true)]
+    public class DropDatabaseScriptAttribute : DatabaseScriptAttributeBase {
+        public DropDatabaseScriptAttribute(string script, params string[] tags) : base(script, tags) {
+            this.DatabaseType = DatabaseType.All;
         }
 
-        #endregion
+        public DatabaseType DatabaseType { get; set; }
+
+        public override bool Applies(IDbProvider provider) {
+            return this.DatabaseType == DatabaseType.All || ((provider.DatabaseType & this.DatabaseType) > 0);
+        }
     }
 }

@@ -8,6 +8,7 @@ namespace Sitecore.DALSALIA.Data.Provider.Attributes {
 	public class FinalizeDatabaseScriptAttribute : DatabaseScriptAttributeBase {
 		public FinalizeDatabaseScriptAttribute(string script, params string[] tags)
 			: base(script, tags) {
+			this.DatabaseType = DatabaseType.All;
 		}
 
 		/// <summary>
