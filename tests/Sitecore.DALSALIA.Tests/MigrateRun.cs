@@ -10,7 +10,16 @@ namespace Sitecore.DALSALIA.Tests
   /// <summary>Runs the `migrate` console as its Main does and builds small SQLite CMS databases.</summary>
   public static class MigrateRun
   {
+    private static readonly object running = new object();
+
+    /// <summary>One run at a time: the console's output and exit code are process-wide, and test classes run in parallel.</summary>
     public static int Run(out string output, params string[] args)
+    {
+      lock (running)
+        return RunAlone(out output, args);
+    }
+
+    private static int RunAlone(out string output, string[] args)
     {
       var main = System.Reflection.Assembly.Load("migrate").GetType("Sitecore.DALSALIA.Migrate.Program").GetMethod("Main", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
       var writer = new StringWriter();

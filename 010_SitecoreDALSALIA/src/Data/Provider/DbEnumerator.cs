@@ -37,6 +37,9 @@ namespace Sitecore.DALSALIA.Data.Provider {
         }
 
         public void Dispose() {
+            // MoveNext disposes at the end and foreach disposes again: a closed connection has nothing to cancel.
+            if (this.connection.State == ConnectionState.Closed)
+                return;
             this.select.Cancel();
             this.reader.Close();
             this.connection.Close();
