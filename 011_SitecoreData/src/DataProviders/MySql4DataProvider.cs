@@ -60,8 +60,15 @@ namespace Sitecore.Data.DataProviders {
             }
             return result;
         }
+        protected override void WriteField(ItemDefinition item, Globalization.Language language, Version version, ID fieldID, string value, DateTime updated) {
+            ID versionID = GetVersionID(item.ID, language, version);
+            if (versionID == null) {
+                versionID = InsertVersion(item, new VersionUri(language, version));
+            }
+            UpdateField(fieldID, versionID, value);
+        }
         public override bool SetProperty(string name, string value, CallContext context) {
-            System.Collections.ArrayList values = CommandManager.GetValues("SELECT COUNT(*) FROM properties WHERE name={0} AND value={1}", new object[] {
+            System.Collections.ArrayList values = CommandManager.GetValues("SELECT COUNT(*) FROM properties WHERE name={0}", new object[] {
                 "name", name,
                 "value", value
             });
@@ -72,6 +79,11 @@ namespace Sitecore.Data.DataProviders {
                         "name", name,
                         "value", value
                     });
+                } else {
+                    CommandManager.Execute("UPDATE properties SET value={1} WHERE name={0}", new object[] {
+                        "name", name,
+                        "value", value
+                    });
                 }
             }
             return true;
@@ -79,7 +91,7 @@ namespace Sitecore.Data.DataProviders {
         public override bool RemoveProperty(string name, bool isPrefix, CallContext context) {
             if (isPrefix) {
                 CommandManager.Execute("DELETE FROM properties WHERE name LIKE({0})", new object[] {
-                    "name", name
+                    "name", name + "%"
                 });
             } else {
                 CommandManager.Execute("DELETE FROM properties WHERE name={0}", new object[] {

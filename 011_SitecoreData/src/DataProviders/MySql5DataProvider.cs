@@ -2,9 +2,8 @@ using System;
 using Sitecore.Data.DataProviders.MySql;
 using Sitecore.Data.DataProviders.MySql.Procedures;
 using Sitecore.Data.Items;
-using Sitecore.Data.MySql;
 namespace Sitecore.Data.DataProviders {
-    public class MySql5DataProvider : MySqlDataProvider {
+    public class MySql5DataProvider : MySqlDataProviderBase {
         public MySql5DataProvider(string connection) : base(connection) {
         }
         protected override ProcedureAdapter CreateProcedureAdapter() {

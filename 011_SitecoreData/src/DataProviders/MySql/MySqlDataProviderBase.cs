@@ -469,7 +469,7 @@ namespace Sitecore.Data.DataProviders.MySql
     }
     internal void SetTemplateSectionBaseIDs(System.Collections.Hashtable templates)
     {
-      ArrayList values = this.CommandManager.GetValues("sc_GetItemsFieldValue", new object[] { "FieldID", Sitecore.FieldIDs.BaseTemplate });
+      ArrayList values = this.CommandManager.GetValues("sc_GetFieldValues", new object[] { "FieldID", Sitecore.FieldIDs.BaseTemplate });
       int num = 2;
       for (int i = 0; i < (values.Count - (num - 1)); i += num)
       {
@@ -667,7 +667,7 @@ namespace Sitecore.Data.DataProviders.MySql
         string parameterName = batch.AddParameter("ItemID", itemID, true);
         string str2 = batch.AddParameter("SourceID", change.SourceField.ID, false);
         string str3 = batch.AddParameter("TargetID", change.TargetField.ID, false);
-        string text1 = "UPDATE [Data] SET [FieldId] = " + str3 + " WHERE [FieldId] = " + str2 + " AND [ItemId] = (SELECT [ItemId] FROM [Item] WHERE [TemplateId] in (SELECT [ItemId] FROM [Item] WHERE [ParentId] = " + parameterName + ")) ";
+        string text1 = "UPDATE fields SET FieldId = " + str3 + " WHERE FieldId = " + str2 + " AND ItemId = " + parameterName;
         batch.AddSql(text1);
       }
     }
@@ -676,14 +676,14 @@ namespace Sitecore.Data.DataProviders.MySql
     {
       string parameterName = batch.AddParameter("ItemID", itemID, true);
       string str2 = batch.AddParameter("TemplateID", templateID, false);
-      string text1 = "UPDATE [Item] SET [TemplateId] = " + str2 + " WHERE [ParentId] = " + parameterName;
+      string text1 = "UPDATE items SET TemplateID = " + str2 + " WHERE ID = " + parameterName;
       batch.AddSql(text1);
     }
     internal void RemoveFieldSql(TemplateChangeList.TemplateChange change, Sitecore.Data.ID itemID, SqlBatch batch)
     {
       string parameterName = batch.AddParameter("ItemID", itemID, true);
       string str2 = batch.AddParameter("SourceID", change.SourceField.ID, false);
-      string text1 = "DELETE FROM [Data] WHERE [FieldId] = " + str2 + " AND [ItemId] = (SELECT [ItemId] FROM [Item] WHERE [TemplateId] in (SELECT [ItemId] FROM [Item] WHERE [ParentId] = " + parameterName + " )) ";
+      string text1 = "DELETE FROM fields WHERE FieldId = " + str2 + " AND ItemId = " + parameterName;
       batch.AddSql(text1);
     }
     public override Sitecore.Collections.IDList GetPublishQueue(System.DateTime from, System.DateTime to, CallContext context)
@@ -802,11 +802,11 @@ namespace Sitecore.Data.DataProviders.MySql
           if (strArray.Length > 0)
           {
               builder.Append("SELECT ");
-              builder.Append(string.Concat("[Item".ToString(), strArray.Length, "].[ItemId] AS ID0\r\nFROM "));
+              builder.Append(string.Concat("Item", strArray.Length, ".ID AS ID0\r\nFROM "));
               int index = 0;
               while (index < strArray.Length)
               {
-                  builder.Append(string.Concat("[Item"+"", (index + 1), "], "));
+                  builder.Append(string.Concat("items Item", (index + 1), ", "));
                   index++;
               }
               builder.Remove(builder.Length - 2, 2);
@@ -814,25 +814,25 @@ namespace Sitecore.Data.DataProviders.MySql
               string str = "" + Helper.FormatID(ItemIDs.Null) + "";
               for (int j = 0; j < strArray.Length; j++)
               {
-                  string str2 = string.Concat("", (j + 1), ".");
-                  builder.Append((str2 + "[ParentId] = " + str + "") + "\r\nAND ");
+                  string str2 = string.Concat("Item", (j + 1), ".");
+                  builder.Append((str2 + "ParentID = " + str + "") + "\r\nAND ");
                   if (strArray[j] != "")
                   {
-                      string str3 = "ItemName";
+                      string str3 = "Name";
                       if (Sitecore.Data.ID.IsID(strArray[j]))
                       {
-                          str3 = "ItemId";
+                          str3 = "ID";
                       }
                       StringBuilder builder2 = builder;
                       string[] textArray2 = new string[5];
                       textArray2[0] = str2;
                       textArray2[1] = str3;
                       textArray2[2] = " = " + "" + "";
-                      textArray2[3] = (str3 == "ItemId") ? Helper.FormatID(strArray[j]) : PathNameParameter(j);
+                      textArray2[3] = (str3 == "ID") ? Helper.FormatID(strArray[j]) : PathNameParameter(j);
                       textArray2[4] = "" + "\r\nAND ";
                       builder2.Append(string.Concat(textArray2));
                   }
-                  str = str2 + "[ItemId]";
+                  str = str2 + "ID";
               }
               builder.Remove(builder.Length - 5, 5);
               return builder.ToString();

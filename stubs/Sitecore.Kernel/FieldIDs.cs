@@ -1,0 +1,15 @@
+// Stand-in for the CMS host's Sitecore.FieldIDs: IDs of the standard fields.
+// The values are the stand-in's own fixed IDs.
+using Sitecore.Data;
+
+namespace Sitecore
+{
+  public static class FieldIDs
+  {
+    public static readonly ID Icon = ID.Parse("{49DEC878-1261-40E7-870D-F4B71F7F4019}");
+    public static readonly ID Sortorder = ID.Parse("{B6FF5817-3A5F-45AD-8897-B20F69DB53A9}");
+    public static readonly ID Style = ID.Parse("{E8970DDC-B1E5-4768-A317-7D89383A198F}");
+    public static readonly ID BaseTemplate = ID.Parse("{64C670B2-6956-41FB-B7EA-FEF7DC1D4DEF}");
+    public static readonly ID WorkflowState = ID.Parse("{2E70B202-3213-40CE-BA46-7639FB9CD4F9}");
+  }
+}
