@@ -17,7 +17,7 @@ namespace Sitecore.Data.Templates
 
       public TemplateSection.Builder AddSection(string name, ID id)
       {
-        TemplateSection.Builder builder = new TemplateSection.Builder(name, id, Template);
+        TemplateSection.Builder builder = new TemplateSection.Builder(name, id);
         Template.sections.Add(builder.Section);
         return builder;
       }

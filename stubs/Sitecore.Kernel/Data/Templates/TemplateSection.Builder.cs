@@ -5,9 +5,9 @@ namespace Sitecore.Data.Templates
   {
     public class Builder
     {
-      internal Builder(string name, ID id, Template template)
+      internal Builder(string name, ID id)
       {
-        Section = new TemplateSection(name, id, template);
+        Section = new TemplateSection(name, id);
       }
 
       internal TemplateSection Section { get; }

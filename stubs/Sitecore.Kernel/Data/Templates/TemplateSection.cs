@@ -7,18 +7,15 @@ namespace Sitecore.Data.Templates
   {
     private readonly List<TemplateField> fields = new List<TemplateField>();
 
-    private TemplateSection(string name, ID id, Template template)
+    private TemplateSection(string name, ID id)
     {
       Name = name;
       ID = id;
-      Template = template;
     }
 
     public ID ID { get; }
 
     public string Name { get; }
-
-    public Template Template { get; }
 
     public string Control { get; private set; }
 
