@@ -12,5 +12,14 @@ namespace Sitecore
     {
       get { return items ?? (items = new Hashtable()); }
     }
+
+    [System.ThreadStatic]
+    private static Sites.SiteContext site;
+
+    public static Sites.SiteContext Site
+    {
+      get { return site; }
+      set { site = value; }
+    }
   }
 }

@@ -11,5 +11,6 @@ namespace Sitecore
     public static readonly ID Style = ID.Parse("{E8970DDC-B1E5-4768-A317-7D89383A198F}");
     public static readonly ID BaseTemplate = ID.Parse("{64C670B2-6956-41FB-B7EA-FEF7DC1D4DEF}");
     public static readonly ID WorkflowState = ID.Parse("{2E70B202-3213-40CE-BA46-7639FB9CD4F9}");
+    public static readonly ID StandardValues = ID.Parse("{3C7A1E5B-8D24-4F6A-9B0E-51D2C6F84A17}");
   }
 }

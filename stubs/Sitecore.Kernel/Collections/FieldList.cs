@@ -29,6 +29,11 @@ namespace Sitecore.Collections
       values[fieldID] = value;
     }
 
+    public void Remove(ID fieldID)
+    {
+      values.Remove(fieldID);
+    }
+
     public IEnumerator<KeyValuePair<ID, string>> GetEnumerator()
     {
       return values.GetEnumerator();

@@ -5,6 +5,8 @@ namespace Sitecore.Globalization
 {
   public class Language
   {
+    public static readonly Language Any = new Language("*");
+
     private readonly string name;
 
     private Language(string name)

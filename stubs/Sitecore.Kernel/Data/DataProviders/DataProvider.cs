@@ -1,6 +1,7 @@
 // Stand-in for the CMS host's Sitecore.Data.DataProviders.DataProvider: the base of the data providers a database
 // reads and writes its items through. A call a provider does not override does nothing and finds nothing.
 using System;
+using System.Collections.Generic;
 using Sitecore.Collections;
 using Sitecore.Data.Items;
 using Sitecore.Data.Templates;
@@ -57,5 +58,7 @@ namespace Sitecore.Data.DataProviders
     public virtual ID SelectSingleID(string query, CallContext context) { return null; }
 
     public virtual IDList SelectIDs(string query, CallContext context) { return null; }
+
+    public virtual List<string> GetPropertyKeys(string prefix, CallContext context) { return null; }
   }
 }

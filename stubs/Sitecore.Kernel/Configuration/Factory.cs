@@ -1,0 +1,46 @@
+// Stand-in for the CMS host's Sitecore.Configuration.Factory: databases and sites as the program's .config names them.
+// A database is a connection string of that name whose providerName is the type of its data provider (for example
+// "Sitecore.Data.SQLite.SQLiteDataProvider, Sitecore.Kernel"), created with the connection string. A site is an
+// appSetting "site.<name>" holding its attributes: "database=master; rootPath=/sitecore/content/Intranet; startItem=/Home".
+using System;
+using System.Collections.Generic;
+using System.Configuration;
+using System.Data.Common;
+using Sitecore.Data;
+using Sitecore.Data.DataProviders;
+using Sitecore.Sites;
+
+namespace Sitecore.Configuration
+{
+  public static class Factory
+  {
+    private static readonly Dictionary<string, Database> databases = new Dictionary<string, Database>(StringComparer.OrdinalIgnoreCase);
+
+    // The database of that name, null where the config names none.
+    public static Database GetDatabase(string name)
+    {
+      lock (databases)
+      {
+        Database database;
+        if (!databases.TryGetValue(name, out database))
+        {
+          ConnectionStringSettings settings = ConfigurationManager.ConnectionStrings[name];
+          if (settings == null)
+          {
+            return null;
+          }
+          DataProvider provider = (DataProvider)Activator.CreateInstance(Type.GetType(settings.ProviderName, true), settings.ConnectionString);
+          databases[name] = database = new Database(name, new[] { provider });
+        }
+        return database;
+      }
+    }
+
+    // The site of that name, null where the config names none.
+    public static SiteContext GetSite(string siteName)
+    {
+      string attributes = ConfigurationManager.AppSettings["site." + siteName];
+      return attributes == null ? null : new SiteContext(siteName, new DbConnectionStringBuilder { ConnectionString = attributes });
+    }
+  }
+}

@@ -1,0 +1,16 @@
+// Stand-in for the CMS host's Sitecore.Configuration.Settings: settings from the program's .config appSettings.
+using System;
+using System.Configuration;
+using System.IO;
+
+namespace Sitecore.Configuration
+{
+  public static class Settings
+  {
+    // The folder of the program's data and logs: appSetting "DataFolder", relative to the program's folder; "data" by default.
+    public static string DataFolder
+    {
+      get { return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, ConfigurationManager.AppSettings["DataFolder"] ?? "data"); }
+    }
+  }
+}

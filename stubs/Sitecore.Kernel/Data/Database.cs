@@ -1,0 +1,81 @@
+// Stand-in for the CMS host's Sitecore.Data.Database: a named database whose items are read and written through its data
+// providers (Factory.GetDatabase builds it from the program's config). An item is read in a language ("en" unless one is
+// asked; Language.Any takes the first language the item has a version in) and that language's latest version (1 if none).
+using System.Linq;
+using Sitecore.Collections;
+using Sitecore.Data.DataProviders;
+using Sitecore.Data.Items;
+using Sitecore.Globalization;
+
+namespace Sitecore.Data
+{
+  public class Database
+  {
+    private static readonly Language DefaultLanguage = Language.Parse("en");
+    private readonly DataProvider[] providers;
+
+    internal Database(string name, DataProvider[] providers)
+    {
+      Name = name;
+      this.providers = providers;
+      DataManager = new DataManager(this);
+      Engines = new DatabaseEngines(this);
+      Items = new ItemRecords(this);
+    }
+
+    public string Name { get; }
+
+    public DataManager DataManager { get; }
+
+    public DatabaseEngines Engines { get; }
+
+    public ItemRecords Items { get; }
+
+    public DataProvider[] GetDataProviders()
+    {
+      return (DataProvider[])providers.Clone();
+    }
+
+    // The first of the items that have no parent.
+    public Item GetRootItem()
+    {
+      ID rootID = DataManager.GetChildIDs(new ItemDefinition(ID.Null, string.Empty, ID.Null, ID.Null)).FirstOrDefault();
+      return rootID == null ? null : GetItem(rootID);
+    }
+
+    // An item by its ID ("{GUID}") or its path.
+    public Item GetItem(string path)
+    {
+      return GetItem(path, DefaultLanguage);
+    }
+
+    public Item GetItem(string path, Language language)
+    {
+      ID itemID = ID.IsID(path) ? ID.Parse(path) : DataManager.ResolvePath(path);
+      return itemID == null ? null : GetItem(itemID, language);
+    }
+
+    public Item GetItem(ID itemID)
+    {
+      return GetItem(itemID, DefaultLanguage);
+    }
+
+    public Item GetItem(ID itemID, Language language)
+    {
+      ItemDefinition definition = DataManager.GetItemDefinition(itemID);
+      if (definition == null)
+      {
+        return null;
+      }
+      VersionUriList versions = DataManager.GetItemVersions(definition);
+      if (language.Equals(Language.Any))
+      {
+        language = versions.Count > 0 ? versions[0].Language : DefaultLanguage;
+      }
+      VersionUri latest = versions.LastOrDefault(v => v.Language.Equals(language));
+      Version version = latest != null ? latest.Version : Version.Parse(1);
+      FieldList fields = DataManager.GetItemFields(definition, new VersionUri(language, version));
+      return new Item(itemID, new ItemData(definition, language, version, fields), this);
+    }
+  }
+}

@@ -1,0 +1,45 @@
+// Stand-in for the CMS host's Sitecore.Data.Fields.Field: a field of an item. Setting or resetting it needs the item in
+// editing mode.
+using Sitecore.Data.Items;
+
+namespace Sitecore.Data.Fields
+{
+  public class Field
+  {
+    internal Field(ID fieldID, Item item)
+    {
+      ID = fieldID;
+      Item = item;
+    }
+
+    public ID ID { get; }
+
+    public Item Item { get; }
+
+    public string Value
+    {
+      get { return GetValue(true, true); }
+      set { Item.Editing.SetField(ID, value, false); }
+    }
+
+    // The item's own value; else, where allowed, the value its template's standard values item holds; else, where
+    // allowed, the default "". Null where none of these is allowed and found.
+    public string GetValue(bool allowStandardValue, bool allowDefaultValue)
+    {
+      string value = Item.InnerData.Fields[ID];
+      if (value == null && allowStandardValue)
+      {
+        Item templateItem = Item.Database.GetItem(Item.TemplateID, Item.Language);
+        Item standardValues = templateItem == null ? null : new TemplateItem(templateItem).StandardValues;
+        value = standardValues == null ? null : standardValues.InnerData.Fields[ID];
+      }
+      return value == null && allowDefaultValue ? string.Empty : value;
+    }
+
+    // Drops the item's own value, so that the standard value shows.
+    public void Reset()
+    {
+      Item.Editing.SetField(ID, null, true);
+    }
+  }
+}

@@ -1,0 +1,117 @@
+// Stand-in for the CMS host's Sitecore.Data.Items.Item: an item of a database in one language and version, holding the
+// field values read when it was got. Field changes are kept between Editing.BeginEdit and EndEdit, then saved; moves,
+// copies and recycling go to the database at once.
+using System;
+using Sitecore.Collections;
+using Sitecore.Data.Templates;
+using Sitecore.Globalization;
+
+namespace Sitecore.Data.Items
+{
+  public class Item : BaseItem
+  {
+    public Item(ID itemID, ItemData data, Database database)
+    {
+      ID = itemID;
+      InnerData = data;
+      Database = database;
+      Editing = new ItemEditing(this);
+    }
+
+    public ID ID { get; }
+
+    public ItemData InnerData { get; }
+
+    public Database Database { get; }
+
+    public ItemEditing Editing { get; }
+
+    public string Name
+    {
+      get { return InnerData.Definition.Name; }
+    }
+
+    public ID TemplateID
+    {
+      get { return InnerData.Definition.TemplateID; }
+    }
+
+    public Language Language
+    {
+      get { return InnerData.Language; }
+    }
+
+    public Version Version
+    {
+      get { return InnerData.Version; }
+    }
+
+    public override FieldCollection Fields
+    {
+      get { return new FieldCollection(this); }
+    }
+
+    public ItemPath Paths
+    {
+      get { return new ItemPath(this); }
+    }
+
+    public ItemAxes Axes
+    {
+      get { return new ItemAxes(this); }
+    }
+
+    public Item Parent
+    {
+      get
+      {
+        ID parentID = Database.DataManager.GetParentID(InnerData.Definition);
+        return parentID == null || parentID.IsNull ? null : Database.GetItem(parentID, Language);
+      }
+    }
+
+    public ChildList Children
+    {
+      get { return new ChildList(this, Database.DataManager.GetChildIDs(InnerData.Definition)); }
+    }
+
+    public bool HasChildren
+    {
+      get { return Database.DataManager.GetChildIDs(InnerData.Definition).Count > 0; }
+    }
+
+    internal Template Template
+    {
+      get { return Database.Engines.TemplateEngine.GetTemplate(TemplateID); }
+    }
+
+    public ChildList GetChildren()
+    {
+      return Children;
+    }
+
+    public void MoveTo(Item destination)
+    {
+      Database.DataManager.MoveItem(InnerData.Definition, destination.InnerData.Definition);
+    }
+
+    // Copies the item and its descendants, with new IDs, under the destination.
+    public Item CopyTo(Item destination, string copyName)
+    {
+      ID copyID = ID.NewID;
+      Database.DataManager.CopyItem(InnerData.Definition, destination.InnerData.Definition, copyName, copyID);
+      Item copy = Database.GetItem(copyID, Language);
+      foreach (Item child in Children)
+      {
+        child.CopyTo(copy, child.Name);
+      }
+      return copy;
+    }
+
+    // Moves the item and its descendants into the database's "recyclebin" archive; gives the archival ID.
+    public Guid Recycle()
+    {
+      return Database.DataManager.ArchiveItem(InnerData.Definition, "recyclebin", Paths.FullPath);
+    }
+  }
+}

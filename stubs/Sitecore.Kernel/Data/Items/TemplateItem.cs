@@ -1,0 +1,23 @@
+// Stand-in for the CMS host's Sitecore.Data.Items.TemplateItem: a template's item.
+namespace Sitecore.Data.Items
+{
+  public class TemplateItem
+  {
+    private readonly Item item;
+
+    public TemplateItem(Item item)
+    {
+      this.item = item;
+    }
+
+    // The item named by the template item's "__Standard values" field, null where there is none.
+    public Item StandardValues
+    {
+      get
+      {
+        string id = item.InnerData.Fields[FieldIDs.StandardValues];
+        return ID.IsID(id) ? item.Database.GetItem(ID.Parse(id), item.Language) : null;
+      }
+    }
+  }
+}
