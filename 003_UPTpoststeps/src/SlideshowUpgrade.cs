@@ -303,7 +303,7 @@ namespace UPT_poststeps
 						Item image = imageObj.Database.Items[mediaid];
 						if(image != null)
 						{
-							if(intranetFolder != null && image.Axes.IsAncestorOf(intranetFolder))
+							if(intranetFolder != null && intranetFolder.Axes.IsAncestorOf(image))
 							{
 								Logger.LogMoveItem(image.Paths.Path, slideshow.MediaRoot.Paths.Path, image);
 								image.MoveTo(slideshow.MediaRoot);

@@ -80,5 +80,9 @@ namespace Sitecore.Data
     {
       return guid.ToString("B").ToUpperInvariant();
     }
+
+    public ID(string id) : this(Guid.Parse(id))
+    {
+    }
   }
 }

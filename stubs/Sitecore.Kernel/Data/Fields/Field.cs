@@ -16,6 +16,16 @@ namespace Sitecore.Data.Fields
 
     public Item Item { get; }
 
+    // Its name among the fields of the item's template, "" where the template has no such field.
+    public string Name
+    {
+      get
+      {
+        Templates.TemplateField definition = Item.Template == null ? null : System.Array.Find(Item.Template.GetFields(true), f => f.ID == ID);
+        return definition == null ? string.Empty : definition.Name;
+      }
+    }
+
     public string Value
     {
       get { return GetValue(true, true); }
