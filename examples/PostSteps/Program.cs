@@ -23,7 +23,7 @@ public static class Program
   public static readonly ID MaxWidth = ID.Parse("{71D1898B-CDB3-4EEA-B4F9-C5977D1CB44A}");
   public static readonly ID MaxHeight = ID.Parse("{FC30ADEC-8CF1-4E4D-95CC-C33DBFF6B9AB}");
   public static readonly ID Duration = ID.Parse("{D4009B3E-EF70-4627-9BD7-0D4C463543F0}");
-  public static readonly ID MediaImage = ID.NewID, MediaRoot = ID.NewID, Folder = ID.NewID, Image = ID.NewID, SlideshowImage = ID.NewID;
+  public static readonly ID MediaImage = ID.NewID, MediaRoot = ID.NewID, Folder = ID.NewID, Image = ID.NewID, SlideshowImage = ID.NewID, Sunrise = ID.NewID;
   private static readonly Language En = Language.Parse("en");
   private static DataProvider provider;
 
@@ -77,7 +77,7 @@ public static class Program
     ID media = Add(ID.NewID, sitecore, "media library", Folder);
     ID galleryMedia = Add(ID.NewID, Add(ID.NewID, Add(ID.NewID, media, "Intranet", Folder), "Slideshows", Folder), "Gallery", Folder);
     ID logo = Add(ID.NewID, Add(ID.NewID, media, "Images", Folder), "logo", Image);
-    ID sunrise = Add(ID.NewID, Add(ID.NewID, Add(OldMediaRoot, media, "Slideshow images", Folder), "Gallery", Folder), "sunrise", Image);
+    ID sunrise = Add(Sunrise, Add(ID.NewID, Add(OldMediaRoot, media, "Slideshow images", Folder), "Gallery", Folder), "sunrise", Image);
 
     ID home = Add(ID.NewID, Add(ID.NewID, Add(ID.NewID, sitecore, "content", Folder), "Intranet", Folder), "Home", Folder);
     ID gallery = Add(ID.NewID, Add(ID.NewID, home, "News", Folder), "Gallery", IntranetTemplateIDs.SlideShow, MediaRoot, galleryMedia.ToString());
@@ -98,7 +98,7 @@ public static class Program
     {
       Execute("INSERT INTO aspnet_Roles VALUES (@p0, @p1, @p2, @p3, NULL)", Guid.Empty, Guid.NewGuid(), role, role.ToLowerInvariant());
     }
-    foreach (string user in new[] { @"extranet\john", @"sitecore\mary", @"sitecore\ann", @"extranet\ann" })
+    foreach (string user in new[] { @"extranet\john", @"sitecore\mary", @"default\ann", @"extranet\ann" })
     {
       Execute("INSERT INTO aspnet_Users VALUES (@p0, @p1, @p2, @p3, NULL, 0, @p4)", Guid.Empty, Guid.NewGuid(), user, user.ToLowerInvariant(), DateTime.UtcNow);
     }
@@ -176,9 +176,10 @@ public static class Program
     provider.SaveItem(provider.GetItemDefinition(id, new CallContext()), changes, new CallContext());
   }
 
-  private static string ConnectionString(string name)
+  // The connection string with |DataDirectory| (the program's folder) written out.
+  public static string ConnectionString(string name)
   {
-    return ConfigurationManager.ConnectionStrings[name].ConnectionString.Replace("|DataDirectory|", AppDomain.CurrentDomain.BaseDirectory);
+    return ConfigurationManager.ConnectionStrings[name].ConnectionString.Replace("|DataDirectory|", AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/') + "/");
   }
 
   private static void Execute(string sql, params object[] values)

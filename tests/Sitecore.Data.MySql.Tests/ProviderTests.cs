@@ -73,17 +73,17 @@ namespace Sitecore.Data.MySql.Tests
       Write(provider, item, Language.Parse("de"), 1, ids[1], "titel", ids[3], "unversioniert");
 
       Assert.Equal(new[] { "de 1", "en 1", "en 2" }, provider.GetItemVersions(item, context).Select(v => v.Language + " " + v.Version));
-      FieldList fields = Fields(provider, item, En, 2);
+      FieldList fields = MySqlDatabases.Fields(provider, item, En, 2);
       Assert.Equal(new[] { "title 2", "shared", "unversioned" }, new[] { fields[ids[1]], fields[ids[2]], fields[ids[3]] });
-      fields = Fields(provider, item, Language.Parse("de"), 1);
+      fields = MySqlDatabases.Fields(provider, item, Language.Parse("de"), 1);
       Assert.Equal(new[] { "titel", "shared", "unversioniert" }, new[] { fields[ids[1]], fields[ids[2]], fields[ids[3]] });
 
       Write(provider, item, En, 2, ids[1], null);
-      Assert.Null(Fields(provider, item, En, 2)[ids[1]]);
+      Assert.Null(MySqlDatabases.Fields(provider, item, En, 2)[ids[1]]);
 
       provider.RemoveVersion(item, new VersionUri(En, Version.Parse(1)), context);
       Assert.Equal(new[] { "de 1", "en 2" }, provider.GetItemVersions(item, context).Select(v => v.Language + " " + v.Version));
-      fields = Fields(provider, item, En, 2);
+      fields = MySqlDatabases.Fields(provider, item, En, 2);
       Assert.Equal(new[] { null, "shared", "unversioned" }, new[] { fields[ids[1]], fields[ids[2]], fields[ids[3]] });
     }
 
@@ -126,10 +126,10 @@ namespace Sitecore.Data.MySql.Tests
 
       item = provider.GetItemDefinition(item.ID, context);
       Assert.Equal(target[0], item.TemplateID);
-      FieldList fields = Fields(provider, item, En, 1);
+      FieldList fields = MySqlDatabases.Fields(provider, item, En, 1);
       Assert.Equal(new[] { target[1] }, fields.Select(f => f.Key));
       Assert.Equal("kept", fields[target[1]]);
-      Assert.Equal("other", Fields(provider, other, En, 1)[source[1]]);
+      Assert.Equal("other", MySqlDatabases.Fields(provider, other, En, 1)[source[1]]);
     }
 
     [Theory, MemberData(nameof(Providers))]
