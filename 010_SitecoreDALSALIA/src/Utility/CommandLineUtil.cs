@@ -29,7 +29,8 @@ namespace Sitecore.DALSALIA.Utility
       {
         var nameSpace = (DataSourceNamespaceAttribute)AttributeUtil.GetClassCustomAttribute(typeof(DataSource), typeof(DataSourceNamespaceAttribute));
         object[] constuctorParameters = parameters == null || parameters.Count == 0 ? new object[] { splitted[1].Trim(new char[] { '"' }) } : new object[] { splitted[1].Trim(new char[] { '"' }), parameters };
-        return ReflectionUtil.CreateObject(string.Join(".", nameSpace.DefaultNameSpace, typeProvider),constuctorParameters) as DbProvider;
+        var typeName = string.Join(".", nameSpace.DefaultNameSpace, typeProvider);
+        return (ReflectionUtil.CreateObject(typeName, constuctorParameters) ?? ReflectionUtil.CreateObject(typeName, new object[] { constuctorParameters[0] })) as DbProvider;
       }
 
       return null;
@@ -53,11 +54,11 @@ namespace Sitecore.DALSALIA.Utility
 
     public static bool TryParseParameter(string arg, out KeyValuePair<string, string> pair)
     {
-      var splitted = arg.ToLower().Split(new[] { '=' }, 2);
+      var splitted = arg.Split(new[] { '=' }, 2);
       {
         if (splitted.Length == 2)
         {
-          pair = new KeyValuePair<string, string>(splitted[0], splitted[1]);
+          pair = new KeyValuePair<string, string>(splitted[0].ToLower(), splitted[1]);
           return true;
         }
       }

@@ -112,6 +112,7 @@ namespace Sitecore.DALSALIA.Data.Provider
             var arguments = new ArgumentCollection();
             arguments.AddArgument("USER", builder.UserID);
             arguments.AddArgument("TBS", Parameters[TABLESPACE]);
+            arguments.AddArgument("PASSWORD", builder.Password);
             return arguments;
         }
 
@@ -173,7 +174,7 @@ namespace Sitecore.DALSALIA.Data.Provider
             if (result.Failed)
             {
                 if (result.StandardError.Contains("ORA-01918")) return; // user does not exists
-                if (result.StandardOutput.Contains("ORA-01940")) throw new DbException("Could not delete the database because of it is locked by another process");
+                if (result.StandardError.Contains("ORA-01940")) throw new DbException("Could not delete the database because of it is locked by another process");
                 throw new Exception(result.StandardError);
             }
 
@@ -204,6 +205,7 @@ namespace Sitecore.DALSALIA.Data.Provider
                                          new Sitecore.DALSALIA.Data.Provider.Adapter.Oracle.GuidToStringValueAdapter(),
                                      new BoolToIntValueAdapter(),
                                      new InColumnNameAdapter(),
+                                     new EmptyApplicationNameAdapter(),
                                  };
 
 
