@@ -25,5 +25,10 @@ namespace Sitecore
     {
       return value.Split(new[] { separator }, StringSplitOptions.RemoveEmptyEntries);
     }
+
+    public static bool IsType(Type type, Type baseType)
+    {
+      return baseType.IsAssignableFrom(type);
+    }
   }
 }

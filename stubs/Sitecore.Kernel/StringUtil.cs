@@ -12,5 +12,11 @@ namespace Sitecore
     {
       return value == null ? defaultValue : value.ToString();
     }
+
+    // The rest of the text from start on; "" when start lies past its end.
+    public static string Mid(string value, int start)
+    {
+      return start >= value.Length ? string.Empty : value.Substring(start);
+    }
   }
 }

@@ -1,0 +1,32 @@
+// Stand-in for the CMS host's Sitecore.Diagnostics.Assert: checks that throw with the given message.
+using System;
+
+namespace Sitecore.Diagnostics
+{
+  public static class Assert
+  {
+    public static void IsNotNull(object value, string message)
+    {
+      if (value == null)
+      {
+        throw new InvalidOperationException(message);
+      }
+    }
+
+    public static void IsNotNull(object value, string format, params object[] args)
+    {
+      if (value == null)
+      {
+        throw new InvalidOperationException(args.Length > 0 ? string.Format(format, args) : format);
+      }
+    }
+
+    public static void IsTrue(bool condition, string message)
+    {
+      if (!condition)
+      {
+        throw new InvalidOperationException(message);
+      }
+    }
+  }
+}
