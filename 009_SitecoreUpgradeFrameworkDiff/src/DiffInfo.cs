@@ -99,10 +99,10 @@ namespace Sitecore.UpgradeFramework.Diff
         throw new System.Exception(string.Format("Result cannot be saved: Directory '{0}' not found.", folderPath));
       }
 
-      using (FileStream stream = new FileStream(folderPath.TrimEnd('\\') + "\\" + OutputFileName, FileMode.Create, FileAccess.Write, FileShare.Write))
+      using (FileStream stream = new FileStream(Path.Combine(folderPath, OutputFileName), FileMode.Create, FileAccess.Write, FileShare.Write))
       {
         SerializationContext context = SerializationCommandFactory.GetSerializationContext();
-        context.Data.Add("filesRootPath", folderPath.TrimEnd('\\') + "\\" + FilesRoot);
+        context.Data.Add("filesRootPath", Path.Combine(folderPath, FilesRoot));
         Serialize(stream, context);
       }
     }
@@ -168,10 +168,10 @@ namespace Sitecore.UpgradeFramework.Diff
 
       try
       {
-        using (FileStream stream = new FileStream(folderPath.TrimEnd('\\') + "\\" + OutputFileName, FileMode.Open, FileAccess.Read, FileShare.Read))
+        using (FileStream stream = new FileStream(Path.Combine(folderPath, OutputFileName), FileMode.Open, FileAccess.Read, FileShare.Read))
         {
           SerializationContext context = SerializationCommandFactory.GetSerializationContext();
-          context.Data.Add("filesRootPath", folderPath.TrimEnd('\\') + "\\" + FilesRoot);
+          context.Data.Add("filesRootPath", Path.Combine(folderPath, FilesRoot));
           return LoadDiff(stream, context);
         }
       }

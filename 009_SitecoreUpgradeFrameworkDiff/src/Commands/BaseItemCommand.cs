@@ -9,6 +9,7 @@ using Sitecore.UpgradeFramework.Diff.Data.Items;
 using Sitecore.UpgradeFramework.Diff.Interfaces;
 using Sitecore.UpgradeFramework.Diff.Utils;
 using Sitecore.Data.Serialization.ObjectModel;
+using Sitecore.Reflection;
 
 namespace Sitecore.UpgradeFramework.Diff.Commands
 {
@@ -154,6 +155,7 @@ namespace Sitecore.UpgradeFramework.Diff.Commands
 				context.Data.Remove("databasename");
 				context.Data.Remove("itemid");
 				context.Data.Remove("itempath");
+				context.Data.Remove("parent");
 			}
 		}
 
@@ -233,6 +235,7 @@ namespace Sitecore.UpgradeFramework.Diff.Commands
 					context.Data.Remove("databasename");
 					context.Data.Remove("itemid");
 					context.Data.Remove("itempath");
+					context.Data.Remove("parent");
 				}
 			}
 		}

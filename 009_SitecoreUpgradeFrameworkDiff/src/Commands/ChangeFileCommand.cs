@@ -90,7 +90,7 @@ namespace Sitecore.UpgradeFramework.Diff.Commands
 
 		protected override void SerializeCollisionBehavior(XmlWriter writer, SerializationContext context)
 		{
-			if (this.CollisionBehavior != CollisionBehavior.Ignore)
+			if (this.CollisionBehavior != CollisionBehavior.Ignore && this.CollisionBehavior != CollisionBehavior.Undefined)
 			{
 				writer.WriteStartElement("skipIfModified");
 				writer.WriteValue(this.CollisionBehavior == CollisionBehavior.Skip);
@@ -133,7 +133,7 @@ namespace Sitecore.UpgradeFramework.Diff.Commands
 					writer.WriteValue(this.relatedFilePath);
 					writer.WriteFullEndElement();
 
-					FileUtils.SerializeFile(this.stream, directory.TrimEnd( new[] { '\\' }) + @"\" + this.relatedFilePath.TrimStart( new[] { '\\' }));
+					FileUtils.SerializeFile(this.stream, Path.Combine(directory, this.relatedFilePath.TrimStart('\\', '/')));
 				}
 
 				writer.WriteStartElement("oldHashCode");

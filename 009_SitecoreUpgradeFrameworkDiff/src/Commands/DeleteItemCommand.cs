@@ -75,7 +75,7 @@ namespace Sitecore.UpgradeFramework.Diff.Commands
 		#region Command Serialization Methods
 		protected override void SerializeCollisionBehavior(XmlWriter writer, SerializationContext context)
 		{
-			if (this.CollisionBehavior != CollisionBehavior.Ignore)
+			if (this.CollisionBehavior != CollisionBehavior.Ignore && this.CollisionBehavior != CollisionBehavior.Undefined)
 			{
 				writer.WriteStartElement("skipIfHasChildren");
 				writer.WriteValue(this.CollisionBehavior == CollisionBehavior.Skip);

@@ -11,6 +11,8 @@ namespace Sitecore.UpgradeFramework.Diff.Filters
 		protected string path;
 		protected bool useRegex;
 		protected FilterType filterType;
+		// Paths are matched with the separator of the system the files were read on.
+		protected static readonly string separator = System.IO.Path.DirectorySeparatorChar.ToString();
 		#endregion
 
 		#region Constructors
@@ -23,9 +25,9 @@ namespace Sitecore.UpgradeFramework.Diff.Filters
 
 			if (!useRegex)
 			{
-				this.path = this.path.Trim().ToLower().Replace("/", @"\");
+				this.path = this.path.Trim().ToLower().Replace("/", separator).Replace(@"\", separator);
 
-				if (this.path.StartsWith(@"\"))
+				if (this.path.StartsWith(separator))
 				{
 					this.path = this.path.Substring(1, this.path.Length - 1);
 				}
@@ -70,16 +72,16 @@ namespace Sitecore.UpgradeFramework.Diff.Filters
 				{
 					string tempPath = this.GetPath();
 
-					if (tempPath.IndexOf(@"\") < 0)
+					if (tempPath.IndexOf(separator) < 0)
 					{
 						return Tristate.Positive;
 					}
 
-					string pathToCompare = tempPath.Substring(0, tempPath.LastIndexOf(@"\") + 1);
+					string pathToCompare = tempPath.Substring(0, tempPath.LastIndexOf(separator) + 1);
 
 					if (this.filterType != FilterType.Item)
 					{
-						if ((dataItem.ItemPath.Trim().ToLower() + @"\").StartsWith(pathToCompare))
+						if ((dataItem.ItemPath.Trim().ToLower() + separator).StartsWith(pathToCompare))
 						{
 							return Tristate.Positive;
 						}
@@ -132,9 +134,9 @@ namespace Sitecore.UpgradeFramework.Diff.Filters
 		{
 			string pRootPath = newRootPath.Trim().ToLower();
 
-			if (!pRootPath.EndsWith(@"\"))
+			if (!pRootPath.EndsWith(separator))
 			{
-				pRootPath += @"\";
+				pRootPath += separator;
 			}
 
 			return pRootPath;

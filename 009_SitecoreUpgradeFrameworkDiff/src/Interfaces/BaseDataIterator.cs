@@ -24,8 +24,8 @@ namespace Sitecore.UpgradeFramework.Diff.Interfaces
         }
 
         /// <summary>
-        /// Filters are tried in list order and the first definite answer wins: True excludes the
-        /// item and logs it, False keeps it, and anything else moves on to the next filter. When no
+        /// Filters are tried in list order and the first definite answer wins: Negative excludes the
+        /// item and logs it, Positive keeps it, and anything else moves on to the next filter. When no
         /// filter decides, the item is kept. Item filters apply only to content items, and File
         /// filters only to other items.
         /// </summary>
@@ -42,10 +42,10 @@ namespace Sitecore.UpgradeFramework.Diff.Interfaces
                     }
                     switch (filter.ProcessDataItem(dataItem))
                     {
-                        case Tristate.True:
+                        case Tristate.Negative:
                             Trace.TraceInformation(String.Format("Filtered: {0} : condition {1} : type {2}\n", dataItem.ItemPath, filter.Path, filter.GetType()));
                             return false;
-                        case Tristate.False:
+                        case Tristate.Positive:
                             return true;
                         default:
                             continue;

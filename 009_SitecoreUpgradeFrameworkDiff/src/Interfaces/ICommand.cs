@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Sitecore.UpgradeFramework.Diff.Configuration;
-using Sitecore.UpgradeFramework.Diff.Constants;
 
 namespace Sitecore.UpgradeFramework.Diff.Interfaces
 {

@@ -3,7 +3,6 @@ using System.IO;
 using System.Security.Cryptography;
 using System.Xml;
 
-using Sitecore.Install;
 using Sitecore.IO;
 
 namespace Sitecore.UpgradeFramework.Diff.Utils
@@ -46,8 +45,8 @@ namespace Sitecore.UpgradeFramework.Diff.Utils
                     reader.ReadStartElement("file");
                     string filePath = reader.ReadString();
                     reader.ReadEndElement();
-                    string basePath = Path.GetFullPath(baseLocation.TrimEnd('\\') + "\\");
-                    string fullPath = Path.GetFullPath(baseLocation.TrimEnd('\\') + "\\" + filePath.TrimStart('\\'));
+                    string basePath = Path.GetFullPath(baseLocation).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+                    string fullPath = Path.GetFullPath(Path.Combine(baseLocation, filePath.TrimStart('\\', '/')));
                     if (!fullPath.StartsWith(basePath, StringComparison.OrdinalIgnoreCase))
                     {
                         throw new IOException("File path is outside the base location: " + filePath);
@@ -88,6 +87,7 @@ namespace Sitecore.UpgradeFramework.Diff.Utils
             using (FileStream fileStream = new FileStream(location, FileMode.Create, FileAccess.Write))
             {
                 byte[] buffer = new byte[stream.Length];
+                stream.Seek(0L, SeekOrigin.Begin);
                 stream.Read(buffer, 0, buffer.Length);
                 fileStream.Write(buffer, 0, buffer.Length);
             }

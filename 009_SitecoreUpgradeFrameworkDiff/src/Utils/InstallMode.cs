@@ -3,6 +3,6 @@ namespace Sitecore.UpgradeFramework.Diff.Utils
   public enum InstallMode
   {
     Install,
-    Update
+    Upgrade
   }
 }

@@ -1,0 +1,7 @@
+namespace Sitecore.UpgradeFramework.Diff.Data
+{
+  public interface IDataProvider : IDataProcessor
+  {
+    object Clone();
+  }
+}

@@ -1,0 +1,6 @@
+namespace Sitecore.UpgradeFramework.Diff.Data.Items.SnapShot
+{
+  public class FileSystemDataItemConverter : ISnapShotConverter
+  {
+  }
+}

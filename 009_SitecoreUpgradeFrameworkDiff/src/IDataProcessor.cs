@@ -1,0 +1,7 @@
+namespace Sitecore.UpgradeFramework.Diff
+{
+  public interface IDataProcessor
+  {
+    string Name { get; }
+  }
+}
