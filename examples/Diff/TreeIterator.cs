@@ -17,7 +17,7 @@ public class TreeIterator : BaseDataIterator
     root = Path.GetFullPath(root).TrimEnd(Path.DirectorySeparatorChar);
     foreach (string path in Directory.GetFileSystemEntries(root, "*", SearchOption.AllDirectories))
     {
-      string folder = Path.GetDirectoryName(path).Substring(root.Length);
+      string folder = Path.GetDirectoryName(path).Substring(root.Length).TrimStart(Path.DirectorySeparatorChar);
       string name = Path.GetFileName(path);
       if (!content)
       {

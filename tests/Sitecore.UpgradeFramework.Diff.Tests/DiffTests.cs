@@ -163,6 +163,8 @@ public class DiffTests
     }
 
     Assert.All(Factory.Instance.GetSupportedCommands().Keys, name => Assert.Contains("<" + name + ">", xml));
+    // The installer routes package entries by prefix: each command has its own.
+    Assert.Equal(15, Factory.Instance.GetSupportedCommands().Values.Select(c => c.CommandPrefix).Distinct().Count());
     Assert.Equal(xml, Xml(loaded));
     Assert.Equal("Title Read me tag Upgrade " + diff.BuildDate.ToString("s"),
       string.Join(" ", loaded.Title, loaded.Readme, loaded.Tag, loaded.InstallMode, loaded.BuildDate.ToString("s")));
