@@ -39,7 +39,7 @@ namespace Sitecore.V6DBConversion
 
       using (new SecurityDisabler())
       {
-        fieldsFolder = database.GetItem(MoveFieldTypes.FieldTypesItemPath);
+        fieldsFolder = database.GetItem(Processors.FieldTypesProcessor.FieldTypesItemPath);
       }
 
       if (fieldsFolder == null)
@@ -69,7 +69,7 @@ namespace Sitecore.V6DBConversion
 
                   foreach (Field field in item.Fields)
                   {
-                    if (MoveFieldTypes.FieldsToIgnore.Contains(field.ID))
+                    if (Processors.FieldTypesProcessor.FieldsToIgnore.Contains(field.ID))
                     {
                       continue;
                     }

@@ -14,6 +14,8 @@ namespace Sitecore.V6DBConversion
 
     void Warn(string message);
 
+    void Error(string message);
+
     void Error(string message, Exception exception);
   }
 }

@@ -17,7 +17,7 @@ namespace Sitecore.V6DBConversion
 {
 	public partial class SelectDatabases : AdminPage
 	{
-		public static readonly ID FolderMasterID = ID.Parse("{30235F43-6242-4107-87AB-5267E34EDF0C}");
+		public static readonly ID FolderMasterID = Sitecore.Data.ID.Parse("{30235F43-6242-4107-87AB-5267E34EDF0C}");
 		public enum DatabaseType
 		{
 			Content,
@@ -45,7 +45,7 @@ namespace Sitecore.V6DBConversion
 		protected void btnNext_Click(object sender, EventArgs e)
 		{
 			SaveSettings();
-			string page = ConversionIsAutomatic ? "Conversion.aspx" : "ManualConversion.aspx";
+			string page = ConversionIsAutomatic ? "AutomaticRun.aspx" : "Main.aspx";
 			Response.Redirect(page);
 		}
 		protected void btnBack_Click(object sender, EventArgs e)

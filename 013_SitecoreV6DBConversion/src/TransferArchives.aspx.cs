@@ -24,7 +24,7 @@ namespace Sitecore.V6DBConversion
 {
     public class TransferArchives : AdminPage
     {
-        private static readonly ID ArchiveItemTemplateId = ID.Parse("{BF2B8DA2-3CBA-485D-8F85-3788B8AFBDBF}");
+        private static readonly ID ArchiveItemTemplateId = Sitecore.Data.ID.Parse("{BF2B8DA2-3CBA-485D-8F85-3788B8AFBDBF}");
         private static readonly string SessionKeyPrefix = "TransferArchives";
         protected MultiView mlvMain;
         protected View viewConversion;

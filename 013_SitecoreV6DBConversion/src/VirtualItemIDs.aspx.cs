@@ -52,7 +52,7 @@ namespace Sitecore.V6DBConversion
           if (!Utils.ItemExists(name, TemplateIDs.StandardTemplate))
             continue;
           var ds = SelectDatabases.Settings[name];
-          if (!ds.Selected || ds.Type != SelectDatabases.Feature.Content)
+          if (!ds.Selected || ds.Type != SelectDatabases.DatabaseType.Content)
             continue;
           var li = new ListItem(name) { Selected = true };
           cblDatabases.Items.Add(li);

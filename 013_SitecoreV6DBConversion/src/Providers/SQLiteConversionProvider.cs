@@ -124,12 +124,12 @@ namespace Sitecore.V6DBConversion.Providers
       int totalUpdated = 0;
 
       var tableNames = new List<string>();
-      if ((updateMode & UpdateMode.SharedFields) > 0)
+      if ((updateMode & UpdateMode.Content) > 0)
       {
         tableNames.AddRange(Tables.FieldsTables);
       }
 
-      if ((updateMode & UpdateMode.UnversionedFields) > 0)
+      if ((updateMode & UpdateMode.Archive) > 0)
       {
         tableNames.Add("ArchivedFields");
       }
@@ -196,12 +196,12 @@ namespace Sitecore.V6DBConversion.Providers
       int totalUpdated = 0;
 
       var tableNames = new List<string>();
-      if ((updateMode & UpdateMode.SharedFields) > 0)
+      if ((updateMode & UpdateMode.Content) > 0)
       {
         tableNames.Add("Items");
       }
 
-      if ((updateMode & UpdateMode.UnversionedFields) > 0)
+      if ((updateMode & UpdateMode.Archive) > 0)
       {
         tableNames.Add("ArchivedItems");
       }

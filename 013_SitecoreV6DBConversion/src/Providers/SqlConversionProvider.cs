@@ -566,9 +566,9 @@ namespace Sitecore.V6DBConversion.Providers
       int result = 0;
 
       List<string> tableNames = new List<string>();
-      if ((updateMode & UpdateMode.NotArchived) > 0)
+      if ((updateMode & UpdateMode.Content) > 0)
         tableNames.AddRange(Tables.FieldsTables);
-      if ((updateMode & UpdateMode.Archived) > 0)
+      if ((updateMode & UpdateMode.Archive) > 0)
         tableNames.Add("ArchivedFields");
 
       string condition = "{0}FieldId{1} = {4}" + FromGuidToRaw(fieldId.Guid) + "{4}";
@@ -729,9 +729,9 @@ select {0}ItemId{1} from {0}SharedFields{1} where _condition_
 
       List<string> itemTables = new List<string>();
 
-      if ((updateMode & UpdateMode.NotArchived) > 0)
+      if ((updateMode & UpdateMode.Content) > 0)
         itemTables.Add("Items");
-      if ((updateMode & UpdateMode.Archived) > 0)
+      if ((updateMode & UpdateMode.Archive) > 0)
         itemTables.Add("ArchivedItems");
 
       string property = definitionPart.ToString();
@@ -786,10 +786,11 @@ select {0}ItemId{1} from {0}SharedFields{1} where _condition_
         .Replace("_id_", idFieldName).Replace("_table_", tableName);
 
       var lastId = Guid.Empty;
+      int index;
       do
       {
         // Must be reseted
-        int index = 0;
+        index = 0;
         // Read rows
         using (DataProviderReader reader = sitecoreDataApi.CreateReader(sql, "LastId", lastId))
         {

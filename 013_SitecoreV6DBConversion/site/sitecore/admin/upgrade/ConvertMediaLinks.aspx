@@ -1,0 +1,20 @@
+<%@ Page Language="C#" AutoEventWireup="true" Inherits="Sitecore.V6DBConversion.ConvertMediaLinks" %>
+<html>
+<head><title>Database conversion: convert media links</title></head>
+<body>
+  <form id="mainForm" runat="server">
+    <h1>Convert media links</h1>
+    <asp:MultiView ID="mlvMain" runat="server">
+      <asp:View ID="viewNoData" runat="server">
+        <p>There is nothing to do: no selected content database.</p>
+      </asp:View>
+      <asp:View ID="viewMain" runat="server">
+        <asp:CheckBoxList ID="cblDatabases" runat="server" />
+        <asp:Button ID="btnProcess" runat="server" Text="Convert" OnClick="Process_Click" />
+        <asp:Panel ID="pnlResponse" runat="server" Height="400px" />
+      </asp:View>
+    </asp:MultiView>
+    <p><a href="Main.aspx">Back to the steps</a></p>
+  </form>
+</body>
+</html>
