@@ -8,15 +8,12 @@ namespace Sitecore.V6DBConversion
   using Data;
   using Links;
   using Processors;
-  using Sitecore.Data.Engine;
   using Sitecore.IO;
   using Sitecore.StringExtensions;
   using Sitecore.Update.Installer;
-  using Sitecore.Update.Installer.Exceptions;
   using Sitecore.Update.Utils;
   using Sitecore.V6DBConversion.Helpers;
   using Sitecore.V6DBConversion.Web;
-  using Sitecore.Web.UI.Sheer;
 
   public class InstallUpdatePackage : AdminPage
   {

@@ -10,15 +10,8 @@ using Sitecore.Configuration;
 using Sitecore.Data;
 using Sitecore.Sites;
 using Sitecore.StringExtensions;
-using Sitecore.Update;
-using Sitecore.Update.Installation;
-using Sitecore.Update.Interfaces;
-using Sitecore.Update.Metadata;
-using Sitecore.Update.Packaging.PostActions;
-using Sitecore.Update.Publishing;
 using Sitecore.V6DBConversion.Processors;
 using Sitecore.V6DBConversion.Web;
-using Sitecore.Web;
 
 namespace Sitecore.V6DBConversion
 {

@@ -21,5 +21,20 @@ namespace Sitecore
       get { return site; }
       set { site = value; }
     }
+
+    [System.ThreadStatic]
+    private static Security.Domains.Domain domain;
+
+    // The domain accounts are looked up in: "sitecore" unless a DomainSwitcher says otherwise.
+    public static Security.Domains.Domain Domain
+    {
+      get { return domain ?? Configuration.Factory.GetDomain("sitecore"); }
+      set { domain = value; }
+    }
+
+    public static Globalization.Language Language
+    {
+      get { return Globalization.Language.Parse("en"); }
+    }
   }
 }

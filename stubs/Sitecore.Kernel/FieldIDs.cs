@@ -12,5 +12,10 @@ namespace Sitecore
     public static readonly ID BaseTemplate = ID.Parse("{64C670B2-6956-41FB-B7EA-FEF7DC1D4DEF}");
     public static readonly ID WorkflowState = ID.Parse("{2E70B202-3213-40CE-BA46-7639FB9CD4F9}");
     public static readonly ID StandardValues = ID.Parse("{3C7A1E5B-8D24-4F6A-9B0E-51D2C6F84A17}");
+
+    public static readonly ID LayoutField = ID.Parse("{E548F575-FDBD-43B7-B845-DB48D0212423}");
+    public static readonly ID Branches = ID.Parse("{1856B3F0-1B23-45F8-B707-1F3B521655E0}");
+    public static readonly ID Security = ID.Parse("{C26466A7-7AD0-411D-9856-3A14D327D02A}");
+    public static readonly ID InheritSecurity = ID.Parse("{AABDF009-34DF-4104-9337-AE28E1B3ADA1}");
   }
 }

@@ -25,5 +25,32 @@ namespace Sitecore
     {
       return value.Split(new[] { separator }, StringSplitOptions.RemoveEmptyEntries);
     }
+
+    // Writes to the current response at once.
+    public static void Out(string value)
+    {
+      Out(value, true);
+    }
+
+    public static void Out(string value, bool lineBreak)
+    {
+      System.Web.HttpResponse response = System.Web.HttpContext.Current.Response;
+      response.Write(lineBreak ? value + "<br>" : value);
+      response.Flush();
+    }
+
+    public static bool IsID(string value)
+    {
+      return Data.ID.IsID(value);
+    }
+
+    // The ID made of the MD5 hash of the text.
+    public static Data.ID GetMD5Hash(string value)
+    {
+      using (System.Security.Cryptography.MD5 md5 = System.Security.Cryptography.MD5.Create())
+      {
+        return new Data.ID(new Guid(md5.ComputeHash(System.Text.Encoding.UTF8.GetBytes(value))));
+      }
+    }
   }
 }

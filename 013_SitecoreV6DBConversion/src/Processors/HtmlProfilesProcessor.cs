@@ -10,7 +10,6 @@ using Sitecore.Data.Items;
 using Sitecore.Diagnostics;
 using Sitecore.Globalization;
 using Sitecore.IO;
-using Sitecore.Publishing;
 using Sitecore.Security.Accounts;
 using Sitecore.SecurityModel;
 using Sitecore.StringExtensions;

@@ -1,11 +1,9 @@
 using System.Collections.Generic;
 using Sitecore.Configuration;
 using Sitecore.Data.DataProviders;
-using Sitecore.Install.Files;
 using Sitecore.StringExtensions;
 using Sitecore.Update.Installer;
 using Sitecore.Update.Utils;
-using Sitecore.Install;
 using Sitecore.Update.Metadata;
 
 namespace Sitecore.V6DBConversion.Processors

@@ -5,7 +5,6 @@ namespace Sitecore.V6DBConversion.Processors
   using Sitecore.StringExtensions;
   using Sitecore.Update;
   using Sitecore.Update.Installer;
-  using Sitecore.Update.Installer.Exceptions;
   using Sitecore.Update.Utils;
   using Sitecore.V6DBConversion.Helpers;
 

@@ -2,21 +2,16 @@ using System;
 using System.Configuration.Provider;
 using System.Web.UI;
 using Sitecore.Globalization;
-using Sitecore.Security.AccountManagement;
-using Sitecore.Web.UI;
 
 namespace Sitecore.V6DBConversion.Providers
 {
   using System.Configuration.Provider;
   using System.Runtime.CompilerServices;
 
-  using Oracle.DataAccess.Client;
 
   using Sitecore.Collections;
   using Sitecore.Data;
   using Sitecore.Data.Fields;
-  using Sitecore.Data.Oracle;
-  using Sitecore.Data.SqlServer;
   using Sitecore.Diagnostics;
 
   public delegate string ConvertSecurityFieldDelegate(string securityFieldValue, bool breakInheritance, Guid itemID, bool processingArchive);

@@ -35,5 +35,15 @@ namespace Sitecore.Collections
     {
       return GetEnumerator();
     }
+
+    public Item this[Data.ID itemID]
+    {
+      get { return items.Find(child => child.ID == itemID); }
+    }
+
+    public Item[] ToArray()
+    {
+      return items.ToArray();
+    }
   }
 }

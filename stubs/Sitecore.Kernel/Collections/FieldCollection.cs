@@ -4,10 +4,13 @@ using Sitecore.Data;
 using Sitecore.Data.Fields;
 using Sitecore.Data.Items;
 using Sitecore.Data.Templates;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
 
 namespace Sitecore.Collections
 {
-  public class FieldCollection
+  public class FieldCollection : IEnumerable
   {
     private readonly Item item;
 
@@ -29,6 +32,20 @@ namespace Sitecore.Collections
         ID fieldID = definition != null ? definition.ID : isID ? ID.Parse(fieldName) : null;
         return definition != null || (fieldID != null && item.InnerData.Fields[fieldID] != null) ? new Field(fieldID, item) : null;
       }
+    }
+
+    public Field this[ID fieldID]
+    {
+      get { return this[fieldID.ToString()]; }
+    }
+
+    // The template's fields, then the fields the item holds values of that its template lacks.
+    public IEnumerator GetEnumerator()
+    {
+      Template template = item.Template;
+      List<ID> ids = template == null ? new List<ID>() : template.GetFields(true).Select(f => f.ID).ToList();
+      ids.AddRange(item.InnerData.Fields.Select(pair => pair.Key).Where(id => !ids.Contains(id)));
+      return ids.Select(id => new Field(id, item)).GetEnumerator();
     }
   }
 }

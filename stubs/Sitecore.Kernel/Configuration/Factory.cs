@@ -9,6 +9,9 @@ using System.Data.Common;
 using Sitecore.Data;
 using Sitecore.Data.DataProviders;
 using Sitecore.Sites;
+using System.Linq;
+using Sitecore.Security.Domains;
+using Sitecore.SecurityModel;
 
 namespace Sitecore.Configuration
 {
@@ -41,6 +44,40 @@ namespace Sitecore.Configuration
     {
       string attributes = ConfigurationManager.AppSettings["site." + siteName];
       return attributes == null ? null : new SiteContext(siteName, new DbConnectionStringBuilder { ConnectionString = attributes });
+    }
+
+    public static Database GetDatabase(string name, bool assert)
+    {
+      Database database = GetDatabase(name);
+      if (database == null && assert)
+      {
+        throw new InvalidOperationException("Could not find database: " + name);
+      }
+      return database;
+    }
+
+    // The names of the config's connection strings whose providerName is a data provider type, in the config's order.
+    public static string[] GetDatabaseNames()
+    {
+      return ConfigurationManager.ConnectionStrings.Cast<ConnectionStringSettings>()
+        .Where(s => !string.IsNullOrEmpty(s.ProviderName) && typeof(DataProvider).IsAssignableFrom(Type.GetType(s.ProviderName, false) ?? typeof(object)))
+        .Select(s => s.Name).ToArray();
+    }
+
+    public static List<Database> GetDatabases()
+    {
+      return GetDatabaseNames().Select(name => GetDatabase(name)).ToList();
+    }
+
+    // The domains of the stored accounts.
+    public static string[] GetDomainNames()
+    {
+      return DomainManager.GetDomainNames().ToArray();
+    }
+
+    public static Domain GetDomain(string name)
+    {
+      return GetDomainNames().Contains(name, StringComparer.OrdinalIgnoreCase) ? new Domain(name) : null;
     }
   }
 }

@@ -12,5 +12,29 @@ namespace Sitecore.Configuration
     {
       get { return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, ConfigurationManager.AppSettings["DataFolder"] ?? "data"); }
     }
+
+    // An appSetting, "" where there is none.
+    public static string GetSetting(string name)
+    {
+      return ConfigurationManager.AppSettings[name] ?? string.Empty;
+    }
+
+    // The site's log folder: appSetting "LogFolder", "/temp/logs" by default.
+    public static string LogFolder
+    {
+      get { return ConfigurationManager.AppSettings["LogFolder"] ?? "/temp/logs"; }
+    }
+
+    // appSetting "DefaultSQLTimeout" ("hh:mm:ss"), 5 minutes by default.
+    public static TimeSpan DefaultSQLTimeout
+    {
+      get { return TimeSpan.Parse(ConfigurationManager.AppSettings["DefaultSQLTimeout"] ?? "00:05:00"); }
+    }
+
+    public static class Indexing
+    {
+      // The stand-in keeps no search indexes; the switch is only kept.
+      public static bool Enabled { get; set; }
+    }
   }
 }

@@ -107,5 +107,10 @@ namespace Sitecore.Data
       database.Engines.TemplateEngine.Reset();
       return database.GetDataProviders().Any(call);
     }
+
+    public DataSource DataSource
+    {
+      get { return new DataSource(this); }
+    }
   }
 }

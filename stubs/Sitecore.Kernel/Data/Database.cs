@@ -18,6 +18,10 @@ namespace Sitecore.Data
     {
       Name = name;
       this.providers = providers;
+      foreach (DataProvider provider in providers)
+      {
+        provider.Database = this;
+      }
       DataManager = new DataManager(this);
       Engines = new DatabaseEngines(this);
       Items = new ItemRecords(this);
@@ -76,6 +80,24 @@ namespace Sitecore.Data
       Version version = latest != null ? latest.Version : Version.Parse(1);
       FieldList fields = DataManager.GetItemFields(definition, new VersionUri(language, version));
       return new Item(itemID, new ItemData(definition, language, version, fields), this);
+    }
+
+    public DatabaseProperties Properties
+    {
+      get { return new DatabaseProperties(this); }
+    }
+
+    // The item a query finds; the stand-in takes item paths as queries.
+    public Item SelectSingleItem(string query)
+    {
+      return GetItem(query);
+    }
+
+    // The item in that language and version (Version.Latest: its latest version).
+    public Item GetItem(ID itemID, Language language, Version version)
+    {
+      Item item = GetItem(itemID, language);
+      return item == null || version == Version.Latest || item.Version.Equals(version) ? item : null;
     }
   }
 }

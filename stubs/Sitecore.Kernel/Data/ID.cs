@@ -9,7 +9,7 @@ namespace Sitecore.Data
 
     private readonly Guid guid;
 
-    private ID(Guid guid)
+    public ID(Guid guid)
     {
       this.guid = guid;
     }
@@ -79,6 +79,36 @@ namespace Sitecore.Data
     public override string ToString()
     {
       return guid.ToString("B").ToUpperInvariant();
+    }
+
+    public ID(string value) : this(Guid.Parse(value))
+    {
+    }
+
+    public static ID Parse(ID value)
+    {
+      return value;
+    }
+
+    // The ID the text holds, else the default.
+    public static ID Parse(string value, ID defaultValue)
+    {
+      return IsID(value) ? Parse(value) : defaultValue;
+    }
+
+    public static bool IsNullOrEmpty(ID id)
+    {
+      return ReferenceEquals(id, null) || id.IsNull;
+    }
+
+    public Guid ToGuid()
+    {
+      return guid;
+    }
+
+    public ShortID ToShortID()
+    {
+      return new ShortID(this);
     }
   }
 }

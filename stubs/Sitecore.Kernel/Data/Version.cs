@@ -33,5 +33,8 @@ namespace Sitecore.Data
     {
       return Number.ToString();
     }
+
+    // Asks for an item's latest version.
+    public static readonly Version Latest = new Version(0);
   }
 }

@@ -12,5 +12,42 @@ namespace Sitecore.Diagnostics
         throw new ArgumentNullException(name);
       }
     }
+
+    public static void ArgumentNotNull(object argument, string argumentName)
+    {
+      if (argument == null)
+      {
+        throw new ArgumentNullException(argumentName);
+      }
+    }
+
+    public static void ArgumentNotNullOrEmpty(string argument, string argumentName)
+    {
+      if (string.IsNullOrEmpty(argument))
+      {
+        throw new ArgumentException("Null or empty argument", argumentName);
+      }
+    }
+
+    public static void ArgumentCondition(bool condition, string argumentName, string message)
+    {
+      if (!condition)
+      {
+        throw new ArgumentException(message, argumentName);
+      }
+    }
+
+    public static void IsTrue(bool condition, string message)
+    {
+      if (!condition)
+      {
+        throw new InvalidOperationException(message);
+      }
+    }
+
+    public static void IsFalse(bool condition, string message)
+    {
+      IsTrue(!condition, message);
+    }
   }
 }

@@ -35,5 +35,16 @@ namespace Sitecore.Globalization
     {
       return name;
     }
+
+    public string Name
+    {
+      get { return name; }
+    }
+
+    public static bool TryParse(string value, out Language language)
+    {
+      language = string.IsNullOrEmpty(value) ? null : new Language(value);
+      return language != null;
+    }
   }
 }

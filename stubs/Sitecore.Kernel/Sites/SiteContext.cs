@@ -34,5 +34,10 @@ namespace Sitecore.Sites
       object value;
       return attributes.TryGetValue(name, out value) ? (string)value : string.Empty;
     }
+
+    public static SiteContext GetSite(string siteName)
+    {
+      return Factory.GetSite(siteName);
+    }
   }
 }

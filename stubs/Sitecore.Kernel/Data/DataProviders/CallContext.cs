@@ -3,5 +3,12 @@ namespace Sitecore.Data.DataProviders
 {
   public class CallContext
   {
+    public CallContext()
+    {
+    }
+
+    public CallContext(DataManager dataManager, int providerCount)
+    {
+    }
   }
 }

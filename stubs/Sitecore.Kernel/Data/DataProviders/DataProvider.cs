@@ -11,6 +11,9 @@ namespace Sitecore.Data.DataProviders
 {
   public abstract class DataProvider
   {
+    // The database the provider serves (set when the database is built).
+    public Database Database { get; internal set; }
+
     public virtual bool AddToPublishQueue(ID itemID, string action, DateTime date, CallContext context) { return false; }
 
     public virtual int AddVersion(ItemDefinition item, VersionUri baseVersion, CallContext context) { return -1; }

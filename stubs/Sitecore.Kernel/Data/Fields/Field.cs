@@ -41,5 +41,21 @@ namespace Sitecore.Data.Fields
     {
       Item.Editing.SetField(ID, null, true);
     }
+
+    // Its template field's name, else its ID.
+    public string Name
+    {
+      get
+      {
+        Templates.TemplateField definition = Item.Template == null ? null : System.Array.Find(Item.Template.GetFields(true), f => f.ID == ID);
+        return definition != null ? definition.Name : ID.ToString();
+      }
+    }
+
+    // Whether the item holds a value of its own.
+    public bool HasValue
+    {
+      get { return Item.InnerData.Fields[ID] != null; }
+    }
   }
 }

@@ -16,6 +16,7 @@ namespace Sitecore.Data.Items
         Field field = Fields[fieldName];
         return field == null ? string.Empty : field.Value;
       }
+      set { Fields[fieldName].Value = value; }
     }
   }
 }

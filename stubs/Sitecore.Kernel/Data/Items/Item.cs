@@ -5,6 +5,7 @@ using System;
 using Sitecore.Collections;
 using Sitecore.Data.Templates;
 using Sitecore.Globalization;
+using Sitecore.Data.Fields;
 
 namespace Sitecore.Data.Items
 {
@@ -29,6 +30,7 @@ namespace Sitecore.Data.Items
     public string Name
     {
       get { return InnerData.Definition.Name; }
+      set { throw new NotImplementedException("Renaming items is not in the stand-in yet."); }
     }
 
     public ID TemplateID
@@ -112,6 +114,50 @@ namespace Sitecore.Data.Items
     public Guid Recycle()
     {
       return Database.DataManager.ArchiveItem(InnerData.Definition, "recyclebin", Paths.FullPath);
+    }
+
+    public string TemplateName
+    {
+      get { return Template == null ? string.Empty : Template.Name; }
+    }
+
+    public ID ParentID
+    {
+      get { return Database.DataManager.GetParentID(InnerData.Definition); }
+    }
+
+    public ItemRuntimeSettings RuntimeSettings { get; } = new ItemRuntimeSettings();
+
+    // A field's value by field ID ("" where none); set in editing mode.
+    public string this[ID fieldID]
+    {
+      get { return new Field(fieldID, this).Value; }
+      set { Editing.SetField(fieldID, value, false); }
+    }
+
+    public void Delete()
+    {
+      throw new NotImplementedException("Deleting items is not in the stand-in yet.");
+    }
+
+    public Item Add(string name, TemplateID templateID)
+    {
+      throw new NotImplementedException("Adding items is not in the stand-in yet.");
+    }
+
+    public Item Add(string name, TemplateItem template)
+    {
+      throw new NotImplementedException("Adding items is not in the stand-in yet.");
+    }
+
+    public string GetOuterXml(bool includeSubitems)
+    {
+      throw new NotImplementedException("Item XML is not in the stand-in yet.");
+    }
+
+    public void Paste(string xml, bool changeIDs, PasteMode mode)
+    {
+      throw new NotImplementedException("Pasting item XML is not in the stand-in yet.");
     }
   }
 }

@@ -48,5 +48,11 @@ namespace Sitecore.Data.Items
       }
       changes.FieldChanges.Add(new FieldChange(fieldID, item.Language, item.Version, value, remove));
     }
+
+    // Saves the changes; the stand-in keeps no statistics fields, so the flags change nothing.
+    public bool EndEdit(bool updateStatistics, bool silent)
+    {
+      return EndEdit();
+    }
   }
 }

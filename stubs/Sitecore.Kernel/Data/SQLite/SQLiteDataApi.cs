@@ -30,5 +30,11 @@ namespace Sitecore.Data.SQLite
     {
       return new SQLiteConnection(ConnectionString);
     }
+
+    // Whether the tables keep IDs as text rather than as 16 bytes: appSetting "SQLite.GuidAsString".
+    public static bool GuidAsString
+    {
+      get { return string.Equals(System.Configuration.ConfigurationManager.AppSettings["SQLite.GuidAsString"], "true", System.StringComparison.OrdinalIgnoreCase); }
+    }
   }
 }

@@ -3,7 +3,7 @@ namespace Sitecore.Security.Accounts
 {
   public class Role
   {
-    private Role(string name)
+    internal Role(string name)
     {
       Name = name;
     }
@@ -14,6 +14,11 @@ namespace Sitecore.Security.Accounts
     public static Role FromName(string roleName)
     {
       return AccountStore.Exists("aspnet_Roles", "LoweredRoleName", roleName) ? new Role(roleName) : null;
+    }
+
+    public static bool Exists(string roleName)
+    {
+      return AccountStore.Exists("aspnet_Roles", "LoweredRoleName", roleName);
     }
   }
 }

@@ -29,6 +29,9 @@ namespace Sitecore.Data.DataProviders.Sql
       _api = api;
     }
 
+    // The size of the chunks a blob is kept in (rows of the Blobs table).
+    public int BlobChunkSize { get; set; } = 1024 * 1024;
+
     protected internal SqlDataApi Api
     {
       get { return _api; }

@@ -1,0 +1,19 @@
+// Stand-in for the CMS host's Sitecore.Globals: the site's server utility and the link database.
+using System.Web;
+using Sitecore.Links;
+
+namespace Sitecore
+{
+  public static class Globals
+  {
+    public static HttpServerUtility Server
+    {
+      get { return HttpContext.Current.Server; }
+    }
+
+    public static LinkDatabase LinkDatabase
+    {
+      get { return new LinkDatabase(); }
+    }
+  }
+}
