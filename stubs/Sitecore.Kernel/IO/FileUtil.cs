@@ -1,6 +1,9 @@
-// Stand-in for the CMS host's Sitecore.IO.FileUtil: path joins and mapping onto the program's folder.
+// Stand-in for the CMS host's Sitecore.IO.FileUtil: paths of the site. A path starting with "/" or "~" is a path of the
+// site (its folder under the web server, else the program's folder), unless it already lies in that folder or is an
+// existing file or folder of the machine.
 using System;
 using System.IO;
+using System.Web.Hosting;
 
 namespace Sitecore.IO
 {
@@ -25,14 +28,30 @@ namespace Sitecore.IO
       return part1.TrimEnd(separator) + separator + part2.TrimStart(separator);
     }
 
-    // A rooted path is kept; a virtual one ("/bin/x.dll", "~/x") lies below the program's folder.
     public static string MapPath(string path)
     {
-      if (Path.IsPathRooted(path) && File.Exists(path))
+      string root = HostingEnvironment.IsHosted ? HostingEnvironment.ApplicationPhysicalPath : AppDomain.CurrentDomain.BaseDirectory;
+      if (path.StartsWith(root) || !(path.StartsWith("/") || path.StartsWith("~")) || (Path.IsPathRooted(path) && (File.Exists(path) || Directory.Exists(path))))
       {
         return path;
       }
-      return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, path.TrimStart('~', '/', '\\'));
+      return HostingEnvironment.IsHosted ? HostingEnvironment.MapPath(path) : Path.Combine(root, path.TrimStart('~', '/'));
+    }
+
+    public static string GetValidFilePath(string path)
+    {
+      return path;
+    }
+
+    public static bool FileExists(string path)
+    {
+      return File.Exists(MapPath(path));
+    }
+
+    public static string GetParentPath(string path)
+    {
+      int index = path.TrimEnd('/').LastIndexOf('/');
+      return index < 0 ? string.Empty : path.Substring(0, index);
     }
   }
 }

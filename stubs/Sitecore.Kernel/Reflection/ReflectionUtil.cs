@@ -81,5 +81,10 @@ namespace Sitecore.Reflection
       }
       return true;
     }
+
+    public static object CreateObject(string typeName)
+    {
+      return Activator.CreateInstance(Type.GetType(typeName, true));
+    }
   }
 }
