@@ -114,7 +114,7 @@ namespace Sitecore.DALSALIA.UI
       // directly without Invoke.
       CheckForIllegalCrossThreadCalls = false;
 
-      // The six transfer events only append their message to the row's log; the remaining events
+      // The seven transfer events only append their message to the row's log; the remaining events
       // also change status, progress or the summary.
       workerManager = new BackgroundWorkerManager(migrationWorker);
       workerManager.Created += new EventHandler<WorkManagerEventArgs>(OnTransferEvent);
@@ -123,6 +123,7 @@ namespace Sitecore.DALSALIA.UI
       workerManager.TableCopying += new EventHandler<WorkManagerEventArgs>(OnTransferEvent);
       workerManager.TableCopied += new EventHandler<WorkManagerEventArgs>(OnTransferEvent);
       workerManager.TableNotFound += new EventHandler<WorkManagerEventArgs>(OnTransferEvent);
+      workerManager.TableSkipped += new EventHandler<WorkManagerEventArgs>(OnTransferEvent);
       workerManager.TaskStart += new EventHandler<WorkManagerEventArgs>(OnTaskStart);
       workerManager.TaskEnd += new EventHandler<WorkManagerEventArgs>(OnTaskEnd);
       workerManager.Estimated += new EventHandler<WorkManagerEventArgs>(OnEstimated);
@@ -206,7 +207,7 @@ namespace Sitecore.DALSALIA.UI
 
     /// <summary>
     /// A null or empty info shows the completed and failed label texts; otherwise info follows the
-    /// prefix. Text over 64 characters keeps its first 59 plus "...", 62 in all.
+    /// prefix. Text over 63 characters keeps its first 59 plus "...", 62 in all.
     /// </summary>
     private void BuildTrayStatistic(string info)
     {
@@ -223,7 +224,7 @@ namespace Sitecore.DALSALIA.UI
         data.Append(info);
       }
 
-      if (data.Length > 64)
+      if (data.Length > 63)
       {
         niTray.Text = data.ToString(0, 59) + "...";
         return;

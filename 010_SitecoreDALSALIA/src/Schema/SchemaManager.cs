@@ -43,6 +43,35 @@ namespace Sitecore.DALSALIA.Schema
       }
     }
 
+    /// <summary>
+    /// True when the provider's database exists and opens, whether or not it holds tables.
+    /// </summary>
+    public static bool IsExistOrEmpty(IDbProvider provider, bool throwException)
+    {
+      try
+      {
+        var dbProvider = provider as DbProvider;
+        if (dbProvider != null)
+        {
+          Assert.IsTrue(dbProvider.IsExist, "The database does not exist: " + dbProvider.ConnectionString);
+        }
+        using (IDbConnection connection = provider.CreateConnection())
+        {
+          connection.Open();
+          return true;
+        }
+      }
+      catch (Exception)
+      {
+        if (!throwException)
+        {
+          return false;
+        }
+
+        throw;
+      }
+    }
+
     public static bool ContainsTable(IDbProvider provider, string name)
     {
       return provider.RunInConnection(connection => ContainsTable(connection, name));

@@ -13,7 +13,7 @@ namespace Sitecore.DALSALIA.Utility
   {
     public static void CopyDatabase(string source, string target, TransferContext context)
     {
-      var sourceProvider = CommandLineUtil.ParseDbProvider(source);
+      var sourceProvider = CommandLineUtil.ParseDbProvider(source, context.SourceParameters);
       var targetProvider = CommandLineUtil.ParseDbProvider(target, context.Parameters);
       context.RegisterProviderEvents(targetProvider);
 

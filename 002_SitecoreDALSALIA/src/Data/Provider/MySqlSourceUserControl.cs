@@ -6,6 +6,7 @@
  */
 using System;
 using System.Collections.Generic;
+using MySql.Data.MySqlClient;
 using Sitecore.DALSALIA.Data;
 using Sitecore.DALSALIA.Test.Data;
 using Sitecore.DALSALIA.UI.Controls.Data;
@@ -18,9 +19,31 @@ namespace Sitecore.DALSALIA.Data.Provider
 {
     public partial class MySqlSourceUserControl : TestConnectionUserControl
     {
+        /// <summary>
+        /// The saved connection string; Connection keeps the options it holds that the panel doesn't
+        /// show, such as the port.
+        /// </summary>
+        private string savedConnection = string.Empty;
+
         public MySqlSourceUserControl()
         {
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// Rebuilt from the controls on every read; with no database selected it names none.
+        /// </summary>
+        public override string Connection
+        {
+            get
+            {
+                var cs = new MySqlConnectionStringBuilder(savedConnection);
+                cs.Server = tbSourceServer.Text;
+                cs.UserID = tbSourceLogin.Text;
+                cs.Password = tbSourcePassword.Text;
+                cs.Database = cbSourceDatabase.SelectedIndex >= 0 ? (string) cbSourceDatabase.SelectedItem : string.Empty;
+                return cs.ToString();
+            }
         }
 
         public override DirectionType DirectionType
@@ -36,6 +59,46 @@ namespace Sitecore.DALSALIA.Data.Provider
         public override DataSource Provider
         {
             get { return DataSource.MYSQL; }
+        }
+
+        public override void SetArgs(ProviderArgs args)
+        {
+            var cs = new MySqlConnectionStringBuilder(args.ConnectionString);
+            savedConnection = args.ConnectionString;
+            tbSourceServer.Text = cs.Server;
+            tbSourceLogin.Text = cs.UserID;
+            tbSourcePassword.Text = cs.Password;
+            if (!cs.Database.IsBlank())
+            {
+                LoadDatabaseList(new[] { cs.Database });
+            }
+        }
+
+        /// <summary>
+        /// A blank server fails before any connection is tried; otherwise the test opens a
+        /// connection, and any error becomes a failed TestResult.
+        /// </summary>
+        public override TestResult Test()
+        {
+            if (tbSourceServer.Text.IsBlank())
+            {
+                string fieldName = Resources.SERVER;
+                return new TestResult(new ArgumentNullException(fieldName, Resources.CANNOT_BE_NULL_OR_EMPTY.FormatWith(fieldName)));
+            }
+
+            try
+            {
+                using (var connection = new MySqlConnection(Connection))
+                {
+                    connection.Open();
+                }
+            }
+            catch (Exception ex)
+            {
+                return new TestResult(ex);
+            }
+
+            return TestResult.SuccessfulTestResult;
         }
 
         public override bool TestBeforeStart()
@@ -85,6 +148,37 @@ namespace Sitecore.DALSALIA.Data.Provider
             {
                 btnSourceRefresh_Click(this, new EventArgs());
             }
+        }
+
+        /// <summary>
+        /// Lists the server's databases; on a MySqlException the list keeps its earlier contents.
+        /// </summary>
+        private void btnSourceRefresh_Click(object sender, EventArgs e)
+        {
+            var cs = new MySqlConnectionStringBuilder(Connection);
+            cs.Database = string.Empty;
+            var databases = new List<string>();
+            try
+            {
+                using (var connection = new MySqlConnection(cs.ToString()))
+                {
+                    connection.Open();
+                    using (var command = new MySqlCommand("SHOW DATABASES", connection))
+                    using (var reader = command.ExecuteReader())
+                    {
+                        while (reader.Read())
+                        {
+                            databases.Add(reader.GetString(0));
+                        }
+                    }
+                }
+            }
+            catch (MySqlException)
+            {
+                return;
+            }
+
+            LoadDatabaseList(databases);
         }
     }
 }

@@ -5,6 +5,7 @@
  */
 using System;
 using System.Collections.Generic;
+using MySql.Data.MySqlClient;
 using Sitecore.DALSALIA.Data;
 using Sitecore.DALSALIA.Test.Data;
 using Sitecore.DALSALIA.UI.Controls.Data;
@@ -23,6 +24,38 @@ namespace Sitecore.DALSALIA.Data.Provider
         public MySqlTargetUserControl()
         {
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// The saved connection string; the connection keeps the options it holds that the panel
+        /// doesn't show, such as the port.
+        /// </summary>
+        private string savedConnection = string.Empty;
+
+        public override string Connection
+        {
+            get
+            {
+                MySqlConnectionStringBuilder cs = TestConnection;
+                cs.Database = tbTargetDatabase.Text;
+                return cs.ToString();
+            }
+        }
+
+        /// <summary>
+        /// The server and credentials without a database, which the migration creates.
+        /// </summary>
+        private MySqlConnectionStringBuilder TestConnection
+        {
+            get
+            {
+                var cs = new MySqlConnectionStringBuilder(savedConnection);
+                cs.Server = tbTargetServer.Text;
+                cs.UserID = tbTargetLogin.Text;
+                cs.Password = tbTargetPassword.Text;
+                cs.Database = string.Empty;
+                return cs;
+            }
         }
 
         /// <summary>
@@ -50,6 +83,43 @@ namespace Sitecore.DALSALIA.Data.Provider
         public override DataSource Provider
         {
             get { return DataSource.MYSQL; }
+        }
+
+        public override void SetArgs(ProviderArgs args)
+        {
+            var cs = new MySqlConnectionStringBuilder(args.ConnectionString);
+            savedConnection = args.ConnectionString;
+            tbTargetServer.Text = cs.Server;
+            tbTargetLogin.Text = cs.UserID;
+            tbTargetPassword.Text = cs.Password;
+            tbTargetDatabase.Text = cs.Database;
+            cbDelete.Checked = args.DeleteIfExist;
+        }
+
+        /// <summary>
+        /// Opens a connection to the server only; any error becomes a failed TestResult.
+        /// </summary>
+        public override TestResult Test()
+        {
+            if (tbTargetServer.Text.IsBlank())
+            {
+                string fieldName = Resources.SERVER;
+                return new TestResult(new ArgumentNullException(fieldName, Resources.CANNOT_BE_NULL_OR_EMPTY.FormatWith(fieldName)));
+            }
+
+            try
+            {
+                using (var connection = new MySqlConnection(TestConnection.ToString()))
+                {
+                    connection.Open();
+                }
+            }
+            catch (Exception ex)
+            {
+                return new TestResult(ex);
+            }
+
+            return TestResult.SuccessfulTestResult;
         }
 
         public override bool TestBeforeStart()

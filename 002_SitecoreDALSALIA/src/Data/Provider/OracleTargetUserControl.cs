@@ -173,7 +173,7 @@ namespace Sitecore.DALSALIA.Data.Provider
             }
             if (this.tbTargetDatabase.Text.IsBlank())
             {
-                MessageBox.CannotBeEmpty(Resources.SOURCE_DATABASE);
+                MessageBox.CannotBeEmpty(Resources.TARGET_DATABASE);
                 return false;
             }
             return base.TestBeforeStart();

@@ -139,7 +139,7 @@ namespace Sitecore.DALSALIA.Data.Provider
     {
       get
       {
-        return DataSource.SQLite;
+        return DataSource.SQLITE;
       }
     }
 

@@ -68,7 +68,7 @@ namespace Sitecore.DALSALIA.Data.Provider
     {
       get
       {
-        return global::Sitecore.DALSALIA.Data.DataSource.SqlServer;
+        return global::Sitecore.DALSALIA.Data.DataSource.SQLSERVER;
       }
     }
 

@@ -73,6 +73,11 @@ namespace Sitecore.DALSALIA.Data.Context
         public IDictionary<string, string> Parameters { get; private set; }
 
         /// <summary>
+        /// Gets or sets the parameters of the source provider.
+        /// </summary>
+        public IDictionary<string, string> SourceParameters { get; set; }
+
+        /// <summary>
         /// Gets or sets the worker.
         /// </summary>
         /// <value>The worker.</value>

@@ -24,6 +24,7 @@ namespace Sitecore.DALSALIA.UI.DC.Data
         public event EventHandler<WorkManagerEventArgs> TableCopied;
         public event EventHandler<WorkManagerEventArgs> TableCopying;
         public event EventHandler<WorkManagerEventArgs> TableNotFound;
+        public event EventHandler<WorkManagerEventArgs> TableSkipped;
         public event EventHandler<WorkManagerEventArgs> TaskEnd;
         public event EventHandler<WorkManagerEventArgs> TaskStart;
         private long count;
@@ -60,8 +61,21 @@ namespace Sitecore.DALSALIA.UI.DC.Data
             }
         }
 
+        /// <summary>
+        /// Stops all tasks: the queued ones end here as failed, the running one at its next
+        /// cancellation point.
+        /// </summary>
         public void StopWorkerThread()
         {
+            lock (lockObj)
+            {
+                while (works.Count > 1)
+                {
+                    Work queued = works[1];
+                    works.RemoveAt(1);
+                    InvokeFailed(new WorkManagerEventArgs("The task was cancelled.", queued.Number, EventArgs.Empty, 0));
+                }
+            }
             worker.CancelAsync();
         }
 
@@ -72,6 +86,7 @@ namespace Sitecore.DALSALIA.UI.DC.Data
             try
             {
                 var transferContext = new TransferContext(work.TargetArgs.DeleteIfExist, work.TargetArgs.Parameters);
+                transferContext.SourceParameters = work.SourceArgs.Parameters;
                 transferContext.IsEstimated = true;
                 transferContext.Worker = sender as BackgroundWorker;
                 transferContext.RecordInserted += new EventHandler<RecordInsertedArgs>(OnRecordInserted);
@@ -81,6 +96,7 @@ namespace Sitecore.DALSALIA.UI.DC.Data
                 transferContext.TableCopying += new EventHandler<TableCopyingArgs>(OnTableCopying);
                 transferContext.TableCopied += new EventHandler<TableCopiedArgs>(OnTableCopied);
                 transferContext.TableNotFound += new EventHandler<TableNotFoundArgs>(OnTableNotFound);
+                transferContext.TableSkipped += new EventHandler<TableCopyingArgs>(OnTableSkipped);
                 transferContext.Estimated += new EventHandler<EstimatedArgs>(OnEstimated);
                 totalCount = 0;
 
@@ -236,6 +252,17 @@ namespace Sitecore.DALSALIA.UI.DC.Data
                 lock (lockObj)
                 {
                     TableNotFound(this, new WorkManagerEventArgs(string.Format("Table: {0} is not found", e.TableName), works[0].Number, e, totalCount));
+                }
+            }
+        }
+
+        private void OnTableSkipped(object sender, TableCopyingArgs e)
+        {
+            if (TableSkipped != null)
+            {
+                lock (lockObj)
+                {
+                    TableSkipped(this, new WorkManagerEventArgs(string.Format("Table: {0} was skipped", e.Table.Name), works[0].Number, e, totalCount));
                 }
             }
         }
