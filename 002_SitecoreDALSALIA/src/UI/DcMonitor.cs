@@ -500,6 +500,7 @@ namespace Sitecore.DALSALIA.UI
         row.Cells[statusColumn].Value = Resources.WAITING;
         row.Cells[statusColumn].Style.ForeColor = Color.Orange;
         row.Selected = true;
+        dgTask.AutoResizeRow(n);
 
         lbTotal.Text = Resources.TOTAL_TASK.FormatWith(n + 1);
         UpdateSummary();

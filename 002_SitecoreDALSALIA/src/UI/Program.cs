@@ -5,6 +5,7 @@
  * closed. The message loop runs only while the monitor is not disposed.
  */
 using System;
+using System.IO;
 using System.Windows.Forms;
 using System.Threading;
 
@@ -18,6 +19,13 @@ namespace Sitecore.DALSALIA.UI
 		/// </summary>
 		private static readonly Mutex appSingleton = new Mutex(false, "Sitecore DB Vendor Change Tool - {0FE3123F-EABB-4bc5-8FF5-3E1F1EB93680}");
 
+		/// <summary>
+		/// Mono keeps a named mutex inside one process, so a lock on a file in the temp folder, which
+		/// both runtimes hold across processes, tells a second launch too. It is held until the
+		/// process ends.
+		/// </summary>
+		private static FileStream instanceLock;
+
 	    /// <summary>
         /// Start the application.
 	    /// </summary>
@@ -25,7 +33,7 @@ namespace Sitecore.DALSALIA.UI
 		private static void Main()
         {
             // A zero timeout returns at once, giving false when another instance owns the mutex.
-            if (appSingleton.WaitOne(TimeSpan.Zero, true)) 
+            if (appSingleton.WaitOne(TimeSpan.Zero, true) && LockInstance()) 
 		    {
 		        Application.EnableVisualStyles();
                 Application.SetCompatibleTextRenderingDefault(false);
@@ -67,6 +75,20 @@ namespace Sitecore.DALSALIA.UI
             {
 				// alert the user
 			    MessageBox.Show("The application is already opened.", "Data Migration Monitor", System.Windows.Forms.MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+			}
+		}
+
+		private static bool LockInstance()
+		{
+			instanceLock = new FileStream(Path.Combine(Path.GetTempPath(), "{0FE3123F-EABB-4bc5-8FF5-3E1F1EB93680}.lock"), FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite);
+			try
+			{
+				instanceLock.Lock(0, 1);
+				return true;
+			}
+			catch (IOException)
+			{
+				return false;
 			}
 		}
 

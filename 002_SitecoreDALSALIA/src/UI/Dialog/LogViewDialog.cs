@@ -55,6 +55,9 @@ namespace Sitecore.DALSALIA.UI.Dialog
         SetProgress(detail.FailedStep);
       }
 
+      // The handle exists before the first event arrives, so no event is posted into nothing.
+      CreateHandle();
+
       BackgroundWorkerManager manager = detail.WorkManager;
       manager.TaskStart += OnTaskStart;
       manager.TaskEnd += OnTaskEnd;
