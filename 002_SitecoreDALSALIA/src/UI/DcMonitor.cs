@@ -500,6 +500,8 @@ namespace Sitecore.DALSALIA.UI
         row.Cells[statusColumn].Value = Resources.WAITING;
         row.Cells[statusColumn].Style.ForeColor = Color.Orange;
         row.Selected = true;
+        // Mono does not grow the row to the Action text's lines by itself, and draws no text in a
+        // row too low for it.
         dgTask.AutoResizeRow(n);
 
         lbTotal.Text = Resources.TOTAL_TASK.FormatWith(n + 1);
