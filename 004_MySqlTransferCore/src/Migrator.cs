@@ -102,7 +102,7 @@ namespace MySqlTransferCore
             }
             if (cmdScript == "")
             {
-                isCreate = false;
+                isCreate = true;
                 startIndex = 0;
                 return "";
             }
@@ -364,7 +364,7 @@ namespace MySqlTransferCore
             string connectionString = string.Format("server = {0}; uid = {1}; password = {2}; database = {3}{4};", DestinationServer.ServerName, DestinationServer.UserName, DestinationServer.Password, DestinationServer.Prefix, dbName);
             using (MySqlConnection sqlConnection = new MySqlConnection(connectionString))
             {
-                MySqlCommand sqlCommand = new MySqlCommand();
+                MySqlCommand sqlCommand = new MySqlCommand("", sqlConnection);
                 sqlConnection.Open();
                 try
                 {
@@ -387,7 +387,7 @@ namespace MySqlTransferCore
                 dbScriptCount = 1;
             }
 			string connectionString = 
-				"server = {0}; uid = {1}; password = {2}; database={3}{4}; resetpooledconnections=false; pooling=false;";
+				"server = {0}; uid = {1}; password = {2}; database={3}{4}; pooling=false;";
 
 			connectionString = string.Format(connectionString, 
 				DestinationServer.ServerName, 

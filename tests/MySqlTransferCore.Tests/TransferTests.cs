@@ -1,0 +1,220 @@
+using System;
+using System.Collections.Generic;
+using System.Data.SQLite;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using MySql.Data.MySqlClient;
+using Sitecore.DALSALIA.Data.Provider;
+using Sitecore.DALSALIA.Data.Provider.Attributes;
+using Sitecore.DALSALIA.Tests;
+using Xunit;
+
+namespace MySqlTransferCore.Tests
+{
+  /// <summary>The transfer jobs against the SQL Server stand-in (SQLSERVER_HOST/SQLSERVER_PORT) and MariaDB (MYSQL_HOST/MYSQL_PORT/MYSQL_USER/MYSQL_PASSWORD); needs an X display.</summary>
+  public class TransferTests
+  {
+    static string Env(string name, string value) { return Environment.GetEnvironmentVariable(name) ?? value; }
+    static readonly string MySqlServer = Env("MYSQL_HOST", "127.0.0.1") + ";port=" + Env("MYSQL_PORT", "3307");
+    static readonly string MySqlUser = Env("MYSQL_USER", "backend"), MySqlPassword = Env("MYSQL_PASSWORD", "backend");
+    static readonly string SqlServer = Env("SQLSERVER_HOST", "127.0.0.1") + "," + Env("SQLSERVER_PORT", "14330");
+    static readonly string[] Tables = Scripts.TablesNames.Cast<object>().Select(t => (string)t.GetType().GetField("tableName").GetValue(t)).ToArray();
+
+    /// <summary>Runs the action on a UI thread, closing each message box it shows; returns their texts.</summary>
+    static List<string> Dialogs(Action action)
+    {
+      var texts = new List<string>();
+      Exception error = null;
+      var thread = new Thread(() =>
+      {
+        var timer = new System.Windows.Forms.Timer { Interval = 100 };
+        timer.Tick += delegate
+        {
+          foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
+          {
+            texts.Add((string)box.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(box));
+            box.Close();
+          }
+        };
+        timer.Start();
+        try { action(); } catch (Exception e) { error = e; }
+        timer.Stop();
+      });
+      thread.SetApartmentState(ApartmentState.STA);
+      thread.Start();
+      thread.Join();
+      if (error != null) throw new Exception("UI thread failed", error);
+      return texts;
+    }
+
+    static DBInfo Info(string server, string user, string password, string prefix, string postfix)
+    {
+      return new DBInfo { ServerName = server, UserName = user, Password = password, Prefix = prefix, Postfix = postfix };
+    }
+
+    /// <summary>A Migrator set up as the window sets it up, from two DBInfo controls.</summary>
+    static Migrator NewMigrator(string sources, string prefix)
+    {
+      var migrator = new Migrator();
+      migrator.SourceServer = Info(SqlServer, "sa", "sa", sources, ".db").Migration;
+      migrator.DestinationServer = Info(MySqlServer, MySqlUser, MySqlPassword, prefix, "").Migration;
+      return migrator;
+    }
+
+    static object MySql(string sql)
+    {
+      using (var connection = new MySqlConnection("server=" + MySqlServer + ";uid=" + MySqlUser + ";password=" + MySqlPassword))
+      {
+        connection.Open();
+        return new MySqlCommand(sql, connection).ExecuteScalar();
+      }
+    }
+
+    /// <summary>Adds a row to a SQLite table, a value per declared column type.</summary>
+    static void AddRow(string file, string table, string text)
+    {
+      using (var connection = new SQLiteConnection("Data Source=" + file))
+      {
+        connection.Open();
+        var command = connection.CreateCommand();
+        command.CommandText = "PRAGMA table_info([" + table + "])";
+        var types = new List<string>();
+        using (var reader = command.ExecuteReader())
+          while (reader.Read()) types.Add(((string)reader["type"]).ToLower());
+        command.CommandText = "INSERT INTO [" + table + "] VALUES (" + string.Join(",", types.Select((t, i) => "@p" + i)) + ")";
+        for (int i = 0; i < types.Count; i++)
+        {
+          object value = types[i] == "uniqueidentifier" ? (object)Guid.NewGuid() : types[i] == "datetime" ? (object)new DateTime(2020, 1, 2, 3, 4, 5) : types[i] == "int" || types[i] == "bit" ? (object)1 : text;
+          command.Parameters.AddWithValue("@p" + i, value);
+        }
+        command.ExecuteNonQuery();
+      }
+    }
+
+    /// <summary>Seven attached source files, &lt;dir&gt;/&lt;db&gt;.db, one row in each table the copy reads.</summary>
+    static string Sources()
+    {
+      var dir = Path.GetDirectoryName(MigrateRun.TempFile("x")) + "/";
+      foreach (string db in Scripts.DBNames)
+      {
+        new SQLiteProvider("Data Source=" + dir + db + ".db").Init(true, DatabaseType.CMS);
+        foreach (var table in Tables.Where(t => t != "history" || (db != "recyclebin" && db != "security")))
+          AddRow(dir + db + ".db", table, "it's C:\\" + db);
+      }
+      return dir;
+    }
+
+    [Fact]
+    public void TransferCopiesEveryRowThenAddsTriggersAndUser()
+    {
+      var dir = Sources();
+      Migrator migrator = null;
+      var dialogs = Dialogs(() =>
+      {
+        migrator = NewMigrator(dir, "i8_t1_");
+        if (migrator.CreateDestinationDBSchema())
+        {
+          migrator.MoveData(false);
+          migrator.CreateSitecoreUser("i8_cms", "secret");
+        }
+      });
+      Assert.Empty(dialogs);
+      Assert.False(migrator.HasErrors);
+      foreach (string db in Scripts.DBNames)
+        foreach (var table in Tables)
+          Assert.Equal(table == "history" && (db == "recyclebin" || db == "security") ? 0L : 1L, MySql("select count(*) from `i8_t1_" + db + "`.`" + table + "`"));
+      Assert.Equal(MigrateRun.DumpSqlite(dir + "web.db", "Items").Split('|')[0], MySql("select ID from i8_t1_web.items"));
+      Assert.Equal("it's C:\\web|2020-01-02 03:04:05", MySql("select concat(Value, '|', Created) from i8_t1_web.versionedfields"));
+      Assert.Equal(77L, MySql("select count(*) from information_schema.triggers where trigger_schema like 'i8\\_t1\\_%'"));
+      Assert.Equal(1L, MySql("select count(*) from mysql.db where User = 'i8_cms' and Db = 'i8_t1_web' and Insert_priv = 'Y' and Execute_priv = 'Y'"));
+    }
+
+    [Fact]
+    public void RebuildTablesSavesTheInsertScriptsAndSplitsLongTables()
+    {
+      var dir = Sources();
+      for (int i = 0; i < 3; i++)
+        AddRow(dir + "core.db", "VersionedFields", new string('x', 200000));
+      var work = Path.GetDirectoryName(MigrateRun.TempFile("x"));
+      var old = Environment.CurrentDirectory;
+      Environment.CurrentDirectory = work;
+      Migrator migrator = null;
+      try
+      {
+        Assert.Empty(Dialogs(() =>
+        {
+          migrator = NewMigrator(dir, "i8_t2_");
+          migrator.CreateDestinationDBSchema();
+          migrator.MoveData(true);
+        }));
+      }
+      finally
+      {
+        Environment.CurrentDirectory = old;
+      }
+      Assert.Equal(4L, MySql("select count(*) from i8_t2_core.versionedfields"));
+      Assert.Equal(14, Directory.GetFiles(Path.Combine(work, "Scripts"), "core*.sql").Length);
+      Assert.Equal(90, Directory.GetFiles(Path.Combine(work, "Scripts")).Length);
+      Assert.StartsWith("insert into `core`.`items` (`ID`", File.ReadAllText(Path.Combine(work, "Scripts", "core1.sql")));
+    }
+
+    [Theory]
+    [InlineData(false, "")]
+    [InlineData(true, "i8_cms")]
+    public void TransferWindowShowsWhyItStops(bool sourceDown, string user)
+    {
+      var prefix = sourceDown ? "i8_t3b_" : "i8_t3a_";
+      var dialogs = Dialogs(() =>
+      {
+        var form = new MySqlTransferTool.MySqlDataTransferTool();
+        form.Show();
+        var source = (DBInfo)form.Controls.Find("dbSource", true)[0];
+        var destination = (DBInfo)form.Controls.Find("dbInfoDestination", true)[0];
+        source.ServerName = sourceDown ? "127.0.0.1,1" : SqlServer;
+        source.UserName = "sa";
+        source.Prefix = Path.GetTempPath();
+        destination.ServerName = MySqlServer;
+        destination.UserName = MySqlUser;
+        destination.Password = MySqlPassword;
+        destination.Prefix = prefix;
+        form.Controls.Find("txtUserName", true)[0].Text = user;
+        ((Button)form.Controls.Find("btnTransfer", true)[0]).PerformClick();
+        form.Close();
+      });
+      Assert.DoesNotContain("Data transfer completed!", dialogs);
+      if (sourceDown)
+        Assert.Single(dialogs);
+      else
+        Assert.Equal(new[] { "Please, enter destination database user name!" }, dialogs);
+      Assert.Equal(sourceDown ? 1L : 0L, MySql("select count(*) from information_schema.schemata where schema_name = '" + prefix + "core'"));
+    }
+
+    [Fact]
+    public void ExecuteProceduresRunsTheScriptOnEachDatabaseItIsCalledFor()
+    {
+      Migrator migrator = null;
+      Assert.Empty(Dialogs(() =>
+      {
+        migrator = NewMigrator(null, "i8_t4_");
+        migrator.CreateDestinationDBSchema();
+      }));
+      migrator.ExecuteProcedures("core");
+      migrator.ExecuteProcedures("master");
+      Assert.Equal(8L, MySql("select count(*) from information_schema.routines where routine_schema in ('i8_t4_core', 'i8_t4_master')"));
+      Assert.Equal("v", MySql("call i8_t4_master.p_SetProperty('k', 'v'); select `Value` from i8_t4_master.properties where `Key` = 'k'"));
+    }
+
+    [Theory]
+    [InlineData("", "backend", false)]
+    [InlineData("127.0.0.1", "", false)]
+    [InlineData("127.0.0.1", "backend", true)]
+    public void DBInfoGivesAMigrationOnlyWithServerAndUserName(string server, string user, bool given)
+    {
+      MigrationSeverInfo migration = null;
+      Dialogs(() => migration = Info(server, user, "", "i8_", "").Migration);
+      Assert.Equal(given, migration != null);
+    }
+  }
+}
