@@ -50,13 +50,14 @@ namespace Sitecore.DALSALIA.Utility
       }
       // Copy tables from source to target db which can applies FK's
       var sourceTables = new List<DbTable>(source.Tables);
+      var committed = new Dictionary<DbTable, int>();
       for (var i = sourceTables.Count; i > 0; i--)
       {
-        CopyTables(context, source, target, sourceTables);
+        CopyTables(context, source, target, sourceTables, committed);
       }
     }
 
-    private static void CopyTables(TransferContext context, IDbProvider source, IDbProvider target, List<DbTable> sourceTables)
+    private static void CopyTables(TransferContext context, IDbProvider source, IDbProvider target, List<DbTable> sourceTables, Dictionary<DbTable, int> committed)
     {
       var list = new List<DbTable>();
       var packetSize = DcRegistry.InsertTransactionPacket;
@@ -78,13 +79,20 @@ namespace Sitecore.DALSALIA.Utility
               new TransactionPacket(con).Execute((commit, attach) =>
                 {
                   var counter = 0;
+                  var read = 0;
                   foreach (var record in table.Records)
                   {
                     CancellationPoint(context);
+                    // rows committed before a skip are in the target already
+                    if (read++ < (committed.ContainsKey(table) ? committed[table] : 0))
+                    {
+                      continue;
+                    }
                     if (counter >= packetSize)
                     {
                       counter = 0;
                       commit();
+                      committed[table] = read - 1;
                     }
                     targetTable.RiskyInsert(record, attach);
 
@@ -101,9 +109,10 @@ namespace Sitecore.DALSALIA.Utility
           }
           list.Add(table);
         }
-        catch (SystemException exception)
+        catch (Exception exception)
         {
-          if (target.IsForeignKeyException(exception))
+          var cause = exception.InnerException as SystemException ?? exception as SystemException;
+          if (cause != null && target.IsForeignKeyException(cause))
           {
             context.OnTableSkipped(source, new TableCopiedArgs(table));
             continue;
