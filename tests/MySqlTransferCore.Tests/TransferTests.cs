@@ -93,10 +93,10 @@ namespace MySqlTransferCore.Tests
       }
     }
 
-    /// <summary>Seven attached source files, &lt;dir&gt;/&lt;db&gt;.db, one row in each table the copy reads.</summary>
+    /// <summary>Seven source files &lt;prefix&gt;&lt;db&gt;.db (names unique to the run, as the stand-in attaches by name), one row in each table the copy reads.</summary>
     static string Sources()
     {
-      var dir = Path.GetDirectoryName(MigrateRun.TempFile("x")) + "/";
+      var dir = Path.GetDirectoryName(MigrateRun.TempFile("x")) + "/" + Guid.NewGuid().ToString("N") + "_";
       foreach (string db in Scripts.DBNames)
       {
         new SQLiteProvider("Data Source=" + dir + db + ".db").Init(true, DatabaseType.CMS);
@@ -125,7 +125,7 @@ namespace MySqlTransferCore.Tests
       foreach (string db in Scripts.DBNames)
         foreach (var table in Tables)
           Assert.Equal(table == "history" && (db == "recyclebin" || db == "security") ? 0L : 1L, MySql("select count(*) from `i8_t1_" + db + "`.`" + table + "`"));
-      Assert.Equal(MigrateRun.DumpSqlite(dir + "web.db", "Items").Split('|')[0], MySql("select ID from i8_t1_web.items"));
+      Assert.Equal(MigrateRun.DumpSqlite(dir + "web.db", "Items").Split('|')[0], Convert.ToString(MySql("select ID from i8_t1_web.items")));
       Assert.Equal("it's C:\\web|2020-01-02 03:04:05", MySql("select concat(Value, '|', Created) from i8_t1_web.versionedfields"));
       Assert.Equal(77L, MySql("select count(*) from information_schema.triggers where trigger_schema like 'i8\\_t1\\_%'"));
       Assert.Equal(1L, MySql("select count(*) from mysql.db where User = 'i8_cms' and Db = 'i8_t1_web' and Insert_priv = 'Y' and Execute_priv = 'Y'"));
@@ -136,7 +136,7 @@ namespace MySqlTransferCore.Tests
     {
       var dir = Sources();
       for (int i = 0; i < 3; i++)
-        AddRow(dir + "core.db", "VersionedFields", new string('x', 200000));
+        MigrateRun.Execute(dir + "core.db", "INSERT INTO VersionedFields VALUES (@p0,@p1,'en',1,@p2,@p3,@p4,@p4)", Guid.NewGuid(), Guid.NewGuid(), Guid.NewGuid(), new string('x', 200000), DateTime.Now);
       var work = Path.GetDirectoryName(MigrateRun.TempFile("x"));
       var old = Environment.CurrentDirectory;
       Environment.CurrentDirectory = work;
@@ -154,27 +154,28 @@ namespace MySqlTransferCore.Tests
       {
         Environment.CurrentDirectory = old;
       }
-      Assert.Equal(4L, MySql("select count(*) from i8_t2_core.versionedfields"));
+      Assert.Equal("4|600012", MySql("select concat(count(*), '|', sum(length(`Value`))) from i8_t2_core.versionedfields"));
       Assert.Equal(14, Directory.GetFiles(Path.Combine(work, "Scripts"), "core*.sql").Length);
       Assert.Equal(90, Directory.GetFiles(Path.Combine(work, "Scripts")).Length);
       Assert.StartsWith("insert into `core`.`items` (`ID`", File.ReadAllText(Path.Combine(work, "Scripts", "core1.sql")));
     }
 
     [Theory]
-    [InlineData(false, "")]
-    [InlineData(true, "i8_cms")]
-    public void TransferWindowShowsWhyItStops(bool sourceDown, string user)
+    [InlineData("")]
+    [InlineData("i8_cms")]
+    public void TransferWindowShowsWhyItStops(string user)
     {
-      var prefix = sourceDown ? "i8_t3b_" : "i8_t3a_";
+      var copyFails = user != "";
+      var prefix = copyFails ? "i8_t3b_" : "i8_t3a_";
       var dialogs = Dialogs(() =>
       {
         var form = new MySqlTransferTool.MySqlDataTransferTool();
         form.Show();
         var source = (DBInfo)form.Controls.Find("dbSource", true)[0];
         var destination = (DBInfo)form.Controls.Find("dbInfoDestination", true)[0];
-        source.ServerName = sourceDown ? "127.0.0.1,1" : SqlServer;
+        source.ServerName = SqlServer;
         source.UserName = "sa";
-        source.Prefix = Path.GetTempPath();
+        source.Prefix = Path.GetTempPath() + Guid.NewGuid().ToString("N");
         destination.ServerName = MySqlServer;
         destination.UserName = MySqlUser;
         destination.Password = MySqlPassword;
@@ -184,11 +185,11 @@ namespace MySqlTransferCore.Tests
         form.Close();
       });
       Assert.DoesNotContain("Data transfer completed!", dialogs);
-      if (sourceDown)
-        Assert.Single(dialogs);
+      if (copyFails)
+        Assert.Contains("Unable to open the physical file", Assert.Single(dialogs));
       else
         Assert.Equal(new[] { "Please, enter destination database user name!" }, dialogs);
-      Assert.Equal(sourceDown ? 1L : 0L, MySql("select count(*) from information_schema.schemata where schema_name = '" + prefix + "core'"));
+      Assert.Equal(copyFails ? 1L : 0L, MySql("select count(*) from information_schema.schemata where schema_name = '" + prefix + "core'"));
     }
 
     [Fact]
