@@ -108,7 +108,7 @@ namespace SqlServerStandIn
             }
         }
 
-        /// <summary>Drops a database; as with SINGLE_USER WITH ROLLBACK IMMEDIATE, other sessions using it are ended first.</summary>
+        /// <summary>Drops a database; as with SINGLE_USER WITH ROLLBACK IMMEDIATE, other sessions using it let it go first.</summary>
         public static void Drop(string name, Session by)
         {
             if (!Exists(name))
@@ -121,7 +121,7 @@ namespace SqlServerStandIn
             lock (sync)
                 users = sessions.Where(s => s != by && s.Database.Equals(name, StringComparison.OrdinalIgnoreCase)).ToList();
             foreach (var session in users)
-                if (!session.Kill())
+                if (!session.Detach())
                     throw new SqlError(3702, "Cannot drop database \"" + name + "\" because it is currently in use.");
             var path = PathOf(name);
             foreach (var file in new[] { path, path + "-wal", path + "-shm", path + "-journal" })

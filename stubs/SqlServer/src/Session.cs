@@ -74,14 +74,18 @@ namespace SqlServerStandIn
             }
         }
 
-        /// <summary>Ends the session from another one (DROP DATABASE); false if it stays busy.</summary>
-        public bool Kill()
+        /// <summary>DROP DATABASE from another session closes this session's file (its transaction is lost);
+        /// its next request opens the database again, if there is one by that name by then. False if the session stays busy.</summary>
+        public bool Detach()
         {
             if (!Monitor.TryEnter(Sync, 30000))
                 return false;
             try
             {
-                Close();
+                if (Connection != null)
+                    Connection.Dispose();
+                Connection = null;
+                InTransaction = false;
                 return true;
             }
             finally
@@ -182,6 +186,12 @@ namespace SqlServerStandIn
             }
             try
             {
+                if (Connection == null)
+                {
+                    if (!Catalog.Exists(Database))
+                        throw new SqlError(911, "Database '" + Database + "' does not exist. Make sure that the name is entered correctly.");
+                    Connection = Catalog.Open(Database);
+                }
                 reader.Position = reader.Int();
                 if (type == SqlBatch)
                     new Batch(this, DoneToken).Execute(reader.Text((message.Length - reader.Position) / 2), null);
@@ -192,9 +202,9 @@ namespace SqlServerStandIn
                 else
                     throw new SqlError(8016, "The stand-in does not take TDS messages of type 0x" + type.ToString("X2") + ".");
             }
-            catch (SqlError error)
+            catch (Exception e) when (e is SqlError || e is SQLiteException)
             {
-                Error(error);
+                Error(e as SqlError ?? new SqlError(50000, e.Message));
                 Done(type == Rpc ? DoneProcToken : DoneToken, DoneError, 0, 0);
             }
         }
@@ -290,10 +300,11 @@ namespace SqlServerStandIn
         {
             if (rollback && InTransaction)
                 Rollback(false);
-            if (!Database.Equals(loginDatabase, StringComparison.OrdinalIgnoreCase) && Catalog.Exists(loginDatabase))
+            if (!Database.Equals(loginDatabase, StringComparison.OrdinalIgnoreCase))
             {
-                Connection.Dispose();
-                Connection = Catalog.Open(loginDatabase);
+                if (Connection != null)
+                    Connection.Dispose();
+                Connection = null;
                 Database = loginDatabase;
             }
         }
@@ -355,7 +366,7 @@ namespace SqlServerStandIn
         public void Begin()
         {
             if (InTransaction)
-                throw new SqlError(8152, "The stand-in does not nest transactions.");
+                throw new SqlError(50000, "The stand-in does not nest transactions.");
             Run("BEGIN IMMEDIATE");
             InTransaction = true;
             transaction = Interlocked.Increment(ref lastTransaction);

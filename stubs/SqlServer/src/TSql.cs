@@ -131,7 +131,16 @@ namespace SqlServerStandIn
 
         public static string Render(IEnumerable<Token> tokens)
         {
-            return string.Join(" ", tokens.Select(t => t.Text));
+            var text = new StringBuilder();
+            Token previous = null;
+            foreach (var t in tokens)
+            {
+                bool tight = previous == null || previous.IsSymbol("(") || previous.IsSymbol(".") || t.IsSymbol(")") || t.IsSymbol(",") ||
+                             t.IsSymbol(".") || (t.IsSymbol("(") && previous.Kind == TokenKind.Word);
+                text.Append(tight ? "" : " ").Append(t.Text);
+                previous = t;
+            }
+            return text.ToString();
         }
 
         /// <summary>How a token changes the nesting of blocks: BEGIN/CASE open one, END closes one.</summary>
@@ -554,6 +563,7 @@ namespace SqlServerStandIn
             int identity = element.FindIndex(t => t.Is("IDENTITY"));
             bool stamp = type == "timestamp" || type == "rowversion";
             var result = element.ToList();
+            result[1] = new Token(TokenKind.Word, element[1].Bare);
             if (identity > 0)
             {
                 int end = identity + 1 < result.Count && result[identity + 1].IsSymbol("(") ? TSql.Close(result, identity + 1) : identity;
