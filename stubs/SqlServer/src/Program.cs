@@ -1,5 +1,10 @@
 // Stands in for a SQL Server instance: a TDS server on 127.0.0.1 that keeps each database as a SQLite file.
 // Settings: SQLSERVER_PORT (default 14330) and SQLSERVER_DATA, the folder of the database files (default /tmp/backend-sqlserver).
+// It takes: any login (Initial Catalog, AttachDBFileName), SQL batches, sp_executesql with parameters, transactions, USE,
+// CREATE/DROP DATABASE, IF [NOT] EXISTS / OBJECT_ID / DB_ID … [ELSE], BEGIN … END, SELECT [TOP n] / INSERT / UPDATE / DELETE,
+// CREATE TABLE (IDENTITY, timestamp, constraints, filegroups) / INDEX, DROP, TRUNCATE, CONVERT, ISNULL, GETDATE, NEWID, LEN,
+// CHARINDEX, DATALENGTH, INFORMATION_SCHEMA.TABLES/COLUMNS, sysobjects, sys.tables, sysdatabases. Not: variables, procedures,
+// names in another database, '+' on strings; inside one batch, statements end at ';' or a GO line.
 using System;
 using System.Collections.Generic;
 using System.Data.SQLite;
