@@ -1,5 +1,10 @@
 // Stands in for a SQL Server instance: a TDS server on 127.0.0.1 that keeps each database as a SQLite file.
 // Settings: SQLSERVER_PORT (default 14330) and SQLSERVER_DATA, the folder of the database files (default /tmp/backend-sqlserver).
+// It takes: any login (Initial Catalog, AttachDBFileName), SQL batches, sp_executesql with parameters, transactions, USE,
+// CREATE/DROP DATABASE, IF [NOT] EXISTS / OBJECT_ID / DB_ID … [ELSE], BEGIN … END, SELECT [TOP n] / INSERT / UPDATE / DELETE,
+// CREATE TABLE (IDENTITY, timestamp, constraints, filegroups) / INDEX, DROP, TRUNCATE, CONVERT, ISNULL, GETDATE, NEWID, LEN,
+// CHARINDEX, DATALENGTH, INFORMATION_SCHEMA.TABLES/COLUMNS, sysobjects, sys.tables, sysdatabases. Not: variables, procedures,
+// names in another database, '+' on strings; inside one batch, statements end at ';' or a GO line.
 using System;
 using System.Collections.Generic;
 using System.Data.SQLite;
@@ -108,7 +113,7 @@ namespace SqlServerStandIn
             }
         }
 
-        /// <summary>Drops a database; as with SINGLE_USER WITH ROLLBACK IMMEDIATE, other sessions using it are ended first.</summary>
+        /// <summary>Drops a database; as with SINGLE_USER WITH ROLLBACK IMMEDIATE, other sessions using it let it go first.</summary>
         public static void Drop(string name, Session by)
         {
             if (!Exists(name))
@@ -121,7 +126,7 @@ namespace SqlServerStandIn
             lock (sync)
                 users = sessions.Where(s => s != by && s.Database.Equals(name, StringComparison.OrdinalIgnoreCase)).ToList();
             foreach (var session in users)
-                if (!session.Kill())
+                if (!session.Detach())
                     throw new SqlError(3702, "Cannot drop database \"" + name + "\" because it is currently in use.");
             var path = PathOf(name);
             foreach (var file in new[] { path, path + "-wal", path + "-shm", path + "-journal" })
