@@ -8,7 +8,7 @@ using Sitecore.DALSALIA.Data.Provider.Attributes;
 using Sitecore.DALSALIA.Utility;
 using Xunit;
 
-// MigrateRun swaps Console.Out: the migrate runs of all classes go one at a time.
+// MigrateRun swaps Console.Out, and the runs share the registry's packet size: the migrate runs of all classes go one at a time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Sitecore.DALSALIA.Tests

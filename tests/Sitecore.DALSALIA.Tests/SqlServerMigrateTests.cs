@@ -9,9 +9,6 @@ using Sitecore.DALSALIA.Regedit;
 using Sitecore.DALSALIA.Utility;
 using Xunit;
 
-// The runs share Console.Out and the registry's packet size.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 namespace Sitecore.DALSALIA.Tests
 {
   /// <summary>Migrations to and from the SQL Server stand-in, whose port comes from SQLSERVER_PORT (default 14330).</summary>
