@@ -27,10 +27,10 @@ namespace SqlCommands
                     continue;
                 }
 
-                param.Append(":a" + Columns[i]);
+                param.Append(":a" + Columns[i].Trim('"'));
                 param.Append(",");
 
-                OracleParameter p_ = new OracleParameter("a" + Columns[i], val);
+                OracleParameter p_ = new OracleParameter("a" + Columns[i].Trim('"'), val);
 
                 if ((val.ToString()).Length > 2000)
                 {

@@ -20,6 +20,7 @@ namespace Oracle.DataAccess.Client
     internal Session Session;
     internal SQLiteConnection Db;
     internal readonly HashSet<string> KnownNames = new HashSet<string>(StringComparer.Ordinal);
+    internal readonly Dictionary<string, string> Nls = new Dictionary<string, string>();
 
     public OracleConnection()
     {
@@ -90,6 +91,7 @@ namespace Oracle.DataAccess.Client
         throw;
       }
       this.KnownNames.Clear();
+      this.Nls.Clear();
       this.state = ConnectionState.Open;
     }
 

@@ -2,7 +2,8 @@
 // schema file: unquoted names fold to upper case and quoted names keep theirs (a table named with another case is not
 // found), '' is NULL, :name binds go by position (or by name), a statement may not end in ';'. Users, roles, grants,
 // sessions, sequences, BEFORE INSERT triggers that fill a column from a sequence and plain BEGIN ... END; blocks are run
-// here; the rest goes to SQLite, and its errors come back as the ORA- numbers Oracle gives.
+// here; the rest goes to SQLite, and its errors come back as the ORA- numbers Oracle gives. Text an INSERT gives a DATE or
+// TIMESTAMP column is read in the session's NLS_DATE_FORMAT / NLS_TIMESTAMP_FORMAT (ALTER SESSION SET), when one is set.
 using System;
 using System.Collections.Generic;
 using System.Data.SQLite;
@@ -25,12 +26,18 @@ namespace Oracle.DataAccess.Client
       new Regex(@"^:NEW \. (?<col>\S+) := (?<seq>\S+) \. NEXTVAL ;$")
     };
 
+    private static readonly Dictionary<string, string> dateElements = new Dictionary<string, string>
+    {
+      { "YYYY", "yyyy" }, { "MM", "M" }, { "DD", "d" }, { "HH24", "H" }, { "HH", "h" }, { "MI", "m" }, { "SS", "s" }
+    };
+
     private sealed class Token
     {
       public int Start;
       public string Raw;
       public char Kind; // w word, q quoted name, s string, b bind, n number, p punctuation
       public string Text;
+      public string Format; // the .NET form of the date format a string given to this value is read in
     }
 
     public static OracleException Error(int number, string text)
@@ -80,6 +87,10 @@ namespace Oracle.DataAccess.Client
           KillSession(c, t);
           return null;
         case "ALTER SESSION":
+          if (Upper(t, 2) == "SET" && t.Count > 5 && t[5].Kind == 's')
+          {
+            c.Nls[Upper(t, 3)] = t[5].Raw.Substring(1, t[5].Raw.Length - 2);
+          }
           return null;
         case "CREATE SEQUENCE":
           CreateSequence(c, t);
@@ -122,6 +133,7 @@ namespace Oracle.DataAccess.Client
       if (first == "INSERT")
       {
         ApplyTriggers(c, t);
+        Dates(c, t);
       }
       if (t.Any(x => x.Kind == 'w' && x.Raw.ToUpperInvariant() == "V$SESSION") && c.Session.User == Instance.System)
       {
@@ -200,7 +212,7 @@ namespace Oracle.DataAccess.Client
             throw Error(1008, "not all variables bound");
           }
           token.Text = "@p" + position;
-          command.Parameters.AddWithValue(token.Text, Value(parameters[index].Value));
+          command.Parameters.AddWithValue(token.Text, Value(parameters[index].Value, token.Format));
         }
         else if (token.Text == null && token.Kind == 'w')
         {
@@ -216,7 +228,7 @@ namespace Oracle.DataAccess.Client
       return command;
     }
 
-    private static object Value(object value)
+    private static object Value(object value, string format)
     {
       if (value == null || value is DBNull || "".Equals(value))
       {
@@ -226,7 +238,55 @@ namespace Oracle.DataAccess.Client
       {
         throw new ArgumentException("Value does not fall within the expected range.");
       }
-      return value;
+      return format != null && value is string ? Date((string)value, format) : value;
+    }
+
+    private static DateTime Date(string text, string format)
+    {
+      DateTime date;
+      if (!DateTime.TryParseExact(text.Trim(), format, CultureInfo.InvariantCulture, DateTimeStyles.None, out date))
+      {
+        throw Error(1861, "literal does not match format string");
+      }
+      return date;
+    }
+
+    /// <summary>Marks the values of INSERT INTO t [(columns)] VALUES (values) that go to a DATE or TIMESTAMP column with the
+    /// session's format for it, and turns such string literals into dates.</summary>
+    private static void Dates(OracleConnection c, List<Token> t)
+    {
+      if (Upper(t, 1) != "INTO" || t.Count < 4)
+      {
+        return;
+      }
+      var declared = Rows(c.Db, "SELECT name, upper(type) FROM pragma_table_info(@p0)", Name(t[2]));
+      var i = 3;
+      Token close;
+      var columns = t[i].Raw == "(" ? Segments(t, ref i, out close) : null;
+      if (Upper(t, i) != "VALUES" || i + 1 >= t.Count || t[i + 1].Raw != "(")
+      {
+        return;
+      }
+      i++;
+      var values = Segments(t, ref i, out close);
+      for (int k = 0; k < values.Count; k++)
+      {
+        var name = columns == null ? (k < declared.Count ? (string)declared[k][0] : null) : k < columns.Count && columns[k].Count == 1 ? Name(columns[k][0]) : null;
+        var type = declared.Where(d => (string)d[0] == name).Select(d => (string)d[1]).FirstOrDefault() ?? string.Empty;
+        string format;
+        if (values[k].Count != 1 || !(type.StartsWith("DATE") || type.StartsWith("TIMESTAMP")) ||
+            !c.Nls.TryGetValue(type.StartsWith("DATE") ? "NLS_DATE_FORMAT" : "NLS_TIMESTAMP_FORMAT", out format))
+        {
+          continue;
+        }
+        var value = values[k][0];
+        string element;
+        value.Format = Regex.Replace(format.ToUpperInvariant(), "YYYY|MM|DD|HH24|HH|MI|SS|\\p{L}", m => dateElements.TryGetValue(m.Value, out element) ? element : "\\" + m.Value);
+        if (value.Kind == 's' && value.Raw != "''")
+        {
+          value.Text = "'" + Date(value.Raw.Substring(1, value.Raw.Length - 2).Replace("''", "'"), value.Format).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture) + "'";
+        }
+      }
     }
 
     /// <summary>A table named in another case than its own is not found, as in Oracle.</summary>
