@@ -10,6 +10,9 @@ mkdir -p "$DATA" site/temp/logs
 rm -f "$DATA"/*.db
 cat "$V6/schema.sql" "$V6/security.sql" databases/core.sql | sqlite3 "$DATA/core.db"
 cat "$V6/schema.sql" databases/live.sql | sqlite3 "$DATA/live.db"
+# The old ones are in WAL mode: the conversion writes blobs while it reads the rows holding them.
+# The base64 value of their attachment field: the numbers 1 to 200000, a line each (1,288,895 bytes).
+seq 1 200000 | base64 -w0 > "$DATA/blob.b64"
 for db in master archive recyclebin security; do
-  sqlite3 "$DATA/$db.db" < databases/old.sql
+  (echo "PRAGMA journal_mode=WAL;"; echo ".parameter set :blob \"CAST(readfile('$DATA/blob.b64') AS TEXT)\""; cat databases/old.sql) | sqlite3 "$DATA/$db.db"
 done

@@ -149,7 +149,7 @@ namespace Sitecore.V6DBConversion.Providers
 
     protected object ExecuteScalar(TConnection connection, string commandText, params object[] parameters)
     {
-      using (IDbCommand cmd = CreateCommand(connection, commandText))
+      using (IDbCommand cmd = CreateCommand(connection, commandText, parameters))
         return cmd.ExecuteScalar();
     }
 
@@ -174,7 +174,7 @@ namespace Sitecore.V6DBConversion.Providers
     protected IEnumerable<IDataReader> ExecuteReader(string commandText, params object[] parameters)
     {
       using (TConnection conn = GetConnection())
-      using (TCommand command = CreateCommand(conn, commandText))
+      using (TCommand command = CreateCommand(conn, commandText, parameters))
       using (IDataReader reader = command.ExecuteReader())
         while (reader.Read())
           yield return reader;

@@ -24,6 +24,11 @@ namespace Sitecore.Data.DataProviders.Sql
 
     protected abstract IDbConnection CreateConnection();
 
+    protected virtual IDbCommand CreateCommand(IDbConnection connection)
+    {
+      return connection.CreateCommand();
+    }
+
     public string Format(string sql)
     {
       return string.Format(sql, OpenQuote, CloseQuote, ParameterPrefix, string.Empty, "'");
@@ -91,7 +96,7 @@ namespace Sitecore.Data.DataProviders.Sql
 
     private IDbCommand CreateCommand(string sql, object[] parameters)
     {
-      IDbCommand command = CreateConnection().CreateCommand();
+      IDbCommand command = CreateCommand(CreateConnection());
       command.CommandText = Format(sql);
       for (int i = 0; i + 1 < parameters.Length; i += 2)
       {

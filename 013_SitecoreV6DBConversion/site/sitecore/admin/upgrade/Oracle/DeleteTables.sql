@@ -1,0 +1,7 @@
+DROP TABLE "ItemsOld"
+/
+DROP TABLE "SharedFieldsOld"
+/
+DROP TABLE "UnversionedFieldsOld"
+/
+DROP TABLE "VersionedFieldsOld"

@@ -1,0 +1,1 @@
+UPDATE "_table_" SET "Value" = :Value WHERE "_id_" = :Id

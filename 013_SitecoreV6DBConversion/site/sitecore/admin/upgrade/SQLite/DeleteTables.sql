@@ -1,0 +1,5 @@
+DROP TABLE [ItemsOld];
+DROP TABLE [SharedFieldsOld];
+DROP TABLE [UnversionedFieldsOld];
+DROP TABLE [VersionedFieldsOld];
+DROP TABLE [IDConversion]

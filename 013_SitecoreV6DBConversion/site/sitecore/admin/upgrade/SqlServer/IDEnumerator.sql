@@ -1,0 +1,1 @@
+SELECT TOP _pageSize_ [_id_] FROM [_table_] WHERE [_id_] > @LastId _condition_ ORDER BY [_id_]
