@@ -1,18 +1,23 @@
 #!/usr/bin/env bash
 # Creates the stand-in site's SQLite databases in site/App_Data, replacing those there (web.config names them):
 # core and live have the v6 tables (010's scripts), master, archive, recyclebin and security the old layout.
+# The old databases "sqlserver" and "oracle" get master's rows through their clients (load.csx; the SQL Server stand-in
+# must be running, `bash .ci/services`, and the build must have filled site/bin).
 # site/temp/logs is the log folder the automatic run writes its report to.
 set -euo pipefail
 cd "$(dirname "$0")"
+# web.config names the SQL Server stand-in by this setting
+export SQLSERVER_PORT=${SQLSERVER_PORT:-14330}
 DATA=site/App_Data
 V6=../010_SitecoreDALSALIA/src/scripts/SQLite
 mkdir -p "$DATA" site/temp/logs
-rm -f "$DATA"/*.db
+rm -f "$DATA"/*.db "$DATA"/*.db-wal "$DATA"/*.db-shm
 cat "$V6/schema.sql" "$V6/security.sql" databases/core.sql | sqlite3 "$DATA/core.db"
 cat "$V6/schema.sql" databases/live.sql | sqlite3 "$DATA/live.db"
 # The old ones are in WAL mode: the conversion writes blobs while it reads the rows holding them.
 # The base64 value of their attachment field: the numbers 1 to 200000, a line each (1,288,895 bytes).
 seq 1 200000 | base64 -w0 > "$DATA/blob.b64"
 for db in master archive recyclebin security; do
-  (echo "PRAGMA journal_mode=WAL;"; echo ".parameter set :blob \"CAST(readfile('$DATA/blob.b64') AS TEXT)\""; cat databases/old.sql) | sqlite3 "$DATA/$db.db"
+  (echo "PRAGMA journal_mode=WAL;"; echo ".parameter set :blob \"CAST(readfile('$DATA/blob.b64') AS TEXT)\""; cat databases/old.sql) | sqlite3 "$DATA/$db.db" >/dev/null
 done
+csharp -r:System.Data -r:System.Xml -r:site/bin/System.Data.SQLite.dll -r:site/bin/Oracle.DataAccess.dll databases/load.csx

@@ -3,6 +3,8 @@
 # the Mono FastCGI server runs the site on 127.0.0.1:CONVERSION_FCGI_PORT (default 8015) and nginx hands it the requests.
 set -euo pipefail
 cd "$(dirname "$0")"
+# web.config names the SQL Server stand-in by this setting
+export SQLSERVER_PORT=${SQLSERVER_PORT:-14330}
 SITE=$PWD/site
 PORT=${CONVERSION_PORT:-8014}
 FCGI_PORT=${CONVERSION_FCGI_PORT:-8015}

@@ -70,6 +70,14 @@ namespace Oracle.DataAccess.Client
       return Path.Combine(this.Folder, user + ".db");
     }
 
+    public void DeleteSchemaFile(string user)
+    {
+      foreach (var suffix in new[] { string.Empty, "-wal", "-shm" })
+      {
+        File.Delete(this.SchemaFile(user) + suffix);
+      }
+    }
+
     public SQLiteConnection OpenFile(string user)
     {
       var connection = new SQLiteConnection("Data Source=" + this.SchemaFile(user) + ";Default Timeout=30");
@@ -78,6 +86,8 @@ namespace Oracle.DataAccess.Client
       connection.SetConfigurationOption(SQLiteConfigDbOpsEnum.SQLITE_DBCONFIG_ENABLE_FKEY, true);
       connection.SetConfigurationOption(SQLiteConfigDbOpsEnum.SQLITE_DBCONFIG_DQS_DML, false);
       connection.SetConfigurationOption(SQLiteConfigDbOpsEnum.SQLITE_DBCONFIG_DQS_DDL, false);
+      // Readers don't block writers, as in Oracle.
+      Statement.Run(connection, "PRAGMA journal_mode=WAL");
       return connection;
     }
 

@@ -323,7 +323,7 @@ namespace Oracle.DataAccess.Client
         }
         Run(system, "INSERT INTO \"ORA$USERS\" VALUES (@p0, @p1, @p2)", user, password, tablespace);
       }
-      File.Delete(c.Instance.SchemaFile(user));
+      c.Instance.DeleteSchemaFile(user);
       c.Instance.OpenFile(user).Dispose();
     }
 
@@ -353,7 +353,7 @@ namespace Oracle.DataAccess.Client
         }
         Run(system, "DELETE FROM \"ORA$USERS\" WHERE NAME = @p0; DELETE FROM \"ORA$GRANTS\" WHERE GRANTEE = @p0", user);
       }
-      File.Delete(c.Instance.SchemaFile(user));
+      c.Instance.DeleteSchemaFile(user);
     }
 
     private static void CreateRole(OracleConnection c, List<Token> t)

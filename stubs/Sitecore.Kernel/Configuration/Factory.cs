@@ -1,6 +1,7 @@
 // Stand-in for the CMS host's Sitecore.Configuration.Factory: databases and sites as the program's .config names them.
 // A database is a connection string of that name whose providerName is the type of its data provider (for example
-// "Sitecore.Data.SQLite.SQLiteDataProvider, Sitecore.Kernel"), created with the connection string. A site is an
+// "Sitecore.Data.SQLite.SQLiteDataProvider, Sitecore.Kernel"), created with the connection string (%NAME% there is the
+// environment variable NAME). A site is an
 // appSetting "site.<name>" holding its attributes: "database=master; rootPath=/sitecore/content/Intranet; startItem=/Home".
 using System;
 using System.Collections.Generic;
@@ -32,7 +33,7 @@ namespace Sitecore.Configuration
           {
             return null;
           }
-          DataProvider provider = (DataProvider)Activator.CreateInstance(Type.GetType(settings.ProviderName, true), settings.ConnectionString);
+          DataProvider provider = (DataProvider)Activator.CreateInstance(Type.GetType(settings.ProviderName, true), Environment.ExpandEnvironmentVariables(settings.ConnectionString));
           databases[name] = database = new Database(name, new[] { provider });
         }
         return database;

@@ -1,5 +1,6 @@
 // Stands in for SQL Server's batch execution: runs each statement of a batch on the session's SQLite database and
-// takes itself the statements SQLite has no form of (IF … ELSE, BEGIN … END, USE, CREATE/DROP DATABASE, transactions, PRINT, EXEC).
+// takes itself the statements SQLite has no form of (IF … ELSE, BEGIN … END, USE, CREATE/DROP DATABASE, transactions, PRINT, EXEC,
+// sp_rename of a table).
 using System;
 using System.Collections.Generic;
 using System.Data.SQLite;
@@ -117,6 +118,8 @@ namespace SqlServerStandIn
             }
             else if ((first.Is("EXEC") || first.Is("EXECUTE")) && second.IsSymbol("(") && s.Count > 2 && s[2].Kind == TokenKind.String)
                 Run(TSql.Tokenize(s[2].Bare));
+            else if ((first.Is("EXEC") || first.Is("EXECUTE")) && second.Is("sp_rename") && s.Count > 4 && s[2].Kind == TokenKind.String && s[4].Kind == TokenKind.String)
+                Query(TSql.Tokenize("ALTER TABLE [" + s[2].Bare + "] RENAME TO [" + s[4].Bare + "]"));
             else if (first.Is("EXEC") || first.Is("EXECUTE"))
                 throw new SqlError(2812, "Could not find stored procedure '" + second.Bare + "'.");
             else

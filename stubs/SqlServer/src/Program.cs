@@ -3,7 +3,7 @@
 // It takes: any login (Initial Catalog, AttachDBFileName), SQL batches, sp_executesql with parameters, transactions, USE,
 // CREATE/DROP DATABASE, IF [NOT] EXISTS / OBJECT_ID / DB_ID … [ELSE], BEGIN … END, SELECT [TOP n] / INSERT / UPDATE / DELETE,
 // CREATE TABLE (IDENTITY, timestamp, constraints, filegroups) / INDEX, DROP, TRUNCATE, CONVERT, ISNULL, GETDATE, NEWID, LEN,
-// CHARINDEX, DATALENGTH, INFORMATION_SCHEMA.TABLES/COLUMNS, sysobjects, sys.tables, sysdatabases. Not: variables, procedures,
+// CHARINDEX, DATALENGTH, INFORMATION_SCHEMA.TABLES/COLUMNS, sysobjects, sys.tables, sysdatabases, sp_rename of a table. Not: variables, procedures,
 // names in another database, '+' on strings; inside one batch, statements end at ';' or a GO line.
 using System;
 using System.Collections.Generic;
