@@ -1,8 +1,8 @@
 // Stands in for the Oracle server's SQL engine (see OracleConnection.cs). Runs a statement as Oracle would on the session's
 // schema file: unquoted names fold to upper case and quoted names keep theirs (a table named with another case is not
 // found), '' is NULL, :name binds go by position (or by name), a statement may not end in ';'. Users, roles, grants,
-// sessions, sequences, BEFORE INSERT triggers that fill a column from a sequence and plain BEGIN ... END; blocks are run
-// here; the rest goes to SQLite, and its errors come back as the ORA- numbers Oracle gives.
+// sessions, sequences, BEFORE INSERT triggers that fill a column from a sequence, plain BEGIN ... END; blocks and a closing
+// WHERE ROWNUM <= n are run here; the rest goes to SQLite, and its errors come back as the ORA- numbers Oracle gives.
 using System;
 using System.Collections.Generic;
 using System.Data.SQLite;
@@ -130,6 +130,14 @@ namespace Oracle.DataAccess.Client
         {
           Run(c.Db, "INSERT INTO temp.\"V$SESSION\" VALUES (@p0, @p1, @p2, 'ACTIVE')", session.Sid, session.Serial, session.User);
         }
+      }
+      // WHERE ROWNUM <= n (or < n) ending the statement: its first rows
+      var rownum = t.Count - 4;
+      if (rownum > 0 && Upper(t, rownum) == "WHERE" && Upper(t, rownum + 1) == "ROWNUM" && (t[rownum + 2].Raw == "<=" || t[rownum + 2].Raw == "<") && t[rownum + 3].Kind == 'n')
+      {
+        t[rownum].Text = "LIMIT";
+        t[rownum + 3].Text = t[rownum + 2].Raw == "<" ? (long.Parse(t[rownum + 3].Raw) - 1).ToString(CultureInfo.InvariantCulture) : t[rownum + 3].Raw;
+        t[rownum + 1].Text = t[rownum + 2].Text = string.Empty;
       }
       return Translate(c, sql, t, parameters, bindByName);
     }

@@ -60,7 +60,9 @@ namespace Sitecore.V6DBConversion.Tests
           "live Converted Content",
           "archive NotConverted Archive archive",
           "recyclebin NotConverted Archive recyclebin",
-          "security NotConverted Security sitecore"
+          "security NotConverted Security sitecore",
+          "sqlserver NotConverted Content",
+          "oracle NotConverted Content"
         }, Rows(browser.Get("SelectDatabases.aspx")).Select(r => r.Description));
     }
 
@@ -76,7 +78,7 @@ namespace Sitecore.V6DBConversion.Tests
 
       Assert.Equal(Root + next, page.Location);
       Page again = browser.Get("SelectDatabases.aspx");
-      Assert.Equal(new[] { "master", "archive", "recyclebin", "security" }, Rows(again).Where(r => r.Selected).Select(r => r.Name));
+      Assert.Equal(new[] { "master", "archive", "recyclebin", "security", "sqlserver", "oracle" }, Rows(again).Where(r => r.Selected).Select(r => r.Name));
       Assert.Matches("<input value=\"" + mode + "\"[^>]*checked=\"checked\"", again.Body);
       Assert.Equal(HttpStatusCode.OK, browser.Get(next).Status);
     }
@@ -97,7 +99,7 @@ namespace Sitecore.V6DBConversion.Tests
     [InlineData(true, "UpdateFields.aspx", "live")]
     [InlineData(false, "UpdateFields.aspx", "There is nothing to do")]
     [InlineData(true, "ConvertMasters.aspx", "master live")]
-    [InlineData(true, "ConvertStructure.aspx", "master archive recyclebin security")]
+    [InlineData(true, "ConvertStructure.aspx", "master archive recyclebin security sqlserver oracle")]
     [InlineData(true, "TransferArchives.aspx", "archive recyclebin")]
     public void Each_step_page_lists_its_databases_or_says_there_is_nothing_to_do(bool liveSelected, string step, string expected)
     {
@@ -139,12 +141,18 @@ namespace Sitecore.V6DBConversion.Tests
     // Posts the selection page: every listed database selected with the type it has, except "live" unless asked.
     private static Page Select(Browser browser, bool liveSelected, string mode)
     {
+      return Select(browser, name => name != "live" || liveSelected, mode);
+    }
+
+    // Posts the selection page: the databases named selected, each with the type it has.
+    internal static Page Select(Browser browser, System.Func<string, bool> selected, string mode)
+    {
       Row[] rows = Rows(browser.Get("SelectDatabases.aspx"));
       var values = new System.Collections.Generic.List<string>();
       for (int i = 0; i < rows.Length; i++)
       {
         string prefix = "rptDatabases$ctl0" + i + "$";
-        if (rows[i].Name != "live" || liveSelected)
+        if (selected(rows[i].Name))
           values.AddRange(new[] { prefix + "cbSelected", "on" });
         values.AddRange(new[] { prefix + "lstType", rows[i].Type, prefix + "lstData", rows[i].Data ?? "" });
       }
@@ -152,12 +160,12 @@ namespace Sitecore.V6DBConversion.Tests
       return browser.Post("SelectDatabases.aspx", values.ToArray());
     }
 
-    private static Row[] Rows(Page page)
+    internal static Row[] Rows(Page page)
     {
       return Regex.Matches(page.Body, "<tr>(.*?)</tr>", RegexOptions.Singleline).Cast<Match>().Skip(1).Select(m => new Row(m.Groups[1].Value)).ToArray();
     }
 
-    private class Row
+    internal class Row
     {
       public readonly string Name, State, Type, Data;
       public readonly bool Selected;

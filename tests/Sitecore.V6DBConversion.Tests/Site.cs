@@ -38,6 +38,12 @@ namespace Sitecore.V6DBConversion.Tests
       throw new InvalidOperationException("The site did not start at " + Url);
     }
 
+    // The site's databases as databases.sh makes them.
+    public void Reset()
+    {
+      Run("databases.sh").WaitForExit();
+    }
+
     private static Process Run(string script)
     {
       var info = new ProcessStartInfo("bash", Path.Combine(Folder, script)) { UseShellExecute = false };
