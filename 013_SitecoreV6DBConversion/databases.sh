@@ -20,4 +20,6 @@ seq 1 200000 | base64 -w0 > "$DATA/blob.b64"
 for db in master archive recyclebin security; do
   (echo "PRAGMA journal_mode=WAL;"; echo ".parameter set :blob \"CAST(readfile('$DATA/blob.b64') AS TEXT)\""; cat databases/old.sql) | sqlite3 "$DATA/$db.db" >/dev/null
 done
-csharp -r:System.Data -r:System.Xml -r:site/bin/System.Data.SQLite.dll -r:site/bin/Oracle.DataAccess.dll databases/load.csx
+# csharp exits with 0 whatever happens: load.csx prints nothing unless it fails
+out=$(csharp -r:System.Data -r:System.Xml -r:site/bin/System.Data.SQLite.dll -r:site/bin/Oracle.DataAccess.dll databases/load.csx 2>&1)
+if [ -n "$out" ]; then echo "$out" >&2; exit 1; fi
