@@ -1,6 +1,7 @@
 #!/usr/bin/env bash
 # Creates the stand-in site's SQLite databases in site/App_Data, replacing those there (web.config names them):
-# core and live have the v6 tables (010's scripts), master, archive, recyclebin and security the old layout.
+# core and live have the v6 tables (010's scripts), master, archive, recyclebin and security the old layout
+# (security with the accounts of accounts.sql).
 # The old databases "sqlserver" and "oracle" get master's rows through their clients (load.csx; the SQL Server stand-in
 # must be running, `bash .ci/services`, and the build must have filled site/bin).
 # site/temp/logs is the log folder the automatic run writes its report to.
@@ -18,7 +19,8 @@ cat "$V6/schema.sql" databases/live.sql | sqlite3 "$DATA/live.db"
 # The base64 value of their attachment field: the numbers 1 to 200000, a line each (1,288,895 bytes).
 seq 1 200000 | base64 -w0 > "$DATA/blob.b64"
 for db in master archive recyclebin security; do
-  (echo "PRAGMA journal_mode=WAL;"; echo ".parameter set :blob \"CAST(readfile('$DATA/blob.b64') AS TEXT)\""; cat databases/old.sql) | sqlite3 "$DATA/$db.db" >/dev/null
+  (echo "PRAGMA journal_mode=WAL;"; echo ".parameter set :blob \"CAST(readfile('$DATA/blob.b64') AS TEXT)\""; cat databases/old.sql
+   if [ $db = security ]; then cat databases/accounts.sql; fi) | sqlite3 "$DATA/$db.db" >/dev/null
 done
 # csharp exits with 0 whatever happens: load.csx prints nothing unless it fails
 out=$(csharp -r:System.Data -r:System.Xml -r:site/bin/System.Data.SQLite.dll -r:site/bin/Oracle.DataAccess.dll databases/load.csx 2>&1)

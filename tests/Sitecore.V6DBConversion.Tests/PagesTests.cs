@@ -89,7 +89,7 @@ namespace Sitecore.V6DBConversion.Tests
       var browser = new Browser(site);
       browser.SignIn(Root + "Main.aspx");
 
-      Assert.Equal(new[] { "ConvertStructure", "TransferArchives", "UpdateFields", "ConvertMediaLinks", "ConvertMasters", "MoveFieldTypes",
+      Assert.Equal(new[] { "ConvertStructure", "TransferArchives", "ConvertSecurityPage", "UpdateFields", "ConvertMediaLinks", "ConvertMasters", "MoveFieldTypes",
           "TransferHtmlEditorProfiles", "VirtualItemIDs", "InstallUpdatePackage", "Cleanup", "CreateDump", "FillFieldsInformation" },
         Regex.Matches(browser.Get("Main.aspx").Body, "href=\"(\\w+)\\.aspx\"").Cast<Match>().Select(m => m.Groups[1].Value));
     }

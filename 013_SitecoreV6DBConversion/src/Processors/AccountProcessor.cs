@@ -194,11 +194,13 @@ namespace Sitecore.V6DBConversion.Processors
                     {
                         string status = (createStatus != MembershipCreateStatus.Success) ? " Returned message: " + createStatus : string.Empty;
                         _output.Error("User creation failed." + status, null);
+                        return;
                     }
                 }
                 catch (Exception ex)
                 {
                     _output.Error("User creation failed.", ex);
+                    return;
                 }
 
                 if (blankPassword)

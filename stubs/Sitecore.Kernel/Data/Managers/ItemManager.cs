@@ -12,9 +12,13 @@ namespace Sitecore.Data.Managers
       return item == null ? null : item.ID;
     }
 
+    // Creates the item, with no field values, under the destination (through the first data provider that takes it).
     public static Item AddFromTemplate(string itemName, ID templateID, Item destination, ID newID)
     {
-      throw new NotImplementedException("Adding items is not in the stand-in yet.");
+      Database database = destination.Database;
+      database.Engines.TemplateEngine.Reset();
+      Array.Find(database.GetDataProviders(), p => p.CreateItem(newID, itemName, templateID, destination.InnerData.Definition, new DataProviders.CallContext()));
+      return database.GetItem(newID);
     }
   }
 }

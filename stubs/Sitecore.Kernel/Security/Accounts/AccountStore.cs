@@ -23,5 +23,25 @@ namespace Sitecore.Security.Accounts
         return reader.Read() && Api.GetInt(0, reader) > 0;
       }
     }
+
+    // The ID of the application the accounts belong to ("sitecore").
+    internal static System.Guid ApplicationId(string applicationName)
+    {
+      using (DataProviderReader reader = Api.CreateReader("SELECT {0}ApplicationId{1} FROM {0}aspnet_Applications{1} WHERE {0}LoweredApplicationName{1} = {2}name{3}",
+        "name", applicationName.ToLowerInvariant()))
+      {
+        return reader.Read() ? Api.GetGuid(0, reader) : System.Guid.Empty;
+      }
+    }
+
+    // The ID of the user or role (by its table, column of lowered names and name), Guid.Empty where there is none.
+    internal static System.Guid GetId(string table, string loweredColumn, string idColumn, string name)
+    {
+      using (DataProviderReader reader = Api.CreateReader("SELECT {0}" + idColumn + "{1} FROM {0}" + table + "{1} WHERE {0}" + loweredColumn + "{1} = {2}name{3}",
+        "name", name.ToLowerInvariant()))
+      {
+        return reader.Read() ? Api.GetGuid(0, reader) : System.Guid.Empty;
+      }
+    }
   }
 }

@@ -1,14 +1,14 @@
 // Stand-in for the CMS host's Sitecore.Security.Accounts.Role: a role, named with its domain.
 namespace Sitecore.Security.Accounts
 {
-  public class Role
+  public class Role : Account
   {
     internal Role(string name)
     {
       Name = name;
     }
 
-    public string Name { get; }
+    public override string Name { get; }
 
     // The role, null where there is none of that name.
     public static Role FromName(string roleName)

@@ -15,7 +15,21 @@ namespace Sitecore.Security.Accounts
       get { return name; }
     }
 
-    public UserProfile Profile { get; } = new UserProfile();
+    private UserProfile profile;
+
+    // The user's profile, read when first asked.
+    public UserProfile Profile
+    {
+      get
+      {
+        if (profile == null)
+        {
+          profile = new UserProfile();
+          profile.Initialize(name, true);
+        }
+        return profile;
+      }
+    }
 
     public static bool Exists(string userName)
     {

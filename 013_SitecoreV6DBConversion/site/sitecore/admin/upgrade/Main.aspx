@@ -8,6 +8,7 @@
     <ol>
       <li><a href="ConvertStructure.aspx">Convert database structure</a></li>
       <li><a href="TransferArchives.aspx">Transfer archive databases</a></li>
+      <li><a href="ConvertSecurityPage.aspx">Transfer security accounts and convert the security field</a></li>
       <li><a href="UpdateFields.aspx">Update fields</a></li>
       <li><a href="ConvertMediaLinks.aspx">Convert media links</a></li>
       <li><a href="ConvertMasters.aspx">Convert masters to branches</a></li>

@@ -336,9 +336,9 @@ namespace Sitecore.V6DBConversion.sitecore.admin.upgrade
                   Utils.Out("<b>Cleaning up security field</b>");
                   var securityResult = cleanup.CleanupSecurity(db);
 
-                  if (result != securityResult)
+                  if (securityResult == ProcessingResult.Failed)
                   {
-                    return ProcessingResult.Successed;
+                    return securityResult;
                   }
 
                   return result;
