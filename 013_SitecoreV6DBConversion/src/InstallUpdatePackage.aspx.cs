@@ -131,6 +131,11 @@ namespace Sitecore.V6DBConversion
         Utils.Out("See the <a href='{0}' target='__blank'>log file</a>".FormatWith(packageProcessor.LogFilePath));
       }
 
+      if (packageProcessor.HistoryFilePath.IsNullOrEmpty())
+      {
+        return ProcessingResult.Failed;
+      }
+
       var historyFilePath = FileUtil.GetParentPath(packageProcessor.HistoryFilePath);
       var postActionHistoryFilePath = System.IO.Path.Combine(historyFilePath, "PostActionsHistory.log");
 

@@ -10,9 +10,15 @@ namespace Sitecore.V6DBConversion.Helpers
   {
     public static string GetPackagePath()
     {
-      var upgradePackageName = "/sitecore/admin/Packages/{0}".FormatWith(Settings.GetSetting("DBCT.UpgradePackageFileName"));
-      var packageFilePath = Globals.Server.MapPath(upgradePackageName);
+      var packageFilePath = GetExpectedPackagePath();
       return File.Exists(packageFilePath) ? packageFilePath : null;
+    }
+
+    // The file the setting DBCT.UpgradePackageFileName names under /sitecore/admin/Packages, whether it is there or not.
+    public static string GetExpectedPackagePath()
+    {
+      var upgradePackageName = "/sitecore/admin/Packages/{0}".FormatWith(Settings.GetSetting("DBCT.UpgradePackageFileName"));
+      return Globals.Server.MapPath(upgradePackageName);
     }
   }
 }

@@ -1,13 +1,39 @@
-// Declared so the pages build; the update-package step's log links are issue 17's work.
+using System;
+using System.IO;
+using System.Web;
+using Sitecore.IO;
+
 namespace Sitecore.V6DBConversion.Helpers
 {
-  using System;
-
+  /// <summary>
+  /// Turns a file path of the installer (physical) into a path of the site that the pages link to and FileUtil.MapPath
+  /// maps back: a file under the site's folder keeps its place; one outside it is copied into the site's temp folder.
+  /// </summary>
   public class GetPathToLogFileHelper
   {
     public static string LocalLogFilePath(string path)
     {
-      throw new NotImplementedException("The update package step is not written yet.");
+      if (String.IsNullOrEmpty(path))
+      {
+        return null;
+      }
+
+      var siteRoot = Path.GetFullPath(HttpRuntime.AppDomainAppPath);
+      var fullPath = Path.GetFullPath(path);
+      if (fullPath.StartsWith(siteRoot, StringComparison.OrdinalIgnoreCase))
+      {
+        return "/" + fullPath.Substring(siteRoot.Length).TrimStart('/', '\\').Replace('\\', '/');
+      }
+
+      if (!File.Exists(fullPath))
+      {
+        return null;
+      }
+
+      var localPath = Utils.GetUniqueFilename("/temp/" + Path.GetFileName(fullPath));
+      Directory.CreateDirectory(FileUtil.MapPath("/temp"));
+      File.Copy(fullPath, FileUtil.MapPath(localPath));
+      return localPath;
     }
   }
 }

@@ -38,7 +38,7 @@ namespace Sitecore.V6DBConversion.Processors
             PackagePath = GetPackageNameHelper.GetPackagePath();
             if (String.IsNullOrEmpty(PackagePath))
 			{
-				output.Error("Cannot find update package by path '{0}'".FormatWith(PackagePath), null);
+				output.Error("Cannot find update package by path '{0}'".FormatWith(GetPackageNameHelper.GetExpectedPackagePath()), null);
 				return ProcessingResult.Failed;
 			}
 
