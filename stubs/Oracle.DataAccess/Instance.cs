@@ -88,7 +88,17 @@ namespace Oracle.DataAccess.Client
       connection.SetConfigurationOption(SQLiteConfigDbOpsEnum.SQLITE_DBCONFIG_DQS_DDL, false);
       // Readers don't block writers, as in Oracle.
       Statement.Run(connection, "PRAGMA journal_mode=WAL");
+      // Oracle's TO_CHAR of one value: its text (a CLOB's or a number's), NULL for NULL.
+      connection.BindFunction(new SQLiteFunctionAttribute("TO_CHAR", 1, FunctionType.Scalar), new ToChar());
       return connection;
+    }
+
+    private sealed class ToChar : SQLiteFunction
+    {
+      public override object Invoke(object[] args)
+      {
+        return args[0] is DBNull ? args[0] : Convert.ToString(args[0], global::System.Globalization.CultureInfo.InvariantCulture);
+      }
     }
 
     /// <summary>Opens a schema for a logged-on session, with the dictionary views Oracle offers in it.</summary>
