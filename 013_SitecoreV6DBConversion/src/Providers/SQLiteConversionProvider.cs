@@ -160,12 +160,12 @@ namespace Sitecore.V6DBConversion.Providers
         {
           using (var conn = this.GetConnection())
           {
-            var previousValue = (string)this.ExecuteScalar(conn, selectSql, "Id", MapValue(id));
+            var previousValue = (string)this.ExecuteScalar(conn, selectSql, "Id", this.ConvertGuid(id));
             var newValue = updateFunction(previousValue);
 
             if (newValue != previousValue)
             {
-              this.ExecuteScalar(conn, updateSql, "Id", MapValue(id), "Value", newValue);
+              this.ExecuteScalar(conn, updateSql, "Id", this.ConvertGuid(id), "Value", newValue);
               totalUpdated++;
             }
           }
@@ -230,13 +230,13 @@ namespace Sitecore.V6DBConversion.Providers
         {
           using (var conn = this.GetConnection())
           {
-            var previousValue = this.ExecuteScalar(conn, selectSql, "Id", MapValue(id));
+            var previousValue = this.ExecuteScalar(conn, selectSql, "Id", this.ConvertGuid(id));
             Guid convertedValue = this.FromRawToGuid(previousValue);
             var newValue = updateFunction(convertedValue);
 
             if (newValue != convertedValue)
             {
-              this.ExecuteScalar(conn, updateSql, "Id", MapValue(id), "Value", newValue);
+              this.ExecuteScalar(conn, updateSql, "Id", this.ConvertGuid(id), "Value", newValue);
               totalUpdated++;
             }
           }
@@ -459,7 +459,7 @@ namespace Sitecore.V6DBConversion.Providers
               if (ID.IsID(id))
               {
                 oldParameter.Value = id;
-                newParameter.Value = MapValue(new Guid(id));
+                newParameter.Value = this.ConvertGuid(id);
 
                 command.ExecuteNonQuery();
               }
@@ -533,7 +533,7 @@ namespace Sitecore.V6DBConversion.Providers
 
     protected override object FromGuidToRaw(Guid guid)
     {
-      return MapValue(guid);
+      return guid.ToByteArray();
     }
 
     protected override string[] SplitScriptLines(string commandText)

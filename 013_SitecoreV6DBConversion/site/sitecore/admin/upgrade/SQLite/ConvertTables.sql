@@ -1,5 +1,5 @@
 -- Keeps the 5.x tables as <T>Old, creates the v6 tables and copies the rows, each ID through [IDConversion] (its text
--- to its new form: text where the setting SQLite.GuidAsString says so, else 16 bytes).
+-- to its 16 bytes).
 ALTER TABLE [Items] RENAME TO [ItemsOld];
 ALTER TABLE [SharedFields] RENAME TO [SharedFieldsOld];
 ALTER TABLE [UnversionedFields] RENAME TO [UnversionedFieldsOld];
