@@ -72,7 +72,7 @@ namespace Sitecore.V6DBConversion
                     {
                       writer.Write(item.ID);
                       writer.Write(" name ");
-                      writer.WriteLine(item.Name);
+                      writer.WriteLine(Server.UrlEncode(item.Name));
 
                       writer.Write(item.ID);
                       writer.Write(" template ");

@@ -62,7 +62,7 @@ namespace Sitecore.V6DBConversion
                 {
                   streamWriter.Write(item.ID.ToString());
                   streamWriter.Write(" name ");
-                  streamWriter.WriteLine(item.Name);
+                  streamWriter.WriteLine(this.Server.UrlEncode(item.Name));
                   streamWriter.Write(item.ID.ToString());
                   streamWriter.Write(" template ");
                   streamWriter.WriteLine(item.TemplateID);

@@ -12,6 +12,7 @@ namespace Sitecore
 
     public static readonly ID Folder = ID.Parse("{A87A00B1-E6DB-45AB-8B54-636FEC3B5523}");
     public static readonly ID StandardTemplate = ID.Parse("{0FCAA99B-795D-4478-B062-E0ECBD8C8008}");
+    public static readonly ID BranchTemplate = ID.Parse("{F92AA85C-C292-4D88-8263-902CE3882183}");
     public static readonly ID TemplateFieldType = ID.Parse("{D567FEAE-F8E9-4890-9D97-6CCEA5329242}");
     public static readonly ID User = ID.Parse("{7EA600F2-66CB-4AF5-BBFB-F48FB01E542A}");
     public static readonly ID Role = ID.Parse("{C587FB31-80F1-4D2E-8E8A-C050DFE533E0}");

@@ -250,7 +250,8 @@ namespace Sitecore.V6DBConversion.Merging
 
       try
       {
-        var fieldName = coreItem.Fields[fieldId].Name;
+        var coreField = coreItem.Fields[fieldId];
+        var fieldName = coreField == null ? string.Empty : coreField.Name;
         if(fieldName == string.Empty)
           fieldName = item.Fields[fieldId].Name;
         var message = "In item '{0}', value of the field '{1}' has been changed from '{2}' to '{3}'".FormatWith(

@@ -323,7 +323,7 @@ namespace Sitecore.V6DBConversion.Processors
             }
             var updatedValue = MediaManager.IsMediaUrl(attributeValue) 
               ? UpdateMediaLink(attributeValue, out changed) 
-              : UpdateItemLink(value, out changed); // pass value not attributeValue to extract the itempath from the link attribute
+              : UpdateItemLink(attributeValue, out changed);
 
             _processingArchive = false;
             if (changed)

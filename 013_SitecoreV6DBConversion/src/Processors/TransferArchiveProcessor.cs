@@ -185,12 +185,12 @@ namespace Sitecore.V6DBConversion.Processors
         return;
       }
 
-      if (!_archives.ContainsKey(databaseName)) {
+      if (!_archives.ContainsKey(databaseName.ToLower())) {
         WriteError("Cannot find archive '{0}' at database '{1}'".FormatWith(_archiveName, itemDb.Name));
         return;
       }
 
-      Archive itemArchive = _archives[databaseName];
+      Archive itemArchive = _archives[databaseName.ToLower()];
 
       Item existingItem = itemDb.GetItem(ID.Parse(itemIdString, ID.Null));
       if (existingItem != null) {

@@ -80,6 +80,16 @@ namespace Sitecore.Data
       return Write(p => p.SaveItem(item, changes, new CallContext()));
     }
 
+    internal bool CreateItem(ID itemID, string name, ID templateID, ItemDefinition parent)
+    {
+      return Write(p => p.CreateItem(itemID, name, templateID, parent, new CallContext()));
+    }
+
+    internal bool DeleteItem(ItemDefinition item)
+    {
+      return Write(p => p.DeleteItem(item, new CallContext()));
+    }
+
     internal bool MoveItem(ItemDefinition item, ItemDefinition destination)
     {
       return Write(p => p.MoveItem(item, destination, new CallContext()));

@@ -1,5 +1,4 @@
-// Stand-in for the CMS host's Sitecore.Links.LinkManager.
-using System;
+// Stand-in for the CMS host's Sitecore.Links.LinkManager: the dynamic link of an item names it by its short ID.
 using Sitecore.Data.Items;
 
 namespace Sitecore.Links
@@ -8,7 +7,7 @@ namespace Sitecore.Links
   {
     public static string GetDynamicUrl(Item item)
     {
-      throw new NotImplementedException("Dynamic links are not in the stand-in yet.");
+      return "~/link.aspx?_id=" + item.ID.ToShortID() + "&_z=z";
     }
   }
 }

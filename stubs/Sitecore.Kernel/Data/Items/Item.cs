@@ -1,11 +1,12 @@
 // Stand-in for the CMS host's Sitecore.Data.Items.Item: an item of a database in one language and version, holding the
-// field values read when it was got. Field changes are kept between Editing.BeginEdit and EndEdit, then saved; moves,
-// copies and recycling go to the database at once.
+// field values read when it was got. Field changes and renaming are kept between Editing.BeginEdit and EndEdit, then
+// saved; adding, moves, copies, deleting and recycling go to the database at once.
 using System;
 using Sitecore.Collections;
 using Sitecore.Data.Templates;
 using Sitecore.Globalization;
 using Sitecore.Data.Fields;
+using Sitecore.Data.Managers;
 
 namespace Sitecore.Data.Items
 {
@@ -30,7 +31,7 @@ namespace Sitecore.Data.Items
     public string Name
     {
       get { return InnerData.Definition.Name; }
-      set { throw new NotImplementedException("Renaming items is not in the stand-in yet."); }
+      set { Editing.SetProperty("name", value); }
     }
 
     public ID TemplateID
@@ -135,29 +136,33 @@ namespace Sitecore.Data.Items
       set { Editing.SetField(fieldID, value, false); }
     }
 
+    // Deletes the item with its descendants.
     public void Delete()
     {
-      throw new NotImplementedException("Deleting items is not in the stand-in yet.");
+      Database.DataManager.DeleteItem(InnerData.Definition);
     }
 
+    // Adds a child of that template, with a new ID.
     public Item Add(string name, TemplateID templateID)
     {
-      throw new NotImplementedException("Adding items is not in the stand-in yet.");
+      return ItemManager.AddFromTemplate(name, templateID.ID, this, ID.NewID);
     }
 
     public Item Add(string name, TemplateItem template)
     {
-      throw new NotImplementedException("Adding items is not in the stand-in yet.");
+      return Add(name, new TemplateID(template.ID));
     }
 
+    // The item (its ID, name, template and the values it holds in its language and version) as ItemSerializer writes it.
     public string GetOuterXml(bool includeSubitems)
     {
-      throw new NotImplementedException("Item XML is not in the stand-in yet.");
+      return ItemSerializer.GetItemXml(this, includeSubitems);
     }
 
+    // Adds the items of the XML under this item.
     public void Paste(string xml, bool changeIDs, PasteMode mode)
     {
-      throw new NotImplementedException("Pasting item XML is not in the stand-in yet.");
+      ItemSerializer.PasteItemXml(xml, this, changeIDs, mode);
     }
   }
 }

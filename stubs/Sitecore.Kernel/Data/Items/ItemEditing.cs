@@ -1,5 +1,5 @@
-// Stand-in for the CMS host's Sitecore.Data.Items.ItemEditing: an item's editing mode; the field changes made in it are
-// saved by EndEdit.
+// Stand-in for the CMS host's Sitecore.Data.Items.ItemEditing: an item's editing mode; the field and property changes made
+// in it are saved by EndEdit.
 using Sitecore.Exceptions;
 
 namespace Sitecore.Data.Items
@@ -28,7 +28,17 @@ namespace Sitecore.Data.Items
     {
       ItemChanges saved = changes;
       changes = null;
-      return saved == null || !saved.HasFieldsChanged || item.Database.DataManager.SaveItem(item.InnerData.Definition, saved);
+      return saved == null || (!saved.HasFieldsChanged && !saved.HasPropertiesChanged) || item.Database.DataManager.SaveItem(item.InnerData.Definition, saved);
+    }
+
+    // Sets one of the item's properties ("name", "template", "master") for the save.
+    internal void SetProperty(string name, object value)
+    {
+      if (changes == null)
+      {
+        throw new EditingNotAllowedException("Item '" + item.Paths.FullPath + "' is not in editing mode.");
+      }
+      changes.SetPropertyValue(name, value);
     }
 
     // Sets (or, with remove, drops) the item's own value of a field in its language and version.

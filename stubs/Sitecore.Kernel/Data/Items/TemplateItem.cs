@@ -10,6 +10,11 @@ namespace Sitecore.Data.Items
       this.item = item;
     }
 
+    public ID ID
+    {
+      get { return item.ID; }
+    }
+
     // The item named by the template item's "__Standard values" field, null where there is none.
     public Item StandardValues
     {

@@ -1,5 +1,4 @@
 // Stand-in for the CMS host's Sitecore.Data.Managers.ItemManager.
-using System;
 using Sitecore.Data.Items;
 
 namespace Sitecore.Data.Managers
@@ -14,7 +13,8 @@ namespace Sitecore.Data.Managers
 
     public static Item AddFromTemplate(string itemName, ID templateID, Item destination, ID newID)
     {
-      throw new NotImplementedException("Adding items is not in the stand-in yet.");
+      destination.Database.DataManager.CreateItem(newID, itemName, templateID, destination.InnerData.Definition);
+      return destination.Database.GetItem(newID, destination.Language);
     }
   }
 }

@@ -1,13 +1,11 @@
-// Stand-in for the CMS host's Sitecore.Resources.Media.MediaManager.
-using System;
-
+// Stand-in for the CMS host's Sitecore.Resources.Media.MediaManager: a media URL is one under "~/media/".
 namespace Sitecore.Resources.Media
 {
   public static class MediaManager
   {
     public static bool IsMediaUrl(string url)
     {
-      throw new NotImplementedException("Media URLs are not in the stand-in yet.");
+      return url.Contains("~/media/");
     }
   }
 }

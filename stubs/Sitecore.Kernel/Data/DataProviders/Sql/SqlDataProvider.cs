@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Sitecore.Collections;
+using Sitecore.Data.Archiving;
 using Sitecore.Data.Items;
 using Sitecore.Data.Templates;
 using Sitecore.Globalization;
@@ -276,6 +277,22 @@ namespace Sitecore.Data.DataProviders.Sql
       ArchiveTree(archivalID, item, context);
       DeleteItem(item, context);
       return archivalID;
+    }
+
+    // An entry per item archived in the archive of that name (of the item given only, where there is one).
+    internal List<ArchiveEntry> GetArchiveEntries(string archiveName, ID itemID)
+    {
+      List<ArchiveEntry> entries = new List<ArchiveEntry>();
+      string sql = "SELECT {0}ArchivalId{1} FROM {0}Archive{1} WHERE {0}ArchiveName{1} = {2}archive{3}";
+      using (DataProviderReader reader = itemID == null ? Api.CreateReader(sql, "archive", archiveName) :
+        Api.CreateReader(sql + " AND {0}ItemId{1} = {2}itemId{3}", "archive", archiveName, "itemId", itemID))
+      {
+        while (reader.Read())
+        {
+          entries.Add(new ArchiveEntry());
+        }
+      }
+      return entries;
     }
 
     private void ArchiveTree(Guid archivalID, ItemDefinition item, CallContext context)
