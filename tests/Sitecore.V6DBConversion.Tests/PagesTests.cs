@@ -58,6 +58,7 @@ namespace Sitecore.V6DBConversion.Tests
         {
           "master NotConverted Content",
           "live Converted Content",
+          "content Converted Content",
           "archive NotConverted Archive archive",
           "recyclebin NotConverted Archive recyclebin",
           "security NotConverted Security sitecore",
@@ -96,9 +97,9 @@ namespace Sitecore.V6DBConversion.Tests
 
     // Content steps take the selected content databases that hold the standard template (or are not converted yet).
     [Theory]
-    [InlineData(true, "UpdateFields.aspx", "live")]
+    [InlineData(true, "UpdateFields.aspx", "live content")]
     [InlineData(false, "UpdateFields.aspx", "There is nothing to do")]
-    [InlineData(true, "ConvertMasters.aspx", "master live")]
+    [InlineData(true, "ConvertMasters.aspx", "master live content")]
     [InlineData(true, "ConvertStructure.aspx", "master archive recyclebin security sqlserver oracle")]
     [InlineData(true, "TransferArchives.aspx", "archive recyclebin")]
     public void Each_step_page_lists_its_databases_or_says_there_is_nothing_to_do(bool liveSelected, string step, string expected)
@@ -113,7 +114,7 @@ namespace Sitecore.V6DBConversion.Tests
     }
 
     [Theory]
-    [InlineData("CreateDump.aspx", "txtItemPath", "/sitecore/system")]
+    [InlineData("CreateDump.aspx", "txtItemPath", "/sitecore/system/Field types")]
     [InlineData("FillFieldsInformation.aspx", null, null)]
     public void A_dump_page_writes_the_item_dump_of_a_subtree_to_a_file(string tool, string pathBox, string path)
     {
@@ -127,21 +128,21 @@ namespace Sitecore.V6DBConversion.Tests
 
       Assert.Contains("Done.", page.Text);
       string[] lines = File.ReadAllLines(file);
-      Assert.Equal(path != null ? 7 : 5, lines.Length);
       Assert.Equal(new[]
         {
-          "{5AE88BB3-4D8C-440E-981E-55C871231F89} name Field types",
+          "{5AE88BB3-4D8C-440E-981E-55C871231F89} name Field+types",
           "{5AE88BB3-4D8C-440E-981E-55C871231F89} template {A87A00B1-E6DB-45AB-8B54-636FEC3B5523}",
-          "{438A0B8F-260D-43FB-B325-1D68428193B2} name Single-Line Text",
+          "{438A0B8F-260D-43FB-B325-1D68428193B2} name Single-Line+Text",
           "{438A0B8F-260D-43FB-B325-1D68428193B2} template {D567FEAE-F8E9-4890-9D97-6CCEA5329242}",
           "{438A0B8F-260D-43FB-B325-1D68428193B2} {9FA75BF4-5D1F-4D9A-8C06-4E1CC6A3E0B2} Sitecore.Web.UI.HtmlControls.Edit%2c+Sitecore.Kernel"
-        }, lines.Skip(lines.Length - 5));
+        }, lines);
     }
 
-    // Posts the selection page: every listed database selected with the type it has, except "live" unless asked.
+    // Posts the selection page: every listed database selected with the type it has, except the converted ones (live,
+    // content) unless asked.
     private static Page Select(Browser browser, bool liveSelected, string mode)
     {
-      return Select(browser, name => name != "live" || liveSelected, mode);
+      return Select(browser, name => (name != "live" && name != "content") || liveSelected, mode);
     }
 
     // Posts the selection page: the databases named selected, each with the type it has.

@@ -38,10 +38,10 @@ namespace Sitecore.V6DBConversion.Tests
       throw new InvalidOperationException("The site did not start at " + Url);
     }
 
-    // The site's databases as databases.sh makes them.
-    public void Reset()
+    // The site's databases as databases.sh makes them (with "archive": the archive database converted).
+    public void Reset(string databases = "")
     {
-      Run("databases.sh").WaitForExit();
+      Run("databases.sh " + databases).WaitForExit();
     }
 
     private static Process Run(string script)

@@ -102,7 +102,7 @@ namespace Sitecore.V6DBConversion.Tests
       "{6C7D8E9F-0A1B-4C2D-9E3F-4A5B6C7D8E08} name Blob",
       "{6C7D8E9F-0A1B-4C2D-9E3F-4A5B6C7D8E08} template {455A3E98-A627-4B40-8035-E683A0331AC7}",
       "{6C7D8E9F-0A1B-4C2D-9E3F-4A5B6C7D8E08} {AB162CC0-DC80-4ABF-8871-998EE5D7BA32} attachment",
-      "{663EDEB2-9C25-4A76-BF47-28BA531F7EA8} name Exclude subitems",
+      "{663EDEB2-9C25-4A76-BF47-28BA531F7EA8} name Exclude+subitems",
       "{663EDEB2-9C25-4A76-BF47-28BA531F7EA8} template {455A3E98-A627-4B40-8035-E683A0331AC7}",
       "{663EDEB2-9C25-4A76-BF47-28BA531F7EA8} {AB162CC0-DC80-4ABF-8871-998EE5D7BA32} Checkbox"
     };
@@ -116,13 +116,13 @@ namespace Sitecore.V6DBConversion.Tests
       return File.ReadAllLines(file);
     }
 
-    // The chunks of the blob in order, joined, through the vendor's client (the site keeps SQLite IDs of blobs as text).
+    // The chunks of the blob in order, joined, through the vendor's client.
     private static byte[] Blob(string database, Guid blobId)
     {
       IDbConnection connection = database == "master" ? new SQLiteConnection("Data Source=" + Path.Combine(Site.Folder, "site/App_Data/master.db")) :
         database == "sqlserver" ? (IDbConnection)new SqlConnection(SqlServer) : new OracleConnection("Data Source=conversion;User Id=cms5;Password=cms5");
       string sql = database == "oracle" ? "SELECT \"Data\" FROM \"Blobs\" WHERE \"BlobId\" = :id ORDER BY \"Index\"" : "SELECT [Data] FROM [Blobs] WHERE [BlobId] = @id ORDER BY [Index]";
-      object id = database == "master" ? blobId.ToString() : database == "sqlserver" ? (object)blobId : string.Concat(blobId.ToByteArray().Select(b => b.ToString("X2")));
+      object id = database != "oracle" ? (object)blobId : string.Concat(blobId.ToByteArray().Select(b => b.ToString("X2")));
       var data = new List<byte>();
       using (connection)
       using (IDbCommand command = connection.CreateCommand())

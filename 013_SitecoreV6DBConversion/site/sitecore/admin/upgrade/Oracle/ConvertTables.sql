@@ -25,6 +25,8 @@ CREATE TABLE "ArchivedFields" ("RowId" CHAR(32) NOT NULL PRIMARY KEY, "ArchivalI
 /
 CREATE TABLE "EventQueue" ("Id" CHAR(32) NOT NULL PRIMARY KEY, "EventType" NVARCHAR2(256), "InstanceType" NVARCHAR2(256), "EventData" NCLOB, "InstanceName" NVARCHAR2(128), "RaiseLocally" NUMBER(10) NOT NULL, "RaiseGlobally" NUMBER(10) NOT NULL, "UserName" NVARCHAR2(128), "Stamp" NUMBER(19) NOT NULL, "Created" TIMESTAMP NOT NULL)
 /
+CREATE TABLE "Shadows" ("ID" CHAR(32) NOT NULL PRIMARY KEY, "ProxyID" CHAR(32) NOT NULL, "TargetID" CHAR(32) NOT NULL, "TargetDatabase" NVARCHAR2(50))
+/
 INSERT INTO "Items" ("ID", "Name", "TemplateID", "MasterID", "ParentID", "Created", "Updated")
 SELECT "ID", "Name", "TemplateID", "MasterID", "ParentID", "Created", "Updated" FROM "ItemsOld"
 /

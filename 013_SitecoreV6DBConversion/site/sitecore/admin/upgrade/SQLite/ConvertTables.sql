@@ -13,6 +13,7 @@ CREATE TABLE [Archive] ([ArchivalId] uniqueidentifier NOT NULL PRIMARY KEY, [Ite
 CREATE TABLE [ArchivedItems] ([RowId] uniqueidentifier NOT NULL PRIMARY KEY, [ArchivalId] uniqueidentifier NOT NULL, [ItemId] uniqueidentifier NOT NULL, [Name] nvarchar(256) NOT NULL, [TemplateID] uniqueidentifier NOT NULL, [MasterID] uniqueidentifier NOT NULL, [ParentID] uniqueidentifier NOT NULL, [Created] datetime NOT NULL, [Updated] datetime NOT NULL);
 CREATE TABLE [ArchivedFields] ([RowId] uniqueidentifier NOT NULL PRIMARY KEY, [ArchivalId] uniqueidentifier NOT NULL, [SharingType] nvarchar(50) NOT NULL, [ItemId] uniqueidentifier NOT NULL, [Language] nvarchar(50) NOT NULL, [Version] int NOT NULL, [FieldId] uniqueidentifier NOT NULL, [Value] ntext NOT NULL, [Created] datetime NOT NULL, [Updated] datetime NOT NULL);
 CREATE TABLE [EventQueue] ([Id] uniqueidentifier NOT NULL PRIMARY KEY, [EventType] nvarchar(256) NOT NULL, [InstanceType] nvarchar(256) NOT NULL, [EventData] ntext NOT NULL, [InstanceName] nvarchar(128) NOT NULL, [RaiseLocally] int NOT NULL, [RaiseGlobally] int NOT NULL, [UserName] nvarchar(128) NOT NULL, [Stamp] bigint NOT NULL, [Created] datetime NOT NULL);
+CREATE TABLE [Shadows] ([ID] uniqueidentifier NOT NULL PRIMARY KEY, [ProxyID] uniqueidentifier NOT NULL, [TargetID] uniqueidentifier NOT NULL, [TargetDatabase] nvarchar(50) NOT NULL);
 INSERT INTO [Items] ([ID], [Name], [TemplateID], [MasterID], [ParentID], [Created], [Updated])
 SELECT join0.[NewId], [Name], join2.[NewId], join3.[NewId], join4.[NewId], [Created], [Updated]
 FROM [ItemsOld]

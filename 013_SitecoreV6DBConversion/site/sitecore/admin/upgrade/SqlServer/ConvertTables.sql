@@ -25,6 +25,8 @@ CREATE TABLE [ArchivedFields] ([RowId] uniqueidentifier NOT NULL PRIMARY KEY, [A
 GO
 CREATE TABLE [EventQueue] ([Id] uniqueidentifier NOT NULL PRIMARY KEY, [EventType] nvarchar(256) NOT NULL, [InstanceType] nvarchar(256) NOT NULL, [EventData] ntext NOT NULL, [InstanceName] nvarchar(128) NOT NULL, [RaiseLocally] int NOT NULL, [RaiseGlobally] int NOT NULL, [UserName] nvarchar(128) NOT NULL, [Stamp] timestamp NOT NULL, [Created] datetime NOT NULL)
 GO
+CREATE TABLE [Shadows] ([ID] uniqueidentifier NOT NULL PRIMARY KEY, [ProxyID] uniqueidentifier NOT NULL, [TargetID] uniqueidentifier NOT NULL, [TargetDatabase] nvarchar(50) NOT NULL)
+GO
 INSERT INTO [Items] ([ID], [Name], [TemplateID], [MasterID], [ParentID], [Created], [Updated])
 SELECT [ID], [Name], [TemplateID], [MasterID], [ParentID], [Created], [Updated] FROM [ItemsOld]
 GO
