@@ -28,4 +28,6 @@ v6() {
 }
 v6 content
 if [ "${1:-}" = archive ]; then v6 archive; fi
-csharp -r:System.Data -r:System.Xml -r:site/bin/System.Data.SQLite.dll -r:site/bin/Oracle.DataAccess.dll databases/load.csx
+# csharp exits with 0 whatever happens: load.csx prints nothing unless it fails
+out=$(csharp -r:System.Data -r:System.Xml -r:site/bin/System.Data.SQLite.dll -r:site/bin/Oracle.DataAccess.dll databases/load.csx 2>&1)
+if [ -n "$out" ]; then echo "$out" >&2; exit 1; fi
