@@ -72,3 +72,12 @@ INSERT INTO [F] VALUES
   ('16000000-0000-0000-0000-000000000007', '16000000-0000-0000-0000-000000000022', 'News text'),
   ('16000000-0000-0000-0000-000000000015', '16000000-0000-0000-0000-000000000023', '<link linktype="internal" id="{FEA603E2-5565-F9A2-10D1-6AF3AC80FF42}" />');
 INSERT INTO [VersionedFields] SELECT randomblob(16), [ItemId], 'en', 1, [FieldId], [Value], '2010-01-01', '2010-01-01' FROM [F];
+-- Security values as the 5.x databases hold them (__Security c26466a7-…, __Inherit security aabdf009-…), accounts by
+-- the ID of their item in the security database (accounts.sql; the last one is in none): home's rules, Standard
+-- template inherits no security, and templates holds a value already converted.
+DELETE FROM [F];
+INSERT INTO [F] VALUES
+  ('16000000-0000-0000-0000-000000000003', 'c26466a7-7ad0-411d-9856-3a14d327d02a', '|{EC57AD91-1BA9-4C6C-ACE4-FCAE34689742}:+read,-write|{1C0DA75E-B204-412F-A76E-2E9ABB4120FF}:+read,+write|{BBC74735-B08F-43AF-BE1D-1EBACBE901DC}:+read|'),
+  ('0fcaa99b-795d-4478-b062-e0ecbd8c8008', 'aabdf009-34df-4104-9337-ae28e1b3ada1', '0'),
+  ('16000000-0000-0000-0000-000000000005', 'c26466a7-7ad0-411d-9856-3a14d327d02a', 'ar|sitecore\Editors|pe|+item:read|');
+INSERT INTO [SharedFields] SELECT randomblob(16), [ItemId], [FieldId], [Value], '2010-01-01', '2010-01-01' FROM [F];

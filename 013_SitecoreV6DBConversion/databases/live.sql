@@ -4,9 +4,3 @@ INSERT INTO [Items] VALUES ('9e1d7c3b-2a4f-4b6e-8d05-c3f1a2b4e603', 'templates',
 INSERT INTO [Items] VALUES ('0fcaa99b-795d-4478-b062-e0ecbd8c8008', 'Standard template', '142e84fe-8fac-4258-83e4-1775a7e1c8c4', '00000000-0000-0000-0000-000000000000', '9e1d7c3b-2a4f-4b6e-8d05-c3f1a2b4e603', '2010-01-01 00:00:00', '2010-01-01 00:00:00');
 INSERT INTO [Items] VALUES ('30235f43-6242-4107-87ab-5267e34edf0c', 'Folder', 'a87a00b1-e6db-45ab-8b54-636fec3b5523', '00000000-0000-0000-0000-000000000000', 'b2f3c1d4-8e6a-4f1b-9c2d-7a5e3f1b0c11', '2010-01-01 00:00:00', '2010-01-01 00:00:00');
 INSERT INTO [SharedFields] VALUES ('6e1b0d5a-7c36-4f0e-b1d2-3a9f5c4e8d21', '30235f43-6242-4107-87ab-5267e34edf0c', 'b5e02ad9-d56f-4c41-a065-a133db87bdeb', 'Folder', '2010-01-01 00:00:00', '2010-01-01 00:00:00');
--- Security values as the old (5.x) databases hold them, accounts by the ID of their item in the security database
--- (accounts.sql; the last one is in none): Folder's rules, Standard template inherits no security, and templates holds
--- a value already converted.
-INSERT INTO [SharedFields] VALUES ('71dffab4-0332-4064-ba1b-2966db03c481', '30235f43-6242-4107-87ab-5267e34edf0c', 'c26466a7-7ad0-411d-9856-3a14d327d02a', '|{EC57AD91-1BA9-4C6C-ACE4-FCAE34689742}:+read,-write|{1C0DA75E-B204-412F-A76E-2E9ABB4120FF}:+read,+write|{BBC74735-B08F-43AF-BE1D-1EBACBE901DC}:+read|', '2010-01-01 00:00:00', '2010-01-01 00:00:00');
-INSERT INTO [SharedFields] VALUES ('e888a9fe-d13d-4c95-8480-22b8f2618491', '0fcaa99b-795d-4478-b062-e0ecbd8c8008', 'aabdf009-34df-4104-9337-ae28e1b3ada1', '0', '2010-01-01 00:00:00', '2010-01-01 00:00:00');
-INSERT INTO [SharedFields] VALUES ('6cbba276-5b92-4c2d-a681-14bf862b3104', '9e1d7c3b-2a4f-4b6e-8d05-c3f1a2b4e603', 'c26466a7-7ad0-411d-9856-3a14d327d02a', 'ar|sitecore\Editors|pe|+item:read|', '2010-01-01 00:00:00', '2010-01-01 00:00:00');

@@ -4,27 +4,31 @@ using System.Data.SQLite;
 using System.IO;
 using System.Net;
 using System.Text.RegularExpressions;
+using Sitecore.Configuration;
+using Sitecore.Data;
 using Xunit;
 
 namespace Sitecore.V6DBConversion.Tests
 {
   /// <summary>
   /// The security page and the security cleanup as a user runs them, on the stand-in site's 5.x security database
-  /// (accounts.sql) and the 5.x security values of "live" (databases.sh).
+  /// (accounts.sql; its structure converted first) and the 5.x security values of "content" (converted-content.sql),
+  /// read back through the stand-in and from core's tables.
   /// </summary>
   [Collection("site")]
   public class SecurityTests
   {
     private const string Root = "/sitecore/admin/upgrade/";
-    private const string Folder = "30235f43-6242-4107-87ab-5267e34edf0c";
-    private const string StandardTemplate = "0fcaa99b-795d-4478-b062-e0ecbd8c8008";
-    private const string Templates = "9e1d7c3b-2a4f-4b6e-8d05-c3f1a2b4e603";
-    private const string FolderRules = "ar|sitecore\\Editors|pe|+item:read|-item:write|pd|+item:read|-item:write|au|sitecore\\jdoe|pe|+item:read|+item:write|pd|+item:read|+item:write|";
+    private static readonly ID Home = ID.Parse("{16000000-0000-0000-0000-000000000003}");
+    private static readonly ID Templates = ID.Parse("{16000000-0000-0000-0000-000000000005}");
+    private static readonly ID StandardTemplate = ID.Parse("{0FCAA99B-795D-4478-B062-E0ECBD8C8008}");
+    private const string HomeRules = "ar|sitecore\\Editors|pe|+item:read|-item:write|pd|+item:read|-item:write|au|sitecore\\jdoe|pe|+item:read|+item:write|pd|+item:read|+item:write|";
     private readonly Site site;
 
     public SecurityTests(Site site)
     {
       this.site = site;
+      AppDomain.CurrentDomain.SetData("DataDirectory", Path.Combine(Site.Folder, "site/App_Data/"));
     }
 
     [Fact]
@@ -35,6 +39,7 @@ namespace Sitecore.V6DBConversion.Tests
       try
       {
         PagesTests.Select(browser, name => name == "security", "rbnManualConversion");
+        browser.Get("ConvertStructure.aspx?action=Convert");
         Assert.Contains("security (domain sitecore)", browser.Get("ConvertSecurityPage.aspx").Text);
 
         string run = Frame(browser, browser.Post("ConvertSecurityPage.aspx", "cblSecurityDatabases$0", "security", "cbAddClientUserRole", "on", "btnConvertAccounts", "Transfer accounts"));
@@ -75,20 +80,19 @@ namespace Sitecore.V6DBConversion.Tests
       browser.SignIn(Root + "SelectDatabases.aspx");
       try
       {
-        PagesTests.Select(browser, name => name == "security" || name == "live", "rbnManualConversion");
+        PagesTests.Select(browser, name => name == "security" || name == "content", "rbnManualConversion");
+        browser.Get("ConvertStructure.aspx?action=Convert");
         browser.Get("ConvertSecurityPage.aspx");
 
-        string run = Frame(browser, browser.Post("ConvertSecurityPage.aspx", "cblContentDatabases$0", "live", "btnConvertSecurityField", "Convert security field"));
+        string run = Frame(browser, browser.Post("ConvertSecurityPage.aspx", "cblContentDatabases$0", "content", "btnConvertSecurityField", "Convert security field"));
 
-        Assert.Contains("Database 'live' 2 items changed. Done.", run);
+        Assert.Contains("Database 'content' 2 items changed. Done.", run);
         Assert.Equal(new[]
           {
-            StandardTemplate + " __Inherit security ",
-            StandardTemplate + " __Security ar|Everyone|pe|-item:inherit|",
-            Folder + " __Security " + FolderRules + "ar|unresolved\\{BBC74735-B08F-43AF-BE1D-1EBACBE901DC}|pe|+item:read|pd|+item:read|",
-            Templates + " __Security ar|sitecore\\Editors|pe|+item:read|"
-          }, SecurityValues());
-        Assert.Contains("Database 'live' 0 items changed.", browser.Get("ConvertSecurityPage.aspx?action=ConvertSecurityField&db=live").Text);
+            HomeRules + "ar|unresolved\\{BBC74735-B08F-43AF-BE1D-1EBACBE901DC}|pe|+item:read|pd|+item:read|",
+            "ar|Everyone|pe|-item:inherit|", "", "ar|sitecore\\Editors|pe|+item:read|"
+          }, new[] { Security(Home), Security(StandardTemplate), Content.GetItem(StandardTemplate)[FieldIDs.InheritSecurity], Security(Templates) });
+        Assert.Contains("Database 'content' 0 items changed.", browser.Get("ConvertSecurityPage.aspx?action=ConvertSecurityField&db=content").Text);
       }
       finally
       {
@@ -103,14 +107,15 @@ namespace Sitecore.V6DBConversion.Tests
       browser.SignIn(Root + "SelectDatabases.aspx");
       try
       {
-        PagesTests.Select(browser, name => name == "security" || name == "live", "rbnManualConversion");
-        browser.Get("ConvertSecurityPage.aspx?action=ConvertSecurityField&db=live");
+        PagesTests.Select(browser, name => name == "security" || name == "content", "rbnManualConversion");
+        browser.Get("ConvertStructure.aspx?action=Convert");
+        browser.Get("ConvertSecurityPage.aspx?action=ConvertSecurityField&db=content");
         browser.Get("Cleanup.aspx");
 
-        string run = Frame(browser, browser.Post("Cleanup.aspx", "cblDatabases2$0", "live", "btnCleanSecurity", "Clean up security"));
+        string run = Frame(browser, browser.Post("Cleanup.aspx", "cblDatabases2$0", "content", "btnCleanSecurity", "Clean up security"));
 
-        Assert.Contains("Processing database 'live' 1 field was changed Done.", run);
-        Assert.Contains(Folder + " __Security " + FolderRules, SecurityValues());
+        Assert.Contains("Processing database 'content' 1 field was changed Done.", run);
+        Assert.Equal(HomeRules, Security(Home));
       }
       finally
       {
@@ -133,22 +138,21 @@ namespace Sitecore.V6DBConversion.Tests
       return browser.Post("Login.aspx?returnUrl=" + WebUtility.UrlEncode(Root + "Main.aspx"), "txtUserName", user, "txtPassword", password, "btnLogin", "Sign in");
     }
 
-    // "item field value" of the security fields of live, in order.
-    private static List<string> SecurityValues()
+    private static Database Content
     {
-      return Query("live", "SELECT ItemId || CASE FieldId WHEN 'c26466a7-7ad0-411d-9856-3a14d327d02a' THEN ' __Security ' ELSE ' __Inherit security ' END || Value FROM SharedFields " +
-        "WHERE FieldId IN ('c26466a7-7ad0-411d-9856-3a14d327d02a', 'aabdf009-34df-4104-9337-ae28e1b3ada1') ORDER BY 1");
+      get { return Factory.GetDatabase("content"); }
     }
 
+    private static string Security(ID item)
+    {
+      return Content.GetItem(item)[FieldIDs.Security];
+    }
+
+    // The rows of core's tables (IDs as text).
     private static List<string> Core(string sql)
     {
-      return Query("core", sql);
-    }
-
-    private static List<string> Query(string database, string sql)
-    {
       var rows = new List<string>();
-      using (var connection = new SQLiteConnection("Data Source=" + Path.Combine(Site.Folder, "site/App_Data/" + database + ".db")))
+      using (var connection = new SQLiteConnection("Data Source=" + Path.Combine(Site.Folder, "site/App_Data/core.db")))
       using (var command = new SQLiteCommand(sql, connection))
       {
         connection.Open();
