@@ -1,8 +1,9 @@
 // Stands in for the Oracle server's SQL engine (see OracleConnection.cs). Runs a statement as Oracle would on the session's
 // schema file: unquoted names fold to upper case and quoted names keep theirs (a table named with another case is not
 // found), '' is NULL, :name binds go by position (or by name), a statement may not end in ';'. Users, roles, grants,
-// sessions, sequences, BEFORE INSERT triggers that fill a column from a sequence, plain BEGIN ... END; blocks and a closing
-// WHERE ROWNUM <= n are run here; the rest goes to SQLite, and its errors come back as the ORA- numbers Oracle gives. Text an
+// sessions, sequences, BEFORE INSERT triggers that fill a column from a sequence, plain BEGIN ... END; blocks, a closing
+// WHERE ROWNUM <= n and DBMS_LOB.GETLENGTH are run here (TO_CHAR is a function of the schema files, Instance.cs); the
+// rest goes to SQLite, and its errors come back as the ORA- numbers Oracle gives. Text an
 // INSERT gives a DATE or TIMESTAMP column is read in the session's NLS_DATE_FORMAT / NLS_TIMESTAMP_FORMAT (ALTER SESSION SET),
 // when one is set.
 using System;
@@ -142,6 +143,15 @@ namespace Oracle.DataAccess.Client
         foreach (var session in c.Instance.Sessions)
         {
           Run(c.Db, "INSERT INTO temp.\"V$SESSION\" VALUES (@p0, @p1, @p2, 'ACTIVE')", session.Sid, session.Serial, session.User);
+        }
+      }
+      // DBMS_LOB.GETLENGTH(x): the length of a LOB
+      for (var i = 0; i + 2 < t.Count; i++)
+      {
+        if (Upper(t, i) == "DBMS_LOB" && t[i + 1].Raw == "." && Upper(t, i + 2) == "GETLENGTH")
+        {
+          t[i].Text = "LENGTH";
+          t[i + 1].Text = t[i + 2].Text = string.Empty;
         }
       }
       // WHERE ROWNUM <= n (or < n) ending the statement: its first rows
