@@ -10,8 +10,9 @@ namespace Sitecore.UpgradeFramework.Diff.Installer
   using Sitecore.UpgradeFramework.Diff.Installer.Utils;
   using Sitecore;
   using Sitecore.UpgradeFramework.Diff.Interfaces;
-  using Data;
-  using Data.Items;
+  using Sitecore.Data;
+  using Sitecore.Data.Items;
+  using Sitecore.Collections;
   using Install.Framework;
   using Install.Utils;
   using Sitecore.Globalization;
@@ -228,7 +229,7 @@ namespace Sitecore.UpgradeFramework.Diff.Installer
       if (this.addedItems.ContainsKey(operationKey))
       {
         ItemDefinition definition = this.addedItems[operationKey];
-        result = new Item(definition.ID, new ItemData(definition, Language.Current, Data.Version.First, new FieldList()), database);
+        result = new Item(definition.ID, new ItemData(definition, Language.Current, Sitecore.Data.Version.First, new FieldList()), database);
         return true;
       }
 
@@ -336,7 +337,7 @@ namespace Sitecore.UpgradeFramework.Diff.Installer
       return this.mode == InstallMode.Upgrade ? CollisionBehavior.Overwrite : CollisionBehavior.Keep;
     }
 
-    public CollisionBehavior GetBehavior(string commandKey, ICommand command, string collisionPrefix, PackageEntry entry)
+    public CollisionBehavior GetBehavior(string commandKey, ICommand command, string collisionPrefix, PackageEntry entry = null)
     {
       CollisionBehavior behavior = this.GetBehavior(commandKey);
       if (behavior != CollisionBehavior.None)

@@ -1,9 +1,6 @@
 namespace Sitecore.UpgradeFramework.Diff.Installer
 {
-  using global::Sitecore.Install.Files;
   using global::Sitecore.Install.Framework;
-  using global::Sitecore.Install.Items;
-  using global::Sitecore.Install.Security;
   using global::Sitecore.Install.Utils;
   using global::Sitecore.Install.Zip;
 
@@ -14,6 +11,7 @@ namespace Sitecore.UpgradeFramework.Diff.Installer
   using global::Sitecore.UpgradeFramework.Diff.Installer.Utils;
   using global::Sitecore.UpgradeFramework.Diff.Interfaces;
   using global::Sitecore.UpgradeFramework.Diff.Utils;
+  using InstallMode = global::Sitecore.UpgradeFramework.Diff.Utils.InstallMode;
 
   using System.Collections;
   using System.Collections.Generic;

@@ -6,6 +6,11 @@ namespace Sitecore
 {
   public static class DateUtil
   {
+    public static string IsoNow
+    {
+      get { return ToIsoDate(DateTime.Now); }
+    }
+
     public static string ToIsoDate(DateTime date)
     {
       return date.ToString("yyyyMMddTHHmmss", CultureInfo.InvariantCulture);

@@ -12,5 +12,8 @@ namespace Sitecore
     public static readonly ID BaseTemplate = ID.Parse("{64C670B2-6956-41FB-B7EA-FEF7DC1D4DEF}");
     public static readonly ID WorkflowState = ID.Parse("{2E70B202-3213-40CE-BA46-7639FB9CD4F9}");
     public static readonly ID StandardValues = ID.Parse("{3C7A1E5B-8D24-4F6A-9B0E-51D2C6F84A17}");
+    public static readonly ID Created = ID.Parse("{BCBF1D5B-9171-4C21-926C-9E935354D93B}");
+    public static readonly ID Updated = ID.Parse("{8BC3E5CD-F749-4BA7-9055-638AD0AEF35A}");
+    public static readonly ID Revision = ID.Parse("{A1F4D16E-D0FC-4A3D-8F28-B6F28D3098B5}");
   }
 }

@@ -13,6 +13,13 @@ namespace Sitecore
       return value == null ? defaultValue : value.ToString();
     }
 
+    // The text before the last separator; "" when it holds none.
+    public static string GetLongestPrefix(string value, char separator)
+    {
+      int index = value.LastIndexOf(separator);
+      return index < 0 ? string.Empty : value.Substring(0, index);
+    }
+
     // The rest of the text from start on; "" when start lies past its end.
     public static string Mid(string value, int start)
     {

@@ -5,7 +5,6 @@ using Sitecore.UpgradeFramework.Diff.Utils;
 namespace Sitecore.UpgradeFramework.Diff.Installer.Items
 {
   using Sitecore.Data.Engines;
-  using Sitecore.Data.Engines.DataCommands;
   using Sitecore.IO;
   using Sitecore.Install.Framework;
   using Sitecore.UpgradeFramework.Diff.Installer.Messages;

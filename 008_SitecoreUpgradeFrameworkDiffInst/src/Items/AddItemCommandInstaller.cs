@@ -6,11 +6,9 @@ namespace Sitecore.UpgradeFramework.Diff.Installer.Items
 
     using Sitecore.Configuration;
     using Sitecore.Data;
-    using Sitecore.Data.Databases;
     using Sitecore.Data.Fields;
     using Sitecore.Data.Items;
     using Sitecore.Data.Serialization.ObjectModel;
-    using Sitecore.Data.Serialization.Presets;
     using Sitecore.Diagnostics;
     using Sitecore.Globalization;
     using Sitecore.Install.Framework;
@@ -301,7 +299,7 @@ namespace Sitecore.UpgradeFramework.Diff.Installer.Items
                     if (sitecoreField != null)
                     {
                         processor.Process(
-                            commandKey + "_" + processor.ToString() + "_" + field.FieldID,
+                            commandKey + "_" + typeof(ItemFieldChangedProcessor) + "_" + field.FieldID,
                             sitecoreItem,
                             sitecoreField,
                             change,
@@ -461,11 +459,11 @@ namespace Sitecore.UpgradeFramework.Diff.Installer.Items
                 {
                     if (firstVersions.Versions.Count < versions[versionKey].Count)
                     {
-                        Item latestVersion = firstVersions.Database.GetItem(firstVersions.ID, firstVersions.Language, Data.Version.Latest);
+                        Item latestVersion = firstVersions.Database.GetItem(firstVersions.ID, firstVersions.Language, Sitecore.Data.Version.Latest);
                         this.CopyVersions(latestVersion, versions[versionKey].Count - firstVersions.Versions.Count);
 
                         // Retrieve the latest version number to synchronize version numbers
-                        var latestVersion2 = firstVersions.Database.GetItem(firstVersions.ID, firstVersions.Language, Data.Version.Latest);
+                        var latestVersion2 = firstVersions.Database.GetItem(firstVersions.ID, firstVersions.Language, Sitecore.Data.Version.Latest);
                         var catalog = new List<Item>(latestVersion2.Versions.GetVersions());
                         catalog.Sort(new SitecoreVersionComparer()); // Required due to the ambiguous retrieval order of item versions
                         versions[versionKey].Sort(new SyncVersionComparer()); // Required due to the ambiguous retrieval order of item versions
@@ -479,7 +477,7 @@ namespace Sitecore.UpgradeFramework.Diff.Installer.Items
                     if (firstVersions.Versions.Count > versions[versionKey].Count)
                     {
                         // Obtain the latest item version number
-                        var latestVersion = firstVersions.Database.GetItem(firstVersions.ID, firstVersions.Language, Data.Version.Latest);
+                        var latestVersion = firstVersions.Database.GetItem(firstVersions.ID, firstVersions.Language, Sitecore.Data.Version.Latest);
 
                         // Resolve the item version number of the last version
                         versions[versionKey].Sort(new SyncVersionComparer());

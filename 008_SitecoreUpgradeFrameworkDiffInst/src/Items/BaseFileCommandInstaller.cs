@@ -100,7 +100,9 @@ namespace Sitecore.UpgradeFramework.Diff.Installer.Items
         /// <returns>True, if unsafe, false otherwise</returns>
         protected virtual bool IsUnsafePath(string path)
         {
-            return true;
+            string relativePath = path.Substring(InstallerUtils.MapRelatedPath("/").Length).TrimStart('\\', '/');
+            string firstPart = relativePath.Split('\\', '/')[0];
+            return Array.Exists(unsafePaths, unsafePath => string.Compare(unsafePath, firstPart, true) == 0);
         }
 
         /// <summary>

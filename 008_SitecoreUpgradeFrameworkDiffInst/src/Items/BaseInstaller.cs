@@ -11,7 +11,7 @@ namespace Sitecore.UpgradeFramework.Diff.Installer.Items
     {
         private static readonly ILog log;
 
-        protected abstract string GetCommandKey(ICommand command, PackageEntry entry, object[] parameters);
+        protected abstract string GetCommandKey(ICommand command, PackageEntry entry, params object[] parameters);
 
         static BaseInstaller()
         {

@@ -127,7 +127,7 @@ namespace Sitecore.UpgradeFramework.Diff.Installer.Items
 			var message = MessageFactory.GetMessage(
 				errorMessage, InstallerUtils.MapRelatedPath(command.FilePath));
 			message.UniqueMessageID = key;
-			if (behavior == CollisionBehavior.Undefined)
+			if (behavior != CollisionBehavior.Replace)
 			{
 				message.Description += " The delete folder operation will not be performed.";
 			}

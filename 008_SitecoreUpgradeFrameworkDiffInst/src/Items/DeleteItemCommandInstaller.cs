@@ -110,7 +110,7 @@ namespace Sitecore.UpgradeFramework.Diff.Installer.Items
 
             foreach (var item in context.ItemsToBeDeleted)
             {      
-                if(Configuration.Settings.RecycleBinActive)
+                if(Sitecore.Configuration.Settings.RecycleBinActive)
                     item.Recycle();
                 else
                     item.Delete();
@@ -336,7 +336,7 @@ namespace Sitecore.UpgradeFramework.Diff.Installer.Items
                 return CollisionBehavior.Overwrite;
             }
                 
-            behavior = context.GetBehavior();
+            behavior = context.GetBehavior(commandKey + "_has_referers", null, string.Empty);
             Message message = MessageFactory.GetMessage("ItemHasReferersMessage", deleteItem.ID.ToString(), deleteItem.Paths.FullPath, deleteItem.Database.Name, references.Length.ToString());
             message.UniqueMessageID = commandKey + "_has_referers";
             if (behavior == CollisionBehavior.Skip)
@@ -410,7 +410,7 @@ namespace Sitecore.UpgradeFramework.Diff.Installer.Items
         
         protected virtual CollisionBehavior HandleItemHasBeenChanged(Item deletedItem, DeleteItemCommand command, CommandInstallerContext context)
         {
-            CollisionBehavior behavior = context.GetBehavior();
+            CollisionBehavior behavior = context.GetBehavior(GetCommandKey(command, null, null) + "_item_has_been_modified", null, string.Empty);
             Message message = MessageFactory.GetMessage("ItemHasBeenModifiedMessage", deletedItem.ID.ToString(), deletedItem.Paths.FullPath, deletedItem.Database.Name);
             message.UniqueMessageID = GetCommandKey(command, null, null) + "_item_has_been_modified";
             if (behavior == CollisionBehavior.Skip)

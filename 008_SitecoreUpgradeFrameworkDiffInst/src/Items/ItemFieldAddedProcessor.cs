@@ -25,7 +25,7 @@
        }
        else
        {
-         versionedItem = item.GetItemVersion(Language.Parse(addCommand.Language), Data.Version.Parse(addCommand.Version));
+         versionedItem = item.GetItemVersion(Language.Parse(addCommand.Language), Sitecore.Data.Version.Parse(addCommand.Version));
        }
  
        if (versionedItem == null)

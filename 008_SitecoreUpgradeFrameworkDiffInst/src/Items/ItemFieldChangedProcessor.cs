@@ -30,7 +30,7 @@ namespace Sitecore.UpgradeFramework.Diff.Installer.Items
             }
             else
             {
-                fieldItemVersion = ItemUtils.GetItemVersion(item, Language.Parse(fieldCommand.Language), Data.Version.Parse(fieldCommand.Version));
+                fieldItemVersion = ItemUtils.GetItemVersion(item, Language.Parse(fieldCommand.Language), Sitecore.Data.Version.Parse(fieldCommand.Version));
             }
 
             if (fieldItemVersion == null)

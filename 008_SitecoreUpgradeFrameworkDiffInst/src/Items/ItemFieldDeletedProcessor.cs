@@ -40,6 +40,7 @@ namespace Sitecore.UpgradeFramework.Diff.Installer.Items
 
       if (version == null)
       {
+        this.HandleVersionNotFound(this.GetCommandKey(delCommand, null, null), item, delCommand, context);
         return item;
       }
 

@@ -34,12 +34,12 @@ namespace Sitecore.UpgradeFramework.Diff.Installer.Items
 						if (string.Compare(entry.OldValue, item.ParentID.ToString(), true) != 0 && 
 							string.Compare(entry.NewValue, item.ParentID.ToString(), true) != 0)
 						{
-							collisionBehavior = context.GetBehavior(key, command, string.Empty, null);
+							collisionBehavior = context.GetBehavior(key + "_parent_changed", command, string.Empty, null);
 							HandleParentChangedCollision(item, entry, key, collisionBehavior, context);
 						}
 
 						Assert.IsFalse(collisionBehavior == CollisionBehavior.None, "Collision is not defined");
-						if (collisionBehavior == CollisionBehavior.Undefined || 
+						if (collisionBehavior == CollisionBehavior.Skip || 
 							string.Compare(entry.NewValue, item.ParentID.ToString(), true) == 0 || !ID.IsID(entry.NewValue))
 						{
 							break;
@@ -50,7 +50,7 @@ namespace Sitecore.UpgradeFramework.Diff.Installer.Items
 						{
 							var parentKey = key + ("_parent_not_found");
 							collisionBehavior = context.GetBehavior(parentKey, command, string.Empty, null);
-							if (collisionBehavior == CollisionBehavior.Undefined)
+							if (collisionBehavior == CollisionBehavior.Skip)
 							{
 								HandleParenNotFoud(item, entry, key, context);
 								break;
@@ -72,12 +72,12 @@ namespace Sitecore.UpgradeFramework.Diff.Installer.Items
 						if (string.Compare(resultItem.Name, entry.OldValue, true) != 0 && 
 							string.Compare(resultItem.Name, entry.NewValue, true) != 0)
 						{
-							collisionBehavior = context.GetBehavior(key, command, string.Empty, null);
+							collisionBehavior = context.GetBehavior(key + "_name_changed", command, string.Empty, null);
 							HandleNameChangedCollision(item, entry, key, collisionBehavior, context);
 						}
 
 						Assert.IsFalse(collisionBehavior == CollisionBehavior.None, "Collision is not defined");
-						if (collisionBehavior == CollisionBehavior.Undefined || string.Compare(resultItem.Name, entry.NewValue, true) == 0)
+						if (collisionBehavior == CollisionBehavior.Skip || string.Compare(resultItem.Name, entry.NewValue, true) == 0)
 						{
 							break;
 						}
@@ -93,7 +93,7 @@ namespace Sitecore.UpgradeFramework.Diff.Installer.Items
 						}
 
 						Assert.IsFalse(collisionBehavior == CollisionBehavior.None, "Collision is not defined");
-						if (collisionBehavior == CollisionBehavior.Undefined || 
+						if (collisionBehavior == CollisionBehavior.Skip || 
 							string.Compare(resultItem.MasterID.ToString(), entry.NewValue, true) == 0)
 						{
 							break;
@@ -128,11 +128,11 @@ namespace Sitecore.UpgradeFramework.Diff.Installer.Items
 						if (string.Compare(entry.OldValue, resultItem.TemplateID.ToString(), true) != 0 && 
 							string.Compare(entry.NewValue, resultItem.TemplateID.ToString(), true) != 0)
 						{
-							collisionBehavior = context.GetBehavior(key, command, string.Empty, null);
+							collisionBehavior = context.GetBehavior(key + "_template_collision", command, string.Empty, null);
 							HandleTemplateChangedCollision(item, entry, key, collisionBehavior, context);
 						}
 
-						if (collisionBehavior != CollisionBehavior.Undefined && string.Compare(resultItem.TemplateID.ToString(), entry.NewValue, true) != 0)
+						if (collisionBehavior != CollisionBehavior.Skip && string.Compare(resultItem.TemplateID.ToString(), entry.NewValue, true) != 0)
 						{
 							if (ID.IsID(entry.NewValue))
 							{
@@ -305,7 +305,7 @@ namespace Sitecore.UpgradeFramework.Diff.Installer.Items
 				item.Database.Name);
 			errorMessageObject.UniqueMessageID = key;
 
-			if (behavior == CollisionBehavior.Undefined)
+			if (behavior == CollisionBehavior.Skip)
 			{
 				errorMessageObject.Description += " Change master operation will not be performed.";
 			}
@@ -334,7 +334,7 @@ namespace Sitecore.UpgradeFramework.Diff.Installer.Items
 				item.Database.Name);
 			errorMessageObject.UniqueMessageID = key + "_template_collision";
 
-			if (behavior == CollisionBehavior.Undefined)
+			if (behavior == CollisionBehavior.Skip)
 			{
 				errorMessageObject.Description += " Change template operation will not be performed.";
 			}
@@ -363,7 +363,7 @@ namespace Sitecore.UpgradeFramework.Diff.Installer.Items
 				item.Database.Name);
 			errorMessageObject.UniqueMessageID = key + "_name_changed";
 
-			if (behavior == CollisionBehavior.Undefined)
+			if (behavior == CollisionBehavior.Skip)
 			{
 				errorMessageObject.Description += " Change name operation will not be performed.";
 			}
@@ -390,7 +390,7 @@ namespace Sitecore.UpgradeFramework.Diff.Installer.Items
 				item.ParentID.ToString(),
 				item.Database.Name);
 			errorMessageObject.UniqueMessageID = key + "_parent_changed";
-			if (behavior == CollisionBehavior.Undefined)
+			if (behavior == CollisionBehavior.Skip)
 			{
 				errorMessageObject.Description += " Change parent operation will not be performed.";
 			}

@@ -92,6 +92,7 @@ namespace Sitecore.UpgradeFramework.Diff.Installer.Items
                 Message message = MessageFactory.GetMessage("OverwriteVersionErrorMessage", command.Version,
                                                             command.Language, item.ID.ToString(),
                                                             item.Paths.FullPath, ex.ToString());
+                message.UniqueMessageID = GetCommandKey(command, null, null) + "_overwrite_error";
                 var entry = new ContingencyEntry(ContingencyLevel.Collision, command.DatabaseName, message);
                 entry.Behavior = CollisionBehavior.Overwrite;
                 context.AddContingencyEntry(entry);
@@ -154,7 +155,7 @@ namespace Sitecore.UpgradeFramework.Diff.Installer.Items
 
                 if (newfield != null)
                 {
-                    fieldProcessor.Process(commandKey + "_" + fieldProcessor + "_" + field.FieldID, sitecoreItem, newfield, change, null, context);
+                    fieldProcessor.Process(commandKey + "_" + typeof(ItemFieldChangedProcessor) + "_" + field.FieldID, sitecoreItem, newfield, change, null, context);
                 }
 
             }
@@ -172,7 +173,7 @@ namespace Sitecore.UpgradeFramework.Diff.Installer.Items
             var builder = new CoreItem.Builder(sitecoreItem.ID, itemName, sitecoreItem.TemplateID, sitecoreItem.Database.DataManager);
             Language language = Language.Parse(version.Language);
             builder.SetLanguage(language);
-            builder.SetVersion(Data.Version.Parse(version.Version));
+            builder.SetVersion(Sitecore.Data.Version.Parse(version.Version));
             builder.SetMasterID(ID.Parse(masterID));
             foreach (SyncField field in version.Fields)
             {

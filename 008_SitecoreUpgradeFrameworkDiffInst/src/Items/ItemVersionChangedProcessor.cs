@@ -5,8 +5,6 @@ using Sitecore.Install.Framework;
 using Sitecore.UpgradeFramework.Diff.Installer.Utils;
 using Sitecore.Diagnostics;
 using Sitecore.UpgradeFramework.Diff.Installer.Messages;
-using Sitecore.Data.Events;
-using Sitecore.Events;
 using Sitecore.Globalization;
 using Sitecore.UpgradeFramework.Diff.Interfaces;
 
@@ -25,7 +23,7 @@ namespace Sitecore.UpgradeFramework.Diff.Installer.Items
             Assert.IsNotNull(versionCommand, "Command");
 
             Item sourceItem = item;
-            Item itemVersion = ItemUtils.GetItemVersion(item, Language.Parse(versionCommand.Language), Data.Version.Parse(versionCommand.Version));
+            Item itemVersion = ItemUtils.GetItemVersion(item, Language.Parse(versionCommand.Language), Sitecore.Data.Version.Parse(versionCommand.Version));
             if (itemVersion == null)
             {
                 HandleVersionNotFound(item, versionCommand, context);

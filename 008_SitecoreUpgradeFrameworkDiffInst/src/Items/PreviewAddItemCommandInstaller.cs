@@ -1,7 +1,6 @@
 namespace Sitecore.UpgradeFramework.Diff.Installer.Items
 {
     using Sitecore.Data;
-    using Sitecore.Data.Databases;
     using Sitecore.Data.Items;
     using Sitecore.Data.Serialization.ObjectModel;
     using Sitecore.Globalization;

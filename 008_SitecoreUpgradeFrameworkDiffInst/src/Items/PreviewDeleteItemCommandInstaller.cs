@@ -7,11 +7,8 @@ namespace Sitecore.UpgradeFramework.Diff.Installer.Items
   using Sitecore.UpgradeFramework.Diff.Commands;
   using Sitecore.Collections;
   using Security.Accounts;
-  using AccessRight = Security.AccessControl.AccessRight;
-  using Templates = Data.Templates;
-  using Data;
-  using Data.Items;
-  using Security.AccessControl;
+  using Sitecore.Data;
+  using Sitecore.Data.Items;
 
   public class PreviewDeleteItemCommandInstaller : DeleteItemCommandInstaller
   {

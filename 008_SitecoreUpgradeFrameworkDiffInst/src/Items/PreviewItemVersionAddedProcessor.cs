@@ -6,8 +6,8 @@ namespace Sitecore.UpgradeFramework.Diff.Installer.Items
   using Sitecore.UpgradeFramework.Diff.Commands;
   using Sitecore.UpgradeFramework.Diff.Installer.Utils;
   using Sitecore.UpgradeFramework.Diff.Interfaces;
-  using Data.Items;
-  using Data.Serialization.ObjectModel;
+  using Sitecore.Data.Items;
+  using Sitecore.Data.Serialization.ObjectModel;
 
   public class PreviewItemVersionAddedProcessor : ItemVersionAddedProcessor
   {

@@ -13,7 +13,7 @@ namespace Sitecore.UpgradeFramework.Diff.Installer.Messages
 
         private static Dictionary<string, Message> messages;
 
-        public static Message GetMessage(string messageTypeID, string[] parameters)
+        public static Message GetMessage(string messageTypeID, params string[] parameters)
         {
             if (!isLoaded)
             {

@@ -24,7 +24,7 @@ namespace Sitecore.UpgradeFramework.Diff.Installer.Utils
       }
     }
 
-      public static Item GetItemVersion(Item item, Language language, Sitecore.Data.Version version)
+      public static Item GetItemVersion(this Item item, Language language, Sitecore.Data.Version version)
       {
           Item languageItem = item.Database.GetItem(item.ID, language);
 

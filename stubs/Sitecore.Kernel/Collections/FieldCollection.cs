@@ -1,5 +1,9 @@
-// Stand-in for the CMS host's Sitecore.Collections.FieldCollection: an item's fields.
+// Stand-in for the CMS host's Sitecore.Collections.FieldCollection: an item's fields; enumerated, those of its template and
+// those it holds values of.
 using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
 using Sitecore.Data;
 using Sitecore.Data.Fields;
 using Sitecore.Data.Items;
@@ -7,7 +11,7 @@ using Sitecore.Data.Templates;
 
 namespace Sitecore.Collections
 {
-  public class FieldCollection
+  public class FieldCollection : IEnumerable<Field>
   {
     private readonly Item item;
 
@@ -29,6 +33,22 @@ namespace Sitecore.Collections
         ID fieldID = definition != null ? definition.ID : isID ? ID.Parse(fieldName) : null;
         return definition != null || (fieldID != null && item.InnerData.Fields[fieldID] != null) ? new Field(fieldID, item) : null;
       }
+    }
+
+    // All values are read with the item.
+    public void ReadAll()
+    {
+    }
+
+    public IEnumerator<Field> GetEnumerator()
+    {
+      IEnumerable<ID> templateFields = item.Template == null ? new ID[0] : item.Template.GetFields(true).Select(f => f.ID);
+      return templateFields.Union(item.InnerData.Fields.Select(value => value.Key)).Select(id => new Field(id, item)).ToList().GetEnumerator();
+    }
+
+    IEnumerator IEnumerable.GetEnumerator()
+    {
+      return GetEnumerator();
     }
   }
 }

@@ -12,5 +12,17 @@ namespace Sitecore.Configuration
     {
       get { return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, ConfigurationManager.AppSettings["DataFolder"] ?? "data"); }
     }
+
+    // The site's folder for temporary files: appSetting "TempFolder", a path of the site; "/temp" by default.
+    public static string TempFolderPath
+    {
+      get { return ConfigurationManager.AppSettings["TempFolder"] ?? "/temp"; }
+    }
+
+    // Whether deleted items go to the recycle bin: appSetting "RecycleBinActive"; true by default.
+    public static bool RecycleBinActive
+    {
+      get { return !string.Equals(ConfigurationManager.AppSettings["RecycleBinActive"], "false", StringComparison.OrdinalIgnoreCase); }
+    }
   }
 }

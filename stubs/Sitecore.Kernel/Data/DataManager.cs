@@ -8,6 +8,7 @@ using Sitecore.Data.DataProviders;
 using Sitecore.Data.DataProviders.Sql;
 using Sitecore.Data.Items;
 using Sitecore.Data.Templates;
+using Sitecore.Globalization;
 
 namespace Sitecore.Data
 {
@@ -78,6 +79,39 @@ namespace Sitecore.Data
     internal bool SaveItem(ItemDefinition item, ItemChanges changes)
     {
       return Write(p => p.SaveItem(item, changes, new CallContext()));
+    }
+
+    internal bool CreateItem(ID itemID, string itemName, ID templateID, ItemDefinition parent)
+    {
+      return Write(p => p.CreateItem(itemID, itemName, templateID, parent, new CallContext()));
+    }
+
+    internal bool DeleteItem(ItemDefinition item)
+    {
+      return Write(p => p.DeleteItem(item, new CallContext()));
+    }
+
+    // The number of the version added, -1 where no provider adds it.
+    internal int AddVersion(ItemDefinition item, VersionUri baseVersion)
+    {
+      database.Engines.TemplateEngine.Reset();
+      int number = database.GetDataProviders().Select(p => p.AddVersion(item, baseVersion, new CallContext())).FirstOrDefault(n => n > 0);
+      return number > 0 ? number : -1;
+    }
+
+    internal bool RemoveVersion(ItemDefinition item, VersionUri version)
+    {
+      return Write(p => p.RemoveVersion(item, version, new CallContext()));
+    }
+
+    internal bool RemoveVersions(ItemDefinition item, Language language, bool removeSharedData)
+    {
+      return Write(p => p.RemoveVersions(item, language, removeSharedData, new CallContext()));
+    }
+
+    internal bool SetBlobStream(System.IO.Stream stream, Guid blobID)
+    {
+      return Write(p => p.SetBlobStream(stream, blobID, new CallContext()));
     }
 
     internal bool MoveItem(ItemDefinition item, ItemDefinition destination)

@@ -21,6 +21,8 @@ namespace Sitecore.Data
       DataManager = new DataManager(this);
       Engines = new DatabaseEngines(this);
       Items = new ItemRecords(this);
+      Templates = new TemplateRecords(this);
+      Masters = new MasterRecords(this);
     }
 
     public string Name { get; }
@@ -30,6 +32,10 @@ namespace Sitecore.Data
     public DatabaseEngines Engines { get; }
 
     public ItemRecords Items { get; }
+
+    public TemplateRecords Templates { get; }
+
+    public MasterRecords Masters { get; }
 
     public DataProvider[] GetDataProviders()
     {
@@ -76,6 +82,39 @@ namespace Sitecore.Data
       Version version = latest != null ? latest.Version : Version.Parse(1);
       FieldList fields = DataManager.GetItemFields(definition, new VersionUri(language, version));
       return new Item(itemID, new ItemData(definition, language, version, fields), this);
+    }
+
+    // The item in that version (Version.Latest: its latest version), whether or not the version exists.
+    public Item GetItem(ID itemID, Language language, Version version)
+    {
+      ItemDefinition definition = version.Equals(Version.Latest) ? null : DataManager.GetItemDefinition(itemID);
+      return definition == null ? (version.Equals(Version.Latest) ? GetItem(itemID, language) : null)
+        : new Item(itemID, new ItemData(definition, language, version, DataManager.GetItemFields(definition, new VersionUri(language, version))), this);
+    }
+
+    public Item GetItem(DataUri uri)
+    {
+      return GetItem(uri.ItemID, uri.Language, uri.Version);
+    }
+
+    // The item of the path, creating the missing items of the path as folders.
+    public Item CreateItemPath(string path)
+    {
+      Item item = null;
+      string itemPath = string.Empty;
+      foreach (string name in MainUtil.Split(path, '/'))
+      {
+        itemPath += "/" + name;
+        Item next = GetItem(itemPath);
+        if (next == null)
+        {
+          ID itemID = ID.NewID;
+          DataManager.CreateItem(itemID, name, TemplateIDs.Folder, item == null ? new ItemDefinition(ID.Null, string.Empty, ID.Null, ID.Null) : item.InnerData.Definition);
+          next = GetItem(itemID);
+        }
+        item = next;
+      }
+      return item;
     }
   }
 }

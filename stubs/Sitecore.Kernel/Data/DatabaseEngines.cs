@@ -8,7 +8,10 @@ namespace Sitecore.Data
     internal DatabaseEngines(Database database)
     {
       TemplateEngine = new TemplateEngine(database);
+      DataEngine = new DataEngine(database);
     }
+
+    public DataEngine DataEngine { get; }
 
     public TemplateEngine TemplateEngine { get; }
   }

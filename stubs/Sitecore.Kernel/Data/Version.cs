@@ -10,6 +10,10 @@ namespace Sitecore.Data
       Number = number;
     }
 
+    public static readonly Version First = new Version(1);
+    // Stands for an item's latest version where one is asked for.
+    public static readonly Version Latest = new Version(0);
+
     public int Number { get; }
 
     // Database cells come as a number or text.

@@ -28,5 +28,18 @@ namespace Sitecore.Diagnostics
         throw new InvalidOperationException(message);
       }
     }
+
+    public static void IsFalse(bool condition, string message)
+    {
+      IsTrue(!condition, message);
+    }
+
+    public static void ArgumentNotNull(object argument, string argumentName)
+    {
+      if (argument == null)
+      {
+        throw new ArgumentNullException(argumentName);
+      }
+    }
   }
 }

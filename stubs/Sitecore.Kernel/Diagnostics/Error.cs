@@ -21,5 +21,13 @@ namespace Sitecore.Diagnostics
         throw new ArgumentNullException(name);
       }
     }
+
+    public static void Assert(bool condition, string message)
+    {
+      if (!condition)
+      {
+        throw new InvalidOperationException(message);
+      }
+    }
   }
 }

@@ -6,12 +6,20 @@ namespace Sitecore.Globalization
   public class Language
   {
     public static readonly Language Any = new Language("*");
+    // Stands for all languages where versions are removed.
+    public static readonly Language Invariant = new Language(string.Empty);
 
     private readonly string name;
 
     private Language(string name)
     {
       this.name = name;
+    }
+
+    // The context language: "en" here.
+    public static Language Current
+    {
+      get { return Parse("en"); }
     }
 
     // Database cells come as text.

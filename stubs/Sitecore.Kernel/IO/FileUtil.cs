@@ -1,5 +1,7 @@
-// Stand-in for the CMS host's Sitecore.IO.FileUtil: path joins and mapping onto the program's folder.
+// Stand-in for the CMS host's Sitecore.IO.FileUtil: path joins and mapping onto the site's folder: appSetting "WebRoot",
+// relative to the program's folder; the program's folder itself by default.
 using System;
+using System.Configuration;
 using System.IO;
 
 namespace Sitecore.IO
@@ -25,14 +27,15 @@ namespace Sitecore.IO
       return part1.TrimEnd(separator) + separator + part2.TrimStart(separator);
     }
 
-    // A rooted path is kept; a virtual one ("/bin/x.dll", "~/x") lies below the program's folder.
+    // A rooted path is kept; a virtual one ("/bin/x.dll", "~/x") lies below the site's folder.
     public static string MapPath(string path)
     {
       if (Path.IsPathRooted(path) && File.Exists(path))
       {
         return path;
       }
-      return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, path.TrimStart('~', '/', '\\'));
+      string root = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, ConfigurationManager.AppSettings["WebRoot"] ?? string.Empty);
+      return Path.Combine(root, path.TrimStart('~', '/', '\\'));
     }
   }
 }

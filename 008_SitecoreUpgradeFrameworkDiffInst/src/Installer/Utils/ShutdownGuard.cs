@@ -2,7 +2,6 @@ using System;
 using System.Threading;
 using Sitecore.Data.Items;
 using Sitecore.Diagnostics;
-using Sitecore.Publishing;
 
 namespace Sitecore.UpgradeFramework.Diff.Installer.Installer.Utils
 {

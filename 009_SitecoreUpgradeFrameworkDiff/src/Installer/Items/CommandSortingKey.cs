@@ -12,7 +12,6 @@ using Sitecore.Install.Framework;
 
 using Sitecore.Data.Items;
 using Sitecore.Data.Serialization;
-using Sitecore.Resources.Media;
 
 using System.Globalization;
 

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using Sitecore.Collections;
 using Sitecore.Data.Items;
 using Sitecore.Data.Templates;
+using Sitecore.Globalization;
 using Sitecore.Workflows;
 
 namespace Sitecore.Data.DataProviders
@@ -44,6 +45,10 @@ namespace Sitecore.Data.DataProviders
     public virtual bool MoveItem(ItemDefinition item, ItemDefinition destination, CallContext context) { return false; }
 
     public virtual bool RemoveVersion(ItemDefinition item, VersionUri version, CallContext context) { return false; }
+
+    public virtual bool RemoveVersions(ItemDefinition item, Language language, bool removeSharedData, CallContext context) { return false; }
+
+    public virtual bool SetBlobStream(System.IO.Stream stream, Guid blobID, CallContext context) { return false; }
 
     public virtual bool SaveItem(ItemDefinition item, ItemChanges changes, CallContext context) { return false; }
 

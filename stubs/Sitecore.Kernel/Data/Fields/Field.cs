@@ -1,5 +1,7 @@
 // Stand-in for the CMS host's Sitecore.Data.Fields.Field: a field of an item. Setting or resetting it needs the item in
-// editing mode.
+// editing mode; setting null resets it. Its shared and unversioned flags and its type come from the item's template; a
+// field of type "attachment" keeps its value in the Blobs table, the field holding the blob's ID.
+using System.IO;
 using Sitecore.Data.Items;
 
 namespace Sitecore.Data.Fields
@@ -29,7 +31,7 @@ namespace Sitecore.Data.Fields
     public string Value
     {
       get { return GetValue(true, true); }
-      set { Item.Editing.SetField(ID, value, false); }
+      set { Item.Editing.SetField(ID, value, value == null); }
     }
 
     // The item's own value; else, where allowed, the value its template's standard values item holds; else, where
@@ -44,6 +46,38 @@ namespace Sitecore.Data.Fields
         value = standardValues == null ? null : standardValues.InnerData.Fields[ID];
       }
       return value == null && allowDefaultValue ? string.Empty : value;
+    }
+
+    public Database Database
+    {
+      get { return Item.Database; }
+    }
+
+    public bool Shared
+    {
+      get { return Definition != null && Definition.IsShared; }
+    }
+
+    public bool Unversioned
+    {
+      get { return Definition != null && Definition.IsUnversioned; }
+    }
+
+    public bool IsBlobField
+    {
+      get { return Definition != null && string.Equals(Definition.Type, "attachment", System.StringComparison.OrdinalIgnoreCase); }
+    }
+
+    private Templates.TemplateField Definition
+    {
+      get { return Item.Template == null ? null : System.Array.Find(Item.Template.GetFields(true), f => f.ID == ID); }
+    }
+
+    public void SetBlobStream(Stream stream)
+    {
+      System.Guid blobID = System.Guid.NewGuid();
+      Item.Database.DataManager.SetBlobStream(stream, blobID);
+      Value = blobID.ToString("B").ToUpperInvariant();
     }
 
     // Drops the item's own value, so that the standard value shows.

@@ -1,8 +1,9 @@
 // Stand-in for the CMS host's Sitecore.Data.Items.Item: an item of a database in one language and version, holding the
 // field values read when it was got. Field changes are kept between Editing.BeginEdit and EndEdit, then saved; moves,
-// copies and recycling go to the database at once.
+// copies and recycling go to the database at once. Name, template and master set in editing mode are saved by EndEdit.
 using System;
 using Sitecore.Collections;
+using Sitecore.Data.Fields;
 using Sitecore.Data.Templates;
 using Sitecore.Globalization;
 
@@ -29,11 +30,65 @@ namespace Sitecore.Data.Items
     public string Name
     {
       get { return InnerData.Definition.Name; }
+      set { Editing.SetProperty("name", value); }
     }
 
     public ID TemplateID
     {
       get { return InnerData.Definition.TemplateID; }
+      set { Editing.SetProperty("template", value); }
+    }
+
+    public ID MasterID
+    {
+      get { return InnerData.Definition.MasterID; }
+      set { Editing.SetProperty("master", value); }
+    }
+
+    public ID ParentID
+    {
+      get { return Database.DataManager.GetParentID(InnerData.Definition); }
+    }
+
+    public ItemVersions Versions
+    {
+      get { return new ItemVersions(this); }
+    }
+
+    public ItemStatistics Statistics
+    {
+      get { return new ItemStatistics(this); }
+    }
+
+    public ItemRuntimeSettings RuntimeSettings { get; } = new ItemRuntimeSettings();
+
+    public ItemUri Uri
+    {
+      get { return new ItemUri(ID, Language, Version, Database); }
+    }
+
+    // A field's value (its standard value or "" where the item has none); set in editing mode, null resets it.
+    public string this[ID fieldID]
+    {
+      get { return new Field(fieldID, this).Value; }
+      set { Editing.SetField(fieldID, value, value == null); }
+    }
+
+    // A field by its name or ID.
+    public new string this[string fieldName]
+    {
+      get { return base[fieldName]; }
+      set
+      {
+        if (ID.IsID(fieldName))
+        {
+          this[ID.Parse(fieldName)] = value;
+        }
+        else
+        {
+          Fields[fieldName].Value = value;
+        }
+      }
     }
 
     public Language Language
@@ -90,6 +145,11 @@ namespace Sitecore.Data.Items
       return Children;
     }
 
+    public ChildList GetChildren(ChildListOptions options)
+    {
+      return Children;
+    }
+
     public void MoveTo(Item destination)
     {
       Database.DataManager.MoveItem(InnerData.Definition, destination.InnerData.Definition);
@@ -106,6 +166,12 @@ namespace Sitecore.Data.Items
         child.CopyTo(copy, child.Name);
       }
       return copy;
+    }
+
+    // Deletes the item with its descendants.
+    public void Delete()
+    {
+      Database.DataManager.DeleteItem(InnerData.Definition);
     }
 
     // Moves the item and its descendants into the database's "recyclebin" archive; gives the archival ID.

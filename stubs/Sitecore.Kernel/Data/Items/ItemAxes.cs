@@ -16,6 +16,18 @@ namespace Sitecore.Data.Items
       return item.Database.GetItem(query, item.Language);
     }
 
+    // The item's children, their children and so on.
+    public Item[] GetDescendants()
+    {
+      System.Collections.Generic.List<Item> descendants = new System.Collections.Generic.List<Item>();
+      foreach (Item child in item.Children)
+      {
+        descendants.Add(child);
+        descendants.AddRange(child.Axes.GetDescendants());
+      }
+      return descendants.ToArray();
+    }
+
     public bool IsAncestorOf(Item other)
     {
       for (Item parent = other.Parent; parent != null; parent = parent.Parent)

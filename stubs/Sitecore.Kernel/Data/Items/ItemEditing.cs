@@ -1,5 +1,5 @@
-// Stand-in for the CMS host's Sitecore.Data.Items.ItemEditing: an item's editing mode; the field changes made in it are
-// saved by EndEdit.
+// Stand-in for the CMS host's Sitecore.Data.Items.ItemEditing: an item's editing mode; the field and property changes made
+// in it are saved by EndEdit (with RuntimeSettings.SaveAll, all the item's field values). The stand-in keeps no statistics.
 using Sitecore.Exceptions;
 
 namespace Sitecore.Data.Items
@@ -28,7 +28,34 @@ namespace Sitecore.Data.Items
     {
       ItemChanges saved = changes;
       changes = null;
-      return saved == null || !saved.HasFieldsChanged || item.Database.DataManager.SaveItem(item.InnerData.Definition, saved);
+      if (saved != null && item.RuntimeSettings.SaveAll)
+      {
+        foreach (System.Collections.Generic.KeyValuePair<ID, string> field in item.InnerData.Fields)
+        {
+          saved.FieldChanges.Add(new FieldChange(field.Key, item.Language, item.Version, field.Value, false));
+        }
+      }
+      return saved == null || (!saved.HasFieldsChanged && !saved.HasPropertiesChanged) || item.Database.DataManager.SaveItem(item.InnerData.Definition, saved);
+    }
+
+    public bool EndEdit(bool updateStatistics, bool silent)
+    {
+      return EndEdit();
+    }
+
+    public void CancelEdit()
+    {
+      changes = null;
+    }
+
+    // Sets the item's name, template or master.
+    internal void SetProperty(string name, object value)
+    {
+      if (changes == null)
+      {
+        throw new EditingNotAllowedException("Item '" + item.Paths.FullPath + "' is not in editing mode.");
+      }
+      changes.SetPropertyValue(name, value);
     }
 
     // Sets (or, with remove, drops) the item's own value of a field in its language and version.

@@ -10,6 +10,11 @@ namespace Sitecore.Data.Items
       this.item = item;
     }
 
+    public static explicit operator TemplateItem(Item item)
+    {
+      return item == null ? null : new TemplateItem(item);
+    }
+
     // The item named by the template item's "__Standard values" field, null where there is none.
     public Item StandardValues
     {

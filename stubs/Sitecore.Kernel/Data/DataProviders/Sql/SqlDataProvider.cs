@@ -169,6 +169,42 @@ namespace Sitecore.Data.DataProviders.Sql
       return true;
     }
 
+    // The next version of the language, holding its creation date (a version exists while it holds a field).
+    public override int AddVersion(ItemDefinition item, VersionUri baseVersion, CallContext context)
+    {
+      int number = GetItemVersions(item, context).Where(v => v.Language.Equals(baseVersion.Language)).Select(v => v.Version.Number).DefaultIfEmpty(0).Max() + 1;
+      InsertField(Versioned, item.ID, new FieldChange(FieldIDs.Created, baseVersion.Language, Version.Parse(number), DateUtil.IsoNow, false));
+      return number;
+    }
+
+    public override bool RemoveVersion(ItemDefinition item, VersionUri version, CallContext context)
+    {
+      Api.Execute("DELETE FROM {0}VersionedFields{1} WHERE {0}ItemId{1} = {2}itemId{3}" + LanguageVersionWhere[Versioned],
+        Pairs(Versioned, version.Language, version.Version, "itemId", item.ID));
+      return true;
+    }
+
+    // The versioned and unversioned values of the language (Language.Invariant: of all languages), and the shared ones if asked.
+    public override bool RemoveVersions(ItemDefinition item, Language language, bool removeSharedData, CallContext context)
+    {
+      for (int kind = removeSharedData ? Shared : Unversioned; kind <= Versioned; kind++)
+      {
+        bool allLanguages = kind == Shared || language.Equals(Language.Invariant);
+        Api.Execute("DELETE FROM {0}" + FieldTables[kind] + "{1} WHERE {0}ItemId{1} = {2}itemId{3}" + (allLanguages ? string.Empty : " AND {0}Language{1} = {2}language{3}"),
+          "itemId", item.ID, "language", language);
+      }
+      return true;
+    }
+
+    public override bool SetBlobStream(System.IO.Stream stream, Guid blobID, CallContext context)
+    {
+      System.IO.MemoryStream data = new System.IO.MemoryStream();
+      stream.CopyTo(data);
+      Api.Execute("INSERT INTO {0}Blobs{1} ({0}Id{1}, {0}BlobId{1}, {0}Index{1}, {0}Data{1}, {0}Created{1}) VALUES ({2}id{3}, {2}blobId{3}, 0, {2}data{3}, {2}now{3})",
+        "id", ID.NewID, "blobId", blobID, "data", data.ToArray(), "now", DateTime.UtcNow);
+      return true;
+    }
+
     // Templates from the items based on TemplateIDs.Template, their sections and fields; a field's type, shared and
     // unversioned flags and a template's base templates are read from whichever field table holds them.
     public override TemplateCollection GetTemplates(CallContext context)
