@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Web.Hosting;
 using Sitecore.Install.Framework;
 using Sitecore.UpgradeFramework.Diff.Installer.Exceptions;
 using Sitecore.UpgradeFramework.Diff.Installer.Files;
@@ -53,7 +52,7 @@ namespace Sitecore.UpgradeFramework.Diff.Installer
       try
       {
         // Writing to bin restarts the web application: the guard holds its shutdown until the operations are done.
-        using (HostingEnvironment.IsHosted ? new ShutdownGuard() : null)
+        using (CreateGuard())
         {
           for (; done < operations.Count; done++)
           {
@@ -66,6 +65,12 @@ namespace Sitecore.UpgradeFramework.Diff.Installer
         string batchPath = FileOperation.WriteBatch(installerContext.HistoryRoot, operations.GetRange(done, operations.Count - done));
         throw new PostStepInstallerException(ex, batchPath, installerContext.GetContingencyEntries(), installerContext.HistoryRoot);
       }
+    }
+
+    // Only in a web application: outside one, Mono's System.Web, once touched, takes over the program's configuration.
+    private static IDisposable CreateGuard()
+    {
+      return AppDomain.CurrentDomain.GetData(".appVPath") == null ? null : new ShutdownGuard();
     }
   }
 }
