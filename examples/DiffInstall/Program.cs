@@ -1,7 +1,8 @@
 // Does a caller's part for the diff installer (008) and no more: reads a diff as the diff example (examples/Diff) writes
 // it (DiffInfo.LoadDiff), packs its commands into a package zip (one entry per top-level command, keyed
 // "<command prefix>/<entity path>", file contents inline) and installs it with new DiffInstaller(action).InstallPackage:
-// a preview, then the upgrade with the preview's entries. Prints the entries, the items and the site's files.
+// a preview, then the upgrade with the preview's entries, then a preview again. Prints the entries, the items and the
+// site's files.
 // First it makes the site the package is for, as the CMS host holds it: the stand-in's master database (a SQLite file of
 // DiffInstallExample.exe.config) with the diff's source items and the templates they name, and the site's folder
 // (appSetting WebRoot) with the source files.
@@ -59,6 +60,9 @@ public static class InstallExample
     Print(entries);
     entries = new DiffInstaller(UpgradeAction.Upgrade).InstallPackage(package, mode, entries, out hasPostAction, out historyPath);
     Console.WriteLine("Upgrade: {0} entries, post action: {1}, history: {2}", entries.Count, hasPostAction, historyPath);
+    Print(entries);
+    entries = new DiffInstaller(UpgradeAction.Preview).InstallPackage(package, mode, null, out hasPostAction, out historyPath);
+    Console.WriteLine("Preview of the same package again: {0} entries", entries.Count);
     Print(entries);
     Console.WriteLine("Items of master:");
     PrintTree(Factory.GetDatabase("master").GetItem(Content));
