@@ -92,8 +92,7 @@ public static class InstallExample
   }
 
   // The host's part: master anew with /sitecore/content, the templates (Start page based on Page) and the .item files below
-  // the items root;
-  // the site's folder anew with the files below the files root.
+  // the items root; the site's folder anew with the files below the files root.
   public static void CreateSite(string itemsRoot, string filesRoot)
   {
     Directory.CreateDirectory(Settings.DataFolder);
