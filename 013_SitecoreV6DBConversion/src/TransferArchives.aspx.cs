@@ -10,21 +10,14 @@ using Sitecore.Configuration;
 using Sitecore.Data;
 using Sitecore.Sites;
 using Sitecore.StringExtensions;
-using Sitecore.Update;
-using Sitecore.Update.Installation;
-using Sitecore.Update.Interfaces;
-using Sitecore.Update.Metadata;
-using Sitecore.Update.Packaging.PostActions;
-using Sitecore.Update.Publishing;
 using Sitecore.V6DBConversion.Processors;
 using Sitecore.V6DBConversion.Web;
-using Sitecore.Web;
 
 namespace Sitecore.V6DBConversion
 {
     public class TransferArchives : AdminPage
     {
-        private static readonly ID ArchiveItemTemplateId = ID.Parse("{BF2B8DA2-3CBA-485D-8F85-3788B8AFBDBF}");
+        private static readonly ID ArchiveItemTemplateId = Sitecore.Data.ID.Parse("{BF2B8DA2-3CBA-485D-8F85-3788B8AFBDBF}");
         private static readonly string SessionKeyPrefix = "TransferArchives";
         protected MultiView mlvMain;
         protected View viewConversion;

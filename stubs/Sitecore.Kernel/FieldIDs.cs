@@ -15,5 +15,10 @@ namespace Sitecore
     public static readonly ID Created = ID.Parse("{BCBF1D5B-9171-4C21-926C-9E935354D93B}");
     public static readonly ID Updated = ID.Parse("{8BC3E5CD-F749-4BA7-9055-638AD0AEF35A}");
     public static readonly ID Revision = ID.Parse("{A1F4D16E-D0FC-4A3D-8F28-B6F28D3098B5}");
+
+    public static readonly ID LayoutField = ID.Parse("{E548F575-FDBD-43B7-B845-DB48D0212423}");
+    public static readonly ID Branches = ID.Parse("{1856B3F0-1B23-45F8-B707-1F3B521655E0}");
+    public static readonly ID Security = ID.Parse("{C26466A7-7AD0-411D-9856-3A14D327D02A}");
+    public static readonly ID InheritSecurity = ID.Parse("{AABDF009-34DF-4104-9337-AE28E1B3ADA1}");
   }
 }

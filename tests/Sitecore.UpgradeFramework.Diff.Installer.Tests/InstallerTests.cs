@@ -200,7 +200,7 @@ public class InstallerTests
     Edit(Master.GetItem(Home), TitleField, "Edited");
     Item home = Master.GetItem(Home);
     home.Editing.BeginEdit();
-    home.TemplateID = Sitecore.TemplateIDs.Folder;
+    home.TemplateID = Sitecore.TemplateIDs.Template;
     home.Editing.EndEdit();
     string before = Snapshot();
 
@@ -216,7 +216,7 @@ public class InstallerTests
     Assert.Equal(entries.OrderBy(e => e.Number).Select(e => e.Number + " " + e.CommandKey), result.OrderBy(e => e.Number).Select(e => e.Number + " " + e.CommandKey));
     Assert.All(result, e => Assert.Equal(CollisionBehavior.Skip, e.Behavior));
     Assert.Equal("Edited", Title(Home));
-    Assert.Equal(Sitecore.TemplateIDs.Folder, Master.GetItem(Home).TemplateID);
+    Assert.Equal(Sitecore.TemplateIDs.Template, Master.GetItem(Home).TemplateID);
     Assert.Equal("News", Title(News));
   }
 

@@ -35,6 +35,11 @@ namespace Sitecore.Collections
       }
     }
 
+    public Field this[ID fieldID]
+    {
+      get { return this[fieldID.ToString()]; }
+    }
+
     // All values are read with the item.
     public void ReadAll()
     {

@@ -41,5 +41,21 @@ namespace Sitecore.Diagnostics
         throw new ArgumentNullException(argumentName);
       }
     }
+
+    public static void ArgumentNotNullOrEmpty(string argument, string argumentName)
+    {
+      if (string.IsNullOrEmpty(argument))
+      {
+        throw new ArgumentException("Null or empty argument", argumentName);
+      }
+    }
+
+    public static void ArgumentCondition(bool condition, string argumentName, string message)
+    {
+      if (!condition)
+      {
+        throw new ArgumentException(message, argumentName);
+      }
+    }
   }
 }

@@ -1,5 +1,6 @@
 // Stand-in for the CMS host's Sitecore.Links.LinkDatabase: the links between items, kept in the v6 Links table of the
 // database of the item asked about (the stand-in reads it; the host writes it as items are saved).
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Sitecore.Data;
@@ -25,6 +26,11 @@ namespace Sitecore.Links
         }
       }
       return links.ToArray();
+    }
+
+    public void Rebuild(Database database)
+    {
+      throw new NotImplementedException("The link database is not in the stand-in yet.");
     }
   }
 }

@@ -16,5 +16,18 @@ namespace Sitecore.Xml
     {
       return node.Attributes != null && node.Attributes[name] != null;
     }
+
+    public static XmlDocument LoadXml(string xml)
+    {
+      XmlDocument document = new XmlDocument();
+      document.LoadXml(xml);
+      return document;
+    }
+
+    public static void SetAttribute(string name, string value, XmlNode node)
+    {
+      XmlAttribute attribute = node.Attributes[name] ?? node.Attributes.Append(node.OwnerDocument.CreateAttribute(name));
+      attribute.Value = value;
+    }
   }
 }

@@ -85,5 +85,11 @@ namespace Sitecore.Data.Fields
     {
       Item.Editing.SetField(ID, null, true);
     }
+
+    // Whether the item holds a value of its own.
+    public bool HasValue
+    {
+      get { return Item.InnerData.Fields[ID] != null; }
+    }
   }
 }

@@ -179,5 +179,30 @@ namespace Sitecore.Data.Items
     {
       return Database.DataManager.ArchiveItem(InnerData.Definition, "recyclebin", Paths.FullPath);
     }
+
+    public string TemplateName
+    {
+      get { return Template == null ? string.Empty : Template.Name; }
+    }
+
+    public Item Add(string name, TemplateID templateID)
+    {
+      throw new NotImplementedException("Adding items is not in the stand-in yet.");
+    }
+
+    public Item Add(string name, TemplateItem template)
+    {
+      throw new NotImplementedException("Adding items is not in the stand-in yet.");
+    }
+
+    public string GetOuterXml(bool includeSubitems)
+    {
+      throw new NotImplementedException("Item XML is not in the stand-in yet.");
+    }
+
+    public void Paste(string xml, bool changeIDs, PasteMode mode)
+    {
+      throw new NotImplementedException("Pasting item XML is not in the stand-in yet.");
+    }
   }
 }

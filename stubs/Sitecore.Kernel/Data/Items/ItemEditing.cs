@@ -38,11 +38,6 @@ namespace Sitecore.Data.Items
       return saved == null || (!saved.HasFieldsChanged && !saved.HasPropertiesChanged) || item.Database.DataManager.SaveItem(item.InnerData.Definition, saved);
     }
 
-    public bool EndEdit(bool updateStatistics, bool silent)
-    {
-      return EndEdit();
-    }
-
     public void CancelEdit()
     {
       changes = null;
@@ -74,6 +69,12 @@ namespace Sitecore.Data.Items
         item.InnerData.Fields.Add(fieldID, value);
       }
       changes.FieldChanges.Add(new FieldChange(fieldID, item.Language, item.Version, value, remove));
+    }
+
+    // Saves the changes; the stand-in keeps no statistics fields, so the flags change nothing.
+    public bool EndEdit(bool updateStatistics, bool silent)
+    {
+      return EndEdit();
     }
   }
 }

@@ -1,0 +1,6 @@
+-- A converted (v6) content database of the stand-in site, IDs as text: the standard template and the old folder master are still there.
+INSERT INTO [Items] VALUES ('b2f3c1d4-8e6a-4f1b-9c2d-7a5e3f1b0c11', 'sitecore', 'a87a00b1-e6db-45ab-8b54-636fec3b5523', '00000000-0000-0000-0000-000000000000', '00000000-0000-0000-0000-000000000000', '2010-01-01 00:00:00', '2010-01-01 00:00:00');
+INSERT INTO [Items] VALUES ('9e1d7c3b-2a4f-4b6e-8d05-c3f1a2b4e603', 'templates', 'a87a00b1-e6db-45ab-8b54-636fec3b5523', '00000000-0000-0000-0000-000000000000', 'b2f3c1d4-8e6a-4f1b-9c2d-7a5e3f1b0c11', '2010-01-01 00:00:00', '2010-01-01 00:00:00');
+INSERT INTO [Items] VALUES ('0fcaa99b-795d-4478-b062-e0ecbd8c8008', 'Standard template', '142e84fe-8fac-4258-83e4-1775a7e1c8c4', '00000000-0000-0000-0000-000000000000', '9e1d7c3b-2a4f-4b6e-8d05-c3f1a2b4e603', '2010-01-01 00:00:00', '2010-01-01 00:00:00');
+INSERT INTO [Items] VALUES ('30235f43-6242-4107-87ab-5267e34edf0c', 'Folder', 'a87a00b1-e6db-45ab-8b54-636fec3b5523', '00000000-0000-0000-0000-000000000000', 'b2f3c1d4-8e6a-4f1b-9c2d-7a5e3f1b0c11', '2010-01-01 00:00:00', '2010-01-01 00:00:00');
+INSERT INTO [SharedFields] VALUES ('6e1b0d5a-7c36-4f0e-b1d2-3a9f5c4e8d21', '30235f43-6242-4107-87ab-5267e34edf0c', 'b5e02ad9-d56f-4c41-a065-a133db87bdeb', 'Folder', '2010-01-01 00:00:00', '2010-01-01 00:00:00');
