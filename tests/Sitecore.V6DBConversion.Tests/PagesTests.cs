@@ -58,9 +58,12 @@ namespace Sitecore.V6DBConversion.Tests
         {
           "master NotConverted Content",
           "live Converted Content",
+          "content Converted Content",
           "archive NotConverted Archive archive",
           "recyclebin NotConverted Archive recyclebin",
-          "security NotConverted Security sitecore"
+          "security NotConverted Security sitecore",
+          "sqlserver NotConverted Content",
+          "oracle NotConverted Content"
         }, Rows(browser.Get("SelectDatabases.aspx")).Select(r => r.Description));
     }
 
@@ -76,7 +79,7 @@ namespace Sitecore.V6DBConversion.Tests
 
       Assert.Equal(Root + next, page.Location);
       Page again = browser.Get("SelectDatabases.aspx");
-      Assert.Equal(new[] { "master", "archive", "recyclebin", "security" }, Rows(again).Where(r => r.Selected).Select(r => r.Name));
+      Assert.Equal(new[] { "master", "archive", "recyclebin", "security", "sqlserver", "oracle" }, Rows(again).Where(r => r.Selected).Select(r => r.Name));
       Assert.Matches("<input value=\"" + mode + "\"[^>]*checked=\"checked\"", again.Body);
       Assert.Equal(HttpStatusCode.OK, browser.Get(next).Status);
     }
@@ -94,10 +97,10 @@ namespace Sitecore.V6DBConversion.Tests
 
     // Content steps take the selected content databases that hold the standard template (or are not converted yet).
     [Theory]
-    [InlineData(true, "UpdateFields.aspx", "live")]
+    [InlineData(true, "UpdateFields.aspx", "live content")]
     [InlineData(false, "UpdateFields.aspx", "There is nothing to do")]
-    [InlineData(true, "ConvertMasters.aspx", "master live")]
-    [InlineData(true, "ConvertStructure.aspx", "master archive recyclebin security")]
+    [InlineData(true, "ConvertMasters.aspx", "master live content")]
+    [InlineData(true, "ConvertStructure.aspx", "master archive recyclebin security sqlserver oracle")]
     [InlineData(true, "TransferArchives.aspx", "archive recyclebin")]
     public void Each_step_page_lists_its_databases_or_says_there_is_nothing_to_do(bool liveSelected, string step, string expected)
     {
@@ -111,7 +114,7 @@ namespace Sitecore.V6DBConversion.Tests
     }
 
     [Theory]
-    [InlineData("CreateDump.aspx", "txtItemPath", "/sitecore/system")]
+    [InlineData("CreateDump.aspx", "txtItemPath", "/sitecore/system/Field types")]
     [InlineData("FillFieldsInformation.aspx", null, null)]
     public void A_dump_page_writes_the_item_dump_of_a_subtree_to_a_file(string tool, string pathBox, string path)
     {
@@ -125,26 +128,32 @@ namespace Sitecore.V6DBConversion.Tests
 
       Assert.Contains("Done.", page.Text);
       string[] lines = File.ReadAllLines(file);
-      Assert.Equal(path != null ? 7 : 5, lines.Length);
       Assert.Equal(new[]
         {
-          "{5AE88BB3-4D8C-440E-981E-55C871231F89} name Field types",
+          "{5AE88BB3-4D8C-440E-981E-55C871231F89} name Field+types",
           "{5AE88BB3-4D8C-440E-981E-55C871231F89} template {A87A00B1-E6DB-45AB-8B54-636FEC3B5523}",
-          "{438A0B8F-260D-43FB-B325-1D68428193B2} name Single-Line Text",
+          "{438A0B8F-260D-43FB-B325-1D68428193B2} name Single-Line+Text",
           "{438A0B8F-260D-43FB-B325-1D68428193B2} template {D567FEAE-F8E9-4890-9D97-6CCEA5329242}",
           "{438A0B8F-260D-43FB-B325-1D68428193B2} {9FA75BF4-5D1F-4D9A-8C06-4E1CC6A3E0B2} Sitecore.Web.UI.HtmlControls.Edit%2c+Sitecore.Kernel"
-        }, lines.Skip(lines.Length - 5));
+        }, lines);
     }
 
-    // Posts the selection page: every listed database selected with the type it has, except "live" unless asked.
+    // Posts the selection page: every listed database selected with the type it has, except the converted ones (live,
+    // content) unless asked.
     private static Page Select(Browser browser, bool liveSelected, string mode)
+    {
+      return Select(browser, name => (name != "live" && name != "content") || liveSelected, mode);
+    }
+
+    // Posts the selection page: the databases named selected, each with the type it has.
+    internal static Page Select(Browser browser, System.Func<string, bool> selected, string mode)
     {
       Row[] rows = Rows(browser.Get("SelectDatabases.aspx"));
       var values = new System.Collections.Generic.List<string>();
       for (int i = 0; i < rows.Length; i++)
       {
         string prefix = "rptDatabases$ctl0" + i + "$";
-        if (rows[i].Name != "live" || liveSelected)
+        if (selected(rows[i].Name))
           values.AddRange(new[] { prefix + "cbSelected", "on" });
         values.AddRange(new[] { prefix + "lstType", rows[i].Type, prefix + "lstData", rows[i].Data ?? "" });
       }
@@ -152,12 +161,12 @@ namespace Sitecore.V6DBConversion.Tests
       return browser.Post("SelectDatabases.aspx", values.ToArray());
     }
 
-    private static Row[] Rows(Page page)
+    internal static Row[] Rows(Page page)
     {
       return Regex.Matches(page.Body, "<tr>(.*?)</tr>", RegexOptions.Singleline).Cast<Match>().Skip(1).Select(m => new Row(m.Groups[1].Value)).ToArray();
     }
 
-    private class Row
+    internal class Row
     {
       public readonly string Name, State, Type, Data;
       public readonly bool Selected;

@@ -1,11 +1,12 @@
 // Stand-in for the CMS host's Sitecore.Data.Items.Item: an item of a database in one language and version, holding the
-// field values read when it was got. Field changes are kept between Editing.BeginEdit and EndEdit, then saved; moves,
-// copies and recycling go to the database at once. Name, template and master set in editing mode are saved by EndEdit.
+// field values read when it was got. Field changes, renaming and name, template and master set in editing mode are kept
+// between Editing.BeginEdit and EndEdit, then saved; adding, moves, copies, deleting and recycling go to the database at once.
 using System;
 using Sitecore.Collections;
 using Sitecore.Data.Fields;
 using Sitecore.Data.Templates;
 using Sitecore.Globalization;
+using Sitecore.Data.Managers;
 
 namespace Sitecore.Data.Items
 {
@@ -185,24 +186,27 @@ namespace Sitecore.Data.Items
       get { return Template == null ? string.Empty : Template.Name; }
     }
 
+    // Adds a child of that template, with a new ID.
     public Item Add(string name, TemplateID templateID)
     {
-      throw new NotImplementedException("Adding items is not in the stand-in yet.");
+      return ItemManager.AddFromTemplate(name, templateID.ID, this, ID.NewID);
     }
 
     public Item Add(string name, TemplateItem template)
     {
-      throw new NotImplementedException("Adding items is not in the stand-in yet.");
+      return Add(name, new TemplateID(template.ID));
     }
 
+    // The item (its ID, name, template and the values it holds in its language and version) as ItemSerializer writes it.
     public string GetOuterXml(bool includeSubitems)
     {
-      throw new NotImplementedException("Item XML is not in the stand-in yet.");
+      return ItemSerializer.GetItemXml(this, includeSubitems);
     }
 
+    // Adds the items of the XML under this item.
     public void Paste(string xml, bool changeIDs, PasteMode mode)
     {
-      throw new NotImplementedException("Pasting item XML is not in the stand-in yet.");
+      ItemSerializer.PasteItemXml(xml, this, changeIDs, mode);
     }
   }
 }

@@ -43,7 +43,7 @@ namespace Sitecore.Data.Items
       changes = null;
     }
 
-    // Sets the item's name, template or master.
+    // Sets one of the item's properties ("name", "template", "master") for the save.
     internal void SetProperty(string name, object value)
     {
       if (changes == null)
