@@ -1,4 +1,4 @@
-// Stand-in for the CMS host's Sitecore.Globals: the site's server utility and the link database.
+// Stand-in for the CMS host's Sitecore.Globals: the host's shared services: the site's server utility and the link database.
 using System.Web;
 using Sitecore.Links;
 
@@ -11,9 +11,6 @@ namespace Sitecore
       get { return HttpContext.Current.Server; }
     }
 
-    public static LinkDatabase LinkDatabase
-    {
-      get { return new LinkDatabase(); }
-    }
+    public static LinkDatabase LinkDatabase { get; } = new LinkDatabase();
   }
 }

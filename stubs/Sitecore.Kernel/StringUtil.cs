@@ -13,6 +13,13 @@ namespace Sitecore
       return value == null ? defaultValue : value.ToString();
     }
 
+    // The text before the last separator; "" when it holds none.
+    public static string GetLongestPrefix(string value, char separator)
+    {
+      int index = value.LastIndexOf(separator);
+      return index < 0 ? string.Empty : value.Substring(0, index);
+    }
+
     // The text split in two at the first (or last) separator; the whole text and "" where there is none.
     public static string[] Divide(string value, char separator, bool atLast)
     {

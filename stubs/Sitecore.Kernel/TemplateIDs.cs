@@ -9,6 +9,7 @@ namespace Sitecore
     public static readonly ID Template = ID.Parse("{142E84FE-8FAC-4258-83E4-1775A7E1C8C4}");
     public static readonly ID TemplateSection = ID.Parse("{2D960576-027A-401B-B8AD-06075C18A8F3}");
     public static readonly ID TemplateField = ID.Parse("{455A3E98-A627-4B40-8035-E683A0331AC7}");
+    public static readonly ID Language = ID.Parse("{EB5B20F0-5FE7-4F95-8D39-79DC2EC2C9EB}");
 
     public static readonly ID Folder = ID.Parse("{A87A00B1-E6DB-45AB-8B54-636FEC3B5523}");
     public static readonly ID StandardTemplate = ID.Parse("{0FCAA99B-795D-4478-B062-E0ECBD8C8008}");

@@ -1,16 +1,17 @@
-// Stand-in for the CMS host's Sitecore.Collections.FieldCollection: an item's fields.
+// Stand-in for the CMS host's Sitecore.Collections.FieldCollection: an item's fields; enumerated, those of its template and
+// those it holds values of.
 using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
 using Sitecore.Data;
 using Sitecore.Data.Fields;
 using Sitecore.Data.Items;
 using Sitecore.Data.Templates;
-using System.Collections;
-using System.Collections.Generic;
-using System.Linq;
 
 namespace Sitecore.Collections
 {
-  public class FieldCollection : IEnumerable
+  public class FieldCollection : IEnumerable<Field>
   {
     private readonly Item item;
 
@@ -39,13 +40,20 @@ namespace Sitecore.Collections
       get { return this[fieldID.ToString()]; }
     }
 
-    // The template's fields, then the fields the item holds values of that its template lacks.
-    public IEnumerator GetEnumerator()
+    // All values are read with the item.
+    public void ReadAll()
     {
-      Template template = item.Template;
-      List<ID> ids = template == null ? new List<ID>() : template.GetFields(true).Select(f => f.ID).ToList();
-      ids.AddRange(item.InnerData.Fields.Select(pair => pair.Key).Where(id => !ids.Contains(id)));
-      return ids.Select(id => new Field(id, item)).GetEnumerator();
+    }
+
+    public IEnumerator<Field> GetEnumerator()
+    {
+      IEnumerable<ID> templateFields = item.Template == null ? new ID[0] : item.Template.GetFields(true).Select(f => f.ID);
+      return templateFields.Union(item.InnerData.Fields.Select(value => value.Key)).Select(id => new Field(id, item)).ToList().GetEnumerator();
+    }
+
+    IEnumerator IEnumerable.GetEnumerator()
+    {
+      return GetEnumerator();
     }
   }
 }

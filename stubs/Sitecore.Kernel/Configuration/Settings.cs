@@ -13,6 +13,18 @@ namespace Sitecore.Configuration
       get { return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, ConfigurationManager.AppSettings["DataFolder"] ?? "data"); }
     }
 
+    // The site's folder for temporary files: appSetting "TempFolder", a path of the site; "/temp" by default.
+    public static string TempFolderPath
+    {
+      get { return ConfigurationManager.AppSettings["TempFolder"] ?? "/temp"; }
+    }
+
+    // Whether deleted items go to the recycle bin: appSetting "RecycleBinActive"; true by default.
+    public static bool RecycleBinActive
+    {
+      get { return !string.Equals(ConfigurationManager.AppSettings["RecycleBinActive"], "false", StringComparison.OrdinalIgnoreCase); }
+    }
+
     // An appSetting, "" where there is none.
     public static string GetSetting(string name)
     {

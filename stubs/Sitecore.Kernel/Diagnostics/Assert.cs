@@ -29,6 +29,11 @@ namespace Sitecore.Diagnostics
       }
     }
 
+    public static void IsFalse(bool condition, string message)
+    {
+      IsTrue(!condition, message);
+    }
+
     public static void ArgumentNotNull(object argument, string argumentName)
     {
       if (argument == null)
@@ -51,11 +56,6 @@ namespace Sitecore.Diagnostics
       {
         throw new ArgumentException(message, argumentName);
       }
-    }
-
-    public static void IsFalse(bool condition, string message)
-    {
-      IsTrue(!condition, message);
     }
   }
 }

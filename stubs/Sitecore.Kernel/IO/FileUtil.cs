@@ -1,8 +1,11 @@
-// Stand-in for the CMS host's Sitecore.IO.FileUtil: paths of the site. A path starting with "/" or "~" is a path of the
-// site (its folder under the web server, else the program's folder), unless it already lies in that folder or is an
-// existing file or folder of the machine.
+// Stand-in for the CMS host's Sitecore.IO.FileUtil: path joins and paths of the site. A path of the site ("/bin/x.dll", "~/x",
+// "layouts/x.aspx") lies in the site's folder: under the web server its folder, else appSetting "WebRoot", relative to the
+// program's folder (the program's folder itself by default); a path already in that folder, or an existing file of the
+// machine, is kept (not a folder: "/" and "/bin" are paths of the site).
 using System;
+using System.Configuration;
 using System.IO;
+using System.Runtime.CompilerServices;
 using System.Web.Hosting;
 
 namespace Sitecore.IO
@@ -30,12 +33,28 @@ namespace Sitecore.IO
 
     public static string MapPath(string path)
     {
-      string root = HostingEnvironment.IsHosted ? HostingEnvironment.ApplicationPhysicalPath : AppDomain.CurrentDomain.BaseDirectory;
-      if (path.StartsWith(root) || !(path.StartsWith("/") || path.StartsWith("~")) || (Path.IsPathRooted(path) && (File.Exists(path) || Directory.Exists(path))))
+      // ASP.NET marks its application's domain with ".appPath"; outside it System.Web is left alone (under Mono it takes
+      // over the configuration).
+      bool hosted = AppDomain.CurrentDomain.GetData(".appPath") != null;
+      string root = hosted ? HostedRoot()
+        : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, ConfigurationManager.AppSettings["WebRoot"] ?? string.Empty);
+      if (path.StartsWith(root) || (Path.IsPathRooted(path) && File.Exists(path)))
       {
         return path;
       }
-      return HostingEnvironment.IsHosted ? HostingEnvironment.MapPath(path) : Path.Combine(root, path.TrimStart('~', '/'));
+      return hosted && (path.StartsWith("/") || path.StartsWith("~")) ? HostedMapPath(path) : Path.Combine(root, path.TrimStart('~', '/', '\\'));
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    private static string HostedRoot()
+    {
+      return HostingEnvironment.ApplicationPhysicalPath;
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    private static string HostedMapPath(string path)
+    {
+      return HostingEnvironment.MapPath(path);
     }
 
     public static string GetValidFilePath(string path)

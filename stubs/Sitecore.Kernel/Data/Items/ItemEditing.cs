@@ -1,5 +1,5 @@
 // Stand-in for the CMS host's Sitecore.Data.Items.ItemEditing: an item's editing mode; the field and property changes made
-// in it are saved by EndEdit.
+// in it are saved by EndEdit (with RuntimeSettings.SaveAll, all the item's field values). The stand-in keeps no statistics.
 using Sitecore.Exceptions;
 
 namespace Sitecore.Data.Items
@@ -28,7 +28,19 @@ namespace Sitecore.Data.Items
     {
       ItemChanges saved = changes;
       changes = null;
+      if (saved != null && item.RuntimeSettings.SaveAll)
+      {
+        foreach (System.Collections.Generic.KeyValuePair<ID, string> field in item.InnerData.Fields)
+        {
+          saved.FieldChanges.Add(new FieldChange(field.Key, item.Language, item.Version, field.Value, false));
+        }
+      }
       return saved == null || (!saved.HasFieldsChanged && !saved.HasPropertiesChanged) || item.Database.DataManager.SaveItem(item.InnerData.Definition, saved);
+    }
+
+    public void CancelEdit()
+    {
+      changes = null;
     }
 
     // Sets one of the item's properties ("name", "template", "master") for the save.

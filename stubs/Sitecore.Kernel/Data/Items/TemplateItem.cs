@@ -10,6 +10,11 @@ namespace Sitecore.Data.Items
       this.item = item;
     }
 
+    public static explicit operator TemplateItem(Item item)
+    {
+      return item == null ? null : new TemplateItem(item);
+    }
+
     public ID ID
     {
       get { return item.ID; }
