@@ -4,18 +4,14 @@ using System.IO;
 using Sitecore.Data;
 using Sitecore.Diagnostics;
 using Sitecore.Install;
-using Sitecore.Install.Files;
 using Sitecore.Install.Framework;
-using Sitecore.Install.Items;
 using Sitecore.Install.Metadata;
-using Sitecore.Install.Security;
 using Sitecore.Install.Utils;
 using Sitecore.IO;
 using Sitecore.SecurityModel;
 using Sitecore.UpgradeFramework.Diff.Installer;
 using Sitecore.UpgradeFramework.Diff.Installer.Items;
 using Sitecore.UpgradeFramework.Diff.Installer.Utils;
-using Sitecore.Web.UI.Sheer;
 
 namespace Sitecore.UpgradeFramework
 {
@@ -117,7 +113,7 @@ namespace Sitecore.UpgradeFramework
 
         public static string SaveResult(List<ContingencyEntry> entries, string historyPath)
         {
-            string fullResultPath = Path.Combine(historyPath, "messages.xml");
+            string fullResultPath = GetInstallationHistoryLogPath(historyPath);
             FileUtil.EnsureFolder(fullResultPath);
             using (System.IO.Stream stream1 = File.Create(fullResultPath))
             {
@@ -132,14 +128,13 @@ namespace Sitecore.UpgradeFramework
             return fullResultPath;
         }
 
-        public static List<ContingencyEntry> Install(PackageInstallationInfo info, out string historyPath)
+        public static List<ContingencyEntry> Install(PackageInstallationInfo info, out string historyPath, out bool hasPostAction)
         {
             List<ContingencyEntry> entries;
             using (new SecurityDisabler())
             {
                 var installer = new DiffInstaller(info.Action);
-                bool abort = false;
-                entries = installer.InstallPackage(info.Path, info.Mode, out abort, out historyPath);
+                entries = installer.InstallPackage(info.Path, info.Mode, out hasPostAction, out historyPath);
             }
 
             return entries;
@@ -205,23 +200,29 @@ namespace Sitecore.UpgradeFramework
             return metadataView;
         }
 
+        // The entries SaveResult writes into the installation's history folder.
+        public static string GetInstallationHistoryLogPath(string historyPath)
+        {
+            return Path.Combine(historyPath, "messages.xml");
+        }
+
+        // The installer's log as it stands, copied into the installation's history folder; "" where it logs to no file.
+        public static string GetInstallationLogFilePath(string historyPath)
+        {
+            var filePath = GetLogFilePath();
+            if (string.IsNullOrEmpty(filePath))
+            {
+                return string.Empty;
+            }
+
+            var copyPath = Path.Combine(historyPath, FileUtil.GetFileName(filePath));
+            File.Copy(filePath, copyPath, true);
+            return copyPath;
+        }
+
         public static string GetLogLink()
         {
-            //Get path to log file
-            var filePath = string.Empty;
-            if (BaseInstaller.InstallationLog.Logger is log4net.Repository.Hierarchy.Logger)
-            {
-                var log = (BaseInstaller.InstallationLog.Logger as log4net.Repository.Hierarchy.Logger);
-                if (log != null && log.Appenders.Count > 0)
-                {
-                    var appender = log.Appenders[0];
-                    if (appender is log4net.Appender.FileAppender)
-                    {
-                        var fileAppender = appender as log4net.Appender.FileAppender;
-                        filePath = fileAppender.File;
-                    }
-                }
-            }
+            var filePath = GetLogFilePath();
 
             //Copy log file to current webroot
             var linkLogPath = string.Empty;
@@ -240,6 +241,27 @@ namespace Sitecore.UpgradeFramework
             }
 
             return linkLogPath;
+        }
+
+        private static string GetLogFilePath()
+        {
+            //Get path to log file
+            var filePath = string.Empty;
+            if (BaseInstaller.InstallationLog.Logger is log4net.Repository.Hierarchy.Logger)
+            {
+                var log = (BaseInstaller.InstallationLog.Logger as log4net.Repository.Hierarchy.Logger);
+                if (log != null && log.Appenders.Count > 0)
+                {
+                    var appender = log.Appenders[0];
+                    if (appender is log4net.Appender.FileAppender)
+                    {
+                        var fileAppender = appender as log4net.Appender.FileAppender;
+                        filePath = fileAppender.File;
+                    }
+                }
+            }
+
+            return filePath;
         }
 
         public static string GetResultHeader(List<ContingencyEntry> entries, Dictionary<string, int> grouppedResult, PackageInstallationInfo info, string historyPath)

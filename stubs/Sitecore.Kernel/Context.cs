@@ -36,5 +36,10 @@ namespace Sitecore
     {
       get { return Globalization.Language.Parse("en"); }
     }
+
+    public static Layouts.PageContext Page
+    {
+      get { return new Layouts.PageContext(); }
+    }
   }
 }

@@ -26,6 +26,12 @@ namespace Sitecore
       return value.Split(new[] { separator }, StringSplitOptions.RemoveEmptyEntries);
     }
 
+    // A path of the site as a path on disk (FileUtil.MapPath).
+    public static string MapPath(string path)
+    {
+      return IO.FileUtil.MapPath(path);
+    }
+
     public static bool IsType(Type type, Type baseType)
     {
       return baseType.IsAssignableFrom(type);

@@ -57,6 +57,17 @@ namespace Sitecore.IO
       return HostingEnvironment.MapPath(path);
     }
 
+    // Creates the folder the file path lies in.
+    public static void EnsureFolder(string filePath)
+    {
+      Directory.CreateDirectory(Path.GetDirectoryName(MapPath(filePath)));
+    }
+
+    public static string GetFileName(string path)
+    {
+      return Path.GetFileName(path);
+    }
+
     public static string GetValidFilePath(string path)
     {
       return path;
