@@ -33,3 +33,6 @@ if [ "${1:-}" = archive ]; then v6 archive; fi
 # csharp exits with 0 whatever happens: load.csx prints nothing unless it fails
 out=$(csharp -r:System.Data -r:System.Xml -r:site/bin/System.Data.SQLite.dll -r:site/bin/Oracle.DataAccess.dll databases/load.csx 2>&1)
 if [ -n "$out" ]; then echo "$out" >&2; exit 1; fi
+# The update package (web.config's DBCT.UpgradePackageFileName) from databases/package (package.csx)
+out=$(csharp -r:System.Xml -r:System.IO.Compression -r:System.IO.Compression.FileSystem -r:site/bin/Sitecore.Kernel.dll -r:site/bin/Sitecore.UpgradeFramework.Diff.dll databases/package.csx 2>&1)
+if [ -n "$out" ]; then echo "$out" >&2; exit 1; fi

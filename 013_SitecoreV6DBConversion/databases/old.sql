@@ -1,7 +1,8 @@
 -- A database of the old (5.x) layout, IDs as text: items, their shared, unversioned and versioned field values and
 -- properties, no Blobs table. A value of an "attachment" field (the field item's Type, field ab162cc0-…) is its data
 -- in base64 text: here the file that databases.sh names in the parameter :blob. The field "Exclude subitems"
--- (663edeb2-…) is one of the proxy template's fields the conversion gives a v6 type.
+-- (663edeb2-…) is one of the proxy template's fields the conversion gives a v6 type. The templates Template and Folder are
+-- those the update package's items are made from.
 CREATE TABLE [Items] ([ID] uniqueidentifier NOT NULL PRIMARY KEY, [Name] nvarchar(256) NOT NULL, [TemplateID] uniqueidentifier NOT NULL, [MasterID] uniqueidentifier NOT NULL, [ParentID] uniqueidentifier NOT NULL, [Created] datetime NOT NULL, [Updated] datetime NOT NULL);
 CREATE TABLE [SharedFields] ([Id] uniqueidentifier NOT NULL PRIMARY KEY, [ItemId] uniqueidentifier NOT NULL, [FieldId] uniqueidentifier NOT NULL, [Value] ntext NOT NULL, [Created] datetime NOT NULL, [Updated] datetime NOT NULL);
 CREATE TABLE [UnversionedFields] ([Id] uniqueidentifier NOT NULL PRIMARY KEY, [ItemId] uniqueidentifier NOT NULL, [Language] nvarchar(50) NOT NULL, [FieldId] uniqueidentifier NOT NULL, [Value] ntext NOT NULL, [Created] datetime NOT NULL, [Updated] datetime NOT NULL);
@@ -19,3 +20,6 @@ INSERT INTO [VersionedFields] VALUES ('2c3d4e5f-6a7b-4c8d-8e9f-0a1b2c3d4e12', '4
 INSERT INTO [SharedFields] VALUES ('3d4e5f6a-7b8c-4d9e-9f0a-1b2c3d4e5f13', '7d8e9f0a-1b2c-4d3e-8f4a-5b6c7d8e9f09', '6c7d8e9f-0a1b-4c2d-9e3f-4a5b6c7d8e08', :blob, '2005-01-01 00:00:00', '2005-01-01 00:00:00');
 INSERT INTO [SharedFields] VALUES ('4e5f6a7b-8c9d-4e0f-8a1b-2c3d4e5f6a14', '6c7d8e9f-0a1b-4c2d-9e3f-4a5b6c7d8e08', 'ab162cc0-dc80-4abf-8871-998ee5d7ba32', 'attachment', '2005-01-01 00:00:00', '2005-01-01 00:00:00');
 INSERT INTO [SharedFields] VALUES ('5f6a7b8c-9d0e-4f1a-9b2c-3d4e5f6a7b15', '663edeb2-9c25-4a76-bf47-28ba531f7ea8', 'ab162cc0-dc80-4abf-8871-998ee5d7ba32', 'checkbox', '2005-01-01 00:00:00', '2005-01-01 00:00:00');
+INSERT INTO [Items] VALUES ('17000000-0000-0000-0000-000000000010', 'templates', 'a87a00b1-e6db-45ab-8b54-636fec3b5523', '00000000-0000-0000-0000-000000000000', 'b2f3c1d4-8e6a-4f1b-9c2d-7a5e3f1b0c11', '2005-01-01 00:00:00', '2005-01-01 00:00:00');
+INSERT INTO [Items] VALUES ('142e84fe-8fac-4258-83e4-1775a7e1c8c4', 'Template', '142e84fe-8fac-4258-83e4-1775a7e1c8c4', '00000000-0000-0000-0000-000000000000', '17000000-0000-0000-0000-000000000010', '2005-01-01 00:00:00', '2005-01-01 00:00:00');
+INSERT INTO [Items] VALUES ('a87a00b1-e6db-45ab-8b54-636fec3b5523', 'Folder', '142e84fe-8fac-4258-83e4-1775a7e1c8c4', '00000000-0000-0000-0000-000000000000', '17000000-0000-0000-0000-000000000010', '2005-01-01 00:00:00', '2005-01-01 00:00:00');

@@ -10,8 +10,8 @@ namespace Sitecore.V6DBConversion
   using Processors;
   using Sitecore.IO;
   using Sitecore.StringExtensions;
-  using Sitecore.Update.Installer;
-  using Sitecore.Update.Utils;
+  using Sitecore.UpgradeFramework.Diff.Installer;
+  using Sitecore.UpgradeFramework.Diff.Utils;
   using Sitecore.V6DBConversion.Helpers;
   using Sitecore.V6DBConversion.Web;
 

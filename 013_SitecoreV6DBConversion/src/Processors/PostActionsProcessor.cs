@@ -2,9 +2,9 @@ using System.Collections.Generic;
 using Sitecore.Configuration;
 using Sitecore.Data.DataProviders;
 using Sitecore.StringExtensions;
-using Sitecore.Update.Installer;
-using Sitecore.Update.Utils;
-using Sitecore.Update.Metadata;
+using Sitecore.UpgradeFramework.Diff.Installer;
+using Sitecore.UpgradeFramework.Diff.Utils;
+using Sitecore.Install.Metadata;
 
 namespace Sitecore.V6DBConversion.Processors
 {
@@ -20,14 +20,14 @@ namespace Sitecore.V6DBConversion.Processors
 
     protected override void InternalProcess()
     {
-      var metadata = Update.UpdateHelper.LoadMetadata(PackagePath);
+      var metadata = UpgradeFramework.UpgradeHelper.LoadMetadata(PackagePath);
       if (metadata == null || string.IsNullOrEmpty(metadata.PostStep))
       {
         return;
       }
       Utils.Out("<h2>Installing post actions to '{0}' database</h2>".FormatWith(databaseName));
       var entires = new List<ContingencyEntry>();
-      DiffInstaller.ExecutePostInstallationInstructions(PackagePath, this.historyFilePath, Update.Utils.InstallMode.Install, metadata, null, ref entires);
+      DiffInstaller.ExecutePostInstallationInstructions(PackagePath, this.historyFilePath, UpgradeFramework.Diff.Utils.InstallMode.Install, metadata, null, ref entires);
       
       output.Info("Update package post actions have been installed successfully", 3);
 

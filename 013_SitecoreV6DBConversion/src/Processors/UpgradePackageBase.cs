@@ -1,8 +1,8 @@
 using Sitecore.Data;
 using Sitecore.Diagnostics;
 using Sitecore.StringExtensions;
-using Sitecore.Update.Installer;
-using Sitecore.Update.Utils;
+using Sitecore.UpgradeFramework.Diff.Installer;
+using Sitecore.UpgradeFramework.Diff.Utils;
 using Sitecore.V6DBConversion.Helpers;
 using System;
 using System.Collections;
@@ -16,7 +16,7 @@ namespace Sitecore.V6DBConversion.Processors
 	{
 		#region FIELDS
 		public static readonly string DatabasePropertyName = "ConversionDate";
-		protected readonly DiffInstaller DiffInstaller = new DiffInstaller(Sitecore.Update.Installer.Utils.UpgradeAction.Upgrade);
+		protected readonly DiffInstaller DiffInstaller = new DiffInstaller(Sitecore.UpgradeFramework.Diff.Installer.Utils.UpgradeAction.Upgrade);
 		protected readonly IOutput output;
 		protected readonly string databaseName;
 		private int errorsCount;
@@ -94,7 +94,7 @@ namespace Sitecore.V6DBConversion.Processors
 						this.errorsCount++;
 						break;
 
-					case ContingencyLevel.Message:
+					case ContingencyLevel.Info:
 						this.messagesCount++;
 						break;
 				}

@@ -3,9 +3,9 @@ namespace Sitecore.V6DBConversion.Processors
   using System.Collections.Generic;
   using Sitecore.Configuration;
   using Sitecore.StringExtensions;
-  using Sitecore.Update;
-  using Sitecore.Update.Installer;
-  using Sitecore.Update.Utils;
+  using Sitecore.UpgradeFramework;
+  using Sitecore.UpgradeFramework.Diff.Installer;
+  using Sitecore.UpgradeFramework.Diff.Utils;
   using Sitecore.V6DBConversion.Helpers;
 
   public class UpgradePackageProcessor : UpgradePackageBase
@@ -27,8 +27,9 @@ namespace Sitecore.V6DBConversion.Processors
 
       List<ContingencyEntry> contingencyList = DiffInstaller.InstallPackage(PackagePath, InstallMode.Install, null, out allFilesProcessed, out fullHistoryFileName);
 
-      HistoryFilePath = GetPathToLogFileHelper.LocalLogFilePath(UpdateHelper.GetInstallationHistoryLogPath(fullHistoryFileName));
-      LogFilePath = GetPathToLogFileHelper.LocalLogFilePath(UpdateHelper.GetInstallationLogFilePath(fullHistoryFileName));
+      UpgradeHelper.SaveResult(contingencyList, fullHistoryFileName);
+      HistoryFilePath = GetPathToLogFileHelper.LocalLogFilePath(UpgradeHelper.GetInstallationHistoryLogPath(fullHistoryFileName));
+      LogFilePath = GetPathToLogFileHelper.LocalLogFilePath(UpgradeHelper.GetInstallationLogFilePath(fullHistoryFileName));
 
       this.output.Info("Update package has been installed successfully", 3);
 

@@ -27,6 +27,8 @@ CREATE TABLE "EventQueue" ("Id" CHAR(32) NOT NULL PRIMARY KEY, "EventType" NVARC
 /
 CREATE TABLE "Shadows" ("ID" CHAR(32) NOT NULL PRIMARY KEY, "ProxyID" CHAR(32) NOT NULL, "TargetID" CHAR(32) NOT NULL, "TargetDatabase" NVARCHAR2(50))
 /
+CREATE TABLE "Links" ("ID" CHAR(32) NOT NULL PRIMARY KEY, "SourceDatabase" NVARCHAR2(50), "SourceItemID" CHAR(32) NOT NULL, "SourceLanguage" NVARCHAR2(50), "SourceVersion" NUMBER(10) NOT NULL, "SourceFieldID" CHAR(32) NOT NULL, "TargetDatabase" NVARCHAR2(50), "TargetItemID" CHAR(32) NOT NULL, "TargetLanguage" NVARCHAR2(50), "TargetPath" NCLOB, "TargetVersion" NUMBER(10) NOT NULL)
+/
 INSERT INTO "Items" ("ID", "Name", "TemplateID", "MasterID", "ParentID", "Created", "Updated")
 SELECT "ID", "Name", "TemplateID", "MasterID", "ParentID", "Created", "Updated" FROM "ItemsOld"
 /

@@ -27,6 +27,8 @@ CREATE TABLE [EventQueue] ([Id] uniqueidentifier NOT NULL PRIMARY KEY, [EventTyp
 GO
 CREATE TABLE [Shadows] ([ID] uniqueidentifier NOT NULL PRIMARY KEY, [ProxyID] uniqueidentifier NOT NULL, [TargetID] uniqueidentifier NOT NULL, [TargetDatabase] nvarchar(50) NOT NULL)
 GO
+CREATE TABLE [Links] ([ID] uniqueidentifier NOT NULL PRIMARY KEY, [SourceDatabase] nvarchar(50) NOT NULL, [SourceItemID] uniqueidentifier NOT NULL, [SourceLanguage] nvarchar(50) NOT NULL, [SourceVersion] int NOT NULL, [SourceFieldID] uniqueidentifier NOT NULL, [TargetDatabase] nvarchar(50) NOT NULL, [TargetItemID] uniqueidentifier NOT NULL, [TargetLanguage] nvarchar(50) NOT NULL, [TargetPath] ntext NOT NULL, [TargetVersion] int NOT NULL)
+GO
 INSERT INTO [Items] ([ID], [Name], [TemplateID], [MasterID], [ParentID], [Created], [Updated])
 SELECT [ID], [Name], [TemplateID], [MasterID], [ParentID], [Created], [Updated] FROM [ItemsOld]
 GO
