@@ -126,9 +126,15 @@ namespace Sitecore.V6DBConversion.Tests
     // Follows the frame the page shows to its ?action= request and gives its text.
     private static string Frame(Browser browser, Page page)
     {
+      return browser.Get(FrameSource(page)).Text;
+    }
+
+    // The ?action= request of the frame the page shows.
+    internal static string FrameSource(Page page)
+    {
       string src = WebUtility.HtmlDecode(Regex.Match(page.Body, "<iframe src='[^']*" + Root + "([^']*)'").Groups[1].Value);
       Assert.NotEmpty(src);
-      return browser.Get(src).Text;
+      return src;
     }
 
     private Page SignIn(string user, string password)
