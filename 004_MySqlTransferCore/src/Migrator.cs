@@ -214,6 +214,10 @@ namespace MySqlTransferCore
                         DateTime dt = reader.GetDateTime(i);
                         valToAppend = dt.Year + "-" + dt.Month + "-" + dt.Day + " " + dt.Hour + ":" + dt.Minute + ":" + dt.Second;
                     }
+                    else if (valToAppend is bool)
+                    {
+                        valToAppend = (bool)valToAppend ? 1 : 0;
+                    }
                     else
                     {
                         valToAppend = valToAppend.ToString().Replace("\\", "\\\\");
@@ -345,6 +349,7 @@ namespace MySqlTransferCore
 				{	
 					scripts = GetDatabaseInsertScript(dbName);
 					InsertData(dbName, scripts, isSaveScripts); 
+					ExecuteProcedures(dbName);
 				}
 			}
 			catch	(Exception ex)

@@ -160,14 +160,10 @@ namespace MySqlTransferCore.Tests
       Assert.StartsWith("insert into `core`.`items` (`ID`", File.ReadAllText(Path.Combine(work, "Scripts", "core1.sql")));
     }
 
-    [Theory]
-    [InlineData("")]
-    [InlineData("i8_cms")]
-    public void TransferWindowShowsWhyItStops(string user)
+    /// <summary>Fills the window as a user does and clicks Transfer; returns the message boxes it showed.</summary>
+    static List<string> TransferThroughWindow(string sources, string prefix, string user)
     {
-      var copyFails = user != "";
-      var prefix = copyFails ? "i8_t3b_" : "i8_t3a_";
-      var dialogs = Dialogs(() =>
+      return Dialogs(() =>
       {
         var form = new MySqlTransferTool.MySqlDataTransferTool();
         form.Show();
@@ -175,7 +171,8 @@ namespace MySqlTransferCore.Tests
         var destination = (DBInfo)form.Controls.Find("dbInfoDestination", true)[0];
         source.ServerName = SqlServer;
         source.UserName = "sa";
-        source.Prefix = Path.GetTempPath() + Guid.NewGuid().ToString("N");
+        source.Prefix = sources;
+        source.Postfix = ".db";
         destination.ServerName = MySqlServer;
         destination.UserName = MySqlUser;
         destination.Password = MySqlPassword;
@@ -184,6 +181,16 @@ namespace MySqlTransferCore.Tests
         ((Button)form.Controls.Find("btnTransfer", true)[0]).PerformClick();
         form.Close();
       });
+    }
+
+    [Theory]
+    [InlineData("")]
+    [InlineData("i8_cms")]
+    public void TransferWindowShowsWhyItStops(string user)
+    {
+      var copyFails = user != "";
+      var prefix = copyFails ? "i8_t3b_" : "i8_t3a_";
+      var dialogs = TransferThroughWindow(Path.GetTempPath() + Guid.NewGuid().ToString("N"), prefix, user);
       Assert.DoesNotContain("Data transfer completed!", dialogs);
       if (copyFails)
         Assert.Contains("Unable to open the physical file", Assert.Single(dialogs));
@@ -192,19 +199,32 @@ namespace MySqlTransferCore.Tests
       Assert.Equal(copyFails ? 1L : 0L, MySql("select count(*) from information_schema.schemata where schema_name = '" + prefix + "core'"));
     }
 
-    [Fact]
-    public void ExecuteProceduresRunsTheScriptOnEachDatabaseItIsCalledFor()
+    /// <summary>One transfer through the window into "i21_", core holding two tasks: Pending/Disabled 1/0 and 0/1.</summary>
+    static readonly Lazy<List<string>> WindowTransfer = new Lazy<List<string>>(() =>
     {
-      Migrator migrator = null;
-      Assert.Empty(Dialogs(() =>
-      {
-        migrator = NewMigrator(null, "i8_t4_");
-        migrator.CreateDestinationDBSchema();
-      }));
-      migrator.ExecuteProcedures("core");
-      migrator.ExecuteProcedures("master");
-      Assert.Equal(8L, MySql("select count(*) from information_schema.routines where routine_schema in ('i8_t4_core', 'i8_t4_master')"));
-      Assert.Equal("v", MySql("call i8_t4_master.p_SetProperty('k', 'v'); select `Value` from i8_t4_master.properties where `Key` = 'k'"));
+      var dir = Sources();
+      MigrateRun.Execute(dir + "core.db", "UPDATE Tasks SET Pending = 1, Disabled = 0");
+      MigrateRun.Execute(dir + "core.db", "INSERT INTO Tasks SELECT @p0, NextRun, taskType, Parameters, Recurrence, ItemID, [Database], 0, 1, InstanceName FROM Tasks", Guid.NewGuid());
+      return TransferThroughWindow(dir, "i21_", "i21_cms");
+    });
+
+    [Fact]
+    public void TransferWindowKeepsTheBitValuesOfTasks()
+    {
+      Assert.Equal(new[] { "Data transfer completed!" }, WindowTransfer.Value);
+      Assert.Equal("01,10", MySql("select group_concat(concat(Pending, Disabled) order by Pending) from i21_core.tasks"));
+    }
+
+    [Fact]
+    public void TransferWindowCreatesTheProceduresTheMySql5ProviderCallsInEachDatabase()
+    {
+      Assert.Equal(new[] { "Data transfer completed!" }, WindowTransfer.Value);
+      foreach (string db in Scripts.DBNames)
+        Assert.Equal("p_deletefield,p_removeproperty,p_setproperty,p_writefield",
+          MySql("select group_concat(lower(routine_name) order by lower(routine_name)) from information_schema.routines where routine_schema = 'i21_" + db + "'"));
+      var provider = new Sitecore.Data.DataProviders.MySql5DataProvider("server=" + MySqlServer + ";uid=" + MySqlUser + ";password=" + MySqlPassword + ";database=i21_master");
+      provider.SetProperty("k", "v", new Sitecore.Data.DataProviders.CallContext());
+      Assert.Equal("v", MySql("select `Value` from i21_master.properties where `Key` = 'k'"));
     }
 
     [Theory]
