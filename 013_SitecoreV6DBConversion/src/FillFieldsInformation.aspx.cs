@@ -50,7 +50,7 @@ namespace Sitecore.V6DBConversion
       {
         var fileName = this.Server.MapPath(this.txtFileName.Text);
 
-        using (var fileStream = File.OpenWrite(fileName))
+        using (var fileStream = File.Create(fileName))
         {
           using (var streamWriter = new StreamWriter(fileStream))
           {

@@ -23,13 +23,32 @@ namespace Sitecore.V6DBConversion.Tests
       this.site = site;
     }
 
-    [Fact]
-    public void A_request_without_a_session_goes_to_login()
+    // A page, and each step's run address as its own frame asks for it: without a session, the redirect and nothing run.
+    [Theory]
+    [InlineData("SelectDatabases.aspx", "%2fsitecore%2fadmin%2fupgrade%2fSelectDatabases.aspx")]
+    [InlineData("ConvertStructure.aspx?action=Convert", "%2fsitecore%2fadmin%2fupgrade%2fConvertStructure.aspx%3faction%3dConvert")]
+    [InlineData("UpdateFields.aspx?action=UpdateFields", null)]
+    [InlineData("ConvertMediaLinks.aspx?action=ConvertLinks", null)]
+    [InlineData("VirtualItemIDs.aspx?action=UpdateProxies", null)]
+    [InlineData("Cleanup.aspx?action=CleanupMasters", null)]
+    [InlineData("TransferArchives.aspx?action=start", null)]
+    [InlineData("InstallUpdatePackage.aspx?action=InstallPackage", null)]
+    [InlineData("ConvertSecurityPage.aspx?action=ConvertAccounts", null)]
+    [InlineData("AutomaticRun.aspx?action=convert", null)]
+    [InlineData("MoveFieldTypes.aspx?action=MoveFieldTypes", null)]
+    [InlineData("ConvertMasters.aspx?action=ConvertMasters", null)]
+    public void A_request_without_a_session_goes_to_login_and_runs_nothing(string address, string returnUrl)
     {
-      Page page = new Browser(site).Get("SelectDatabases.aspx");
+      var admin = new Browser(site);
+      admin.SignIn(Root + "SelectDatabases.aspx");
+      Select(admin, true, "rbnManualConversion");
+      string[] before = Rows(admin.Get("SelectDatabases.aspx")).Select(r => r.Description).ToArray();
+
+      Page page = new Browser(site).Get(address);
 
       Assert.Equal(HttpStatusCode.Found, page.Status);
-      Assert.Equal(Root + "Login.aspx?returnUrl=%2fsitecore%2fadmin%2fupgrade%2fSelectDatabases.aspx", page.Location);
+      Assert.StartsWith(Root + "Login.aspx?returnUrl=" + returnUrl, page.Location);
+      Assert.Equal(before, Rows(admin.Get("SelectDatabases.aspx")).Select(r => r.Description));
     }
 
     [Theory]
@@ -121,7 +140,7 @@ namespace Sitecore.V6DBConversion.Tests
       var browser = new Browser(site);
       browser.SignIn(Root + tool);
       string file = Path.Combine(Site.Folder, "site/App_Data/" + tool + ".txt");
-      File.Delete(file);
+      File.WriteAllText(file, string.Concat(Enumerable.Repeat("a longer earlier run\n", 100)));
       browser.Get(tool);
 
       Page page = browser.Post(tool, "lstDatabase", "core", "txtFileName", "/App_Data/" + tool + ".txt", pathBox ?? "none", path ?? "", "btnGo", "Create");

@@ -66,7 +66,7 @@ namespace Sitecore.V6DBConversion.Tests
     [Fact]
     public void Update_fields_gives_devices_uids_maps_obsolete_masters_and_profile_sources_and_moves_template_layouts()
     {
-      string run = Run("UpdateFields.aspx?action=UpdateFields&db=content");
+      string run = Run("UpdateFields.aspx?action=UpdateFields&db=content", true);
 
       Assert.Contains("1 layout assignment was moved to Standard Values 'Layout' field: 1 value was changed 'Master' field: 1 value was changed " +
         "'Masters' field: 1 value was changed 'Source' field: 1 value was changed Done.", run);
@@ -83,7 +83,7 @@ namespace Sitecore.V6DBConversion.Tests
     [Fact]
     public void Convert_media_links_gives_media_their_short_ids_and_items_dynamic_links_in_rich_text_link_and_image_fields()
     {
-      string run = Run("ConvertMediaLinks.aspx?action=ConvertLinks&db=content");
+      string run = Run("ConvertMediaLinks.aspx?action=ConvertLinks&db=content", true);
 
       Assert.Contains("Html fields updated: 1", run);
       Item home = Content.GetItem(Id("03"));
@@ -154,7 +154,7 @@ namespace Sitecore.V6DBConversion.Tests
     [Fact]
     public void Convert_virtual_item_ids_gives_the_proxys_items_shadows_and_points_references_at_them()
     {
-      string run = Run("VirtualItemIDs.aspx?action=UpdateProxies&db=content");
+      string run = Run("VirtualItemIDs.aspx?action=UpdateProxies&db=content", true);
 
       Assert.Contains("Virtual items: 2; item references changed: 1; field values changed: 1 Done.", run);
       var shadows = new Dictionary<ID, ID>();
@@ -198,7 +198,7 @@ namespace Sitecore.V6DBConversion.Tests
     [Fact]
     public void Cleanup_masters_clears_master_ids_of_missing_items()
     {
-      string run = Run("Cleanup.aspx?action=CleanupMasters&db=content");
+      string run = Run("Cleanup.aspx?action=CleanupMasters&db=content", true);
 
       Assert.Contains("1 reference was removed", run);
       Assert.Equal(new[] { ID.Parse("{30235F43-6242-4107-87AB-5267E34EDF0C}"), ID.Null },

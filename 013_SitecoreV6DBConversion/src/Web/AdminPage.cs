@@ -13,9 +13,9 @@ namespace Sitecore.V6DBConversion.Web
 		internal const string UserSessionKey = "UserSessionKey";
 		private const string LoginPage = "/sitecore/admin/upgrade/Login.aspx";
 
-		protected override void OnLoad(EventArgs e)
+		protected override void OnPreInit(EventArgs e)
 		{
-			base.OnLoad(e);
+			base.OnPreInit(e);
 			CheckSecurity();
 		}
 
