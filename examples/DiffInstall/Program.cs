@@ -1,8 +1,9 @@
-// Does a caller's part for the diff installer (008) and no more: reads a diff as the diff example (examples/Diff) writes
-// it (DiffInfo.LoadDiff), packs its commands into a package zip (one entry per top-level command, keyed
-// "<command prefix>/<entity path>", file contents inline) and installs it with new DiffInstaller(action).InstallPackage:
-// a preview, then the upgrade with the preview's entries, then a preview again. Prints the entries, the items and the
-// site's files.
+// Does a caller's part for the diff installer (008) and the upgrade helper (012) and no more: reads a diff as the diff
+// example (examples/Diff) writes it (DiffInfo.LoadDiff), packs its commands into a package zip (one entry per top-level
+// command, keyed "<command prefix>/<entity path>", file contents inline; the diff folder's name as the package's name) in the
+// site's packages folder, and does the host's upgrade page's part: finds the package there, reads its metadata and installs
+// it with UpgradeHelper.Install: a preview, then the upgrade (its entries saved with SaveResult), then a preview again. Prints
+// what the page shows of each (entries, counts, filtered entries, header and log link), the items and the site's files.
 // First it makes the site the package is for, as the CMS host holds it: the stand-in's master database (a SQLite file of
 // DiffInstallExample.exe.config) with the diff's source items and the templates they name, and the site's folder
 // (appSetting WebRoot) with the source files.
@@ -13,6 +14,8 @@ using System.Configuration;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Reflection;
+using System.Web;
 using System.Xml;
 using Sitecore;
 using Sitecore.Configuration;
@@ -23,7 +26,9 @@ using Sitecore.Data.DataProviders;
 using Sitecore.Data.Items;
 using Sitecore.Data.Serialization.ObjectModel;
 using Sitecore.Globalization;
+using Sitecore.Install.Metadata;
 using Sitecore.IO;
+using Sitecore.UpgradeFramework;
 using Sitecore.UpgradeFramework.Diff;
 using Sitecore.UpgradeFramework.Diff.Commands;
 using Sitecore.UpgradeFramework.Diff.Installer;
@@ -50,20 +55,39 @@ public static class InstallExample
     }
     InstallMode mode = (InstallMode)Enum.Parse(typeof(InstallMode), args.Length > 3 ? args[3] : "Upgrade", true);
     CreateSite(args[1], args[2]);
-    string package = Path.Combine(Settings.DataFolder, "example.zip");
+    string package = UpgradeHelper.GetPackagePath("example");
+    Directory.CreateDirectory(Path.GetDirectoryName(package));
     WritePackage(DiffInfo.LoadDiff(args[0]).Commands, package);
+    using (ZipArchive zip = ZipFile.Open(package, ZipArchiveMode.Update))
+    using (StreamWriter writer = new StreamWriter(zip.CreateEntry("metadata/PackageName").Open()))
+    {
+      writer.Write(Path.GetFileName(Path.GetFullPath(args[0]).TrimEnd('/', '\\')));
+    }
 
+    // The host's upgrade page: the packages of its folder, the one chosen by name, its metadata, a preview, then the upgrade.
+    foreach (var found in UpgradeHelper.GetPackages(new DirectoryInfo(MainUtil.MapPath(UpgradeHelper.PackagesPath))))
+    {
+      Console.WriteLine("Package found: {0} ({1})", found.Name, found.Path);
+    }
+    package = UpgradeHelper.GetPackagePath("example");
+    MetadataView metadata = UpgradeHelper.LoadMetadata(package);
+    Console.WriteLine("Metadata: name '{0}', readme '{1}', post step '{2}'", metadata.PackageName, metadata.Readme, metadata.PostStep);
     bool hasPostAction;
     string historyPath;
-    List<ContingencyEntry> entries = new DiffInstaller(UpgradeAction.Preview).InstallPackage(package, mode, null, out hasPostAction, out historyPath);
+    var info = new PackageInstallationInfo { Action = UpgradeAction.Preview, Path = package, Mode = mode };
+    List<ContingencyEntry> entries = UpgradeHelper.Install(info, out historyPath, out hasPostAction);
     Console.WriteLine("Preview of {0} in {1} mode: {2} entries", package, mode, entries.Count);
-    Print(entries);
-    entries = new DiffInstaller(UpgradeAction.Upgrade).InstallPackage(package, mode, entries, out hasPostAction, out historyPath);
+    PrintPage(entries, info, historyPath);
+    info.Action = UpgradeAction.Upgrade;
+    entries = UpgradeHelper.Install(info, out historyPath, out hasPostAction);
     Console.WriteLine("Upgrade: {0} entries, post action: {1}, history: {2}", entries.Count, hasPostAction, historyPath);
-    Print(entries);
-    entries = new DiffInstaller(UpgradeAction.Preview).InstallPackage(package, mode, null, out hasPostAction, out historyPath);
+    PrintPage(entries, info, historyPath);
+    string saved = UpgradeHelper.SaveResult(entries, historyPath);
+    Console.WriteLine("Saved to {0}:{1}{2}", saved, Environment.NewLine, File.ReadAllText(saved));
+    info.Action = UpgradeAction.Preview;
+    entries = UpgradeHelper.Install(info, out historyPath, out hasPostAction);
     Console.WriteLine("Preview of the same package again: {0} entries", entries.Count);
-    Print(entries);
+    PrintPage(entries, info, historyPath);
     Console.WriteLine("Items of master:");
     PrintTree(Factory.GetDatabase("master").GetItem(Content));
     Console.WriteLine("Files of the site " + FileUtil.MapPath("/") + ":");
@@ -148,6 +172,36 @@ public static class InstallExample
       Console.WriteLine("  {0}. {1} [{2}] {3}: {4} ({5}, behaviour {6})", entry.Number, entry.Level, entry.Database, entry.ShortDescription,
         entry.LongDescription, entry.CommandKey, entry.Behavior);
     }
+  }
+
+  // What the upgrade page shows of the entries: each of them, their counts by level and by message type, those a search text
+  // and a message type or a level filter, and the header, whose links post back to the page the host runs it on.
+  private static void PrintPage(List<ContingencyEntry> entries, PackageInstallationInfo info, string historyPath)
+  {
+    Print(entries);
+    Dictionary<string, int> levels = UpgradeHelper.GroupEntries(entries);
+    Console.WriteLine("  By level: " + string.Join(", ", levels.Select(l => l.Key + " " + l.Value)));
+    Console.WriteLine("  By message type: " + string.Join(", ", UpgradeHelper.GroupEntriesByMessageType(entries).Values.Select(t => t.MessageType + " (" + t.MessageTypeDescription + ") " + t.MessageCount)));
+    Console.WriteLine("  Search 'already exists' in message type 'items':");
+    Print(UpgradeHelper.GetFilteredSource(entries, "already exists", "items"));
+    Console.WriteLine("  Search '[level=Collision] version':");
+    Print(UpgradeHelper.GetFilteredSource(entries, "[level=Collision] version", null));
+    HttpContext.Current = PageRequest();
+    Console.WriteLine("  Header: " + UpgradeHelper.GetResultHeader(entries, levels, info, historyPath));
+    HttpContext.Current = null;
+    Console.WriteLine("  Log link: " + UpgradeHelper.GetLogLink());
+  }
+
+  // The request of the host's upgrade page, the page its handler. Under Mono, System.Web outside a web server takes over the
+  // program's configuration: the program's own is given back.
+  private static HttpContext PageRequest()
+  {
+    FieldInfo configSystem = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static);
+    object programConfig = configSystem.GetValue(null);
+    var page = new System.Web.UI.Page { ID = "UpgradePage" };
+    var context = new HttpContext(new HttpRequest(string.Empty, "http://localhost/sitecore/admin/upgrade.aspx", string.Empty), new HttpResponse(TextWriter.Null)) { Handler = page };
+    configSystem.SetValue(null, programConfig);
+    return context;
   }
 
   // Each item's path and template, and its own field values per version, by field name.
