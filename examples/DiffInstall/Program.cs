@@ -65,11 +65,12 @@ public static class InstallExample
     }
 
     // The host's upgrade page: the packages of its folder, the one chosen by name, its metadata, a preview, then the upgrade.
-    foreach (var found in UpgradeHelper.GetPackages(new DirectoryInfo(MainUtil.MapPath(UpgradeHelper.PackagesPath))))
+    var packages = UpgradeHelper.GetPackages(new DirectoryInfo(MainUtil.MapPath(UpgradeHelper.PackagesPath)));
+    foreach (var found in packages)
     {
       Console.WriteLine("Package found: {0} ({1})", found.Name, found.Path);
     }
-    package = UpgradeHelper.GetPackagePath("example");
+    package = UpgradeHelper.GetPackagePath(packages[0].Name);
     MetadataView metadata = UpgradeHelper.LoadMetadata(package);
     Console.WriteLine("Metadata: name '{0}', readme '{1}', post step '{2}'", metadata.PackageName, metadata.Readme, metadata.PostStep);
     bool hasPostAction;

@@ -52,12 +52,11 @@ namespace Sitecore.V6DBConversion.Tests
       return ID.Parse("{16000000-0000-0000-0000-0000000000" + end + "}");
     }
 
-    // The text a step's page writes for that query, signed in where the page asks.
-    private string Run(string query, bool signIn = false)
+    // The text a step's page writes for that query, signed in.
+    private string Run(string query)
     {
       var browser = new Browser(site);
-      if (signIn)
-        browser.SignIn(Root + "Main.aspx");
+      browser.SignIn(Root + "Main.aspx");
       string text = browser.Get(query).Text;
       Assert.DoesNotContain("##Error", text);
       return text;
@@ -66,7 +65,7 @@ namespace Sitecore.V6DBConversion.Tests
     [Fact]
     public void Update_fields_gives_devices_uids_maps_obsolete_masters_and_profile_sources_and_moves_template_layouts()
     {
-      string run = Run("UpdateFields.aspx?action=UpdateFields&db=content", true);
+      string run = Run("UpdateFields.aspx?action=UpdateFields&db=content");
 
       Assert.Contains("1 layout assignment was moved to Standard Values 'Layout' field: 1 value was changed 'Master' field: 1 value was changed " +
         "'Masters' field: 1 value was changed 'Source' field: 1 value was changed Done.", run);
@@ -83,7 +82,7 @@ namespace Sitecore.V6DBConversion.Tests
     [Fact]
     public void Convert_media_links_gives_media_their_short_ids_and_items_dynamic_links_in_rich_text_link_and_image_fields()
     {
-      string run = Run("ConvertMediaLinks.aspx?action=ConvertLinks&db=content", true);
+      string run = Run("ConvertMediaLinks.aspx?action=ConvertLinks&db=content");
 
       Assert.Contains("Html fields updated: 1", run);
       Item home = Content.GetItem(Id("03"));
@@ -96,7 +95,7 @@ namespace Sitecore.V6DBConversion.Tests
     [Fact]
     public void Convert_masters_makes_each_master_a_branch_template_of_its_id_and_recycles_obsolete_ones()
     {
-      string run = Run("ConvertMasters.aspx?action=ConvertMasters&db=content", true);
+      string run = Run("ConvertMasters.aspx?action=ConvertMasters&db=content");
 
       Assert.Contains("Master '/sitecore/masters/Folder' is replaced by a template: recycled Master '/sitecore/masters/News' converted to " +
         "branch template '/sitecore/templates/Branches/News' 1 master was converted to branch templates Done.", run);
@@ -110,7 +109,7 @@ namespace Sitecore.V6DBConversion.Tests
     [Fact]
     public void Move_field_types_merges_known_ones_into_core_copies_custom_ones_to_user_defined_and_recycles_them()
     {
-      string run = Run("MoveFieldTypes.aspx?action=MoveFieldTypes&db=content", true);
+      string run = Run("MoveFieldTypes.aspx?action=MoveFieldTypes&db=content");
 
       Assert.Contains("value of the field '' has been changed from 'Sitecore.Web.UI.HtmlControls.Edit, Sitecore.Kernel' to 'Custom.Edit, Custom'", WebUtility.HtmlDecode(run));
       Assert.Contains("Summary Field types count 2 Field types copied 1 Errors 0 Messages 1", run);
@@ -125,7 +124,7 @@ namespace Sitecore.V6DBConversion.Tests
     [Fact]
     public void Transfer_html_editor_profiles_renames_merges_copies_custom_ones_to_core_and_recycles_them()
     {
-      string run = Run("TransferHtmlEditorProfiles.aspx?action=MoveProfiles&db=content", true);
+      string run = Run("TransferHtmlEditorProfiles.aspx?action=MoveProfiles&db=content");
 
       Assert.Contains("Profile 'Rich Text Default' has been renamed to 'Rich Text Medium' Moving changes from 'Rich Text Medium' profile " +
         "Profile ' Default ' was skipped as CuteEditor profile Copying ' My Profile ' profile. Deleting profiles root", run);
@@ -154,7 +153,7 @@ namespace Sitecore.V6DBConversion.Tests
     [Fact]
     public void Convert_virtual_item_ids_gives_the_proxys_items_shadows_and_points_references_at_them()
     {
-      string run = Run("VirtualItemIDs.aspx?action=UpdateProxies&db=content", true);
+      string run = Run("VirtualItemIDs.aspx?action=UpdateProxies&db=content");
 
       Assert.Contains("Virtual items: 2; item references changed: 1; field values changed: 1 Done.", run);
       var shadows = new Dictionary<ID, ID>();
@@ -198,7 +197,7 @@ namespace Sitecore.V6DBConversion.Tests
     [Fact]
     public void Cleanup_masters_clears_master_ids_of_missing_items()
     {
-      string run = Run("Cleanup.aspx?action=CleanupMasters&db=content", true);
+      string run = Run("Cleanup.aspx?action=CleanupMasters&db=content");
 
       Assert.Contains("1 reference was removed", run);
       Assert.Equal(new[] { ID.Parse("{30235F43-6242-4107-87AB-5267E34EDF0C}"), ID.Null },
