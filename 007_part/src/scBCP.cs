@@ -19,7 +19,6 @@ class scBCP
         }
 
         SqlConnection cn = new SqlConnection(args[0]);
-        cn.Open();
 
         //I have to do this, because BCP won't list the types correctly for the Identity columns
         SqlCommand cmd = new SqlCommand("select * from " + args[1]);
@@ -41,6 +40,7 @@ class scBCP
 
         try
         {
+            cn.Open();
             reader = cmd.ExecuteReader();
             int row = 0;
 
