@@ -95,6 +95,7 @@ namespace OracleTransferCore
                             OracleCommand command = destinationConnection.CreateCommand();
                             command.CommandText = "alter session set  NLS_TIMESTAMP_FORMAT='DD/MM/YYYY HH24:MI:SS'";
                             command.ExecuteNonQuery();
+                            command.Dispose();
 
                             foreach (string tableName in Scripts.FieldsTablesNames)
                             {
@@ -132,7 +133,8 @@ namespace OracleTransferCore
              StringBuilder batch = new StringBuilder("DELETE FROM ");
             batch.Append(tableName);
             batch.Append(";");
-            ExecuteBatch(batch, to);
+            using (to)
+                ExecuteBatch(batch, to);
         }
 
         int CopyTable(IDbConnection from, OracleCommand to, string tableName)
@@ -144,6 +146,7 @@ namespace OracleTransferCore
             IDbCommand sqlCmd = from.CreateCommand();
             sqlCmd.CommandText = string.Format("SELECT * from {0}", tableName);
 
+            using (to)
             using (IDataReader reader = sqlCmd.ExecuteReader())
             {
                 StringBuilder batch = new StringBuilder("");
@@ -185,6 +188,7 @@ namespace OracleTransferCore
             IDbCommand sqlCmd = from.CreateCommand();
             sqlCmd.CommandText = string.Format("SELECT * from {0}", tableName);
 
+            using (to)
             using (IDataReader reader = sqlCmd.ExecuteReader())
             {
                 StringBuilder batch = new StringBuilder("");
