@@ -68,11 +68,13 @@ namespace SqlCommands
 
 		public virtual bool ContainsColumn(string name)
 		{
-			return columns.Contains(name);
+			return columns.Contains(name) || columns.Contains("\"" + name + "\"");
 		}
 
 		public virtual void RemoveColumn(string name)
 		{
+			if (!columns.Contains(name))
+				name = "\"" + name + "\"";
 			columns.Remove(name);
 		}
 

@@ -111,6 +111,7 @@ namespace SqlCommands
 				if (columns[i] == ',')
 				{
 					columns = ProcessColumn(columns, i);
+					i = 0;
 				}
 			}
 			ProcessColumn(columns, columns.Length);

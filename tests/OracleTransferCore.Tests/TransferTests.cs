@@ -139,6 +139,12 @@ namespace OracleTransferCore.Tests
     }
 
     [Fact]
+    public void SelectSqlCommandParsesEachColumn()
+    {
+      Assert.Equal("select NAME,ID,CREATED FROM ITEMS", SelectSqlCommand.Parse("select Name, ID, Created from items").GetSql());
+    }
+
+    [Fact]
     public void InsertSqlCommandWritesLiteralsOrPlainBinds()
     {
       var table = new DataTable();
