@@ -189,7 +189,7 @@ namespace MySqlTransferCore
 
         private void AppendValue(StringBuilder sb, object val)
         {
-            sb.Append("'" + val + "'");
+            sb.Append(val is DBNull ? "NULL" : "'" + val + "'");
         }
 
         private bool GetValuesInsertScript(SqlDataReader reader, StringBuilder sb)
@@ -209,7 +209,7 @@ namespace MySqlTransferCore
                 {
                     record.Append(", ");
                     object valToAppend = reader.GetValue(i);
-                    if (allcolumns.Rows[i][12] == typeof(DateTime))
+                    if (allcolumns.Rows[i][12] == typeof(DateTime) && !reader.IsDBNull(i))
                     {
                         DateTime dt = reader.GetDateTime(i);
                         valToAppend = dt.Year + "-" + dt.Month + "-" + dt.Day + " " + dt.Hour + ":" + dt.Minute + ":" + dt.Second;
@@ -218,7 +218,7 @@ namespace MySqlTransferCore
                     {
                         valToAppend = (bool)valToAppend ? 1 : 0;
                     }
-                    else
+                    else if (!(valToAppend is DBNull))
                     {
                         valToAppend = valToAppend.ToString().Replace("\\", "\\\\");
                         valToAppend = valToAppend.ToString().Replace("'", "\\'");
@@ -226,7 +226,7 @@ namespace MySqlTransferCore
                     AppendValue(record, valToAppend);
 				}
 				record.Append("),\r\n");
-                if (record.Length + sb.Length > 500000)
+                if (sb.Length > 0 && record.Length + sb.Length > 500000)
                 {
                     rowsWereReaded = false;
                     break;

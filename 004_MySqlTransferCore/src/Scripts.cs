@@ -68,6 +68,7 @@ namespace MySqlTransferCore
             {
                 sb.Append(Encoding.ASCII.GetString(readBuff, 0, readed));
             }
+            stream.Close();
 
             return sb.ToString();
         }

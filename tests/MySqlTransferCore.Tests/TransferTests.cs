@@ -199,12 +199,15 @@ namespace MySqlTransferCore.Tests
       Assert.Equal(copyFails ? 1L : 0L, MySql("select count(*) from information_schema.schemata where schema_name = '" + prefix + "core'"));
     }
 
-    /// <summary>One transfer through the window into "i21_", core holding two tasks: Pending/Disabled 1/0 and 0/1.</summary>
+    /// <summary>One transfer through the window into "i21_", core holding two tasks: Pending/Disabled 1/0 and 0/1, and a NULL
+    /// TaskStack; master's one versioned field is longer than an insert script's 500000 characters.</summary>
     static readonly Lazy<List<string>> WindowTransfer = new Lazy<List<string>>(() =>
     {
       var dir = Sources();
       MigrateRun.Execute(dir + "core.db", "UPDATE Tasks SET Pending = 1, Disabled = 0");
       MigrateRun.Execute(dir + "core.db", "INSERT INTO Tasks SELECT @p0, NextRun, taskType, Parameters, Recurrence, ItemID, [Database], 0, 1, InstanceName FROM Tasks", Guid.NewGuid());
+      MigrateRun.Execute(dir + "core.db", "UPDATE History SET TaskStack = NULL");
+      MigrateRun.Execute(dir + "master.db", "UPDATE VersionedFields SET Value = @p0", new string('x', 600000));
       return TransferThroughWindow(dir, "i21_", "i21_cms");
     });
 
@@ -213,6 +216,15 @@ namespace MySqlTransferCore.Tests
     {
       Assert.Equal(new[] { "Data transfer completed!" }, WindowTransfer.Value);
       Assert.Equal("01,10", MySql("select group_concat(concat(Pending, Disabled) order by Pending) from i21_core.tasks"));
+    }
+
+    [Fact]
+    public void TransferWindowKeepsNullsAndAFirstRowLongerThanAScript()
+    {
+      Assert.Equal(new[] { "Data transfer completed!" }, WindowTransfer.Value);
+      Assert.Equal(1L, MySql("select count(*) from i21_core.history where TaskStack is null"));
+      Assert.Equal(600000L, Convert.ToInt64(MySql("select length(`Value`) from i21_master.versionedfields")));
+      Assert.Equal(1L, MySql("select count(*) from i21_master.links"));
     }
 
     [Fact]
