@@ -57,6 +57,27 @@ namespace Sitecore.DALSALIA.UI.Tests
       });
     }
 
+    /// <summary>The tray takes at most 63 characters; the log's last line is replaced while the log is still empty.</summary>
+    [Fact]
+    public void TrayTextOf64CharactersIsCutAndAnEmptyLogTakesALastLine()
+    {
+      Ui.Run(() =>
+      {
+        var monitor = new DcMonitor();
+        var flags = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
+        var tray = (NotifyIcon) typeof (DcMonitor).GetField("niTray", flags).GetValue(monitor);
+        var build = typeof (DcMonitor).GetMethod("BuildTrayStatistic", flags);
+        build.Invoke(monitor, new object[] { "x" });
+        build.Invoke(monitor, new object[] { new string('x', 65 - tray.Text.Length) });
+        Assert.Equal(62, tray.Text.Length);
+        monitor.Dispose();
+
+        var rtb = new RichTextBox();
+        Sitecore.DALSALIA.UI.DC.Utils.RichTextBoxUtil.ChangeLastLine(rtb, "Copying records: 1");
+        Assert.Equal("Copying records: 1", rtb.Text);
+      });
+    }
+
     [Fact]
     public void QueuedMigrationWaitsAndStopEndsAllTasks()
     {

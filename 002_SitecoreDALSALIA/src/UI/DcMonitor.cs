@@ -445,7 +445,7 @@ namespace Sitecore.DALSALIA.UI
           return;
         }
 
-        currentPercent = 0;
+        currentPercent = -1;
         OnDetailsChanged(sender, e);
         OnTaskStarted(sender, e);
         

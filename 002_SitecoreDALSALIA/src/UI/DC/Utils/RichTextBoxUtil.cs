@@ -12,7 +12,8 @@ namespace Sitecore.DALSALIA.UI.DC.Utils
         {
             // The start is the total length minus the last line's length: for "ab\ncd", the length
             // is 5, so the start is 3 and the length is 2.
-            DeleteText(rtb, rtb.TextLength - rtb.Lines[rtb.Lines.Length - 1].Length, rtb.Lines[rtb.Lines.Length - 1].Length);
+            if (rtb.Lines.Length > 0)
+                DeleteText(rtb, rtb.TextLength - rtb.Lines[rtb.Lines.Length - 1].Length, rtb.Lines[rtb.Lines.Length - 1].Length);
             rtb.AppendText(line); 
         }
 
@@ -28,7 +29,7 @@ namespace Sitecore.DALSALIA.UI.DC.Utils
             rtb.Select(start, length);
             rtb.SelectedText = " ";
             bool returnvalue = false;
-            if(rtb.SelectedText == " ")
+            if(rtb.Text.Substring(start, 1) == " ")
             {
                 returnvalue = true;
             }
