@@ -69,7 +69,7 @@ namespace Sitecore.UpgradeFramework.Diff.Commands
 			{
 				if (this.EntityPath.IndexOf("/") > -1)
 				{
-					return this.EntityPath.Substring(0, this.EntityPath.IndexOf("/"));
+					return this.EntityPath.Substring(0, this.EntityPath.LastIndexOf("/"));
 				}
 				else
 				{

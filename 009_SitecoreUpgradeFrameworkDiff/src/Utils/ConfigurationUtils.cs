@@ -28,9 +28,10 @@ namespace Sitecore.UpgradeFramework.Diff.Utils
         public static object CreateObject(string configPath, string[] parameters, ConfigReader reader)
         {
             object obj;
+            object key = Tuple.Create(reader, configPath);
             lock (m_cache.SyncRoot)
             {
-                obj = m_cache[configPath];
+                obj = m_cache[key];
                 if (obj == null)
                 {
                     XmlNode configNode = GetConfigNode(configPath, reader);
@@ -43,7 +44,7 @@ namespace Sitecore.UpgradeFramework.Diff.Utils
                         obj = CreateObject(configNode, parameters, reader);
                         if ((obj != null) && (XmlUtil.GetAttribute("singleInstance", configNode) == "true"))
                         {
-                            m_cache[configPath] = obj;
+                            m_cache[key] = obj;
                         }
                         AssignProperties(configNode, parameters, obj, true, reader);
                     }

@@ -57,6 +57,7 @@ namespace Sitecore.UpgradeFramework.Diff.Utils
                     {
                         StreamUtil.Copy(fs, stream, bufferSize);
                     }
+                    stream.Seek(0L, SeekOrigin.Begin);
                 }
             }
             return stream;
