@@ -159,6 +159,18 @@ public class InstallerTests
     Assert.Equal("obsolete", File.ReadAllText(Path.Combine(historyPath, "deleted", "old", "obsolete.txt")).Trim());
   }
 
+  // One command renames Home, then changes its template: the template change keeps the new name.
+  [Fact]
+  public void RenameThenTemplateChangeOfOneItemBothApply()
+  {
+    string package = Package(commands => commands.OfType<ChangeItemCommand>().Single(c => c.ItemID == Home.ToString())
+      .Commands.OfType<ChangePropertyCommand>().Single().Changes.Insert(0, new ChangeEntry("Name", "Home", "Start")));
+
+    Install(UpgradeAction.Upgrade, package, InstallMode.Upgrade);
+    Item home = Master.GetItem(Home);
+    Assert.Equal("Start " + InstallExample.StartPage, home.Name + " " + home.TemplateID);
+  }
+
   // The site changed since the package was made: News exists, Home's title is edited, layouts/page.aspx differs, Old has a
   // child and About a referrer. Upgrade overwrites, Install keeps; a delete command flagged to skip skips either way.
   [Theory]

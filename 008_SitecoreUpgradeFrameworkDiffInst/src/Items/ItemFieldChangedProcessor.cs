@@ -70,7 +70,7 @@ namespace Sitecore.UpgradeFramework.Diff.Installer.Items
         {
             CollisionBehavior currentBehavior = CollisionBehavior.Overwrite;
 
-            if (String.Compare(field.GetValue(false, true), valueEntry.OldValue, true) != 0 && String.Compare(field.GetValue(false, true), valueEntry.NewValue, true) != 0)
+            if (String.Compare(field.GetValue(false, true), valueEntry.OldValue, false) != 0 && String.Compare(field.GetValue(false, true), valueEntry.NewValue, true) != 0)
             {
                 if (!(valueEntry.OldValue == String.Empty && field.GetValue(false, true) == null))
                 {
@@ -146,7 +146,7 @@ namespace Sitecore.UpgradeFramework.Diff.Installer.Items
 
         protected virtual void UpdateField(Field field, ChangeEntry entry)
         {
-          if (String.Compare(field.Value, entry.NewValue, true) != 0)
+          if (String.Compare(field.Value, entry.NewValue, false) != 0)
           {
             Item fieldItem = field.Item;
 

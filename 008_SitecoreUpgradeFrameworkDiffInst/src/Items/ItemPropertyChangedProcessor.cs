@@ -28,7 +28,7 @@ namespace Sitecore.UpgradeFramework.Diff.Installer.Items
 				{
 					case "id":
 						//not supported
-						Error.Assert(true, "Incorrect change entry. Item has been recreated, not changed");
+						Error.Assert(false, "Incorrect change entry. Item has been recreated, not changed");
 						break;
 					case "parentid":
 						if (string.Compare(entry.OldValue, item.ParentID.ToString(), true) != 0 && 
@@ -139,7 +139,7 @@ namespace Sitecore.UpgradeFramework.Diff.Installer.Items
 								var template = (TemplateItem)this.GetTemplate(ID.Parse(entry.NewValue), resultItem.Database, context);
 								if (template != null)
 								{
-									resultItem = this.ChangeTemplate(entry.NewValue, item);
+									resultItem = this.ChangeTemplate(entry.NewValue, resultItem);
 								}
 								else
 								{

@@ -67,6 +67,7 @@ namespace Sitecore.UpgradeFramework.Diff.Installer.Messages
                         {
                             XmlReaderSettings settings = new XmlReaderSettings();
                             settings.IgnoreWhitespace = true;
+                            settings.CloseInput = true;
 
                             XmlReader reader = XmlReader.Create(globalsReadFromStream, settings);
 
@@ -85,6 +86,7 @@ namespace Sitecore.UpgradeFramework.Diff.Installer.Messages
                                 }
                             }
                             reader.ReadEndElement();
+                            reader.Close();
 
                             isLoaded = true;
                         }
