@@ -85,6 +85,14 @@ namespace Sitecore.Data.MySql.Tests
       Assert.Equal(new[] { "de 1", "en 2" }, provider.GetItemVersions(item, context).Select(v => v.Language + " " + v.Version));
       fields = MySqlDatabases.Fields(provider, item, En, 2);
       Assert.Equal(new[] { null, "shared", "unversioned" }, new[] { fields[ids[1]], fields[ids[2]], fields[ids[3]] });
+
+      // An item with no English version keeps its shared value when the version holding it goes.
+      ItemDefinition german = Create(provider, "seite", ids[0], NoParent);
+      Write(provider, german, Language.Parse("de"), 1, ids[1], "titel 1");
+      provider.AddVersion(german, new VersionUri(Language.Parse("de"), Version.Parse(1)), context);
+      Write(provider, german, Language.Parse("de"), 1, ids[2], "geteilt");
+      provider.RemoveVersion(german, new VersionUri(Language.Parse("de"), Version.Parse(1)), context);
+      Assert.Equal("geteilt", MySqlDatabases.Fields(provider, german, Language.Parse("de"), 2)[ids[2]]);
     }
 
     [Theory, MemberData(nameof(Providers))]

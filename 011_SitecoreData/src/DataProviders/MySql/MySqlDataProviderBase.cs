@@ -591,11 +591,11 @@ namespace Sitecore.Data.DataProviders.MySql
     }
     internal VersionUri GetLatestVersion(ItemDefinition item)
     {
-      ArrayList values = this.CommandManager.GetValues("sc_GetLatestVersion", new object[] { "ItemID", item.ID, "Language", "en" });
+      ArrayList values = this.CommandManager.GetValues("sc_GetItemVersions", new object[] { "ItemID", item.ID });
       if ((values != null) && (values.Count > 0))
       {
-        Language language = Language.Parse(values[0]);
-        Sitecore.Data.Version version = Sitecore.Data.Version.Parse(values[1]);
+        Language language = Language.Parse(values[values.Count - 2]);
+        Sitecore.Data.Version version = Sitecore.Data.Version.Parse(values[values.Count - 1]);
         return new VersionUri(language, version);
       }
       return null;
