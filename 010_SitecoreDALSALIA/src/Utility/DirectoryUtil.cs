@@ -12,7 +12,7 @@ namespace Sitecore.DALSALIA.Utility
       {
         File.Delete(temporaryFile);
       }
-      var path = temporaryFile.Replace('.', ' ');
+      var path = Path.Combine(Path.GetDirectoryName(temporaryFile), Path.GetFileName(temporaryFile).Replace('.', ' '));
       if (!Directory.Exists(path))
       {
         Directory.CreateDirectory(path);

@@ -10,7 +10,7 @@ namespace Sitecore.DALSALIA.Data.Provider {
         public ConnectionStringBuilder(string connectionString) {
             foreach (string entry in connectionString.Split(";".ToCharArray(), StringSplitOptions.RemoveEmptyEntries)) {
                 var pair = entry.Split("=".ToCharArray(), 2);
-                this.entries[pair[0]] = pair[1];
+                this.entries[pair[0]] = pair.Length > 1 ? pair[1] : string.Empty;
             }
         }
 

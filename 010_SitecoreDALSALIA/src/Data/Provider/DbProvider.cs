@@ -324,7 +324,7 @@ namespace Sitecore.DALSALIA.Data.Provider
             }
         }
 
-        private static readonly Regex _preprocessScript = new Regex("{(.*)}",
+        private static readonly Regex _preprocessScript = new Regex("{(.*?)}",
                                                                     RegexOptions.Multiline | RegexOptions.Compiled);
 
         protected virtual string PreprocessScript(string script)

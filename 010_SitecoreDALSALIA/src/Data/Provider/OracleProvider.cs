@@ -111,7 +111,8 @@ namespace Sitecore.DALSALIA.Data.Provider
             ConnectionStringBuilder builder = new ConnectionStringBuilder(ConnectionString);
             var arguments = new ArgumentCollection();
             arguments.AddArgument("USER", builder.UserID);
-            arguments.AddArgument("TBS", Parameters[TABLESPACE]);
+            if (Parameters.ContainsKey(TABLESPACE))
+                arguments.AddArgument("TBS", Parameters[TABLESPACE]);
             arguments.AddArgument("PASSWORD", builder.Password);
             return arguments;
         }

@@ -74,6 +74,7 @@ namespace Sitecore.DALSALIA.Data.Provider
         internal override void CreateDatabase()
         {
             base.CreateDatabase();
+            int attempts = 0;
             while (true)
             {
                 try
@@ -87,7 +88,8 @@ namespace Sitecore.DALSALIA.Data.Provider
                 }
                 catch (SqlException)
                 {
-                    //It's normal
+                    //It's normal while the new database comes up; after a minute the error is the cause
+                    if (++attempts == 60) throw;
                     System.Threading.Thread.Sleep(1000);
                 }
             }

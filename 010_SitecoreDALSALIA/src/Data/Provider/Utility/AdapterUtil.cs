@@ -19,9 +19,12 @@ namespace Sitecore.DALSALIA.Data.Provider.Utility
           result.RemoveField(field);
           continue;
         }
+        var adapted = field;
         foreach (var adapter in adapters)
         {
-          result.ReplaceField(field, adapter.Adapt(field, tableName));
+          var next = adapter.Adapt(adapted, tableName);
+          result.ReplaceField(adapted, next);
+          adapted = next;
         }
       }
       return result;

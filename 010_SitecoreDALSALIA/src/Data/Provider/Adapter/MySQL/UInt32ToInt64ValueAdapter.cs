@@ -3,7 +3,7 @@ namespace Sitecore.DALSALIA.Data.Provider.Adapter.MySQL {
         private readonly int hashUInt32 = typeof(uint).ToString().GetHashCode();
 
         public override Field Convert(Field field) {
-            return new Field(field.Column.Name, typeof(long), (long)(uint)field.Value);
+            return new Field(field.Column.Name, typeof(long), field.Value is System.DBNull ? field.Value : (long)(uint)field.Value);
         }
 
         public override bool IsCanBeProcessed(Field field, string tableName) {

@@ -67,7 +67,7 @@ namespace Sitecore.Data.Provider.Oracle
             string[] versions = this.GetOdpNetVersions();
 
             foreach (string version in versions.OrderBy(version => !version.StartsWith("2."))
-                .ThenBy(version => !version.StartsWith("1.")).ThenBy(version => version))
+                .ThenBy(version => !version.StartsWith("1.")).ThenByDescending(version => version))
             {
                 return version;
             }
@@ -171,6 +171,7 @@ namespace Sitecore.Data.Provider.Oracle
             {
                 var handler = new InfoMessageHandler(onmessage, manager);
                 handlers[connection] = handler;
+                ((System.ComponentModel.Component)connection).Disposed += delegate { handlers.Remove(connection); };
             }
 
             public static void OnMessage(object sender, EventArgs args)
@@ -189,7 +190,8 @@ namespace Sitecore.Data.Provider.Oracle
                 var method = new DynamicMethod(
                     "x",
                     typeof(void),
-                    new[] { typeof(object), manager.OracleInfoMessageEventArgsType });
+                    new[] { typeof(object), manager.OracleInfoMessageEventArgsType },
+                    typeof(InfoMessageHandler));
 
                 ILGenerator gen = method.GetILGenerator();
                 gen.Emit(OpCodes.Ldarg_0);
