@@ -62,12 +62,12 @@ INSERT INTO [F] VALUES
   ('16000000-0000-0000-0000-00000000000f', '49dec878-1261-40e7-870d-f4b71f7f4019', '/spell.png'),
   ('16000000-0000-0000-0000-000000000011', 'c5211535-e9a7-4214-84bc-93f240a23602', '{16000000-0000-0000-0000-000000000003}');
 INSERT INTO [SharedFields] SELECT randomblob(16), [ItemId], [FieldId], [Value], '2010-01-01', '2010-01-01' FROM [F];
--- Versioned values: Text, Link and Picture of home (a media path with db=, an item path), Text of the News master, a
+-- Versioned values: Text, Link and Picture of home (a media path with db=, an item path, with an anchor in the link), Text of the News master, a
 -- link of note to the virtual "about" of the proxy.
 DELETE FROM [F];
 INSERT INTO [F] VALUES
   ('16000000-0000-0000-0000-000000000003', '16000000-0000-0000-0000-000000000022', '<p><img src="~/media/Images/logo.ashx?db=master"><a href="/about.aspx">About</a></p>'),
-  ('16000000-0000-0000-0000-000000000003', '16000000-0000-0000-0000-000000000023', '<link linktype="internal" url="/about.aspx" />'),
+  ('16000000-0000-0000-0000-000000000003', '16000000-0000-0000-0000-000000000023', '<link linktype="internal" url="/about.aspx#top" />'),
   ('16000000-0000-0000-0000-000000000003', '16000000-0000-0000-0000-000000000024', '<image src="~/media/Images/logo.ashx?w=80&amp;db=master" />'),
   ('16000000-0000-0000-0000-000000000007', '16000000-0000-0000-0000-000000000022', 'News text'),
   ('16000000-0000-0000-0000-000000000015', '16000000-0000-0000-0000-000000000023', '<link linktype="internal" id="{FEA603E2-5565-F9A2-10D1-6AF3AC80FF42}" />');

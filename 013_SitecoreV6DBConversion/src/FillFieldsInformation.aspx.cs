@@ -17,7 +17,7 @@ namespace Sitecore.V6DBConversion
   using System.Web.UI;
   using System.Web.UI.HtmlControls;
 
-  public partial class FillFieldsInformation : System.Web.UI.Page
+  public partial class FillFieldsInformation : Web.AdminPage
   {
     protected void Page_Load(object sender, EventArgs e)
     {

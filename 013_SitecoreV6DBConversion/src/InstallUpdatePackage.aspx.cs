@@ -86,7 +86,7 @@ namespace Sitecore.V6DBConversion
       {
         foreach (var dbName in GetSelectedDatabases(databases))
         {
-          Utils.Out("<h2>Installing update package to '{0}' database</h2>".FormatWith(dbName));
+          Utils.Out("<h2>Installing update package to '{0}' database</h2>".FormatWith(System.Web.HttpUtility.HtmlEncode(dbName)));
 
           InstallUpgradePackage(dbName, true);
         }
@@ -131,7 +131,7 @@ namespace Sitecore.V6DBConversion
         Utils.Out("See the <a href='{0}' target='__blank'>log file</a>".FormatWith(packageProcessor.LogFilePath));
       }
 
-      if (packageProcessor.HistoryFilePath.IsNullOrEmpty())
+      if (install == ProcessingResult.Failed || packageProcessor.HistoryFilePath.IsNullOrEmpty())
       {
         return ProcessingResult.Failed;
       }

@@ -124,7 +124,7 @@ namespace Sitecore.V6DBConversion
             processor.DatabaseNameMapping = _databaseMapping;
             processor.DeleteConflicted = deleteConflicted;
 
-            Utils.Out("<b>Transfering archive items from database '{0}'</b>".FormatWith(databaseName));
+            Utils.Out("<b>Transfering archive items from database '{0}'</b>".FormatWith(HttpUtility.HtmlEncode(databaseName)));
 
             ProcessingResult result = processor.Process(Factory.GetDatabase(databaseName, true), SelectDatabases.Settings[databaseName].AdditionalInfo);
 

@@ -145,8 +145,7 @@ namespace Sitecore.V6DBConversion
                 sb.Append(HttpContext.Current.Server.UrlEncode(parameters[i]));
 
             }
-            sb.Replace("&", "&amp;");
-            var strHtml = "<iframe src='{0}' width='100%' height='100%' />".FormatWith(sb.ToString());
+            var strHtml = "<iframe src='{0}' width='100%' height='100%' />".FormatWith(HttpUtility.HtmlAttributeEncode(sb.ToString()));
             Literal frame = new Literal { Text = strHtml };
             panel.Controls.Add(frame);
         }

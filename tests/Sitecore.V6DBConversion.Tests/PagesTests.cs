@@ -37,6 +37,7 @@ namespace Sitecore.V6DBConversion.Tests
     [InlineData("AutomaticRun.aspx?action=convert", null)]
     [InlineData("MoveFieldTypes.aspx?action=MoveFieldTypes", null)]
     [InlineData("ConvertMasters.aspx?action=ConvertMasters", null)]
+    [InlineData("FillFieldsInformation.aspx", null)]
     public void A_request_without_a_session_goes_to_login_and_runs_nothing(string address, string returnUrl)
     {
       var admin = new Browser(site);

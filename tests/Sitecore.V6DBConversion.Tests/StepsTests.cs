@@ -52,13 +52,14 @@ namespace Sitecore.V6DBConversion.Tests
       return ID.Parse("{16000000-0000-0000-0000-0000000000" + end + "}");
     }
 
-    // The text a step's page writes for that query, signed in.
-    private string Run(string query)
+    // The text a step's page writes for that query, signed in; without errors unless they are expected.
+    private string Run(string query, bool errors = false)
     {
       var browser = new Browser(site);
       browser.SignIn(Root + "Main.aspx");
       string text = browser.Get(query).Text;
-      Assert.DoesNotContain("##Error", text);
+      if (!errors)
+        Assert.DoesNotContain("##Error", text);
       return text;
     }
 
@@ -120,6 +121,18 @@ namespace Sitecore.V6DBConversion.Tests
       Assert.Null(Content.GetItem("/sitecore/system/Field types"));
     }
 
+    // A custom field type whose name core has under another ID is reported and kept.
+    [Fact]
+    public void Move_field_types_keeps_a_custom_one_whose_name_core_has_under_another_id()
+    {
+      Core.GetItem("/sitecore/system/Field types").Add("Color + Alpha", new TemplateID(TemplateIDs.TemplateFieldType));
+
+      string run = Run("MoveFieldTypes.aspx?action=MoveFieldTypes&db=content", true);
+
+      Assert.Contains("Field type presents but with different id", run);
+      Assert.NotNull(Content.GetItem(Id("0a")));
+    }
+
     // The merge copies a value of a field the core item lacks (it failed on the field's name).
     [Fact]
     public void Transfer_html_editor_profiles_renames_merges_copies_custom_ones_to_core_and_recycles_them()
@@ -134,6 +147,18 @@ namespace Sitecore.V6DBConversion.Tests
       Assert.NotNull(copied.Children["WebEdit Buttons"]);
       Assert.Null(Core.GetItem(Profiles + "/Default"));
       Assert.Null(Content.GetItem(Profiles));
+    }
+
+    // A profile whose ID core holds for another item is reported and kept.
+    [Fact]
+    public void Transfer_html_editor_profiles_keeps_a_profile_that_could_not_be_copied()
+    {
+      Sitecore.Data.Managers.ItemManager.AddFromTemplate("Other", TemplateIDs.Folder, Core.GetItem("/sitecore"), Id("0e"));
+
+      string run = Run("TransferHtmlEditorProfiles.aspx?action=MoveProfiles&db=content", true);
+
+      Assert.Contains("Failed to copy an Html Editor profile. Profile name is 'My Profile'", WebUtility.HtmlDecode(run));
+      Assert.NotNull(Content.GetItem(Id("0e")));
     }
 
     [Fact]
@@ -192,6 +217,28 @@ namespace Sitecore.V6DBConversion.Tests
         Assert.Single(ArchiveManager.GetArchive("archive", live).GetEntries(new ArchiveQuery { ItemId = ID.Parse("{16A00000-0000-0000-0000-0000000000" + id + "}") }, 0, 10));
       Assert.Equal(new[] { "Folder", "templates" }, live.GetItem("/sitecore").Children.Select(item => item.Name));
       Assert.False(Factory.GetDatabase("archive").GetItem("/sitecore/content").HasChildren);
+    }
+
+    // Entries transferred without being deleted are found in the archive of the database they are mapped to, and skipped.
+    [Fact]
+    public void Transfer_archives_again_skips_the_entries_already_in_the_mapped_archive()
+    {
+      site.Reset("archive");
+      var browser = new Browser(site);
+      browser.SignIn(Root + "SelectDatabases.aspx");
+      PagesTests.Select(browser, name => name == "archive", "rbnManualConversion");
+      string run = null;
+      for (int i = 0; i < 2; i++)
+      {
+        browser.Get("TransferArchives.aspx");
+        Page form = browser.Post("TransferArchives.aspx", "cblDatabases$0", "archive", "originalDatabase1", "oldmaster", "lstTargetDatabase1", "live", "btnConvert", "Transfer");
+        run = browser.Get(WebUtility.HtmlDecode(Regex.Match(form.Body, "<iframe src='[^']*/upgrade/([^']*)'").Groups[1].Value)).Text;
+      }
+
+      Assert.DoesNotContain("Parsing archive item", run);
+      Assert.DoesNotContain("##Error", run);
+      foreach (string id in new[] { "20", "22" })
+        Assert.Single(ArchiveManager.GetArchive("archive", Factory.GetDatabase("live")).GetEntries(new ArchiveQuery { ItemId = ID.Parse("{16A00000-0000-0000-0000-0000000000" + id + "}") }, 0, 10));
     }
 
     [Fact]

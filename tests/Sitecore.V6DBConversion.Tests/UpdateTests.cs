@@ -38,23 +38,36 @@ namespace Sitecore.V6DBConversion.Tests
     }
 
     [Theory]
-    [InlineData(true)]
-    [InlineData(false)]
-    public void Install_update_package_installs_into_master_runs_the_post_step_and_links_the_files(bool packageThere)
+    [InlineData("whole")]
+    [InlineData("missing")]
+    [InlineData("broken")]
+    public void Install_update_package_installs_into_master_runs_the_post_step_and_links_the_files(string package)
     {
       var browser = new Browser(site);
       browser.SignIn(Root + "SelectDatabases.aspx");
       PagesTests.Select(browser, name => name == "master", "rbnManualConversion");
       browser.Get("ConvertStructure.aspx?action=Convert");
-      if (!packageThere)
+      if (package == "missing")
         File.Delete(Package);
+      if (package == "broken")
+        using (var zip = System.IO.Compression.ZipFile.Open(Package, System.IO.Compression.ZipArchiveMode.Update))
+        using (var writer = new StreamWriter(zip.CreateEntry("changeditems/master/broken_{0}").Open()))
+          writer.Write("<changeItemCommand><collisionbehavior>");
       browser.Get("InstallUpdatePackage.aspx");
 
       Page run = browser.Get(SecurityTests.FrameSource(browser.Post("InstallUpdatePackage.aspx", "cblDatabases$0", "master", "btnInstallPackage", "Install")));
 
       // the page ends its run either way: the install button comes back
       Assert.Contains("getElementById('btnInstallPackage').disabled = false", run.Body);
-      if (!packageThere)
+      // an entry the installer reports as an error fails the install: no success, no conversion date
+      if (package == "broken")
+      {
+        Assert.Contains("##Error: Failed to install the update package", run.Text);
+        Assert.DoesNotContain("installed successfully", run.Text);
+        Assert.True(string.IsNullOrEmpty(Master.Properties["ConversionDate"]));
+        return;
+      }
+      if (package == "missing")
       {
         Assert.Contains("##Error: Cannot find update package by path &#39;" + Package + "&#39;.", run.Text);
         Assert.DoesNotContain("Exception", run.Body);

@@ -119,8 +119,10 @@ namespace Sitecore.V6DBConversion.Processors
                     else
                     {
                         FixNewFieldType(fieldTypeItem);
-                        CopyFieldTypeItem(fieldTypeItem);
-                        RecycleItem(fieldTypeItem);
+                        if (CopyFieldTypeItem(fieldTypeItem))
+                        {
+                            RecycleItem(fieldTypeItem);
+                        }
                     }
                 }
 
@@ -248,17 +250,17 @@ namespace Sitecore.V6DBConversion.Processors
             }
         }
 
-        private void CopyFieldTypeItem(Item fieldTypeItem)
+        private bool CopyFieldTypeItem(Item fieldTypeItem)
         {
             if (FindFieldDefinition(fieldTypeItem.Name) != null)
             {
                 if (fieldTypeItem.Name == "tristate")
                 {
-                    return;
+                    return true;
                 }
                 OutError(fieldTypeItem.Name,
                          "Field type presents but with different id. Collision should be solved manually");
-                return;
+                return false;
             }
 
             Item userDefinedFolder = GetUserDefinedFolder();
@@ -271,10 +273,11 @@ namespace Sitecore.V6DBConversion.Processors
             catch (Exception ex)
             {
                 OutError(fieldTypeItem.Name, "Error while copying field. See log file for details.", ex);
-                return;
+                return false;
             }
 
             _copiedFieldTypes.Add(fieldTypeItem.Name);
+            return true;
         }
 
         private bool CopyFieldsInTemplate(Sitecore.Data.Database database)

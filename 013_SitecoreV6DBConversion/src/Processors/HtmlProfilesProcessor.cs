@@ -166,6 +166,7 @@ namespace Sitecore.V6DBConversion.Processors
           {
             _output.Error(
               "Failed to copy an Html Editor profile. Profile name is '{0}'".FormatWith(profileItem.Name), ex);
+            continue;
           }
 
           RecycleItem(profileItem);

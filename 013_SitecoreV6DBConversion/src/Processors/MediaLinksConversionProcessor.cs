@@ -167,7 +167,7 @@ namespace Sitecore.V6DBConversion.Processors
       string itemPath = value;
       if (itemPath.Contains(".aspx"))
       {
-        itemPath = itemPath.Remove(itemPath.Length - ".aspx".Length);
+        itemPath = itemPath.Remove(itemPath.IndexOf(".aspx"));
       }
       itemPath = itemPath.Replace("%20", " ");
       SiteContext site = SiteContext.GetSite("shell");

@@ -164,6 +164,11 @@ namespace Sitecore.V6DBConversion.Processors
 
       string itemIdString = item["item id"];
       string databaseName = item["database name"];
+      string databaseMapping = _databaseMapping.Get(databaseName);
+      if (!string.IsNullOrEmpty(databaseMapping)) {
+        databaseName = databaseMapping;
+      }
+
       if (root) {
           ID itemId = ID.Parse(itemIdString, ID.Null);
           if (itemId != ID.Null && IsAlreadyInArchive(databaseName, itemId))
@@ -172,11 +177,6 @@ namespace Sitecore.V6DBConversion.Processors
           }
 
           WriteInfo("Parsing archive item '{0}'".FormatWith(item.Paths.FullPath));
-      }
-
-      string databaseMapping = _databaseMapping.Get(databaseName);
-      if (!string.IsNullOrEmpty(databaseMapping)) {
-        databaseName = databaseMapping;
       }
 
       Database itemDb = Factory.GetDatabase(databaseName, false);

@@ -31,6 +31,12 @@ namespace Sitecore.V6DBConversion.Processors
       HistoryFilePath = GetPathToLogFileHelper.LocalLogFilePath(UpgradeHelper.GetInstallationHistoryLogPath(fullHistoryFileName));
       LogFilePath = GetPathToLogFileHelper.LocalLogFilePath(UpgradeHelper.GetInstallationLogFilePath(fullHistoryFileName));
 
+      if (contingencyList.Exists(entry => entry.Level == ContingencyLevel.Error))
+      {
+        this.PrintMessages(contingencyList);
+        throw new System.Exception("The update package has been installed with errors");
+      }
+
       this.output.Info("Update package has been installed successfully", 3);
 
       RebuildLinkDatabase();

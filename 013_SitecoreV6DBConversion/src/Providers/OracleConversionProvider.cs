@@ -53,7 +53,7 @@ namespace Sitecore.V6DBConversion.Providers
 
     private static OracleDbType MapType(string name, object value)
     {
-      if (value is System.Version)
+      if (value is Data.Version)
       {
         return OracleDbType.Int32;
       }

@@ -160,7 +160,7 @@ namespace Sitecore.V6DBConversion.Providers
         {
           using (var conn = this.GetConnection())
           {
-            var previousValue = (string)this.ExecuteScalar(conn, selectSql, "Id", this.ConvertGuid(id));
+            var previousValue = this.ExecuteScalar(conn, selectSql, "Id", this.ConvertGuid(id)) as string;
             var newValue = updateFunction(previousValue);
 
             if (newValue != previousValue)
@@ -263,6 +263,8 @@ namespace Sitecore.V6DBConversion.Providers
 
         foreach (string table in tables)
         {
+          if (!table.EndsWith(OldTableSuffix))
+            continue;
           tableUniqueIdentifierColumns.Clear();
 
           string sql = "PRAGMA TABLE_INFO([" + table + "])";

@@ -584,7 +584,7 @@ namespace Sitecore.V6DBConversion.Providers
 
         foreach (Guid id in ids)
         {
-          string oldValue = (string)GetFieldValue(tableName, "Value", id);
+          string oldValue = GetFieldValue(tableName, "Value", id) as string;
           string newValue = updateFunction(oldValue);
 
           if (newValue != oldValue)
@@ -658,7 +658,7 @@ select {0}ItemId{1} from {0}SharedFields{1} where _condition_
           if (!skipEmpty || (!reader.InnerReader.IsDBNull(1) && !String.IsNullOrEmpty(reader.InnerReader.GetString(1))))
           {
             object id = reader.InnerReader.GetValue(0);
-            string value = reader.InnerReader.GetString(1);
+            string value = reader.InnerReader.IsDBNull(1) ? null : reader.InnerReader.GetString(1);
             string tableName = reader.InnerReader.GetString(2);
 
             bool isArchive = tableName == "ArchivedFields";
