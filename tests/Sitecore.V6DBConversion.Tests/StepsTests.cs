@@ -196,19 +196,25 @@ namespace Sitecore.V6DBConversion.Tests
       Assert.Equal("<link linktype=\"internal\" id=\"" + shadows[Id("04")] + "\" />", note[Id("23")]);
     }
 
+    // The converted archive database's entries transferred from its page, "oldmaster" mapped to live; the run's text.
+    private string TransferArchives(params string[] options)
+    {
+      var browser = new Browser(site);
+      browser.SignIn(Root + "SelectDatabases.aspx");
+      PagesTests.Select(browser, name => name == "archive", "rbnManualConversion");
+      browser.Get("TransferArchives.aspx");
+      Page form = browser.Post("TransferArchives.aspx", new[] { "cblDatabases$0", "archive", "originalDatabase1", "oldmaster", "lstTargetDatabase1", "live" }
+        .Concat(options).Concat(new[] { "btnConvert", "Transfer" }).ToArray());
+      return browser.Get(WebUtility.HtmlDecode(Regex.Match(form.Body, "<iframe src='[^']*/upgrade/([^']*)'").Groups[1].Value)).Text;
+    }
+
     // "Live" in an entry finds the archive of live (archives were looked up as typed); "oldmaster" is mapped to live.
     [Fact]
     public void Transfer_archives_pastes_the_entries_into_their_databases_and_archives_them_there()
     {
       site.Reset("archive");
-      var browser = new Browser(site);
-      browser.SignIn(Root + "SelectDatabases.aspx");
-      PagesTests.Select(browser, name => name == "archive", "rbnManualConversion");
-      browser.Get("TransferArchives.aspx");
-      Page form = browser.Post("TransferArchives.aspx", "cblDatabases$0", "archive", "originalDatabase1", "oldmaster", "lstTargetDatabase1", "live",
-        "cbDeleteConverted", "on", "btnConvert", "Transfer");
 
-      string run = browser.Get(WebUtility.HtmlDecode(Regex.Match(form.Body, "<iframe src='[^']*/upgrade/([^']*)'").Groups[1].Value)).Text;
+      string run = TransferArchives("cbDeleteConverted", "on");
 
       Assert.Contains("Parsing archive item '/sitecore/content/Old event' Parsing archive item '/sitecore/content/Old news' Done.", run);
       Assert.DoesNotContain("##Error", run);
@@ -224,16 +230,9 @@ namespace Sitecore.V6DBConversion.Tests
     public void Transfer_archives_again_skips_the_entries_already_in_the_mapped_archive()
     {
       site.Reset("archive");
-      var browser = new Browser(site);
-      browser.SignIn(Root + "SelectDatabases.aspx");
-      PagesTests.Select(browser, name => name == "archive", "rbnManualConversion");
-      string run = null;
-      for (int i = 0; i < 2; i++)
-      {
-        browser.Get("TransferArchives.aspx");
-        Page form = browser.Post("TransferArchives.aspx", "cblDatabases$0", "archive", "originalDatabase1", "oldmaster", "lstTargetDatabase1", "live", "btnConvert", "Transfer");
-        run = browser.Get(WebUtility.HtmlDecode(Regex.Match(form.Body, "<iframe src='[^']*/upgrade/([^']*)'").Groups[1].Value)).Text;
-      }
+      TransferArchives();
+
+      string run = TransferArchives();
 
       Assert.DoesNotContain("Parsing archive item", run);
       Assert.DoesNotContain("##Error", run);
