@@ -11,7 +11,7 @@ cd "$(dirname "$0")"
 # web.config names the SQL Server stand-in by this setting
 export SQLSERVER_PORT=${SQLSERVER_PORT:-14330}
 DATA=site/App_Data
-V6=../010_SitecoreDALSALIA/src/scripts/SQLite
+V6=../Sitecore.DALSALIA/scripts/SQLite
 mkdir -p "$DATA" site/temp/logs
 rm -f "$DATA"/*.db "$DATA"/*.db-wal "$DATA"/*.db-shm
 cat "$V6/schema.sql" "$V6/security.sql" databases/core.sql | sqlite3 "$DATA/core.db"
