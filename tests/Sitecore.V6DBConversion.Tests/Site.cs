@@ -15,7 +15,7 @@ namespace Sitecore.V6DBConversion.Tests
   /// </summary>
   public sealed class Site : IDisposable
   {
-    public static readonly string Folder = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../013_SitecoreV6DBConversion"));
+    public static readonly string Folder = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../Sitecore.V6DBConversion"));
     public readonly string Url = "http://127.0.0.1:" + (Environment.GetEnvironmentVariable("CONVERSION_PORT") ?? "8014") + "/sitecore/admin/upgrade/";
     private readonly Process server;
 
