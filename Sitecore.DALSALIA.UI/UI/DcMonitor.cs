@@ -469,10 +469,9 @@ namespace Sitecore.DALSALIA.UI
     /// <summary>
     /// Reads the total from the TablesCount cell, using 0 when no estimate has been stored yet.
     /// </summary>
-    private void ProgressMaxUpdate(int num)
+    private void ProgressMaxUpdate(int rowIndex)
     {
-      long result = 0;
-      result = (long?) dgTask.Rows[num].Cells[tablesCountColumn].Value ?? 0;
+      long result = (long?) dgTask.Rows[rowIndex].Cells[tablesCountColumn].Value ?? 0;
 
       OnProgressChanged(this, new ProgressChangedArgs(result));
     }

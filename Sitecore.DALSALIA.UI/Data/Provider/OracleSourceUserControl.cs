@@ -69,13 +69,13 @@ namespace Sitecore.DALSALIA.Data.Provider
         {
             // Parts are matched by prefix, ignoring case, so their order does not matter and
             // unknown keys are skipped. A field whose key is absent keeps its current text.
-            string[] array = args.ConnectionString.Split(new char[]
+            string[] parts = args.ConnectionString.Split(new char[]
             {
                 ';'
             });
-            for (int i = 0; i < array.Length; i++)
+            for (int i = 0; i < parts.Length; i++)
             {
-                string text = array[i];
+                string text = parts[i];
                 if (text.StartsWith("Data Source=", StringComparison.InvariantCultureIgnoreCase))
                 {
                     this.tbSourceServer.Text = text.Substring("Data Source=".Length);
@@ -110,9 +110,9 @@ namespace Sitecore.DALSALIA.Data.Provider
                 // than propagated.
                 SchemaManager.ExistsAndIsNotEmpty(oracleProvider, true);
             }
-            catch (Exception test)
+            catch (Exception ex)
             {
-                return new TestResult(test);
+                return new TestResult(ex);
             }
             return TestResult.SuccessfulTestResult;
         }

@@ -110,13 +110,13 @@ namespace Sitecore.DALSALIA.Data.Provider
             // Only Data Source and User ID are read from the string, matched by prefix and
             // ignoring case. The system password and tablespace come from Parameters instead, and
             // a key that is absent leaves its field unchanged.
-            string[] array = args.ConnectionString.Split(new char[]
+            string[] parts = args.ConnectionString.Split(new char[]
             {
                 ';'
             });
-            for (int i = 0; i < array.Length; i++)
+            for (int i = 0; i < parts.Length; i++)
             {
-                string text = array[i];
+                string text = parts[i];
                 if (text.StartsWith("Data Source=", StringComparison.InvariantCultureIgnoreCase))
                 {
                     this.tbTargetServer.Text = text.Substring("Data Source=".Length);
@@ -144,7 +144,6 @@ namespace Sitecore.DALSALIA.Data.Provider
                 })));
             }
             DbProvider dbProvider = new OracleProvider(this.TestConnection);
-            TestResult result;
             try
             {
                 // Only opening and disposing the connection is checked. The schema and tablespace
@@ -154,10 +153,9 @@ namespace Sitecore.DALSALIA.Data.Provider
                     dbConnection.Open();
                 }
             }
-            catch (Exception test)
+            catch (Exception ex)
             {
-                result = new TestResult(test);
-                return result;
+                return new TestResult(ex);
             }
             return TestResult.SuccessfulTestResult;
         }

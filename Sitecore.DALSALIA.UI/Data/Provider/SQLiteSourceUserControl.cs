@@ -55,9 +55,9 @@ namespace Sitecore.DALSALIA.Data.Provider
     {
       if (this.tbSourceFile.Text.IsBlank())
       {
-        var str = Resources.FILE;
-        var message = Resources.CANNOT_BE_NULL_OR_EMPTY.FormatWith(new object[] { str });
-        return new TestResult(new ArgumentNullException(str, message));
+        var fieldName = Resources.FILE;
+        var message = Resources.CANNOT_BE_NULL_OR_EMPTY.FormatWith(new object[] { fieldName });
+        return new TestResult(new ArgumentNullException(fieldName, message));
       }
       // This runs before any provider is built, so a missing file is reported as a
       // FileNotFoundException that carries the path, and no connection is attempted.
@@ -73,9 +73,9 @@ namespace Sitecore.DALSALIA.Data.Provider
         // failure, becomes a failed TestResult.
         SchemaManager.IsExistOrEmpty(dataProvider, true);
       }
-      catch (Exception exception2)
+      catch (Exception ex)
       {
-        return new TestResult(exception2);
+        return new TestResult(ex);
       }
       return TestResult.SuccessfulTestResult;
     }

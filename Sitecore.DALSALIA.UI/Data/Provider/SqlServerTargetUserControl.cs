@@ -168,8 +168,8 @@ namespace Sitecore.DALSALIA.Data.Provider
 
     private void btTargetTestConnection_Click(object sender, EventArgs e)
     {
-      TestResult stateResult = Test();
-      MessageBox.TestResultShow(stateResult, DirectionType);
+      TestResult result = Test();
+      MessageBox.TestResultShow(result, DirectionType);
     }
 
     private void cbTargetAuthentication_SelectedIndexChanged(object sender, EventArgs e)

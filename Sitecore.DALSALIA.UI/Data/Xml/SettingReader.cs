@@ -22,7 +22,7 @@ namespace Sitecore.DALSALIA.Data.Xml
         private static readonly string deleteIfExistAttribute = "overwrite";
         private static readonly string connectionAttribute = "connection";
         private static readonly string propertiesTag = "properties";
-        private static readonly string propertyAttribute = "property";
+        private static readonly string propertyTag = "property";
         private static readonly string nameAttribuet = "name";
         private static readonly string valueAttribuet = "value";
 
@@ -89,7 +89,7 @@ namespace Sitecore.DALSALIA.Data.Xml
                 // Only direct property children of the properties element are read; entries whose
                 // name is missing or empty are skipped, and a repeated name makes Dictionary.Add
                 // throw ArgumentException.
-                foreach (var property in properties.Elements(propertyAttribute))
+                foreach (var property in properties.Elements(propertyTag))
                 {
                     string name = GetAttribute(property, nameAttribuet);
                     if (!string.IsNullOrEmpty(name))
