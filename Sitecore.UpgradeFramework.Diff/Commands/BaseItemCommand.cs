@@ -249,11 +249,11 @@ namespace Sitecore.UpgradeFramework.Diff.Commands
 			{
 				if (info.PropertyType.UnderlyingSystemType == typeof(string) || info.PropertyType.UnderlyingSystemType == typeof(long))
 				{
-					string str = ReflectionUtil.GetProperty(source, info.Name) != null ? ReflectionUtil.GetProperty(source, info.Name).ToString() : string.Empty;
-					string str2 = ReflectionUtil.GetProperty(target, info.Name) != null ? ReflectionUtil.GetProperty(target, info.Name).ToString() : string.Empty;
-					if (string.Compare(str, str2, false) != 0)
+					string sourceValue = ReflectionUtil.GetProperty(source, info.Name) != null ? ReflectionUtil.GetProperty(source, info.Name).ToString() : string.Empty;
+					string targetValue = ReflectionUtil.GetProperty(target, info.Name) != null ? ReflectionUtil.GetProperty(target, info.Name).ToString() : string.Empty;
+					if (string.Compare(sourceValue, targetValue, false) != 0)
 					{
-						changes.Add(new ChangeEntry(info.Name, str, str2));
+						changes.Add(new ChangeEntry(info.Name, sourceValue, targetValue));
 					}
 				}
 			}

@@ -161,13 +161,13 @@ namespace Sitecore.UpgradeFramework.Diff.Commands
 
         protected virtual IList<ICommand> GetPropertyCommands(ContentDataItem sourceItem, ContentDataItem updatedItem)
         {
-            List<ICommand> command = new List<ICommand>();
+            List<ICommand> commands = new List<ICommand>();
 
-            ChangePropertyCommand cpCommand = new ChangePropertyCommand(sourceItem, updatedItem);
-            if (cpCommand.HasChanges)
-                command.Add(cpCommand);
+            ChangePropertyCommand propertyCommand = new ChangePropertyCommand(sourceItem, updatedItem);
+            if (propertyCommand.HasChanges)
+                commands.Add(propertyCommand);
 
-            return command;
+            return commands;
         }
         #endregion
 

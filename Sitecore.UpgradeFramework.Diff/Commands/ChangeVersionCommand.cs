@@ -161,12 +161,12 @@ namespace Sitecore.UpgradeFramework.Diff.Commands
       List<ICommand> changes = new List<ICommand>();
       foreach (ICommand cmd in changeFieldCommands)
       {
-        ICommand c = filter.FilterCommand(cmd);
-        if (c != null)
+        ICommand filtered = filter.FilterCommand(cmd);
+        if (filtered != null)
         {
-          c.ApplyFilter(filter);
-          if (!c.IsEmpty)
-            changes.Add(c);
+          filtered.ApplyFilter(filter);
+          if (!filtered.IsEmpty)
+            changes.Add(filtered);
         }
       }
       changeFieldCommands = changes;

@@ -141,20 +141,17 @@ namespace Sitecore.UpgradeFramework.Diff.Configuration
 
     internal string[] GetCommandFilterNames()
     {
-      string configPath = "commandfilters/filter";
-      return GetNames(configPath, "id");
+      return GetNames("commandfilters/filter", "id");
     }
 
     internal string[] GetPresetNames()
     {
-      string configPath = "presets/preset";
-      return GetNames(configPath, "id");
+      return GetNames("presets/preset", "id");
     }
 
     internal string[] GetDataProviderNames()
     {
-      string configPath = "dataproviders/dataprovider";
-      return GetProviderNames(configPath, "id");
+      return GetProviderNames("dataproviders/dataprovider", "id");
     }
 
     internal IDataProvider[] GetDataProviders()
@@ -286,9 +283,7 @@ namespace Sitecore.UpgradeFramework.Diff.Configuration
 
     private IList<IDataProvider> GetPredefinedProviders()
     {
-      List<IDataProvider> providers = new List<IDataProvider>();
-
-      return providers;
+      return new List<IDataProvider>();
     }
   }
   

@@ -67,31 +67,31 @@ namespace Sitecore.UpgradeFramework.Diff.Utils
 
         private static object CreateObject(XmlNode configNode, string[] parameters, ConfigReader reader)
         {
-            object obj2 = CreateFromFactory(configNode, parameters, reader);
-            if (obj2 == null)
+            object instance = CreateFromFactory(configNode, parameters, reader);
+            if (instance == null)
             {
-                obj2 = CreateFromReference(configNode, parameters, reader);
+                instance = CreateFromReference(configNode, parameters, reader);
             }
-            if (obj2 == null)
+            if (instance == null)
             {
-                obj2 = CreateFromTypeName(configNode, parameters, reader);
+                instance = CreateFromTypeName(configNode, parameters, reader);
             }
-            if (obj2 == null)
+            if (instance == null)
             {
                 return GetStringValue(configNode, parameters);
             }
             bool assignProperties = true;
-            if (obj2 is IInitializable)
+            if (instance is IInitializable)
             {
-                IInitializable initialize = obj2 as IInitializable;
+                IInitializable initialize = instance as IInitializable;
                 initialize.Initialize(configNode);
                 assignProperties = initialize.AssignProperties;
             }
             if (assignProperties)
             {
-                AssignProperties(configNode, parameters, obj2, false, reader);
+                AssignProperties(configNode, parameters, instance, false, reader);
             }
-            return obj2;
+            return instance;
         }
 
         private static void AssignProperties(XmlNode configNode, string[] parameters, object obj, bool deferred, ConfigReader reader)
@@ -108,13 +108,13 @@ namespace Sitecore.UpgradeFramework.Diff.Utils
             if (list.Count > 0)
             {
                 List<object> properties = new List<object>(list.Count * 2);
-                foreach (XmlNode node2 in list)
+                foreach (XmlNode propertyNode in list)
                 {
-                    string item = node2.Name;
-                    object innerObject = GetInnerObject(node2, parameters, reader);
+                    string propertyName = propertyNode.Name;
+                    object innerObject = GetInnerObject(propertyNode, parameters, reader);
                     if (innerObject != null)
                     {
-                        properties.Add(item);
+                        properties.Add(propertyName);
                         properties.Add(innerObject);
                     }
                 }
@@ -134,14 +134,14 @@ namespace Sitecore.UpgradeFramework.Diff.Utils
                     if (value is ObjectList)
                     {
                         ObjectList list = value as ObjectList;
-                        ArrayList list2 = list.List;
-                        for (int j = 0; j < (list2.Count - 1); j += 2)
+                        ArrayList entries = list.List;
+                        for (int j = 0; j < (entries.Count - 1); j += 2)
                         {
-                            string key = list2[j] as string;
-                            object obj3 = list2[j + 1];
+                            string key = entries[j] as string;
+                            object entryValue = entries[j + 1];
                             if (list.AddMethod.Length > 0)
                             {
-                                object[] parameters = (key.Length > 0) ? new object[] { key, obj3 } : new object[] { obj3 };
+                                object[] parameters = (key.Length > 0) ? new object[] { key, entryValue } : new object[] { entryValue };
                                 MethodInfo method = ReflectionUtil.GetMethod(obj.GetType(), list.AddMethod, true, true, true, parameters);
                                 Assert.IsNotNull(method, "Could not find add method: " + list.AddMethod + " (type: " + obj.GetType().FullName + ")");
                                 ReflectionUtil.InvokeMethod(method, parameters, obj);
@@ -157,7 +157,7 @@ namespace Sitecore.UpgradeFramework.Diff.Utils
                                         throw new ConfigurationErrorsException("Could not assign values to the property: " + propertyName + " (it is not an IDictionary)");
                                     }
                                     IDictionary dictionary = propertyInfo.GetValue(obj, new object[0]) as IDictionary;
-                                    dictionary[key] = obj3;
+                                    dictionary[key] = entryValue;
                                 }
                                 else
                                 {
@@ -165,8 +165,8 @@ namespace Sitecore.UpgradeFramework.Diff.Utils
                                     {
                                         throw new ConfigurationErrorsException("Could not assign values to the property: " + propertyName + " (it is not an IList)");
                                     }
-                                    IList list3 = propertyInfo.GetValue(obj, new object[0]) as IList;
-                                    list3.Add(obj3);
+                                    IList targetList = propertyInfo.GetValue(obj, new object[0]) as IList;
+                                    targetList.Add(entryValue);
                                 }
                             }
                         }
@@ -219,7 +219,7 @@ namespace Sitecore.UpgradeFramework.Diff.Utils
                         ReplaceVariables(node, parameters);
                     }
                     string key = XmlUtil.GetAttribute("key", node);
-                    object value = isRaw ? ((object)node) : CreateObject(node, parameters, reader);
+                    object value = isRaw ? node : CreateObject(node, parameters, reader);
                     if (value != null)
                     {
                         list.Add(key, value);
@@ -245,8 +245,8 @@ namespace Sitecore.UpgradeFramework.Diff.Utils
             {
                 foreach (XmlAttribute attribute in node.Attributes)
                 {
-                    string str = "$(" + attribute.LocalName + ")";
-                    value = value.Replace(str, attribute.Value);
+                    string variable = "$(" + attribute.LocalName + ")";
+                    value = value.Replace(variable, attribute.Value);
                 }
                 value = value.Replace("$(name)", node.LocalName);
             }
@@ -292,8 +292,8 @@ namespace Sitecore.UpgradeFramework.Diff.Utils
             {
                 return false;
             }
-            bool flag = XmlUtil.GetAttribute("hint", node) == "defer";
-            if (deferred != flag)
+            bool isDeferred = XmlUtil.GetAttribute("hint", node) == "defer";
+            if (deferred != isDeferred)
             {
                 return false;
             }
@@ -306,8 +306,7 @@ namespace Sitecore.UpgradeFramework.Diff.Utils
             if (type != null)
             {                
                 object[] constructorParameters = GetConstructorParameters(configNode, parameters, reader);
-                object obj2 = ReflectionUtil.CreateObject(type, constructorParameters);
-                return obj2;
+                return ReflectionUtil.CreateObject(type, constructorParameters);
             }
             return null;
         }
@@ -315,12 +314,12 @@ namespace Sitecore.UpgradeFramework.Diff.Utils
         private static object[] GetConstructorParameters(XmlNode configNode, string[] parameters, ConfigReader reader)
         {
             XmlNodeList list = configNode.SelectNodes("param");
-            object[] objArray = new object[list.Count];
+            object[] constructorParameters = new object[list.Count];
             for (int i = 0; i < list.Count; i++)
             {
-                objArray[i] = GetInnerObject(list[i], parameters, reader);
+                constructorParameters[i] = GetInnerObject(list[i], parameters, reader);
             }
-            return objArray;
+            return constructorParameters;
         }
 
         private static Type CreateType(XmlNode configNode, string[] parameters)
@@ -351,13 +350,13 @@ namespace Sitecore.UpgradeFramework.Diff.Utils
                 return null;
             }
             fileName = FileUtil.MapPath(fileName);
-            Assembly assembly2 = Assembly.LoadFrom(fileName);
-            Assert.IsNotNull(assembly2, "Could load assembly: '" + fileName + "'");
-            if (assembly2 != null)
+            Assembly loadedAssembly = Assembly.LoadFrom(fileName);
+            Assert.IsNotNull(loadedAssembly, "Could load assembly: '" + fileName + "'");
+            if (loadedAssembly != null)
             {
-                Type type2 = FindType(className, assembly2);
-                Assert.IsNotNull(type2, "Could not find type: '" + className + "' in assembly: '" + fileName + "'");
-                return type2;
+                Type foundType = FindType(className, loadedAssembly);
+                Assert.IsNotNull(foundType, "Could not find type: '" + className + "' in assembly: '" + fileName + "'");
+                return foundType;
             }
             return null;
         }
@@ -383,10 +382,10 @@ namespace Sitecore.UpgradeFramework.Diff.Utils
             }
             if (attribute.Length > 0)
             {
-                string[] objArray = GetCallParameters(configNode, parameters);
-                object obj2 = CreateObject(attribute, objArray, reader);
-                Assert.IsNotNull(obj2, "Could not create object from reference path: " + attribute);
-                return obj2;
+                string[] callParameters = GetCallParameters(configNode, parameters);
+                object referenced = CreateObject(attribute, callParameters, reader);
+                Assert.IsNotNull(referenced, "Could not create object from reference path: " + attribute);
+                return referenced;
             }
             return null;
         }
@@ -395,13 +394,13 @@ namespace Sitecore.UpgradeFramework.Diff.Utils
         {
             ArrayList list = null;
             int i = 0;
-            for (string str = "param" + i; XmlUtil.HasAttribute(str, configNode) || (i == 0); str = "param" + i)
+            for (string attributeName = "param" + i; XmlUtil.HasAttribute(attributeName, configNode) || (i == 0); attributeName = "param" + i)
             {
                 if (list == null)
                 {
                     list = new ArrayList();
                 }
-                list.Add(XmlUtil.GetAttribute(str, configNode));
+                list.Add(XmlUtil.GetAttribute(attributeName, configNode));
                 i++;
             }
             if (list != null)
@@ -415,14 +414,13 @@ namespace Sitecore.UpgradeFramework.Diff.Utils
         private static object CreateFromFactory(XmlNode configNode, string[] parameters, ConfigReader reader)
         {
             string attribute = XmlUtil.GetAttribute("factory", configNode);
-            string str2 = XmlUtil.GetAttribute("ref", configNode);
-            if ((attribute.Length > 0) && (str2.Length > 0))
+            string reference = XmlUtil.GetAttribute("ref", configNode);
+            if ((attribute.Length > 0) && (reference.Length > 0))
             {
                 IFactory factory = GetFactory(attribute, reader);
                 if (factory != null)
                 {
-                    object obj2 = factory.GetObject(str2);
-                    return obj2;
+                    return factory.GetObject(reference);
                 }
             }
             return null;

@@ -77,8 +77,7 @@ namespace Sitecore.UpgradeFramework.Diff.Utils
                 byte[] buffer = new byte[fileStream.Length];
                 fileStream.Read(buffer, 0, buffer.Length);
                 hashTransformer.TransformFinalBlock(buffer, 0, buffer.Length);
-                byte[] result = hashTransformer.Hash;
-                return Convert.ToBase64String(result);
+                return Convert.ToBase64String(hashTransformer.Hash);
             }
         }
 
