@@ -125,7 +125,7 @@ namespace MySqlTransferCore
                 {
                     foreach (string dbName in Scripts.DBNames)
                     {
-                        sqlCommad = new MySqlCommand(Convert.ToString(string.Format(Scripts.DBSchemaScripts, DestinationServer.Prefix, dbName)), sqlConnection);
+                        sqlCommad = new MySqlCommand(string.Format(Scripts.DBSchemaScripts, DestinationServer.Prefix, dbName), sqlConnection);
                         sqlCommad.ExecuteNonQuery();
                     }
                 }
