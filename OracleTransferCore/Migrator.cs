@@ -234,8 +234,7 @@ namespace OracleTransferCore
 
         void ProcessBatch(StringBuilder batch, int resultRowsCount, OracleCommand to, InsertSqlCommand command)
         {
-            string sql = command.GetSql();
-            batch.Append(sql + ";");
+            batch.Append(command.GetSql() + ";");
 
             if (resultRowsCount % 10 == 0)
             {
