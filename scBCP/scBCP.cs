@@ -57,8 +57,7 @@ class scBCP
                         case "uniqueidentifier":
                             //SQL Server BULK COPY doesn't handle properly the hexing bytes,
                             //so for Uniqueidentifier we write the raw bytes as hex
-                            string guidRaw = GuidToRawString(reader.GetGuid(i));
-                            rowBuilder.Append(guidRaw);
+                            rowBuilder.Append(GuidToRawString(reader.GetGuid(i)));
                             break;
                         case "ntext":
                             //Create the LOB file at the LOB location 
