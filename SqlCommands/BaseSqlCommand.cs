@@ -151,8 +151,8 @@ namespace SqlCommands
 			StringBuilder retstr = new StringBuilder();
 			foreach (byte item in data)
 			{
-				string tmp = String.Format("{0:x}", item);
-				retstr.Append(tmp.Length == 2 ? tmp : "0" + tmp);
+				string hex = String.Format("{0:x}", item);
+				retstr.Append(hex.Length == 2 ? hex : "0" + hex);
 			}
 			return retstr.ToString().ToUpper();
 		}

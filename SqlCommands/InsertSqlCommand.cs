@@ -17,8 +17,7 @@ namespace SqlCommands
             for (int i = 0; i < Parameters.Length; i++)
             {
                 SqlParameter p = Parameters[i];
-                object val = p.Value;
-                val = MapValue(val);
+                object val = MapValue(p.Value);
                 if (val.ToString() == "")
                 {
                     RemoveColumn(Columns[i]);
@@ -30,14 +29,14 @@ namespace SqlCommands
                 param.Append(":a" + Columns[i].Trim('"'));
                 param.Append(",");
 
-                OracleParameter p_ = new OracleParameter("a" + Columns[i].Trim('"'), val);
+                OracleParameter oracleParameter = new OracleParameter("a" + Columns[i].Trim('"'), val);
 
                 if ((val.ToString()).Length > 2000)
                 {
-                    p_.OracleDbType = OracleDbType.NClob;
+                    oracleParameter.OracleDbType = OracleDbType.NClob;
                 }
 
-                command.Parameters.Add(p_);
+                command.Parameters.Add(oracleParameter);
             }
 
             if (param.ToString().EndsWith(","))

@@ -50,39 +50,39 @@ namespace SqlCommands
 
 		public static SelectSqlCommand Parse(string sql)
 		{
-			SelectSqlCommand ss = new SelectSqlCommand();
-			string sql_ = sql.Trim().ToUpper();
+			SelectSqlCommand command = new SelectSqlCommand();
+			string rest = sql.Trim().ToUpper();
 
-			sql_ = sql_.Remove(0, "SELECT".Length);
-			sql_ = sql_.Trim();
+			rest = rest.Remove(0, "SELECT".Length);
+			rest = rest.Trim();
 
-			int index = sql_.IndexOf("FROM");
-			string columns = sql_.Substring(0, index-1);
+			int index = rest.IndexOf("FROM");
+			string columns = rest.Substring(0, index-1);
 
-			sql_ = sql_.Substring(index + "FROM".Length);
-			sql_ = sql_.Trim();
-			index = sql_.IndexOf("UNION");
+			rest = rest.Substring(index + "FROM".Length);
+			rest = rest.Trim();
+			index = rest.IndexOf("UNION");
 			if (index != -1)
 			{
-				sql_ = sql_.Substring(0, index-1).Trim();
+				rest = rest.Substring(0, index-1).Trim();
 			}
-			index = sql_.IndexOf("WHERE");
+			index = rest.IndexOf("WHERE");
 			if (index != -1)
 			{
-				ss.TableName = sql_.Substring(0, index-1).Trim();
+				command.TableName = rest.Substring(0, index-1).Trim();
 
-				sql_ = sql_.Substring(index + "WHERE".Length + 1).Trim();
+				rest = rest.Substring(index + "WHERE".Length + 1).Trim();
 
-				ss.ParseConditions(sql_);
+				command.ParseConditions(rest);
 			}
 			else
 			{
-				ss.TableName = sql_.Trim();
+				command.TableName = rest.Trim();
 			}
 
-			ss.ParseColumns(columns);
+			command.ParseColumns(columns);
 
-			return ss;
+			return command;
 		}
 
 		private void ParseConditions(string conditions)
