@@ -74,7 +74,7 @@ namespace Sitecore.V6DBConversion
 
       DefaultOutput outputWriter = new DefaultOutput();
       MediaLinksConversionProcessor mediaProcessor = new MediaLinksConversionProcessor(outputWriter);
-      using (new KeepAliveTimer((IOutput)outputWriter))
+      using (new KeepAliveTimer(outputWriter))
       {
         ProcessingResult result = mediaProcessor.Process(db);
         if (result == ProcessingResult.Successed) Utils.Out("Done.");

@@ -136,8 +136,8 @@ namespace Sitecore.V6DBConversion
         return ProcessingResult.Failed;
       }
 
-      var historyFilePath = FileUtil.GetParentPath(packageProcessor.HistoryFilePath);
-      var postActionHistoryFilePath = System.IO.Path.Combine(historyFilePath, "PostActionsHistory.log");
+      var historyFolderPath = FileUtil.GetParentPath(packageProcessor.HistoryFilePath);
+      var postActionHistoryFilePath = System.IO.Path.Combine(historyFolderPath, "PostActionsHistory.log");
 
       var postActionProcess = new PostActionsProcessor(defaultOutput, dbName, postActionHistoryFilePath);
       postActionProcess.Process();

@@ -200,9 +200,9 @@ namespace Sitecore.V6DBConversion
       var sb = new StringBuilder();
       using (var stringWriter = new StringWriter(sb))
       {
-        using (var tex = new HtmlTextWriter(stringWriter))
+        using (var htmlWriter = new HtmlTextWriter(stringWriter))
         {
-          control.RenderControl(tex);
+          control.RenderControl(htmlWriter);
         }
       }
       return sb.ToString();

@@ -151,14 +151,14 @@ namespace Sitecore.V6DBConversion
 		{
 			if (IsPostBack)
 				_data = ParseInput();
-			List<string> datbaseNames = new List<string>();
+			List<string> databaseNames = new List<string>();
 			List<string> extraDbNames = new List<string>(new string[] { "core", "filesystem", "web", "v6_master" });
 			foreach (string name in Sitecore.Configuration.Factory.GetDatabaseNames())
 			{
 				if (!extraDbNames.Contains(name))
-					datbaseNames.Add(name);
+					databaseNames.Add(name);
 			}
-			rptDatabases.DataSource = datbaseNames;
+			rptDatabases.DataSource = databaseNames;
 			rptDatabases.DataBind();
 		}
 		private static Dictionary<string, DatabaseInfo> LoadDefaultSettings()

@@ -235,14 +235,14 @@ namespace Sitecore.V6DBConversion
             {
                 return;
             }
-            string v = message;
+            string text = message;
             if (!style.IsNullOrEmpty())
             {
-                v = "<div style='{0}'>{1}</div>".FormatWith(style, v);
-                OutInternal(v, false);
+                text = "<div style='{0}'>{1}</div>".FormatWith(style, text);
+                OutInternal(text, false);
                 return;
             }
-            OutInternal(v, true);
+            OutInternal(text, true);
         }
 
         public static void Out(string message, bool lineBreak)

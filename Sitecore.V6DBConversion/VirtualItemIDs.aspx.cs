@@ -67,11 +67,11 @@ namespace Sitecore.V6DBConversion
       if (dbs.Length == 0)
         return;
 
-      var par = new NameValueCollection();
-      par.Add("action", "UpdateProxies");
-      par.Add("db", String.Join("|", dbs));
+      var args = new NameValueCollection();
+      args.Add("action", "UpdateProxies");
+      args.Add("db", String.Join("|", dbs));
 
-      Utils.ShowFrame(pnlResponse, par);
+      Utils.ShowFrame(pnlResponse, args);
     }
     
     private void Process()
@@ -85,12 +85,12 @@ namespace Sitecore.V6DBConversion
       var db = Factory.GetDatabase(contentDatabaseName, true);
       Utils.Out(string.Format("<b>Database '{0}'</b>", contentDatabaseName));
 
-      var prx = new ProxyProcessor(new DefaultOutput());
-      var prRet = prx.Process(db);
-      if (prRet == ProcessingResult.Successed)
+      var processor = new ProxyProcessor(new DefaultOutput());
+      var result = processor.Process(db);
+      if (result == ProcessingResult.Successed)
         Utils.Out("Done.");
 
-      return prRet;
+      return result;
     }
 
   }

@@ -89,16 +89,16 @@ namespace Sitecore.V6DBConversion.Merging
 
       var oldVersionChildrenWithoutCounterparts = new List<Item>();
 
-      var mathcedIds = new List<ID>();
+      var matchedIds = new List<ID>();
 
       foreach (Item oldChild in oldVersion.Children)
       {
-        var correspondClild = newVersion.Children[oldChild.ID];
+        var correspondingChild = newVersion.Children[oldChild.ID];
 
-        if (correspondClild != null)
+        if (correspondingChild != null)
         {
-          ApplyChangesRec(oldChild, correspondClild);
-          mathcedIds.Add(correspondClild.ID);
+          ApplyChangesRec(oldChild, correspondingChild);
+          matchedIds.Add(correspondingChild.ID);
         }
         else
         {
@@ -109,20 +109,20 @@ namespace Sitecore.V6DBConversion.Merging
       foreach (Item oldChild in oldVersionChildrenWithoutCounterparts)
       {
         var correspondChild = newVersion.Children[oldChild.Name];
-        if (correspondChild == null || mathcedIds.Contains(correspondChild.ID))
+        if (correspondChild == null || matchedIds.Contains(correspondChild.ID))
         {
           HandleItemHasNoAssociation(oldChild, newVersion);
         }
         else
         {
           ApplyChangesRec(oldChild, correspondChild);
-          mathcedIds.Add(correspondChild.ID);
+          matchedIds.Add(correspondChild.ID);
         }
       }
 
       foreach (Item newChild in newVersion.Children)
       {
-        if (!mathcedIds.Contains(newChild.ID))
+        if (!matchedIds.Contains(newChild.ID))
         {
           HandleItemHasNoAssociation(newChild, oldVersion);
         }
@@ -213,11 +213,11 @@ namespace Sitecore.V6DBConversion.Merging
       // in other mode - copy it to default database
       // but the parent item must exist in one of the sources
 
-      var itemSailtessNotExist = Array.Exists(_sources, dump => dump.ItemPresent(item));
+      var itemInSources = Array.Exists(_sources, dump => dump.ItemPresent(item));
 
       var parentExist = Array.Exists(_sources, dump => dump.ItemPresent(item.Parent));
 
-      if ((!itemSailtessNotExist) && parentExist)
+      if ((!itemInSources) && parentExist)
       {
         try
         {
@@ -306,10 +306,10 @@ namespace Sitecore.V6DBConversion.Merging
 
       var parent = baseRoot.Parent;
 
-      var parenstPath = parent.Paths.FullPath;
-      if (path.StartsWith(parenstPath, StringComparison.InvariantCultureIgnoreCase))
+      var parentPath = parent.Paths.FullPath;
+      if (path.StartsWith(parentPath, StringComparison.InvariantCultureIgnoreCase))
       {
-        return path.Substring(parenstPath.Length);
+        return path.Substring(parentPath.Length);
       }
 
       return path;

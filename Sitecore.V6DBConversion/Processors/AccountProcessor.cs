@@ -26,7 +26,7 @@ namespace Sitecore.V6DBConversion.Processors
         private static readonly ID RoleInRoleFieldID = ID.Parse("{573962A1-B569-428C-8ED8-2DD50264AC13}");
         private static readonly ID RoleInRoleFieldID2 = ID.Parse("{CCB11355-CD36-4785-BFFA-4F12484348EA}");
         private static readonly ID AnonimousRoleID = ID.Parse("{4AF789F7-750F-45C1-B4F0-669A6348482E}");
-        private static readonly String MD5ofNotning = "D41D8CD98F00B204E9800998ECF8427E";
+        private static readonly String MD5OfNothing = "D41D8CD98F00B204E9800998ECF8427E";
         private static readonly ID PasswordFieldID = ID.Parse("{BB003F3F-1C68-4D36-90AF-39B568B94DFE}");
         private static readonly ID FullnameFieldID = ID.Parse("{4C9B18DC-7794-47C6-9C27-A2ACC39885B1}");
         private static readonly ID PortraitFieldID = ID.Parse("{8E9497D4-0BC1-4BDC-9038-B31EBDD01EC7}");
@@ -111,10 +111,10 @@ namespace Sitecore.V6DBConversion.Processors
             {
                 if (role.StartsWith(roleFilter))
                 {
-                    string[] userRoles = Roles.GetUsersInRole(role);
-                    if (userRoles != null && userRoles.Length > 0)
+                    string[] usersInRole = Roles.GetUsersInRole(role);
+                    if (usersInRole != null && usersInRole.Length > 0)
                     {
-                        Roles.RemoveUsersFromRole(userRoles, role);
+                        Roles.RemoveUsersFromRole(usersInRole, role);
                     }
 
                     Roles.DeleteRole(role, false);
@@ -133,7 +133,7 @@ namespace Sitecore.V6DBConversion.Processors
             if (item.TemplateID != TemplateIDs.User) return;
 
             string fullUserName = Context.Domain.GetFullName(item.Name);
-            bool blankPassword = item[PasswordFieldID].IsNullOrEmpty() || String.Compare(item[PasswordFieldID].Trim(), MD5ofNotning, true) == 0;
+            bool blankPassword = item[PasswordFieldID].IsNullOrEmpty() || String.Compare(item[PasswordFieldID].Trim(), MD5OfNothing, true) == 0;
             string password = blankPassword ? item.Name : _passwordGenerator.Generate();
             MembershipUser currentUser = Membership.GetUser(fullUserName);
 
@@ -155,8 +155,8 @@ namespace Sitecore.V6DBConversion.Processors
                     Roles.RemoveUserFromRoles(fullUserName, roles);
                 }
 
-                string system_generated_temp_password = currentUser.ResetPassword();
-                if (!currentUser.ChangePassword(system_generated_temp_password, password))
+                string temporaryPassword = currentUser.ResetPassword();
+                if (!currentUser.ChangePassword(temporaryPassword, password))
                 {
                     _output.Error("Failed to change user password", null);
                 }
@@ -446,7 +446,7 @@ namespace Sitecore.V6DBConversion.Processors
             profile.Save();
         }
 
-        private XmlDocument LoadTemlatesXml()
+        private XmlDocument LoadTemplatesXml()
         {
             string pathToTemplates = FileUtil.MapPath(PathToSecurityTemplates);
             if (!File.Exists(pathToTemplates))
@@ -539,7 +539,7 @@ namespace Sitecore.V6DBConversion.Processors
 
         private void ParseSecurityTemplates()
         {
-            XmlDocument xDoc = LoadTemlatesXml();
+            XmlDocument xDoc = LoadTemplatesXml();
             if (xDoc == null)
             {
                 _output.Error("The /sitecore/shell/Security templates.xml file is missing! Please refer to the documentation about how to copy this file to the target solution.", null);
@@ -600,9 +600,9 @@ namespace Sitecore.V6DBConversion.Processors
                         field["Type"] = prop.Type;
                         field.Editing.EndEdit();
                     }
-                    catch (Exception Ex)
+                    catch (Exception ex)
                     {
-                        _output.Error("Failed to insert '{0}' field to the 'User' template".FormatWith(prop.Name), Ex);
+                        _output.Error("Failed to insert '{0}' field to the 'User' template".FormatWith(prop.Name), ex);
                     }
                 }
             }

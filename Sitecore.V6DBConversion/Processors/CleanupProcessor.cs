@@ -38,9 +38,8 @@ namespace Sitecore.V6DBConversion.Processors
             }
             
             int convertedFieldsCount = conversionProvider.UpdateItemDefinition(DatabaseConversionProvider.ItemDefinitionPart.MasterID, ConvertMasterFieldValue, DatabaseConversionProvider.UpdateMode.Content, true);
-            bool plural = convertedFieldsCount == 1;
-            string output = "{0} reference{1} w{2} removed".FormatWith(convertedFieldsCount, plural ? string.Empty : "s", plural ? "as" : "ere");
-            _output.Info(output);
+            bool singular = convertedFieldsCount == 1;
+            _output.Info("{0} reference{1} w{2} removed".FormatWith(convertedFieldsCount, singular ? string.Empty : "s", singular ? "as" : "ere"));
        
             CacheManager.ClearAllCaches();
             return ProcessingResult.Successed;
@@ -63,10 +62,9 @@ namespace Sitecore.V6DBConversion.Processors
                 return value;
             }
             bool itemExists;
-            Database masterDatabase = _database;
             try
             {
-                itemExists = (masterDatabase.GetItem(new ID(value)) != null);
+                itemExists = (_database.GetItem(new ID(value)) != null);
             }
             catch (Exception ex)
             {
@@ -92,10 +90,9 @@ namespace Sitecore.V6DBConversion.Processors
                 return ProcessingResult.Failed;
             }
 
-            int convertedFieldsCount = conversionProvider.UpdateFieldValues(FieldIDs.Security, ClenupSecurityField, DatabaseConversionProvider.UpdateMode.All, true);
-            bool plural = convertedFieldsCount == 1;
-            string output = "{0} field{1} w{2} changed".FormatWith(convertedFieldsCount, plural ? string.Empty : "s", plural ? "as" : "ere");
-            _output.Info(output);
+            int convertedFieldsCount = conversionProvider.UpdateFieldValues(FieldIDs.Security, CleanupSecurityField, DatabaseConversionProvider.UpdateMode.All, true);
+            bool singular = convertedFieldsCount == 1;
+            _output.Info("{0} field{1} w{2} changed".FormatWith(convertedFieldsCount, singular ? string.Empty : "s", singular ? "as" : "ere"));
 
             CacheManager.ClearAllCaches();
             return ProcessingResult.Successed;
@@ -103,7 +100,7 @@ namespace Sitecore.V6DBConversion.Processors
 
         private bool _warningShown;
 
-        private string ClenupSecurityField(string fieldValue)
+        private string CleanupSecurityField(string fieldValue)
         {
             if (fieldValue.IsNullOrEmpty() || !ConvertSecurityPage.IsAlreadyConverted(fieldValue) || !fieldValue.Contains(ConvertSecurityPage.TemporaryAccountPrefix))
             {
@@ -113,16 +110,16 @@ namespace Sitecore.V6DBConversion.Processors
             string result;
             try
             {
-                var ar = Security.AccessControl.AccessRuleCollection.FromString(fieldValue);
-                var clenrAr = new Security.AccessControl.AccessRuleCollection();
-                foreach (Security.AccessControl.AccessRule rule in ar)
+                var rules = Security.AccessControl.AccessRuleCollection.FromString(fieldValue);
+                var keptRules = new Security.AccessControl.AccessRuleCollection();
+                foreach (Security.AccessControl.AccessRule rule in rules)
                 {
                     if (!rule.Account.Name.StartsWith(ConvertSecurityPage.TemporaryAccountPrefix))
                     {
-                        clenrAr.Add(rule);
+                        keptRules.Add(rule);
                     }
                 }
-                result = clenrAr.ToString();
+                result = keptRules.ToString();
             }
             catch (Exception ex)
             {

@@ -105,8 +105,7 @@ namespace Sitecore.V6DBConversion.Processors
                 foreach (Item fieldTypeItem in fieldTypesNode.Children)
                 {
                     _fieldTypesCount++;
-                    ID id = fieldTypeItem.ID;
-                    Item coreItem = coreDatabase.GetItem(id);
+                    Item coreItem = coreDatabase.GetItem(fieldTypeItem.ID);
                     if (coreItem != null)
                     {
                         var mergingIsSuccessed = CheckFieldTypeForDifference(fieldTypeItem, coreItem);
@@ -284,7 +283,6 @@ namespace Sitecore.V6DBConversion.Processors
         {
             using (new OptimizationContext())
             {
-                Utils.ActionOnItemDelegate actionOnItem = null;
                 Item fieldTypeTemplate = database.GetItem(TemplateIDs.TemplateFieldType);
                 if (fieldTypeTemplate == null)
                 {
@@ -295,24 +293,24 @@ namespace Sitecore.V6DBConversion.Processors
                 try
                 {
                     Utils.IterateItems(fieldTypeTemplate,
-                                actionOnItem ?? (actionOnItem = item =>
+                                item =>
                                         {
                                             if (item.ID == TemplateIDs.TemplateFieldType ||
                                                  item.ID == WebEditControlFieldId) return;
 
-                                            var fsItem = Client.CoreDatabase.GetItem(item.ID);
-                                            if (fsItem != null) return;
+                                            var coreItem = Client.CoreDatabase.GetItem(item.ID);
+                                            if (coreItem != null) return;
 
-                                            var fsParent = Client.CoreDatabase.GetItem(item.ParentID);
-                                            Assert.IsNotNull(fsParent, "Item should exist at 'core' database");
+                                            var coreParent = Client.CoreDatabase.GetItem(item.ParentID);
+                                            Assert.IsNotNull(coreParent, "Item should exist at 'core' database");
                                             if (item.TemplateID == TemplateIDs.TemplateField)
                                             {
                                                 _output.Info(@"Copying field definition for '{0}' field to core database.".FormatWith(item.Name));
                                             }
 
-                                            ItemUtil.CopyItem(item, fsParent, true, true);
+                                            ItemUtil.CopyItem(item, coreParent, true, true);
                                             haveChanges = true;
-                                        })
+                                        }
                             );
                 }
                 catch (Exception ex)

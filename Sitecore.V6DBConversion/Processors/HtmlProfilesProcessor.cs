@@ -99,9 +99,9 @@ namespace Sitecore.V6DBConversion.Processors
             merger.ApplyChanges(profileItem, correspondingCoreItem);
             LogMergingMessages(profileItem.Name, merger);
 
-            var profileProcessed = (merger.Collisions.Count + merger.Errors.Count) > 0;
+            var hasConflicts = (merger.Collisions.Count + merger.Errors.Count) > 0;
 
-            if (!profileProcessed && !RecycleItem(profileItem))
+            if (!hasConflicts && !RecycleItem(profileItem))
             {
               return ProcessingResult.Failed;
             }

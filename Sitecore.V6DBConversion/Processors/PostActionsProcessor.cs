@@ -26,12 +26,12 @@ namespace Sitecore.V6DBConversion.Processors
         return;
       }
       Utils.Out("<h2>Installing post actions to '{0}' database</h2>".FormatWith(databaseName));
-      var entires = new List<ContingencyEntry>();
-      DiffInstaller.ExecutePostInstallationInstructions(PackagePath, this.historyFilePath, UpgradeFramework.Diff.Utils.InstallMode.Install, metadata, null, ref entires);
+      var entries = new List<ContingencyEntry>();
+      DiffInstaller.ExecutePostInstallationInstructions(PackagePath, this.historyFilePath, UpgradeFramework.Diff.Utils.InstallMode.Install, metadata, null, ref entries);
       
       output.Info("Update package post actions have been installed successfully", 3);
 
-      PrintMessages(entires);
+      PrintMessages(entries);
     }
   }
 }

@@ -148,8 +148,7 @@ namespace Sitecore.V6DBConversion.Processors
         var result = _archives[dbName].GetEntries(query, 0, 1);
 
         var enumerator = result.GetEnumerator();
-        var retVal = enumerator.MoveNext();
-        return retVal;
+        return enumerator.MoveNext();
     }
 
     private void FillArchiveRec(Item item, bool root) {

@@ -52,8 +52,8 @@ namespace Sitecore.V6DBConversion.Processors
 
                 templateLayoutCount += MoveLayoutField(database);
 
-                bool plural = templateLayoutCount == 1;
-                _output.Info("'Layout' field on templates: {0} layout assignment{1} w{2} moved to Standard Values".FormatWith(templateLayoutCount, plural ? string.Empty : "s", plural ? "as" : "ere"));
+                bool singular = templateLayoutCount == 1;
+                _output.Info("'Layout' field on templates: {0} layout assignment{1} w{2} moved to Standard Values".FormatWith(templateLayoutCount, singular ? string.Empty : "s", singular ? "as" : "ere"));
 
                 var names = new[] { "Layout", "Master", "Masters", "Source" };
                 var counts = new[] { layoutFieldCount, masterFieldCount, mastersFieldCount, sourceFieldCount };
@@ -62,8 +62,8 @@ namespace Sitecore.V6DBConversion.Processors
                 {
                     string message = "'" + names[i] + "' field: ";
                     int count = counts[i];
-                    plural = count == 1;
-                    message += "{0} value{1} w{2} changed".FormatWith(count, plural ? string.Empty : "s", plural ? "as" : "ere");
+                    singular = count == 1;
+                    message += "{0} value{1} w{2} changed".FormatWith(count, singular ? string.Empty : "s", singular ? "as" : "ere");
                     _output.Info(message);
                 }
 
@@ -169,13 +169,13 @@ namespace Sitecore.V6DBConversion.Processors
             {
                 return value;
             }
-            var hyperText = value.Trim();
-            if (!hyperText.StartsWith(ProfilesBasePath, true))
+            var sourcePath = value.Trim();
+            if (!sourcePath.StartsWith(ProfilesBasePath, true))
             {
                 return value;
             }
 
-            var profileName = hyperText.Substring(ProfilesBasePath.Length);
+            var profileName = sourcePath.Substring(ProfilesBasePath.Length);
             foreach (var name in _profilesReplacementTable.Keys)
             {
                 if (string.Compare(name, profileName, true) == 0)
@@ -193,7 +193,7 @@ namespace Sitecore.V6DBConversion.Processors
 
         private string ConvertMastersFieldValue(string value)
         {
-            bool success = false;
+            bool changed = false;
             var ids = new ListString();
             foreach (string s in value.Split(new[]
                                                { '|' }, StringSplitOptions.RemoveEmptyEntries))
@@ -205,13 +205,13 @@ namespace Sitecore.V6DBConversion.Processors
                     {
                         //  If the masters field conatins obsolete master's id then
                         ids.Add(ObsoleteMastersHelper.ObsoleteMasters[curId].ToString());
-                        success = true;
+                        changed = true;
                         continue;
                     }
                 }
                 ids.Add(s);
             }
-            return success ? ids.ToString() : value;
+            return changed ? ids.ToString() : value;
         }
 
         private static readonly string ProfilesBasePath = "/sitecore/system/Settings/Html Editor Profiles/";
@@ -231,7 +231,7 @@ namespace Sitecore.V6DBConversion.Processors
             }
 
             var valueMd5 = MainUtil.GetMD5Hash(value);
-            string ctl_uid = "Converting layouts " + valueMd5;
+            string uidSeed = "Converting layouts " + valueMd5;
             int index = 0;
             try
             {
@@ -244,7 +244,7 @@ namespace Sitecore.V6DBConversion.Processors
 
                 foreach (XmlNode deviceNode in nodeList)
                 {
-                    XmlUtil.SetAttribute("uid", MainUtil.GetMD5Hash(ctl_uid + index++).ToString(), deviceNode);
+                    XmlUtil.SetAttribute("uid", MainUtil.GetMD5Hash(uidSeed + index++).ToString(), deviceNode);
                 }
 
 

@@ -52,7 +52,7 @@ namespace Sitecore.V6DBConversion.Providers
 
 		public abstract int UpdateFieldValues(ID fieldId, UpdateFieldValueDelegate updateFunction, UpdateMode updateMode, bool skipEmpty);
 
-		public abstract int UpdateFieldValues(UpdateFieldValueDelegate2 UpdateHtmlField, bool skipEmpty, string type);
+		public abstract int UpdateFieldValues(UpdateFieldValueDelegate2 updateFunction, bool skipEmpty, string type);
 
 		public abstract int UpdateItemDefinition(ItemDefinitionPart definitionPart, UpdateItemDefenitionPartDelegate updateFunction, UpdateMode updateMode, bool skipEmpty);
 

@@ -40,15 +40,13 @@ namespace Sitecore.V6DBConversion.Providers
 
     protected override IDbDataParameter CreateParameter(string name, object value)
     {
-      var result = new OracleParameter
+      return new OracleParameter
       {
         ParameterName = sitecoreDataApi.ParameterPrefix + name,
         OracleDbType = MapType(name, value),
         Value = MapValue(value),
         Direction = ParameterDirection.Input
       };
-      
-      return result;
     }
 
     private static OracleDbType MapType(string name, object value)

@@ -42,7 +42,7 @@ namespace Sitecore.V6DBConversion.Providers
       {
         if (convertor.CanHandle(dataProvider))
         {
-          var instance = convertor.Duplicate() as DatabaseConversionProvider;
+          var instance = convertor.Duplicate();
           instance.Initialize(dataProvider);
 
           return instance;

@@ -67,14 +67,12 @@ namespace Sitecore.V6DBConversion.Providers
 
     protected override IDbDataParameter CreateParameter(string name, object value)
     {
-      var dataParameter = new SQLiteParameter
+      return new SQLiteParameter
       {
         ParameterName = this.sitecoreDataApi.ParameterPrefix + name,
         Value = MapValue(value),
         Direction = ParameterDirection.Input
       };
-
-      return dataParameter;
     }
 
     private static object MapValue(object value)
@@ -494,11 +492,11 @@ namespace Sitecore.V6DBConversion.Providers
       sql = sql.Replace("_table_", tableName);
       sql = sql.Replace("_condition_", string.IsNullOrEmpty(condition) ? string.Empty : "AND " + condition);
 
-      var types = new List<object>();
-      types.AddRange(conditionParameters);
-      types.Add("LastId");
-      types.Add(null);
-      object[] parameters = types.ToArray();
+      var parameterList = new List<object>();
+      parameterList.AddRange(conditionParameters);
+      parameterList.Add("LastId");
+      parameterList.Add(null);
+      object[] parameters = parameterList.ToArray();
 
       Guid lastId = Guid.Empty;
       while (true)

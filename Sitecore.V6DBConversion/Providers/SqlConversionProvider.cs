@@ -312,13 +312,13 @@ namespace Sitecore.V6DBConversion.Providers
 
     protected virtual void InsertBlob(Guid blobId, byte[] value, int size, int index, DateTime created)
     {
-      byte[] arr = new byte[size];
-      Array.Copy(value, arr, size);
+      byte[] chunk = new byte[size];
+      Array.Copy(value, chunk, size);
 
       string sql = "INSERT INTO {0}Blobs{1}({0}Id{1}, {0}BlobId{1}, {0}Index{1}, {0}Created{1}, {0}Data{1}) VALUES({2}newIdAAA{3}, {2}blobIdAAA{3}, {2}indexAAA{3}, {2}createdAAA{3}, {2}dataAAA{3})";
       ExecuteNonQuery(sql,
 
-                      "newIdAAA", ID.NewID, "blobIdAAA", blobId, "indexAAA", index, "createdAAA", created, "dataAAA", arr);
+                      "newIdAAA", ID.NewID, "blobIdAAA", blobId, "indexAAA", index, "createdAAA", created, "dataAAA", chunk);
     }
 
     abstract protected string[] SplitScriptLines(string commandText);
@@ -462,14 +462,14 @@ namespace Sitecore.V6DBConversion.Providers
 
             Guid guid;
             long length = 0;
-            object temp;
+            object lengthValue;
             try
             {
               guid = FromRawToGuid(reader.GetValue(0));
-              temp = reader.GetValue(1);
-              if (temp == null || !long.TryParse(temp.ToString(), out length))
+              lengthValue = reader.GetValue(1);
+              if (lengthValue == null || !long.TryParse(lengthValue.ToString(), out length))
               {
-                output.Warn("Cannot convert {0} to Int64, 0 is used instead".FormatWith(temp));
+                output.Warn("Cannot convert {0} to Int64, 0 is used instead".FormatWith(lengthValue));
               }
             }
             catch (InvalidCastException ex)

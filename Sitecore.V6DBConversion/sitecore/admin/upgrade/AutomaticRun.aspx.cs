@@ -30,16 +30,16 @@ namespace Sitecore.V6DBConversion.sitecore.admin.upgrade
       var archiveDatabases = SelectDatabases.GetByType(SelectDatabases.DatabaseType.Archive);
 
       string filePath;
-      var fstream = this.GetFStream(out filePath);
+      var reportStream = this.OpenReportStream(out filePath);
 
-      if (fstream == null)
+      if (reportStream == null)
       {
         return;
       }
 
       var success = true;
 
-      using (var sw = new StreamWriter(fstream))
+      using (var sw = new StreamWriter(reportStream))
       {
         Utils.AttachOutput(sw);
 
@@ -69,16 +69,16 @@ namespace Sitecore.V6DBConversion.sitecore.admin.upgrade
 
           this.SetStepState(stepControl, StepState.Running);
 
-          var needHeader = false;
+          var headerWritten = false;
 
           foreach (var db in databases)
           {
             if (stepInfo.Precondition == null || stepInfo.Precondition.Invoke(db))
             {
-              if (!needHeader)
+              if (!headerWritten)
               {
                 Utils.Out("<h1>" + stepInfo.Header + "</h1>");
-                needHeader = true;
+                headerWritten = true;
               }
 
               try
@@ -104,7 +104,7 @@ namespace Sitecore.V6DBConversion.sitecore.admin.upgrade
             }
           }
 
-          if (!needHeader)
+          if (!headerWritten)
           {
             Utils.Out("<h2>{0}</h2><div>This step was skipped.</div>".FormatWith(stepInfo.Header));
           }
@@ -184,7 +184,7 @@ namespace Sitecore.V6DBConversion.sitecore.admin.upgrade
       Utils.ShowFrame(this.pnlResponse, queryString);
     }
 
-    private Stream GetFStream(out string filePath)
+    private Stream OpenReportStream(out string filePath)
     {
       filePath = OutputFileName.FormatWith(DateTime.Today.ToString("yyyyMMdd"));
       filePath = FileUtil.MakePath(Settings.LogFolder, filePath, '/');
@@ -211,9 +211,9 @@ namespace Sitecore.V6DBConversion.sitecore.admin.upgrade
       
       public StepParameterType ParameterType;
 
-      public StepDelegage Execute;
+      public StepDelegate Execute;
 
-      public PreconditionDelegage Precondition;
+      public PreconditionDelegate Precondition;
     }
 
     private enum StepState
@@ -236,9 +236,9 @@ namespace Sitecore.V6DBConversion.sitecore.admin.upgrade
       ArchiveDatabase
     }
 
-    private delegate bool PreconditionDelegage(string database);
+    private delegate bool PreconditionDelegate(string database);
 
-    private delegate ProcessingResult StepDelegage(string database);
+    private delegate ProcessingResult StepDelegate(string database);
 
     private List<StepInfo> Steps = new List<StepInfo>
       {
@@ -262,8 +262,8 @@ namespace Sitecore.V6DBConversion.sitecore.admin.upgrade
             Execute =
               dbName =>
                 {
-                  var securityGroup = SelectDatabases.Settings[dbName].AdditionalInfo;
-                  return new ConvertSecurityPage().ConvertAccounts(dbName, securityGroup, false, false, securityGroup.ToLower() == "sitecore" );
+                  var domainName = SelectDatabases.Settings[dbName].AdditionalInfo;
+                  return new ConvertSecurityPage().ConvertAccounts(dbName, domainName, false, false, domainName.ToLower() == "sitecore" );
                 }
           },
         new StepInfo
