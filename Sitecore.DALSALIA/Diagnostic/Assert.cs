@@ -4,43 +4,43 @@ namespace Sitecore.DALSALIA.Diagnostic
 {
     public class Assert
     {
-        public static void ArgumentNotNull(object argument, string message)
+        public static void ArgumentNotNull(object argument, string argumentName)
         {
             if (argument == null)
             {
-                if (message != null)
-                    throw new ArgumentNullException(message, "argument");
+                if (argumentName != null)
+                    throw new ArgumentNullException(argumentName, "argument");
                 throw new ArgumentNullException("argument", "Null object is not allowed");
             }
         }
 
-        public static void ArgumentNotNullOrEmpty(string argument, string message)
+        public static void ArgumentNotNullOrEmpty(string argument, string argumentName)
         {
             if (string.IsNullOrEmpty(argument))
             {
                 if (argument == null)
                 {
-                    if (message != null)
-                        throw new ArgumentNullException(message, "argument");
+                    if (argumentName != null)
+                        throw new ArgumentNullException(argumentName, "argument");
                     throw new ArgumentNullException("argument", "Null string is not allowed");
                 }
-                if (message != null)
-                    throw new ArgumentNullException(message, "argument");
+                if (argumentName != null)
+                    throw new ArgumentNullException(argumentName, "argument");
                 throw new ArgumentNullException("argument", "Empty strings is not allowed.");
             }
         }
 
-        public static void IsTrue(bool initialized, string message)
+        public static void IsTrue(bool condition, string message)
         {
-            if (!initialized)
+            if (!condition)
             {                
                 throw new InvalidOperationException(message);
             }
         }
 
-        public static void IsFalse(bool initialized, string message)
+        public static void IsFalse(bool condition, string message)
         {
-            if (initialized)
+            if (condition)
             {
                 throw new InvalidOperationException(message);
             }

@@ -18,9 +18,9 @@ namespace Sitecore.DALSALIA.Processes
       arguments[(++position).ToString()] = value;
     }
 
-    public string this[string value]
+    public string this[string name]
     {
-      get { return arguments[value]; }
+      get { return arguments[name]; }
     }
   }
 }

@@ -10,10 +10,10 @@ namespace Sitecore.DALSALIA.Regedit {
         public static readonly string ConnectionTimeoutValue = "ConnectionTimeout";
 
 
-        public static object GetValue(string value) {
-            var rk = Registry.CurrentUser.OpenSubKey(ApplicationKey);
-            if (rk != null)
-                return rk.GetValue(value);
+        public static object GetValue(string name) {
+            var key = Registry.CurrentUser.OpenSubKey(ApplicationKey);
+            if (key != null)
+                return key.GetValue(name);
             return null;
         }
 

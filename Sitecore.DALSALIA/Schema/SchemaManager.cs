@@ -197,9 +197,9 @@ CampaignsOverview
       return result;
     }
 
-    public static IEnumerable<string> GetSqlDatabases(string connection)
+    public static IEnumerable<string> GetSqlDatabases(string connectionString)
     {
-      using (var sqlConnection = new SqlConnection(connection))
+      using (var sqlConnection = new SqlConnection(connectionString))
       {
         sqlConnection.Open();
         return GetDatabases(sqlConnection);
@@ -220,10 +220,9 @@ CampaignsOverview
       using (IDataReader reader = command.ExecuteReader())
       {
         var list = new List<Column>();
-        var recod = reader as IDataRecord;
-        for (int i = 0; i < recod.FieldCount; i++)
+        for (int i = 0; i < reader.FieldCount; i++)
         {
-          list.Add(new Column(recod.GetName(i), recod.GetFieldType(i).ToString()));
+          list.Add(new Column(reader.GetName(i), reader.GetFieldType(i).ToString()));
         }
         return list;
       }

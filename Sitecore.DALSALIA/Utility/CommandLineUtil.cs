@@ -27,10 +27,10 @@ namespace Sitecore.DALSALIA.Utility
       var typeProvider = GetProviderType(splitted[0]);
       if (!typeProvider.IsBlank())
       {
-        var nameSpace = (DataSourceNamespaceAttribute)AttributeUtil.GetClassCustomAttribute(typeof(DataSource), typeof(DataSourceNamespaceAttribute));
-        object[] constuctorParameters = parameters == null || parameters.Count == 0 ? new object[] { splitted[1].Trim(new char[] { '"' }) } : new object[] { splitted[1].Trim(new char[] { '"' }), parameters };
-        var typeName = string.Join(".", nameSpace.DefaultNameSpace, typeProvider);
-        return (ReflectionUtil.CreateObject(typeName, constuctorParameters) ?? ReflectionUtil.CreateObject(typeName, new object[] { constuctorParameters[0] })) as DbProvider;
+        var namespaceAttribute = (DataSourceNamespaceAttribute)AttributeUtil.GetClassCustomAttribute(typeof(DataSource), typeof(DataSourceNamespaceAttribute));
+        object[] constructorParameters = parameters == null || parameters.Count == 0 ? new object[] { splitted[1].Trim(new char[] { '"' }) } : new object[] { splitted[1].Trim(new char[] { '"' }), parameters };
+        var typeName = string.Join(".", namespaceAttribute.DefaultNameSpace, typeProvider);
+        return (ReflectionUtil.CreateObject(typeName, constructorParameters) ?? ReflectionUtil.CreateObject(typeName, new object[] { constructorParameters[0] })) as DbProvider;
       }
 
       return null;

@@ -31,15 +31,15 @@ namespace Sitecore.DALSALIA.Utility
       long count = 0;
       foreach (var sourceTable in source.Tables)
       {
-        var targeTable = target.GetTable(sourceTable.Name);
+        var targetTable = target.GetTable(sourceTable.Name);
 
-        if (targeTable != null)
+        if (targetTable != null)
         {
           count += sourceTable.Count();
         }
       }
 
-      context.InvokeTableStartCopy(new EstimatedArgs(count));
+      context.OnEstimated(new EstimatedArgs(count));
     }
 
     private static void CopyContent(IDbProvider source, IDbProvider target, TransferContext context)
@@ -59,7 +59,7 @@ namespace Sitecore.DALSALIA.Utility
 
     private static void CopyTables(TransferContext context, IDbProvider source, IDbProvider target, List<DbTable> sourceTables, Dictionary<DbTable, int> committed)
     {
-      var list = new List<DbTable>();
+      var handledTables = new List<DbTable>();
       var packetSize = DcRegistry.InsertTransactionPacket;
 
       foreach (var table in sourceTables)
@@ -107,7 +107,7 @@ namespace Sitecore.DALSALIA.Utility
           {
             context.OnTableNotFound(target, new TableNotFoundArgs(table.Name));
           }
-          list.Add(table);
+          handledTables.Add(table);
         }
         catch (Exception exception)
         {
@@ -121,7 +121,7 @@ namespace Sitecore.DALSALIA.Utility
         }
       }
 
-      sourceTables.RemoveAll(list.Contains);
+      sourceTables.RemoveAll(handledTables.Contains);
     }
 
     private static void CancellationPoint(TransferContext context)

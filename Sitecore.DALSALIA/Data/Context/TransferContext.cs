@@ -89,7 +89,7 @@ namespace Sitecore.DALSALIA.Data.Context
             this.Parameters = parameters;
         }
 
-        internal void InvokeTableStartCopy(EstimatedArgs e)
+        internal void OnEstimated(EstimatedArgs e)
         {
             if (Estimated != null)
             {

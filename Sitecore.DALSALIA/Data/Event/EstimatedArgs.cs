@@ -13,9 +13,9 @@ namespace Sitecore.DALSALIA.Data.Event
         /// <value>The total count.</value>
         public long TotalCount { get; private set; }
 
-        public EstimatedArgs(long RowsCount)
+        public EstimatedArgs(long totalCount)
         {
-            this.TotalCount = RowsCount;
+            this.TotalCount = totalCount;
         }
 
         #endregion Methods

@@ -7,7 +7,7 @@ namespace Sitecore.DALSALIA.Data.Oracle
     internal static class OracleSessionManager
     {
 
-        public static IEnumerable<OracleUserSession> GetSesions(this IDbConnection connection, string username)
+        public static IEnumerable<OracleUserSession> GetSessions(this IDbConnection connection, string username)
         {
             try
             {
@@ -44,7 +44,7 @@ namespace Sitecore.DALSALIA.Data.Oracle
 
         public static void Kill(IDbConnection connection, string username)
         {
-            Kill(connection, GetSesions(connection, username));
+            Kill(connection, GetSessions(connection, username));
         }
 
         public static void Kill(this IDbConnection connection, IEnumerable<OracleUserSession> users)

@@ -161,9 +161,9 @@ namespace Sitecore.DALSALIA.Data.Provider
         #region ExecuteScript
 
         public virtual void ExecuteScript(string script,
-                                          IDatabaseScript flags)
+                                          IDatabaseScript databaseScript)
         {
-            using (var c = CreateConnectionForScript(flags))
+            using (var c = CreateConnectionForScript(databaseScript))
             {
                 try
                 {
@@ -189,7 +189,7 @@ namespace Sitecore.DALSALIA.Data.Provider
                 }
                 catch
                 {
-                    if ((flags.Flags & ScriptFlags.NoExceptionOnFail) != 0)
+                    if ((databaseScript.Flags & ScriptFlags.NoExceptionOnFail) != 0)
                     {
                         return;
                     }
@@ -198,7 +198,7 @@ namespace Sitecore.DALSALIA.Data.Provider
             }
         }
 
-        protected virtual IDbConnection CreateConnectionForScript(IDatabaseScript flags)
+        protected virtual IDbConnection CreateConnectionForScript(IDatabaseScript databaseScript)
         {
             return CreateConnection();
         }
@@ -298,10 +298,10 @@ namespace Sitecore.DALSALIA.Data.Provider
 
         protected virtual IEnumerable<string> ParseMultiCommandScript(string script)
         {
-            var e = script.Split(new[] {'\r', '\n'}, StringSplitOptions.RemoveEmptyEntries);
+            var lines = script.Split(new[] {'\r', '\n'}, StringSplitOptions.RemoveEmptyEntries);
 
             var currentStatement = new StringBuilder();
-            foreach (var line in e)
+            foreach (var line in lines)
             {
                 string currentLine = line;
 
@@ -324,13 +324,13 @@ namespace Sitecore.DALSALIA.Data.Provider
             }
         }
 
-        private static readonly Regex _preprocessScript = new Regex("{(.*?)}",
-                                                                    RegexOptions.Multiline | RegexOptions.Compiled);
+        private static readonly Regex _placeholderPattern = new Regex("{(.*?)}",
+                                                                      RegexOptions.Multiline | RegexOptions.Compiled);
 
         protected virtual string PreprocessScript(string script)
         {
-            var sk=GetArguments();
-            return _preprocessScript.Replace(script, match => sk[match.Groups[1].Value]);
+            var arguments=GetArguments();
+            return _placeholderPattern.Replace(script, match => arguments[match.Groups[1].Value]);
         }
 
         public abstract ArgumentCollection GetArguments();

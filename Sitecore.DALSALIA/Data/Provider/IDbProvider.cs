@@ -77,8 +77,8 @@ namespace Sitecore.DALSALIA.Data.Provider
     /// Executes a database script
     /// </summary>
     /// <param name="script">The script to execute</param>
-    /// <param name="flags">The database script flags</param>
-    void ExecuteScript(string script, IDatabaseScript flags);
+    /// <param name="databaseScript">The database script</param>
+    void ExecuteScript(string script, IDatabaseScript databaseScript);
 
     /// <summary>
     /// Gets the arguments of this data provider.

@@ -75,9 +75,9 @@ namespace Sitecore.DALSALIA.Data.Provider
             return arguments;
         }
 
-        protected override IDbConnection CreateConnectionForScript(IDatabaseScript flags)
+        protected override IDbConnection CreateConnectionForScript(IDatabaseScript databaseScript)
         {
-            if (flags.Tags.Contains("system", StringComparer.InvariantCultureIgnoreCase))
+            if (databaseScript.Tags.Contains("system", StringComparer.InvariantCultureIgnoreCase))
             {
                 return new MySqlConnection(this.systemConnectionString);
             }

@@ -55,7 +55,7 @@ namespace Sitecore.DALSALIA.Data.Provider
                 builder.Password = this.Parameters[SYSTEMPASSWORD];
             }
 
-            this.systemConnection = builder.ToString();
+            this.systemConnectionString = builder.ToString();
 
 			if ((this.DatabaseTypeInternal & DatabaseType.OMS) != 0)
             {
@@ -90,7 +90,7 @@ namespace Sitecore.DALSALIA.Data.Provider
 
         private readonly string connectionString;
         private readonly string database;
-        private readonly string systemConnection;
+        private readonly string systemConnectionString;
         private OracleApiManager manager;
 
         public IDictionary<string, string> Parameters { get; private set; }
@@ -117,11 +117,11 @@ namespace Sitecore.DALSALIA.Data.Provider
             return arguments;
         }
 
-        protected override System.Data.IDbConnection CreateConnectionForScript(IDatabaseScript flags)
+        protected override System.Data.IDbConnection CreateConnectionForScript(IDatabaseScript databaseScript)
         {
-            if(flags.Tags.Contains("system",StringComparer.InvariantCultureIgnoreCase))
+            if(databaseScript.Tags.Contains("system",StringComparer.InvariantCultureIgnoreCase))
             {
-                return manager.CreateConnection(systemConnection);
+                return manager.CreateConnection(systemConnectionString);
             }
             return this.CreateConnection();
         }
@@ -185,13 +185,13 @@ namespace Sitecore.DALSALIA.Data.Provider
 
         internal override void FinalizeDatabase()
         {
-            using (var conn = manager.CreateConnection(systemConnection))
+            using (var conn = manager.CreateConnection(systemConnectionString))
             {
-                var sessionsBefore = conn.GetSesions(database);
+                var sessionsBefore = conn.GetSessions(database);
                 base.FinalizeDatabase();
-                var sessionsAfter = conn.GetSesions(database);
-                var newSesions = sessionsAfter.Where(s => !sessionsBefore.Contains(s, new OracleUserSessionComparer()));
-                conn.Kill(newSesions);
+                var sessionsAfter = conn.GetSessions(database);
+                var newSessions = sessionsAfter.Where(s => !sessionsBefore.Contains(s, new OracleUserSessionComparer()));
+                conn.Kill(newSessions);
              
             }
         }

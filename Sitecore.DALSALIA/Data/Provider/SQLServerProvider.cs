@@ -107,9 +107,9 @@ namespace Sitecore.DALSALIA.Data.Provider
             OnDatabaseDeleted(this, new DatabaseDeletedArgs(ConnectionString, result.StandardOutput));
         }
 
-        protected override IDbConnection CreateConnectionForScript(Attributes.IDatabaseScript flags)
+        protected override IDbConnection CreateConnectionForScript(Attributes.IDatabaseScript databaseScript)
         {
-            if (flags.Tags.Contains("system"))
+            if (databaseScript.Tags.Contains("system"))
                 return new SqlConnection(this.systemConnectionString);
             return new SqlConnection(this.connectionString);
         }

@@ -75,7 +75,7 @@ namespace Sitecore.DALSALIA.Data.Provider
 
         public delegate void AttachCommand(IDbCommand command);
 
-        public delegate void ExeQuery(QueryCommit commit, AttachCommand registre);
+        public delegate void ExeQuery(QueryCommit commit, AttachCommand attach);
 
         public delegate void QueryCommit();
     }

@@ -12,10 +12,10 @@ namespace Sitecore.DALSALIA.Data.Provider.Oracle {
         private string message;
         private OracleApiManager manager;
 
-        public OracleConnection(string connection, OracleApiManager manager) {
-            this.connectionString = connection;
+        public OracleConnection(string connectionString, OracleApiManager manager) {
+            this.connectionString = connectionString;
             this.manager = manager;
-            this.InnerConnection = manager.CreateConnection(connection, delegate(string message, IEnumerable<string> errors) {
+            this.InnerConnection = manager.CreateConnection(connectionString, delegate(string message, IEnumerable<string> errors) {
                 this.hasMessage = true;
                 this.message = message;
                 foreach (string str in errors)

@@ -14,7 +14,7 @@ namespace Sitecore.DALSALIA.Data.Provider.Utility
       var fields = record.Fields;
       foreach (var field in fields)
       {
-        if(IsIgroreColumn(ignoreColumns,field.Column.Name.ToLower(),tableName.ToLower()))
+        if(IsIgnoreColumn(ignoreColumns,field.Column.Name.ToLower(),tableName.ToLower()))
         {
           result.RemoveField(field);
           continue;
@@ -32,10 +32,10 @@ namespace Sitecore.DALSALIA.Data.Provider.Utility
 
     public static IEnumerable<Column> ClearIgnoreColumns(IEnumerable<IgnoreColumn> ignoreColumns,IEnumerable<Column> columns,string tableName)
     {
-      return columns.Where(c=>!IsIgroreColumn(ignoreColumns,c.Name.ToLower(),tableName.ToLower()));
+      return columns.Where(c=>!IsIgnoreColumn(ignoreColumns,c.Name.ToLower(),tableName.ToLower()));
     }
 
-    public static bool IsIgroreColumn(IEnumerable<IgnoreColumn> ignoreColumns, string columnName, string tableName)
+    public static bool IsIgnoreColumn(IEnumerable<IgnoreColumn> ignoreColumns, string columnName, string tableName)
     {
       return ignoreColumns.Any(s=>(s.TableName==tableName && s.ColumnName == columnName) || (s.TableName=="*"  && s.ColumnName==columnName));
     }
