@@ -137,10 +137,10 @@ namespace Sitecore.UpgradeFramework.Diff.Installer
     public static CommandInstallerContext GetContext(IProcessingContext context)
     {
       CommandInstallerContext result = null;
-      object obj;
-      if (context.Data.TryGetValue(CommandInstallerContextKey, out obj))
+      object value;
+      if (context.Data.TryGetValue(CommandInstallerContextKey, out value))
       {
-        result = obj as CommandInstallerContext;
+        result = value as CommandInstallerContext;
       }
 
       return result;

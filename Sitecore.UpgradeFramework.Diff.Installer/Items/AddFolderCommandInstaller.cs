@@ -80,11 +80,11 @@ namespace Sitecore.UpgradeFramework.Diff.Installer.Items
         /// <returns>True. if folder exists, false otherwise</returns>
         protected virtual bool FolderExists(string path, CommandInstallerContext context)
         {
-            string parent;
+            string storedPath;
 
-            if (context.GetFolderPath(path, out parent))
+            if (context.GetFolderPath(path, out storedPath))
             {
-                if (!string.IsNullOrEmpty(parent))
+                if (!string.IsNullOrEmpty(storedPath))
                 {
                     return true;
                 }

@@ -126,7 +126,7 @@ namespace Sitecore.UpgradeFramework.Diff.Installer.Items
             }
 
             // cmd is null when exception occurred
-            return string.Format("{0}_{1}", entry.Key, ((BaseCommand)new AddItemCommand()).CommandPrefix);
+            return string.Format("{0}_{1}", entry.Key, new AddItemCommand().CommandPrefix);
         }
 
         protected virtual CollisionBehavior InstallLightweightItem(PackageEntry entry, SyncItem item, AddItemCommand command, CommandInstallerContext context, out Item sitecoreItem)
@@ -454,17 +454,17 @@ namespace Sitecore.UpgradeFramework.Diff.Installer.Items
             // check whether enough versions already exist or should be created
             foreach (var versionKey in versions.Keys)
             {
-                var firstVersions = item.Database.GetItem(item.ID, Language.Parse(versionKey));
-                if (firstVersions != null && firstVersions.Versions.Count != 0)
+                var languageItem = item.Database.GetItem(item.ID, Language.Parse(versionKey));
+                if (languageItem != null && languageItem.Versions.Count != 0)
                 {
-                    if (firstVersions.Versions.Count < versions[versionKey].Count)
+                    if (languageItem.Versions.Count < versions[versionKey].Count)
                     {
-                        Item latestVersion = firstVersions.Database.GetItem(firstVersions.ID, firstVersions.Language, Sitecore.Data.Version.Latest);
-                        this.CopyVersions(latestVersion, versions[versionKey].Count - firstVersions.Versions.Count);
+                        Item latestVersion = languageItem.Database.GetItem(languageItem.ID, languageItem.Language, Sitecore.Data.Version.Latest);
+                        this.CopyVersions(latestVersion, versions[versionKey].Count - languageItem.Versions.Count);
 
                         // Retrieve the latest version number to synchronize version numbers
-                        var latestVersion2 = firstVersions.Database.GetItem(firstVersions.ID, firstVersions.Language, Sitecore.Data.Version.Latest);
-                        var catalog = new List<Item>(latestVersion2.Versions.GetVersions());
+                        var latestAfterCopy = languageItem.Database.GetItem(languageItem.ID, languageItem.Language, Sitecore.Data.Version.Latest);
+                        var catalog = new List<Item>(latestAfterCopy.Versions.GetVersions());
                         catalog.Sort(new SitecoreVersionComparer()); // Required due to the ambiguous retrieval order of item versions
                         versions[versionKey].Sort(new SyncVersionComparer()); // Required due to the ambiguous retrieval order of item versions
 
@@ -474,10 +474,10 @@ namespace Sitecore.UpgradeFramework.Diff.Installer.Items
                         }
                     }
 
-                    if (firstVersions.Versions.Count > versions[versionKey].Count)
+                    if (languageItem.Versions.Count > versions[versionKey].Count)
                     {
                         // Obtain the latest item version number
-                        var latestVersion = firstVersions.Database.GetItem(firstVersions.ID, firstVersions.Language, Sitecore.Data.Version.Latest);
+                        var latestVersion = languageItem.Database.GetItem(languageItem.ID, languageItem.Language, Sitecore.Data.Version.Latest);
 
                         // Resolve the item version number of the last version
                         versions[versionKey].Sort(new SyncVersionComparer());

@@ -65,9 +65,9 @@ namespace Sitecore.UpgradeFramework.Diff.Installer.Items
       Message errorMessage = MessageFactory.GetMessage("InstallationErrorMessage", new string[] { entry.Key, ex.ToString() });
       errorMessage.UniqueMessageID = GetCommandKey(null, entry, null);
 
-      ContingencyEntry entry1 = new ContingencyEntry(ContingencyLevel.Error, "Undefined", errorMessage);
-      entry1.Behavior = context.GetBehavior(entry1.CommandKey, null, String.Empty, entry);
-      context.AddContingencyEntry(entry1);
+      ContingencyEntry contingencyEntry = new ContingencyEntry(ContingencyLevel.Error, "Undefined", errorMessage);
+      contingencyEntry.Behavior = context.GetBehavior(contingencyEntry.CommandKey, null, String.Empty, entry);
+      context.AddContingencyEntry(contingencyEntry);
 
       Log(LogLevel.Error, errorMessage.Description);
     }

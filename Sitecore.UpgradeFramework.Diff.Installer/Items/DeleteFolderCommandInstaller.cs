@@ -57,10 +57,10 @@ namespace Sitecore.UpgradeFramework.Diff.Installer.Items
 
 		protected virtual bool FolderExists(string path, CommandInstallerContext context)
 		{
-			string str;
-			if (context.GetFolderPath(path, out str))
+			string storedPath;
+			if (context.GetFolderPath(path, out storedPath))
 			{
-				if (!string.IsNullOrEmpty(str))
+				if (!string.IsNullOrEmpty(storedPath))
 				{
 					return true;
 				}
@@ -78,13 +78,13 @@ namespace Sitecore.UpgradeFramework.Diff.Installer.Items
 			{
 				foreach (var f in info.GetFiles())
 				{
-					string str;
-					if (!context.GetFilePath(f.FullName, out str))
+					string storedPath;
+					if (!context.GetFilePath(f.FullName, out storedPath))
 					{
 						return true;
 					}
 
-					if (str == null)
+					if (storedPath == null)
 					{
 						continue;
 					}
@@ -94,13 +94,13 @@ namespace Sitecore.UpgradeFramework.Diff.Installer.Items
 
 				foreach (var dir in info.GetDirectories())
 				{
-					string str;
-					if (!context.GetFolderPath(dir.FullName, out str))
+					string storedPath;
+					if (!context.GetFolderPath(dir.FullName, out storedPath))
 					{
 						return true;
 					}
 
-					if (str == null)
+					if (storedPath == null)
 					{
 						continue;
 					}
@@ -123,9 +123,9 @@ namespace Sitecore.UpgradeFramework.Diff.Installer.Items
 			var key = this.GetCommandKey(command, null, null);
 
 			var behavior = context.GetBehavior(key, command, string.Empty, null);
-			const string errorMessage = "FolderHasFilesMessage";
+			const string messageId = "FolderHasFilesMessage";
 			var message = MessageFactory.GetMessage(
-				errorMessage, InstallerUtils.MapRelatedPath(command.FilePath));
+				messageId, InstallerUtils.MapRelatedPath(command.FilePath));
 			message.UniqueMessageID = key;
 			if (behavior != CollisionBehavior.Replace)
 			{

@@ -206,26 +206,26 @@ namespace Sitecore.UpgradeFramework.Diff.Installer.Items
 
         protected virtual bool HasChildren(Item item, CommandInstallerContext context)
         {
-            int number = 0;
+            int childCount = 0;
             if (item.HasChildren)
             {
                 foreach (Item child in item.GetChildren(ChildListOptions.None))
                 {
-                    Item changedatabaseItem;
-                    if (context.GetItem(child.ID, item.Database, out changedatabaseItem))
+                    Item contextItem;
+                    if (context.GetItem(child.ID, item.Database, out contextItem))
                     {
-                        if (changedatabaseItem != null)
+                        if (contextItem != null)
                         {
-                            number++;
+                            childCount++;
                         }
                     }
 
                     else
-                        number++;
+                        childCount++;
                 }
             }
 
-            if (number > 0)
+            if (childCount > 0)
             {
                 return true;
             }
@@ -250,12 +250,12 @@ namespace Sitecore.UpgradeFramework.Diff.Installer.Items
             {
                 foreach (Item child in item.GetChildren(ChildListOptions.None))
                 {
-                    Item changedatabaseItem;
-                    if (context.GetItem(child.ID, item.Database, out changedatabaseItem))
+                    Item contextItem;
+                    if (context.GetItem(child.ID, item.Database, out contextItem))
                     {
-                        if (changedatabaseItem != null)
+                        if (contextItem != null)
                         {
-                            children.Add(changedatabaseItem);
+                            children.Add(contextItem);
                         }
                     }
                     else
@@ -398,9 +398,9 @@ namespace Sitecore.UpgradeFramework.Diff.Installer.Items
             }
 
             message.UniqueMessageID = GetCommandKey(command, entry, null);            
-            var item = new ContingencyEntry(ContingencyLevel.Collision, command.DatabaseName, message);
-            item.Behavior = behavior;
-            context.AddContingencyEntry(item);
+            var contingencyEntry = new ContingencyEntry(ContingencyLevel.Collision, command.DatabaseName, message);
+            contingencyEntry.Behavior = behavior;
+            context.AddContingencyEntry(contingencyEntry);
             Log(LogLevel.Warning, message.Description);
         }
 

@@ -79,17 +79,17 @@
      protected virtual void HandleAddFieldCollision(Item item, AddFieldCommand command, CollisionBehavior behavior, CommandInstallerContext context)
      {
        Message message;
-       var fld = item.Fields[command.FieldID];
-       var fieldValue = true;
-       if (fld != null && fld.IsBlobField)
-         fieldValue = false;
+       var field = item.Fields[command.FieldID];
+       var showValue = true;
+       if (field != null && field.IsBlobField)
+         showValue = false;
        if (command.IsShared)
        {
-         message = MessageFactory.GetMessage("SharedFieldHasValueMessage", new[] { item.ID.ToString(), item.Paths.FullPath, fieldValue ? item[command.FieldID] : InstallerUtils.BlobIdentificator, command.FieldID, command.FieldName, command.DatabaseName });
+         message = MessageFactory.GetMessage("SharedFieldHasValueMessage", new[] { item.ID.ToString(), item.Paths.FullPath, showValue ? item[command.FieldID] : InstallerUtils.BlobIdentificator, command.FieldID, command.FieldName, command.DatabaseName });
        }
        else
        {
-         message = MessageFactory.GetMessage("FieldHasValueMessage", new[] { item.ID.ToString(), item.Paths.FullPath, fieldValue ? item[command.FieldID] : InstallerUtils.BlobIdentificator, command.Version, command.Language, command.FieldID, command.FieldName, command.DatabaseName });
+         message = MessageFactory.GetMessage("FieldHasValueMessage", new[] { item.ID.ToString(), item.Paths.FullPath, showValue ? item[command.FieldID] : InstallerUtils.BlobIdentificator, command.Version, command.Language, command.FieldID, command.FieldName, command.DatabaseName });
        }
  
        if (behavior == CollisionBehavior.Skip)
@@ -101,9 +101,9 @@
          message.Description += " Field will be overwritten.";
        }
        message.UniqueMessageID = GetCommandKey(command, null, null);
-       var contingencyError = new ContingencyEntry(ContingencyLevel.Collision, command.DatabaseName, message);
-       contingencyError.Behavior = behavior;
-       context.AddContingencyEntry(contingencyError);
+       var contingencyEntry = new ContingencyEntry(ContingencyLevel.Collision, command.DatabaseName, message);
+       contingencyEntry.Behavior = behavior;
+       context.AddContingencyEntry(contingencyEntry);
  
        Log(LogLevel.Warning, message.Description);
      }

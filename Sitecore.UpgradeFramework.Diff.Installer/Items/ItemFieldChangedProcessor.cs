@@ -154,8 +154,7 @@ namespace Sitecore.UpgradeFramework.Diff.Installer.Items
             fieldItem.RuntimeSettings.ReadOnlyStatistics = true;
             if (field.IsBlobField)
             {
-              Stream newValue = new System.IO.MemoryStream(Convert.FromBase64String(entry.NewValue));
-              field.SetBlobStream(newValue);
+              field.SetBlobStream(new System.IO.MemoryStream(Convert.FromBase64String(entry.NewValue)));
             }
             else
             {

@@ -112,24 +112,24 @@ namespace Sitecore.UpgradeFramework.Diff.Installer.Items
     /// <param name="context">The context.</param>
     protected virtual void HandleDeleteFieldCollision(Item item, DeleteFieldCommand command, CollisionBehavior behavior, CommandInstallerContext context)
     {
-      var isCorrectField = true;
+      var showValue = true;
       var field = item.Fields[command.FieldID];
       if (field != null && field.IsBlobField)
       {
-        isCorrectField = false;
+        showValue = false;
       }
 
       Message message;
       if (command.IsShared)
       {
         var messageID = "SharedFieldNotEmptyMessage";
-        var messageArgs = new[] { item.ID.ToString(), item.Paths.FullPath, isCorrectField ? item[command.FieldID] : InstallerUtils.BlobIdentificator, command.FieldID, command.FieldName, command.DatabaseName };
+        var messageArgs = new[] { item.ID.ToString(), item.Paths.FullPath, showValue ? item[command.FieldID] : InstallerUtils.BlobIdentificator, command.FieldID, command.FieldName, command.DatabaseName };
         message = Messages.MessageFactory.GetMessage(messageID, messageArgs);
       }
       else
       {
         var messageID = "FieldNotEmptyMessage";
-        var messageArgs = new[] { item.ID.ToString(), item.Paths.FullPath, isCorrectField ? item[command.FieldID] : InstallerUtils.BlobIdentificator, command.Version, command.Language, command.FieldID, command.FieldName, command.DatabaseName };
+        var messageArgs = new[] { item.ID.ToString(), item.Paths.FullPath, showValue ? item[command.FieldID] : InstallerUtils.BlobIdentificator, command.Version, command.Language, command.FieldID, command.FieldName, command.DatabaseName };
         message = Messages.MessageFactory.GetMessage(messageID, messageArgs);
       }
 

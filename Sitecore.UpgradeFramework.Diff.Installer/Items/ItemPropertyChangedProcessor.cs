@@ -56,7 +56,7 @@ namespace Sitecore.UpgradeFramework.Diff.Installer.Items
 								break;
 							}
 
-							parent = CreateParent(resultItem, item.Database, ((BaseItemCommand)cmd).ItemPath);
+							parent = CreateParent(resultItem, item.Database, cmd.ItemPath);
 							if (parent == null)
 							{
 								HandleParenNotFoud(item, entry, key, context);
@@ -102,25 +102,25 @@ namespace Sitecore.UpgradeFramework.Diff.Installer.Items
 						//Examine whether the new value is valid
 						if (ID.IsID(entry.NewValue))
 						{
-							BranchItem bi = null;
+							BranchItem branch = null;
 							var isNull = ID.Parse(entry.NewValue).IsNull;
 							if (!isNull)
 							{
-								bi = (BranchItem)this.GetMaster(ID.Parse(entry.NewValue), resultItem.Database, context);
+								branch = (BranchItem)this.GetMaster(ID.Parse(entry.NewValue), resultItem.Database, context);
 							}
 
-							if (bi != null || isNull)
+							if (branch != null || isNull)
 							{
 								resultItem = ChangeMaster(entry.NewValue, resultItem);
 							}
 							else
 							{
-								this.HandleMasterNotFound(entry.NewValue, ((BaseItemCommand)cmd).ItemID, key, resultItem.Database.Name, context);
+								this.HandleMasterNotFound(entry.NewValue, cmd.ItemID, key, resultItem.Database.Name, context);
 							}
 						}
 						else
 						{
-							this.HandleIncorrectMasterID(entry.NewValue, ((BaseItemCommand)cmd).ItemID, ((BaseItemCommand)cmd).DatabaseName, key, context);
+							this.HandleIncorrectMasterID(entry.NewValue, cmd.ItemID, cmd.DatabaseName, key, context);
 						}
 
 						break;
@@ -143,12 +143,12 @@ namespace Sitecore.UpgradeFramework.Diff.Installer.Items
 								}
 								else
 								{
-									this.HandleTemplateNotFound(entry.NewValue, ((BaseItemCommand)cmd).ItemID, key, resultItem.Database.Name, context);
+									this.HandleTemplateNotFound(entry.NewValue, cmd.ItemID, key, resultItem.Database.Name, context);
 								}
 							}
 							else
 							{
-								HandleIncorrectTemplateID(entry.NewValue, ((BaseItemCommand)cmd).ItemID, ((BaseItemCommand)cmd).DatabaseName, key, context);
+								HandleIncorrectTemplateID(entry.NewValue, cmd.ItemID, cmd.DatabaseName, key, context);
 							}
 						}
 
@@ -217,8 +217,8 @@ namespace Sitecore.UpgradeFramework.Diff.Installer.Items
 
 		protected virtual void HandleIncorrectMasterID(string masterID, string itemID, string databaseName, string key, CommandInstallerContext context)
 		{
-			const string errorMessage = "MasterIDIsNotSupportedMessage";
-			var message = MessageFactory.GetMessage(errorMessage, masterID, itemID, databaseName);
+			const string messageId = "MasterIDIsNotSupportedMessage";
+			var message = MessageFactory.GetMessage(messageId, masterID, itemID, databaseName);
 			message.UniqueMessageID = key + "_incorrect_master_id";
 			var entry = new ContingencyEntry(ContingencyLevel.Error, string.Empty, message);
 			entry.Behavior = CollisionBehavior.Undefined;
@@ -229,8 +229,8 @@ namespace Sitecore.UpgradeFramework.Diff.Installer.Items
 
 		protected virtual void HandleIncorrectTemplateID(string templateID, string itemID, string databaseName, string key, CommandInstallerContext context)
 		{
-			const string errorMessage = "TemplateIDIsNotSupportedMessage";
-			var message = MessageFactory.GetMessage(errorMessage, templateID, itemID, databaseName);
+			const string messageId = "TemplateIDIsNotSupportedMessage";
+			var message = MessageFactory.GetMessage(messageId, templateID, itemID, databaseName);
 			message.UniqueMessageID = key + "_incorrect_template_id";
 			var entry = new ContingencyEntry(ContingencyLevel.Error, string.Empty, message);
 			entry.Behavior = CollisionBehavior.Undefined;
@@ -241,8 +241,8 @@ namespace Sitecore.UpgradeFramework.Diff.Installer.Items
 
 		protected virtual void HandleTemplateNotFound(string templateID, string itemID, string key, string databaseName, CommandInstallerContext context)
 		{
-			const string errorMessage = "TemplateIDNotFoundMessage";
-			var message = MessageFactory.GetMessage(errorMessage, templateID, databaseName, itemID);
+			const string messageId = "TemplateIDNotFoundMessage";
+			var message = MessageFactory.GetMessage(messageId, templateID, databaseName, itemID);
 			message.UniqueMessageID = key + "_template_not_found";
 			var entry = new ContingencyEntry(ContingencyLevel.Error, databaseName, message);
 			entry.Behavior = CollisionBehavior.Undefined;
@@ -253,8 +253,8 @@ namespace Sitecore.UpgradeFramework.Diff.Installer.Items
 
 		protected virtual void HandleMasterNotFound(string masterID, string itemID, string key, string databaseName, CommandInstallerContext context)
 		{
-			const string errorMessage = "MasterIDNotFoundMessage";
-			var message = MessageFactory.GetMessage(errorMessage, masterID, databaseName, itemID);
+			const string messageId = "MasterIDNotFoundMessage";
+			var message = MessageFactory.GetMessage(messageId, masterID, databaseName, itemID);
 			message.UniqueMessageID = key + "_master_not_found";
 			var entry = new ContingencyEntry(ContingencyLevel.Error, databaseName, message);
 			entry.Behavior = CollisionBehavior.Undefined;
@@ -265,8 +265,8 @@ namespace Sitecore.UpgradeFramework.Diff.Installer.Items
 
 		protected virtual void HandleParenNotFoud(Item item, ChangeEntry entry, string key, CommandInstallerContext context)
 		{
-			const string errorMessage = "ChangeParentNotFoundMessage";
-			var message = MessageFactory.GetMessage(errorMessage, item.ID.ToString(), item.Paths.FullPath, entry.NewValue, item.Database.Name);
+			const string messageId = "ChangeParentNotFoundMessage";
+			var message = MessageFactory.GetMessage(messageId, item.ID.ToString(), item.Paths.FullPath, entry.NewValue, item.Database.Name);
 			message.UniqueMessageID = key + "_parent_not_found";
 			var warning = new ContingencyEntry(ContingencyLevel.Error, item.Database.Name, message);
 			warning.Behavior = CollisionBehavior.Undefined;
@@ -277,9 +277,9 @@ namespace Sitecore.UpgradeFramework.Diff.Installer.Items
 
 		protected virtual void HandleParentCreation(BaseItemCommand command, ChangeEntry changeEntry, string key, CommandInstallerContext context)
 		{
-			const string errorMessage = "ParentNotFoundMessage";
+			const string messageId = "ParentNotFoundMessage";
 			var message = MessageFactory.GetMessage(
-				errorMessage, 
+				messageId, 
 				changeEntry.NewValue,
 				command.ItemID,
 				command.ItemPath,
@@ -295,9 +295,9 @@ namespace Sitecore.UpgradeFramework.Diff.Installer.Items
 
 		protected virtual void HandleMasterChangedCollision(Item item, ChangeEntry changeEntry, string key, CollisionBehavior behavior, CommandInstallerContext context)
 		{
-			const string errorMessage = "MasterHasBeenChangedMessage";
+			const string messageId = "MasterHasBeenChangedMessage";
 			var errorMessageObject = MessageFactory.GetMessage(
-				errorMessage,
+				messageId,
 				item.ID.ToString(),
 				item.Paths.FullPath,
 				changeEntry.OldValue,
@@ -324,9 +324,9 @@ namespace Sitecore.UpgradeFramework.Diff.Installer.Items
 
 		protected virtual void HandleTemplateChangedCollision(Item item, ChangeEntry changeEntry, string key, CollisionBehavior behavior, CommandInstallerContext context)
 		{
-			const string errorMessage = "TemplateHasBeenChangedMessage";
+			const string messageId = "TemplateHasBeenChangedMessage";
 			var errorMessageObject = MessageFactory.GetMessage(
-				errorMessage,
+				messageId,
 				item.ID.ToString(),
 				item.Paths.FullPath,
 				changeEntry.OldValue,
@@ -353,9 +353,9 @@ namespace Sitecore.UpgradeFramework.Diff.Installer.Items
 
 		protected virtual void HandleNameChangedCollision(Item item, ChangeEntry changeEntry, string key, CollisionBehavior behavior, CommandInstallerContext context)
 		{
-			const string errorMessage = "NameHasBeenChangedMessage";
+			const string messageId = "NameHasBeenChangedMessage";
 			var errorMessageObject = MessageFactory.GetMessage(
-				errorMessage,
+				messageId,
 				item.ID.ToString(),
 				item.Paths.FullPath,
 				changeEntry.OldValue,
@@ -381,9 +381,9 @@ namespace Sitecore.UpgradeFramework.Diff.Installer.Items
 
 		protected virtual void HandleParentChangedCollision(Item item, ChangeEntry changeEntry, string key, CollisionBehavior behavior, CommandInstallerContext context)
 		{
-			const string errorMessage = "ParentHasBeenChangedMessage";
+			const string messageId = "ParentHasBeenChangedMessage";
 			var errorMessageObject = MessageFactory.GetMessage(
-				errorMessage,
+				messageId,
 				item.ID.ToString(),
 				item.Paths.FullPath,
 				changeEntry.OldValue,

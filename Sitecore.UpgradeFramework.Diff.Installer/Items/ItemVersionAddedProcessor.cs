@@ -185,8 +185,7 @@ namespace Sitecore.UpgradeFramework.Diff.Installer.Items
             {
                 if(field != null && field.Shared && field.GetValue(false, false) != null)
                 {
-                    var val = field.GetValue(false, false);
-                    builder.AddField(field.ID, val);
+                    builder.AddField(field.ID, field.GetValue(false, false));
                 }
             }
 
@@ -228,8 +227,7 @@ namespace Sitecore.UpgradeFramework.Diff.Installer.Items
 
         private static void BuildField(SyncField field, CoreItem.Builder builder)
         {
-            var fieldID = ID.Parse(field.FieldID);
-            builder.AddField(fieldID, field.FieldValue);
+            builder.AddField(ID.Parse(field.FieldID), field.FieldValue);
         }   
     }
 }

@@ -25,12 +25,9 @@ namespace Sitecore.UpgradeFramework.Diff.Installer.Items
     {
       if (HasChildren(item, context))
       {
-        var children = GetChildren(item, context);
-
-        foreach (Item child in children)
+        foreach (Item child in GetChildren(item, context))
         {
-          string newCommandKey = commandKey + "_" + child.ID;
-          DoDeleteItem(newCommandKey, child, CollisionBehavior.Overwrite, context);
+          DoDeleteItem(commandKey + "_" + child.ID, child, CollisionBehavior.Overwrite, context);
         }
       }
 

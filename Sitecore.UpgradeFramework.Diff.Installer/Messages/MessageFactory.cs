@@ -58,8 +58,8 @@ namespace Sitecore.UpgradeFramework.Diff.Installer.Messages
                             }
                         }
 
-                        Stream globalsReadFromStream = Assembly.GetExecutingAssembly().GetManifestResourceStream(resName);
-                        if (globalsReadFromStream == null)
+                        Stream resourceStream = Assembly.GetExecutingAssembly().GetManifestResourceStream(resName);
+                        if (resourceStream == null)
                         {
                             throw new Exception("Cannot find resource file.");
                         }
@@ -69,7 +69,7 @@ namespace Sitecore.UpgradeFramework.Diff.Installer.Messages
                             settings.IgnoreWhitespace = true;
                             settings.CloseInput = true;
 
-                            XmlReader reader = XmlReader.Create(globalsReadFromStream, settings);
+                            XmlReader reader = XmlReader.Create(resourceStream, settings);
 
                             reader.MoveToContent();
                             reader.ReadStartElement("messages");

@@ -34,11 +34,11 @@ namespace Sitecore.UpgradeFramework.Diff.Installer.Utils
 
               if (versions != null && versions.Length > 0)
               {
-                  foreach (Item version1 in versions)
+                  foreach (Item versionItem in versions)
                   {
-                      if (version1.Version.Number == version.Number)
+                      if (versionItem.Version.Number == version.Number)
                       {
-                          return version1;
+                          return versionItem;
                       }
                   }
               }
