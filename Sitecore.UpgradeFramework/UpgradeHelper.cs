@@ -50,9 +50,9 @@ namespace Sitecore.UpgradeFramework
                 packages.Add(package);
             }
 
-            foreach (DirectoryInfo dir2 in dir.GetDirectories())
+            foreach (DirectoryInfo subDirectory in dir.GetDirectories())
             {
-                packages.AddRange(GetPackages(dir2));
+                packages.AddRange(GetPackages(subDirectory));
             }
 
             return packages;
@@ -60,31 +60,31 @@ namespace Sitecore.UpgradeFramework
 
         public static List<ContingencyEntry> GetFilteredSource(List<ContingencyEntry> entries, string searchText, string messageTypeID)
         {
-            var sourse = GetFilteredSource(entries, searchText);
+            var filtered = GetFilteredSource(entries, searchText);
             if (string.IsNullOrEmpty(messageTypeID))
             {
-                return sourse;
+                return filtered;
             }
-            for (int index = sourse.Count - 1; index >= 0; index--)
+            for (int index = filtered.Count - 1; index >= 0; index--)
             {
-                if (string.Compare(sourse[index].MessageGroup, messageTypeID, true) != 0)
+                if (string.Compare(filtered[index].MessageGroup, messageTypeID, true) != 0)
                 {
-                    sourse.RemoveAt(index);
+                    filtered.RemoveAt(index);
                 }
             }
-            return sourse;
+            return filtered;
         }
 
         private static List<ContingencyEntry> GetFilteredSource(List<ContingencyEntry> entries, string searchText)
         {
-            List<ContingencyEntry> lismain = new List<ContingencyEntry>();
+            List<ContingencyEntry> filtered = new List<ContingencyEntry>();
             if (string.IsNullOrEmpty(searchText))
             {
-                foreach (var cont in entries)
+                foreach (var entry in entries)
                 {
-                    lismain.Add(cont);
+                    filtered.Add(entry);
                 }
-                return lismain;
+                return filtered;
             }
 
             string level = string.Empty;
@@ -97,27 +97,27 @@ namespace Sitecore.UpgradeFramework
                 searchText = searchText.Trim();
             }
 
-            foreach (var cont in entries)
+            foreach (var entry in entries)
             {
-                if (string.IsNullOrEmpty(searchText.Trim()) || cont.LongDescription.ToLower().IndexOf(searchText) > -1 || cont.ShortDescription.ToLower().IndexOf(searchText) > -1)
+                if (string.IsNullOrEmpty(searchText.Trim()) || entry.LongDescription.ToLower().IndexOf(searchText) > -1 || entry.ShortDescription.ToLower().IndexOf(searchText) > -1)
                 {
-                    if (string.IsNullOrEmpty(level) || string.Compare(cont.Level.ToString(), level, true) == 0)
+                    if (string.IsNullOrEmpty(level) || string.Compare(entry.Level.ToString(), level, true) == 0)
                     {
-                        lismain.Add(cont);
+                        filtered.Add(entry);
                     }
                 }
             }
 
-            return lismain;
+            return filtered;
         }
 
         public static string SaveResult(List<ContingencyEntry> entries, string historyPath)
         {
             string fullResultPath = GetInstallationHistoryLogPath(historyPath);
             FileUtil.EnsureFolder(fullResultPath);
-            using (System.IO.Stream stream1 = File.Create(fullResultPath))
+            using (System.IO.Stream stream = File.Create(fullResultPath))
             {
-                XmlEntrySerializer serializer = new XmlEntrySerializer(stream1);
+                XmlEntrySerializer serializer = new XmlEntrySerializer(stream);
                 foreach (ContingencyEntry entry in entries)
                 {
                     serializer.Serialize(entry);
@@ -144,8 +144,7 @@ namespace Sitecore.UpgradeFramework
         {
             Dictionary<string, int> grouppedEntries = new Dictionary<string, int>();
 
-            string[] levels = Enum.GetNames(typeof(ContingencyLevel));
-            foreach (string level in levels)
+            foreach (string level in Enum.GetNames(typeof(ContingencyLevel)))
             {
                 grouppedEntries.Add(level, 0);
             }
