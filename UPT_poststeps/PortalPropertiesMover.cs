@@ -48,8 +48,7 @@ namespace UPT_poststeps
 				Logger.Error("Can't retrieve datamanager for master database");
 				return;
 			}
-			string pattern = "%";
-			foreach (string key in dataManager.GetPropertyKeys(pattern))
+			foreach (string key in dataManager.GetPropertyKeys("%"))
 			{
 				if (!ConvertPersonalSerialization(key)) 
 				{
@@ -136,11 +135,11 @@ namespace UPT_poststeps
 			{
 				return "extranet";
 			}
-			foreach (string providerName in DomainManager.GetDomainNames())
+			foreach (string domainName in DomainManager.GetDomainNames())
 			{
-				if (Sitecore.Security.Accounts.User.Exists(providerName+"\\"+userName))
+				if (Sitecore.Security.Accounts.User.Exists(domainName+"\\"+userName))
 				{
-					return providerName;
+					return domainName;
 				}
 			}
 			Logger.Error("Can't retrieve user domain for '" + userName + "'");

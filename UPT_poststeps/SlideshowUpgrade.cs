@@ -268,8 +268,7 @@ namespace UPT_poststeps
 				SearchUtil.GetDescendants(root, IntranetTemplateIDs.SlideShow);
 			foreach (Item slideshow in SearchUtil.GetItems(all))
       {
-        SlideshowItem ssItem = new SlideshowItem(slideshow);
-        yield return ssItem;
+        yield return new SlideshowItem(slideshow);
       }
 		}
         
