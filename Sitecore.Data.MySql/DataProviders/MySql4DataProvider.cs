@@ -13,13 +13,13 @@ namespace Sitecore.Data.DataProviders {
             if (changes.HasFieldsChanged) {
                 FieldChangeList fieldChanges = changes.FieldChanges;
                 lock (fieldChanges.SyncRoot) {
-                    ID id = null;
+                    ID versionID = null;
                     foreach (FieldChange entry in fieldChanges) {
                         if (entry.RemoveField) {
                             HandleFieldRemoval(item, entry);
                         } else {
-                            if (id == null || id.IsNull) {
-                                id = GetVersionID(item.ID, entry.Language, entry.Version);
+                            if (versionID == null || versionID.IsNull) {
+                                versionID = GetVersionID(item.ID, entry.Language, entry.Version);
                             }
                             WriteField(item, entry.Language, entry.Version, entry.FieldID, entry.Value, DateTime.Now);
                         }
@@ -36,16 +36,16 @@ namespace Sitecore.Data.DataProviders {
             });
         }
         public ID InsertVersion(ItemDefinition item, VersionUri versionUri) {
-            ID iD = ID.NewID;
+            ID versionID = ID.NewID;
             CommandManager.Execute("INSERT INTO versions (id, itemid, language, version, created, modified) VALUES({0}, {1}, {2}, {3}, {4}, {5})", new object[] {
-                "versionID", iD,
+                "versionID", versionID,
                 "itemID", item.ID,
                 "language", versionUri.Language,
                 "version", versionUri.Version,
                 "now", DateTime.Now,
                 "now", DateTime.Now
             });
-            return iD;
+            return versionID;
         }
         public int UpdateField(ID fieldID, ID versionID, string value) {
             System.Collections.ArrayList values = CommandManager.GetValues("CALL p_UpdateField({0},{1},{2},{3})", new object[] {
@@ -73,8 +73,7 @@ namespace Sitecore.Data.DataProviders {
                 "value", value
             });
             if (values.Count >= 1) {
-                int result = Convert.ToInt32(values[0]);
-                if (result == 0) {
+                if (Convert.ToInt32(values[0]) == 0) {
                     CommandManager.Execute("INSERT INTO properties (name, value) VALUES({0}, {1})", new object[] {
                         "name", name,
                         "value", value
@@ -107,8 +106,7 @@ namespace Sitecore.Data.DataProviders {
                 "Version", version
             });
             if (values.Count >= 1) {
-                ID result = ID.Parse(Convert.ToString(values[0]));
-                return result;
+                return ID.Parse(Convert.ToString(values[0]));
             }
             return null;
         }

@@ -53,13 +53,12 @@ namespace Sitecore.Data.IDTables {
             if (dataReader != null) {
                 try {
                     if (dataReader.Read()) {
-                        ID iD = ID.Parse(dataReader.GetValue(0));
-                        ID iD2 = ID.Parse(dataReader.GetValue(1));
-                        string str = StringUtil.GetString(dataReader.GetValue(2));
-                        IDTableEntry iDTableEntry = new IDTableEntry(prefix, key, iD, iD2, str);
+                        ID id = ID.Parse(dataReader.GetValue(0));
+                        ID parentID = ID.Parse(dataReader.GetValue(1));
+                        string customData = StringUtil.GetString(dataReader.GetValue(2));
+                        IDTableEntry iDTableEntry = new IDTableEntry(prefix, key, id, parentID, customData);
                         cache.Add(prefix + key, iDTableEntry);
-                        IDTableEntry result = iDTableEntry;
-                        return result;
+                        return iDTableEntry;
                     }
                 } finally {
                     dataReader.Close();
@@ -82,13 +81,12 @@ namespace Sitecore.Data.IDTables {
                     arrayList = new ArrayList();
                     while (dataReader.Read()) {
                         string key = StringUtil.GetString(dataReader.GetValue(0));
-                        ID iD = ID.Parse(dataReader.GetValue(1));
-                        string str = StringUtil.GetString(dataReader.GetValue(2));
-                        IDTableEntry iDTableEntry = new IDTableEntry(prefix, key, id, iD, str);
+                        ID parentID = ID.Parse(dataReader.GetValue(1));
+                        string customData = StringUtil.GetString(dataReader.GetValue(2));
+                        IDTableEntry iDTableEntry = new IDTableEntry(prefix, key, id, parentID, customData);
                         arrayList.Add(iDTableEntry);
                     }
-                    IDTableEntry[] result = arrayList.ToArray(typeof(IDTableEntry)) as IDTableEntry[];
-                    return result;
+                    return arrayList.ToArray(typeof(IDTableEntry)) as IDTableEntry[];
                 } finally {
                     dataReader.Close();
                 }

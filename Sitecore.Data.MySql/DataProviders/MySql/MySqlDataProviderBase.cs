@@ -38,7 +38,7 @@ namespace Sitecore.Data.DataProviders.MySql
       }
       finally
       {
-        (scope as IDisposable).Dispose();
+        scope.Dispose();
       }
 
       return true;
@@ -46,11 +46,10 @@ namespace Sitecore.Data.DataProviders.MySql
 
     public override int AddVersion(ItemDefinition item, VersionUri baseVersion, CallContext context)
     {
-      int num = 0;
       MySqlTransactionScope scope = new MySqlTransactionScope(connectionString);
       try
       {
-        ArrayList values = this.CommandManager.GetValues("sc_AddVersion", new object[] { "ItemID", item.ID, "Language", baseVersion.Language, "Version", baseVersion.Version, "NewRev", "", "Created", System.DateTime.Now, "NewVersion", num });
+        ArrayList values = this.CommandManager.GetValues("sc_AddVersion", new object[] { "ItemID", item.ID, "Language", baseVersion.Language, "Version", baseVersion.Version, "NewRev", "", "Created", System.DateTime.Now, "NewVersion", 0 });
         if (values.Count >= 1)
         {
           scope.Commit();
@@ -61,7 +60,7 @@ namespace Sitecore.Data.DataProviders.MySql
       {
         if (scope != null)
         {
-          (scope as IDisposable).Dispose();
+          scope.Dispose();
         }
       }
 
@@ -96,7 +95,7 @@ namespace Sitecore.Data.DataProviders.MySql
       }
       finally
       {
-        (scope as IDisposable).Dispose();
+        scope.Dispose();
       }
       return true;
     }
@@ -112,7 +111,7 @@ namespace Sitecore.Data.DataProviders.MySql
       }
       finally
       {
-        (scope as IDisposable).Dispose();
+        scope.Dispose();
       }
 
       return true;
@@ -129,7 +128,7 @@ namespace Sitecore.Data.DataProviders.MySql
       }
       finally
       {
-                (scope as IDisposable).Dispose();
+                scope.Dispose();
       }
 
       return true;
@@ -140,24 +139,22 @@ namespace Sitecore.Data.DataProviders.MySql
       MySqlTransactionScope scope = new MySqlTransactionScope(this.connectionString);
       try
       {
-        CommandManager commandManager = this.CommandManager;
-        string procedure = "sc_CreateItem";
-        object[] pAIRs = new object[14];
-        pAIRs[0] = "ItemID";
-        pAIRs[1] = itemID;
-        pAIRs[2] = "ItemName";
-        pAIRs[3] = itemName;
-        pAIRs[4] = "TemplateID";
-        pAIRs[5] = templateID;
-        pAIRs[6] = "MasterID";
-        pAIRs[7] = ID.Null;
-        pAIRs[8] = "ParentID";
-        pAIRs[9] = parent.ID;
-        pAIRs[10] = "Created";
-        pAIRs[11] = System.DateTime.Now;
-        pAIRs[12] = "Updated";
-        pAIRs[13] = System.DateTime.Now;
-        commandManager.Execute(procedure, pAIRs);
+        object[] pairs = new object[14];
+        pairs[0] = "ItemID";
+        pairs[1] = itemID;
+        pairs[2] = "ItemName";
+        pairs[3] = itemName;
+        pairs[4] = "TemplateID";
+        pairs[5] = templateID;
+        pairs[6] = "MasterID";
+        pairs[7] = ID.Null;
+        pairs[8] = "ParentID";
+        pairs[9] = parent.ID;
+        pairs[10] = "Created";
+        pairs[11] = System.DateTime.Now;
+        pairs[12] = "Updated";
+        pairs[13] = System.DateTime.Now;
+        this.CommandManager.Execute("sc_CreateItem", pairs);
 
         scope.Commit();
       }
@@ -165,7 +162,7 @@ namespace Sitecore.Data.DataProviders.MySql
       {
         if (scope != null)
         {
-          (scope as IDisposable).Dispose();
+          scope.Dispose();
         }
       }
 
@@ -187,7 +184,7 @@ namespace Sitecore.Data.DataProviders.MySql
       {
         if (scope != null)
         {
-          (scope as IDisposable).Dispose();
+          scope.Dispose();
         }
       }
     }
@@ -229,7 +226,7 @@ namespace Sitecore.Data.DataProviders.MySql
           }
           finally
           {
-            (scope as IDisposable).Dispose();
+            scope.Dispose();
           }
         }
       }
@@ -240,20 +237,20 @@ namespace Sitecore.Data.DataProviders.MySql
     public override FieldList GetItemFields(ItemDefinition item, VersionUri versionUri, CallContext context)
     {
       ArrayList values = this.CommandManager.GetValues("sc_GetItemFields", new object[] { "ItemID", item.ID });
-      int num = 4;
-      if (values.Count >= num)
+      int columns = 4;
+      if (values.Count >= columns)
       {
         Template template = this.Helper.GetTemplate(item.TemplateID, context);
         FieldList list = new FieldList();
-        for (int i = 0; i < (values.Count - (num - 1)); i += num)
+        for (int i = 0; i < (values.Count - (columns - 1)); i += columns)
         {
           ID id = ID.Parse(values[i]);
-          string str = values[i + 1].ToString();
+          string value = values[i + 1].ToString();
           Language language = Language.Parse(values[i + 2]);
           Sitecore.Data.Version version = Sitecore.Data.Version.Parse(values[i + 3]);
           if (this.Helper.IncludeField(id, language, version, template, versionUri))
           {
-              list.Add(id, str);
+              list.Add(id, value);
           }
         }
         return list;
@@ -314,15 +311,15 @@ namespace Sitecore.Data.DataProviders.MySql
     internal void GetTemplateItems(System.Collections.Hashtable templates, TemplateCollection templateCollection)
     {
       ArrayList values = this.CommandManager.GetValues("sc_GetItemsByTemplateID", new object[] { "TemplateID", Sitecore.TemplateIDs.Template });
-      int num = 3;
-      for (int i = 0; i < (values.Count - (num - 1)); i += num)
+      int columns = 3;
+      for (int i = 0; i < (values.Count - (columns - 1)); i += columns)
       {
         Sitecore.Data.ID id = Sitecore.Data.ID.Parse(values[i]);
         string name = values[i + 1].ToString();
-        ID id2 = Sitecore.Data.ID.Parse(values[i + 2]);
+        ID parentID = Sitecore.Data.ID.Parse(values[i + 2]);
         Template.Builder builder = new Template.Builder(name, id, templateCollection);
         templates[id] = builder;
-        if (id2 != Sitecore.ItemIDs.TemplateRoot)
+        if (parentID != Sitecore.ItemIDs.TemplateRoot)
         {
           this.SetTemplateFullName(builder);
         }
@@ -332,8 +329,8 @@ namespace Sitecore.Data.DataProviders.MySql
     internal void GetTemplateSectionItems(System.Collections.Hashtable templates, System.Collections.Hashtable templateSections)
     {
       ArrayList values = this.CommandManager.GetValues("sc_GetItemsByTemplateID", new object[] { "TemplateID", Sitecore.TemplateIDs.TemplateSection });
-      int num = 3;
-      for (int i = 0; i < (values.Count - (num - 1)); i += num)
+      int columns = 3;
+      for (int i = 0; i < (values.Count - (columns - 1)); i += columns)
       {
         Sitecore.Data.ID id = Sitecore.Data.ID.Parse(values[i]);
         string name = values[i + 1].ToString();
@@ -350,51 +347,51 @@ namespace Sitecore.Data.DataProviders.MySql
     internal void GetTemplateFieldItems(System.Collections.Hashtable templateSections, System.Collections.Hashtable templateFields)
     {
       ArrayList values = this.CommandManager.GetValues("sc_GetItemsByTemplateID", new object[] { "TemplateID", Sitecore.TemplateIDs.TemplateField });
-      int num = 3;
-      for (int i = 0; i < (values.Count - (num - 1)); i += num)
+      int columns = 3;
+      for (int i = 0; i < (values.Count - (columns - 1)); i += columns)
       {
         Sitecore.Data.ID id = Sitecore.Data.ID.Parse(values[i]);
         string name = values[i + 1].ToString();
         Sitecore.Data.ID key = Sitecore.Data.ID.Parse(values[i + 2]);
-        TemplateSection.Builder builder2 = templateSections[key] as TemplateSection.Builder;
-        if (builder2 != null)
+        TemplateSection.Builder sectionBuilder = templateSections[key] as TemplateSection.Builder;
+        if (sectionBuilder != null)
         {
-          TemplateField.Builder builder = builder2.AddField(name, id);
-          templateFields[id] = builder;
+          TemplateField.Builder fieldBuilder = sectionBuilder.AddField(name, id);
+          templateFields[id] = fieldBuilder;
         }
       }
     }
     internal void SetTemplateSectionFields(System.Collections.Hashtable templateSections)
     {
       ArrayList values = this.CommandManager.GetValues("sc_GetItemsFieldValue", new object[] { "TemplateID", Sitecore.TemplateIDs.TemplateSection });
-      int num = 4;
-      for (int i = 0; i < (values.Count - (num - 1)); i += num)
+      int columns = 4;
+      for (int i = 0; i < (values.Count - (columns - 1)); i += columns)
       {
         Sitecore.Data.ID id = Sitecore.Data.ID.Parse(values[i]);
-        Sitecore.Data.ID id2 = Sitecore.Data.ID.Parse(values[i + 1]);
-        string str2 = values[i + 3].ToString();
+        Sitecore.Data.ID fieldID = Sitecore.Data.ID.Parse(values[i + 1]);
+        string value = values[i + 3].ToString();
         TemplateSection.Builder builder = templateSections[id] as TemplateSection.Builder;
         if (builder != null)
         {
-          if (id2 == Sitecore.TemplateSectionFieldIDs.Control)
+          if (fieldID == Sitecore.TemplateSectionFieldIDs.Control)
           {
-            builder.SetControl(str2);
+            builder.SetControl(value);
           }
-          else if (id2 == Sitecore.TemplateSectionFieldIDs.HideFields)
+          else if (fieldID == Sitecore.TemplateSectionFieldIDs.HideFields)
           {
-            builder.SetHideFields(str2 == "1");
+            builder.SetHideFields(value == "1");
           }
-          else if (id2 == Sitecore.TemplateSectionFieldIDs.HiddenByDefault)
+          else if (fieldID == Sitecore.TemplateSectionFieldIDs.HiddenByDefault)
           {
-            builder.SetHiddenByDefault(str2 == "1");
+            builder.SetHiddenByDefault(value == "1");
           }
-          else if (id2 == Sitecore.FieldIDs.Icon)
+          else if (fieldID == Sitecore.FieldIDs.Icon)
           {
-            builder.SetIcon(str2);
+            builder.SetIcon(value);
           }
-          else if (id2 == Sitecore.FieldIDs.Sortorder)
+          else if (fieldID == Sitecore.FieldIDs.Sortorder)
           {
-            builder.SetSortorder(Sitecore.MainUtil.GetInt(str2, 0));
+            builder.SetSortorder(Sitecore.MainUtil.GetInt(value, 0));
           }
         }
       }
@@ -402,67 +399,67 @@ namespace Sitecore.Data.DataProviders.MySql
     internal void SetTemplateFieldFields(System.Collections.Hashtable templateFields)
     {
       ArrayList values = this.CommandManager.GetValues("sc_GetItemsFieldValue", new object[] { "TemplateID", Sitecore.TemplateIDs.TemplateField });
-      int num = 4;
-      for (int i = 0; i < (values.Count - (num - 1)); i += num)
+      int columns = 4;
+      for (int i = 0; i < (values.Count - (columns - 1)); i += columns)
       {
         Sitecore.Data.ID id = Sitecore.Data.ID.Parse(values[i]);
-        Sitecore.Data.ID id2 = Sitecore.Data.ID.Parse(values[i + 1]);
+        Sitecore.Data.ID fieldID = Sitecore.Data.ID.Parse(values[i + 1]);
         Language language = Language.Parse(values[i + 2]);
-        string str2 = values[i + 3].ToString();
+        string value = values[i + 3].ToString();
         TemplateField.Builder builder = templateFields[id] as TemplateField.Builder;
         if (builder != null)
         {
-          if (id2 == Sitecore.TemplateFieldIDs.Type)
+          if (fieldID == Sitecore.TemplateFieldIDs.Type)
           {
-            builder.SetType(str2);
+            builder.SetType(value);
           }
-          else if (id2 == Sitecore.FieldIDs.Sortorder)
+          else if (fieldID == Sitecore.FieldIDs.Sortorder)
           {
-            builder.SetSortorder(Sitecore.MainUtil.GetInt(str2, 0));
+            builder.SetSortorder(Sitecore.MainUtil.GetInt(value, 0));
           }
-          else if (id2 == Sitecore.TemplateFieldIDs.Source)
+          else if (fieldID == Sitecore.TemplateFieldIDs.Source)
           {
-            builder.SetSource(str2);
+            builder.SetSource(value);
           }
-          else if (id2 == Sitecore.FieldIDs.Style)
+          else if (fieldID == Sitecore.FieldIDs.Style)
           {
-            builder.SetStyle(str2);
+            builder.SetStyle(value);
           }
-          else if (id2 == Sitecore.TemplateFieldIDs.Title)
+          else if (fieldID == Sitecore.TemplateFieldIDs.Title)
           {
-            builder.SetTitle(str2, language);
+            builder.SetTitle(value, language);
           }
-          else if (id2 == Sitecore.TemplateFieldIDs.ToolTip)
+          else if (fieldID == Sitecore.TemplateFieldIDs.ToolTip)
           {
-            builder.SetToolTip(str2, language);
+            builder.SetToolTip(value, language);
           }
-          else if (id2 == Sitecore.TemplateFieldIDs.Description)
+          else if (fieldID == Sitecore.TemplateFieldIDs.Description)
           {
-            builder.SetDescription(str2, language);
+            builder.SetDescription(value, language);
           }
-          else if (id2 == Sitecore.TemplateFieldIDs.HelpLink)
+          else if (fieldID == Sitecore.TemplateFieldIDs.HelpLink)
           {
-            builder.SetHelpLink(str2);
+            builder.SetHelpLink(value);
           }
-          else if (id2 == Sitecore.TemplateFieldIDs.Shared)
+          else if (fieldID == Sitecore.TemplateFieldIDs.Shared)
           {
-            builder.SetShared(str2 == "1");
+            builder.SetShared(value == "1");
           }
-          else if (id2 == Sitecore.TemplateFieldIDs.Unversioned)
+          else if (fieldID == Sitecore.TemplateFieldIDs.Unversioned)
           {
-            builder.SetUnversioned(str2 == "1");
+            builder.SetUnversioned(value == "1");
           }
-          else if (id2 == Sitecore.FieldIDs.Icon)
+          else if (fieldID == Sitecore.FieldIDs.Icon)
           {
-            builder.SetIcon(str2);
+            builder.SetIcon(value);
           }
-          else if (id2 == Sitecore.TemplateFieldIDs.DefaultValue)
+          else if (fieldID == Sitecore.TemplateFieldIDs.DefaultValue)
           {
-            builder.SetDefaultValue(str2);
+            builder.SetDefaultValue(value);
           }
-          else if (id2 == Sitecore.TemplateFieldIDs.ResetBlank)
+          else if (fieldID == Sitecore.TemplateFieldIDs.ResetBlank)
           {
-            builder.SetResetBlank(str2 == "1");
+            builder.SetResetBlank(value == "1");
           }
         }
       }
@@ -470,8 +467,8 @@ namespace Sitecore.Data.DataProviders.MySql
     internal void SetTemplateSectionBaseIDs(System.Collections.Hashtable templates)
     {
       ArrayList values = this.CommandManager.GetValues("sc_GetFieldValues", new object[] { "FieldID", Sitecore.FieldIDs.BaseTemplate });
-      int num = 2;
-      for (int i = 0; i < (values.Count - (num - 1)); i += num)
+      int columns = 2;
+      for (int i = 0; i < (values.Count - (columns - 1)); i += columns)
       {
         Sitecore.Data.ID id = Sitecore.Data.ID.Parse(values[i]);
         string value = values[i + 1].ToString();
@@ -493,16 +490,16 @@ namespace Sitecore.Data.DataProviders.MySql
     internal string GetFullName(Sitecore.Data.ID itemID)
     {
       string name = string.Empty;
-      Sitecore.Data.ID nullID = Sitecore.Data.ID.Null;
+      Sitecore.Data.ID parentID = Sitecore.Data.ID.Null;
       ArrayList values = this.CommandManager.GetValues("sc_GetItemNameParentID", new object[] { "ItemID", itemID });
       if (values.Count >= 2)
       {
         name = values[0].ToString();
-        nullID = Sitecore.Data.ID.Parse(values[1]);
+        parentID = Sitecore.Data.ID.Parse(values[1]);
       }
-      if (!nullID.IsNull && (nullID != Sitecore.ItemIDs.TemplateRoot))
+      if (!parentID.IsNull && (parentID != Sitecore.ItemIDs.TemplateRoot))
       {
-        return (this.GetFullName(nullID) + '/' + name);
+        return (this.GetFullName(parentID) + '/' + name);
       }
       return name;
     }
@@ -518,7 +515,7 @@ namespace Sitecore.Data.DataProviders.MySql
       }
       finally
       {
-                (scope as IDisposable).Dispose();
+                scope.Dispose();
 
       }
 
@@ -526,11 +523,11 @@ namespace Sitecore.Data.DataProviders.MySql
     }
     public override bool RemoveVersion(ItemDefinition item, VersionUri version, CallContext context)
     {
-      ArrayList unversionedFields = this.GetSharedFields(item, version, context);
-      ArrayList versionedFields = this.GetUnversionedFields(item, version, context);
+      ArrayList sharedFields = this.GetSharedFields(item, version, context);
+      ArrayList unversionedFields = this.GetUnversionedFields(item, version, context);
       this.CommandManager.Execute("sc_RemoveVersion", new object[] { "ItemID", item.ID, "Language", version.Language, "Version", version.Version, "Updated", System.DateTime.Now });
-      this.FlushCachedFields(item, unversionedFields, null);
-      this.FlushCachedFields(item, versionedFields, version.Language);
+      this.FlushCachedFields(item, sharedFields, null);
+      this.FlushCachedFields(item, unversionedFields, version.Language);
       return true;
     }
     internal ArrayList GetSharedFields(ItemDefinition item, VersionUri version, CallContext context)
@@ -566,7 +563,7 @@ namespace Sitecore.Data.DataProviders.MySql
     {
       if ((fields != null) && (fields.Count > 0))
       {
-        VersionUri uri = (language != (Language)null) ? this.FirstVersion(item, language) : this.GetLatestVersion(item);
+        VersionUri uri = (language != null) ? this.GetLatestVersion(item, language) : this.GetLatestVersion(item);
         if (uri != null)
         {
           MySqlTransactionScope scope = new MySqlTransactionScope(this.connectionString);
@@ -574,16 +571,16 @@ namespace Sitecore.Data.DataProviders.MySql
           {
             for (int i = 0; i < (fields.Count - 2); i += 3)
             {
-              ID itemID = ID.Parse(fields[i]);
+              ID fieldID = ID.Parse(fields[i]);
               string data = Sitecore.StringUtil.GetString(fields[i + 1]);
               System.DateTime updated = (System.DateTime)fields[i + 2];
-              this.WriteField(item, uri.Language, uri.Version, itemID, data, updated);
+              this.WriteField(item, uri.Language, uri.Version, fieldID, data, updated);
             }
             scope.Commit();
           }
           finally
           {
-                        (scope as IDisposable).Dispose();
+                        scope.Dispose();
 
           }
         }
@@ -600,7 +597,7 @@ namespace Sitecore.Data.DataProviders.MySql
       }
       return null;
     }
-    internal VersionUri FirstVersion(ItemDefinition item, Language language)
+    internal VersionUri GetLatestVersion(ItemDefinition item, Language language)
     {
       ArrayList values = this.CommandManager.GetValues("sc_GetLatestVersion", new object[] { "ItemID", item.ID, "Language", language.ToString() });
       if ((values != null) && (values.Count > 0))
@@ -644,17 +641,17 @@ namespace Sitecore.Data.DataProviders.MySql
       if (changes.HasPropertiesChanged)
       {
         string name = Sitecore.StringUtil.GetString(changes.GetPropertyValue("name"), item.Name);
-        ID iD = Sitecore.MainUtil.GetObject(changes.GetPropertyValue("template"), item.TemplateID) as ID;
-        ID id2 = Sitecore.MainUtil.GetObject(changes.GetPropertyValue("master"), item.MasterID) as ID;
+        ID templateID = Sitecore.MainUtil.GetObject(changes.GetPropertyValue("template"), item.TemplateID) as ID;
+        ID masterID = Sitecore.MainUtil.GetObject(changes.GetPropertyValue("master"), item.MasterID) as ID;
         MySqlTransactionScope scope = new MySqlTransactionScope(this.connectionString);
         try
         {
-          this.CommandManager.Execute("sc_UpdateItemDefinition", new object[] { "ItemID", item.ID, "ItemName", name, "TemplateID", iD, "MasterID", id2, "Updated", System.DateTime.Now });
+          this.CommandManager.Execute("sc_UpdateItemDefinition", new object[] { "ItemID", item.ID, "ItemName", name, "TemplateID", templateID, "MasterID", masterID, "Updated", System.DateTime.Now });
           scope.Commit();
         }
         finally
         {
-                    (scope as IDisposable).Dispose();
+                    scope.Dispose();
 
         }
       }
@@ -665,26 +662,23 @@ namespace Sitecore.Data.DataProviders.MySql
       if (change.SourceField.ID != change.TargetField.ID)
       {
         string parameterName = batch.AddParameter("ItemID", itemID, true);
-        string str2 = batch.AddParameter("SourceID", change.SourceField.ID, false);
-        string str3 = batch.AddParameter("TargetID", change.TargetField.ID, false);
-        string text1 = "UPDATE fields SET FieldId = " + str3 + " WHERE FieldId = " + str2 + " AND ItemId = " + parameterName;
-        batch.AddSql(text1);
+        string sourceParameter = batch.AddParameter("SourceID", change.SourceField.ID, false);
+        string targetParameter = batch.AddParameter("TargetID", change.TargetField.ID, false);
+        batch.AddSql("UPDATE fields SET FieldId = " + targetParameter + " WHERE FieldId = " + sourceParameter + " AND ItemId = " + parameterName);
       }
     }
 
     internal void ChangeTemplateSql(Sitecore.Data.ID itemID, Sitecore.Data.ID templateID, SqlBatch batch)
     {
       string parameterName = batch.AddParameter("ItemID", itemID, true);
-      string str2 = batch.AddParameter("TemplateID", templateID, false);
-      string text1 = "UPDATE items SET TemplateID = " + str2 + " WHERE ID = " + parameterName;
-      batch.AddSql(text1);
+      string templateParameter = batch.AddParameter("TemplateID", templateID, false);
+      batch.AddSql("UPDATE items SET TemplateID = " + templateParameter + " WHERE ID = " + parameterName);
     }
     internal void RemoveFieldSql(TemplateChangeList.TemplateChange change, Sitecore.Data.ID itemID, SqlBatch batch)
     {
       string parameterName = batch.AddParameter("ItemID", itemID, true);
-      string str2 = batch.AddParameter("SourceID", change.SourceField.ID, false);
-      string text1 = "DELETE FROM fields WHERE FieldId = " + str2 + " AND ItemId = " + parameterName;
-      batch.AddSql(text1);
+      string sourceParameter = batch.AddParameter("SourceID", change.SourceField.ID, false);
+      batch.AddSql("DELETE FROM fields WHERE FieldId = " + sourceParameter + " AND ItemId = " + parameterName);
     }
     public override Sitecore.Collections.IDList GetPublishQueue(System.DateTime from, System.DateTime to, CallContext context)
     {
@@ -703,16 +697,16 @@ namespace Sitecore.Data.DataProviders.MySql
     public override Sitecore.Data.DataUri[] GetItemsInWorkflowState(WorkflowInfo info, CallContext context)
     {
       ArrayList values = this.CommandManager.GetValues("sc_GetItemsInWorkflowState", new object[] { "FieldId", Sitecore.FieldIDs.WorkflowState, "FieldValue", info.StateID });
-      int num = 3;
-      if (values.Count >= num)
+      int columns = 3;
+      if (values.Count >= columns)
       {
-        Sitecore.Data.DataUri[] uriArray = new DataUri[values.Count / num];
-        for (int i = 0; i < (values.Count - (num - 1)); i += num)
+        Sitecore.Data.DataUri[] uriArray = new DataUri[values.Count / columns];
+        for (int i = 0; i < (values.Count - (columns - 1)); i += columns)
         {
           Sitecore.Data.ID id = Sitecore.Data.ID.Parse(values[i]);
           Language language = Sitecore.Globalization.Language.Parse(values[i + 1]);
           Sitecore.Data.Version version = Sitecore.Data.Version.Parse(values[i + 2]);
-          uriArray[i / num] = new Sitecore.Data.DataUri(id, language, version);
+          uriArray[i / columns] = new Sitecore.Data.DataUri(id, language, version);
         }
         return uriArray;
       }
@@ -747,8 +741,7 @@ namespace Sitecore.Data.DataProviders.MySql
     {
       if (Sitecore.Data.ID.IsID(itemPath))
       {
-        Sitecore.Data.ID[] iDs = new Sitecore.Data.ID[] { Sitecore.Data.ID.Parse(itemPath) };
-        return IDList.Build(iDs);
+        return IDList.Build(new Sitecore.Data.ID[] { Sitecore.Data.ID.Parse(itemPath) });
       }
       string query = this.MakePathQuery(itemPath);
       if (query.Length > 0)
@@ -773,13 +766,13 @@ namespace Sitecore.Data.DataProviders.MySql
           {
             if (reader.Read())
             {
-              IDList list2 = new IDList();
+              IDList list = new IDList();
               do
               {
-                list2.Add(Sitecore.Data.ID.Parse(reader.GetGuid(0)));
+                list.Add(Sitecore.Data.ID.Parse(reader.GetGuid(0)));
               }
               while (reader.Read());
-              return list2;
+              return list;
             }
           }
           finally
@@ -798,41 +791,40 @@ namespace Sitecore.Data.DataProviders.MySql
       internal string MakePathQuery(string path)
       {
           StringBuilder builder = new StringBuilder();
-          string[] strArray = MainUtil.Split(path, '/');
-          if (strArray.Length > 0)
+          string[] segments = MainUtil.Split(path, '/');
+          if (segments.Length > 0)
           {
               builder.Append("SELECT ");
-              builder.Append(string.Concat("Item", strArray.Length, ".ID AS ID0\r\nFROM "));
+              builder.Append(string.Concat("Item", segments.Length, ".ID AS ID0\r\nFROM "));
               int index = 0;
-              while (index < strArray.Length)
+              while (index < segments.Length)
               {
                   builder.Append(string.Concat("items Item", (index + 1), ", "));
                   index++;
               }
               builder.Remove(builder.Length - 2, 2);
               builder.Append("\r\nWHERE ");
-              string str = "" + Helper.FormatID(ItemIDs.Null) + "";
-              for (int j = 0; j < strArray.Length; j++)
+              string parentColumn = "" + Helper.FormatID(ItemIDs.Null) + "";
+              for (int j = 0; j < segments.Length; j++)
               {
-                  string str2 = string.Concat("Item", (j + 1), ".");
-                  builder.Append((str2 + "ParentID = " + str + "") + "\r\nAND ");
-                  if (strArray[j] != "")
+                  string alias = string.Concat("Item", (j + 1), ".");
+                  builder.Append((alias + "ParentID = " + parentColumn + "") + "\r\nAND ");
+                  if (segments[j] != "")
                   {
-                      string str3 = "Name";
-                      if (Sitecore.Data.ID.IsID(strArray[j]))
+                      string column = "Name";
+                      if (Sitecore.Data.ID.IsID(segments[j]))
                       {
-                          str3 = "ID";
+                          column = "ID";
                       }
-                      StringBuilder builder2 = builder;
                       string[] textArray2 = new string[5];
-                      textArray2[0] = str2;
-                      textArray2[1] = str3;
+                      textArray2[0] = alias;
+                      textArray2[1] = column;
                       textArray2[2] = " = " + "" + "";
-                      textArray2[3] = (str3 == "ID") ? Helper.FormatID(strArray[j]) : PathNameParameter(j);
+                      textArray2[3] = (column == "ID") ? Helper.FormatID(segments[j]) : PathNameParameter(j);
                       textArray2[4] = "" + "\r\nAND ";
-                      builder2.Append(string.Concat(textArray2));
+                      builder.Append(string.Concat(textArray2));
                   }
-                  str = str2 + "ID";
+                  parentColumn = alias + "ID";
               }
               builder.Remove(builder.Length - 5, 5);
               return builder.ToString();
@@ -870,11 +862,11 @@ namespace Sitecore.Data.DataProviders.MySql
 
     internal IDList GenericXPathResolve(string xpaq)
     {
-      bool flag = true;
-      flag = flag && xpaq.IndexOf("//") < 0;
-      flag = flag && xpaq.IndexOf('[') < 0;
-      flag = flag && xpaq.IndexOf('@') < 0;
-      if (flag)
+      bool isPath = true;
+      isPath = isPath && xpaq.IndexOf("//") < 0;
+      isPath = isPath && xpaq.IndexOf('[') < 0;
+      isPath = isPath && xpaq.IndexOf('@') < 0;
+      if (isPath)
       {
         return this.ResolveFullPath(xpaq);
       }
@@ -882,12 +874,12 @@ namespace Sitecore.Data.DataProviders.MySql
     }
     internal IDList QuickStartXPathResolve(string xpaq)
     {
-      bool flag = true;
-      flag = flag && xpaq.IndexOf("//") == 0;
-      flag = flag && xpaq.IndexOf('[') < 0;
-      flag = flag && xpaq.IndexOf('@') < 0;
-      flag = flag && xpaq.LastIndexOf('/') == 1;
-      if (flag)
+      bool isNameQuery = true;
+      isNameQuery = isNameQuery && xpaq.IndexOf("//") == 0;
+      isNameQuery = isNameQuery && xpaq.IndexOf('[') < 0;
+      isNameQuery = isNameQuery && xpaq.IndexOf('@') < 0;
+      isNameQuery = isNameQuery && xpaq.LastIndexOf('/') == 1;
+      if (isNameQuery)
       {
         string itemPath = xpaq.Substring(2);
         return this.QuickXPathResolveItem(itemPath);
@@ -898,8 +890,7 @@ namespace Sitecore.Data.DataProviders.MySql
     {
       if (Sitecore.Data.ID.IsID(itemPath))
       {
-        Sitecore.Data.ID[] iDs = new Sitecore.Data.ID[] { Sitecore.Data.ID.Parse(itemPath) };
-        return IDList.Build(iDs);
+        return IDList.Build(new Sitecore.Data.ID[] { Sitecore.Data.ID.Parse(itemPath) });
       }
       ArrayList values = this.CommandManager.GetValues("sc_SelectIdByName", new object[] { "ItemName", itemPath });
       if (values.Count > 0)
