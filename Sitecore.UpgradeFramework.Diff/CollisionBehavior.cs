@@ -1,5 +1,5 @@
 /*
- * What to do when a command meets a change it did not expect. The diff (009) and the installer (008)
+ * What to do when a command meets a change it did not expect. The diff and the installer
  * name the same three answers in their own words, so each group shares one value: undecided (the
  * install mode decides), don't apply, apply. Ignore writes no flag at all.
  */

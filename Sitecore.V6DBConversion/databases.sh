@@ -1,6 +1,6 @@
 #!/usr/bin/env bash
 # Creates the stand-in site's SQLite databases in site/App_Data, replacing those there (web.config names them):
-# core and live have the v6 tables (010's scripts), master, archive, recyclebin and security the old layout (security
+# core and live have the v6 tables (Sitecore.DALSALIA's scripts), master, archive, recyclebin and security the old layout (security
 # with the accounts of accounts.sql); content is a converted (v6) content database for the content steps.
 # `databases.sh archive` makes archive a converted one too.
 # The old databases "sqlserver" and "oracle" get master's rows through their clients (load.csx; the SQL Server stand-in
@@ -23,7 +23,7 @@ for db in master archive recyclebin security; do
   (echo "PRAGMA journal_mode=WAL;"; echo ".parameter set :blob \"CAST(readfile('$DATA/blob.b64') AS TEXT)\""; cat databases/old.sql
    if [ $db = security ]; then cat databases/accounts.sql; fi) | sqlite3 "$DATA/$db.db" >/dev/null
 done
-# A converted (v6) database: 010's tables and the rows of databases/converted-<name>.sql, each quoted ID as its 16 bytes.
+# A converted (v6) database: Sitecore.DALSALIA's tables and the rows of databases/converted-<name>.sql, each quoted ID as its 16 bytes.
 v6() {
   rm -f "$DATA/$1".db*
   (cat "$V6/schema.sql"; perl -pe 's/\x27(..)(..)(..)(..)-(..)(..)-(..)(..)-(....)-([0-9a-f]{12})\x27/X\x27$4$3$2$1$6$5$8$7$9$10\x27/g' "databases/converted-$1.sql") | sqlite3 "$DATA/$1.db"

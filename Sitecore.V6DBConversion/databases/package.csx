@@ -1,7 +1,7 @@
 // Makes the stand-in site's update package, site/sitecore/admin/Packages/upgrade.update (the file web.config's
-// DBCT.UpgradePackageFileName names), from the diff databases/package/Upgrade.xml (009's DiffInfo): a zip entry
+// DBCT.UpgradePackageFileName names), from the diff databases/package/Upgrade.xml (Sitecore.UpgradeFramework.Diff's DiffInfo): a zip entry
 // "<command prefix>/<entity path>" with each command's XML, and the metadata entries "metadata/PackageName",
-// "metadata/Readme" and "metadata/PostStep" (003's runner). Run by databases.sh with Mono's C# shell, in this folder's parent.
+// "metadata/Readme" and "metadata/PostStep" (UPT_poststeps' runner). Run by databases.sh with Mono's C# shell, in this folder's parent.
 using System.IO;
 using System.IO.Compression;
 using System.Text;

@@ -1,4 +1,4 @@
-// Does a caller's part for the diff library (009) and no more: reads two serialized item trees (.item files) and two
+// Does a caller's part for the diff library (Sitecore.UpgradeFramework.Diff) and no more: reads two serialized item trees (.item files) and two
 // file trees, calls GenerateDiff on each pair of items in the trees' common order, applies the command filters of the
 // sitecorediff config section (App.config), writes the result with DiffInfo.Serialize(folder) and loads it back.
 // Usage: DiffExample.exe <source items> <target items> <source files> <target files> <output folder>

@@ -1,4 +1,4 @@
-// Does a caller's part for the diff installer (008) and the upgrade helper (012) and no more: reads a diff as the diff
+// Does a caller's part for the diff installer (Sitecore.UpgradeFramework.Diff.Installer) and the upgrade helper (Sitecore.UpgradeFramework) and no more: reads a diff as the diff
 // example (examples/Diff) writes it (DiffInfo.LoadDiff), packs its commands into a package zip (one entry per top-level
 // command, keyed "<command prefix>/<entity path>", file contents inline; the diff folder's name as the package's name) in the
 // site's packages folder, and does the host's upgrade page's part: finds the package there, reads its metadata and installs

@@ -1,4 +1,4 @@
-// Does the CMS host's part for the MySQL data provider (011) and no more: creates the provider and the IDTable from their
+// Does the CMS host's part for the MySQL data provider (Sitecore.Data.MySql) and no more: creates the provider and the IDTable from their
 // type names with the connection string, calls each job's overrides and prints what each call returned.
 // Usage: MySqlDataProviderExample.exe [MySql5DataProvider|MySql4DataProvider]
 // Settings: MYSQL_HOST (127.0.0.1), MYSQL_PORT (3307), MYSQL_USER/MYSQL_PASSWORD (backend), MYSQL_DATABASE (i9_example),

@@ -1,4 +1,4 @@
-// Does a caller's part for the Oracle transfer library (006) and no more: fills SourceServer and DestinationServer, hands in
+// Does a caller's part for the Oracle transfer library (OracleTransferCore) and no more: fills SourceServer and DestinationServer, hands in
 // events that write to the console, calls MoveData() and reports HasErrors (exit code 1 when it has errors).
 // Usage: OracleTransferExample.exe <SQL Server> <user> <password> <database prefix> <database postfix> <Oracle service> <schema prefix>
 //        OracleTransferExample.exe schemas <Oracle service> <schema prefix> [<SYSTEM password>]

@@ -1,4 +1,4 @@
-// Does the CMS host's part for the upgrade post-steps (003) and no more: fills the stand-in's master and core databases
+// Does the CMS host's part for the upgrade post-steps (UPT_poststeps) and no more: fills the stand-in's master and core databases
 // (SQLite files of the config) with an intranet site whose templates, slideshow, roles and property keys the steps look
 // for, creates PoststepsRunner by reflection as the package installer does, calls RunPostStep(), then prints the items,
 // the recycle bin, the role memberships, the property keys and the update log.

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Sitecore.DALSALIA.Tests
 {
-  /// <summary>scBCP (007) dumping a table of the SQL Server stand-in.</summary>
+  /// <summary>scBCP dumping a table of the SQL Server stand-in.</summary>
   public class ScBcpTests
   {
     static string Run(params string[] args)

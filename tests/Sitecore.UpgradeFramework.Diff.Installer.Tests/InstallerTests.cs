@@ -1,4 +1,4 @@
-// The diff installer (008) as its callers run it: the install example's site (the diff example's source trees in the
+// The diff installer (Sitecore.UpgradeFramework.Diff.Installer) as its callers run it: the install example's site (the diff example's source trees in the
 // stand-in's master database and the site's folder) and a package of the diff between the example's trees, installed with
 // new DiffInstaller(action).InstallPackage: upgrade, collisions in each install mode and by the command's flag, preview
 // and the choices passed back, the post step's failure, and problems reported as entries.

@@ -1,4 +1,4 @@
-// The diff library (009) as the example (examples/Diff) drives it, on the example's trees (copied to data/): item and
+// The diff library (Sitecore.UpgradeFramework.Diff) as the example (examples/Diff) drives it, on the example's trees (copied to data/): item and
 // file diffs, path and language filters, Upgrade.xml written and read back, and the slips S1, S2, S5.
 using System;
 using System.Collections.Generic;

@@ -1,7 +1,7 @@
-// The upgrade helper (012) and the diff installer's post step (008) as the admin page and the conversion's package step
+// The upgrade helper (Sitecore.UpgradeFramework) and the diff installer's post step (Sitecore.UpgradeFramework.Diff.Installer) as the admin page and the conversion's package step
 // call them, on the post-steps example's intranet site in the host stand-in: a package in the site's packages folder holds
 // an added item, an item the site already has (a collision in Install mode) and metadata that names a post step, by
-// default 003's PoststepsRunner.
+// default UPT_poststeps' PoststepsRunner.
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;

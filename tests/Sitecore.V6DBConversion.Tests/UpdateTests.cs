@@ -12,7 +12,7 @@ namespace Sitecore.V6DBConversion.Tests
 {
   /// <summary>
   /// The update package step from its page and the automatic run from its page, on the stand-in site (databases.sh: the
-  /// package of databases/package with 003's runner as post step); results read back through the stand-in.
+  /// package of databases/package with UPT_poststeps' runner as post step); results read back through the stand-in.
   /// </summary>
   [Collection("site")]
   public class UpdateTests : IDisposable
